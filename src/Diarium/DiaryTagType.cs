@@ -1,0 +1,13 @@
+namespace Diarium
+{
+    /// <summary>
+    /// TrackNumber and TrackText are tag kinds alongside plain tags and people.
+    /// </summary>
+    public enum DiaryTagType
+    {
+        Tag,
+        Person,
+        TrackNumber,
+        TrackText
+    }
+}

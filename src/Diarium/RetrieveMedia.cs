@@ -1,0 +1,12 @@
+namespace Diarium
+{
+    /// <summary>
+    /// How much media to fetch: none, all, or only the first picture.
+    /// </summary>
+    public enum RetrieveMedia
+    {
+        None,
+        All,
+        FirstPic
+    }
+}
