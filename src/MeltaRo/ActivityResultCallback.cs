@@ -1,5 +1,4 @@
 using AndroidX.Activity.Result;
-using AndroidX.Browser.Customtabs;
 using Google.Android.Material.Snackbar;
 using Java.Lang;
 using System;

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Runtime;
 using AndroidX.Browser.CustomTabs;
 using Java.Lang;
-using MeltaRo.Debug;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

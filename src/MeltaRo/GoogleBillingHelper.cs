@@ -182,7 +182,7 @@ namespace MeltaRo
                 // licence.
                 if ((await GetPurchases("inapp").ConfigureAwait(false))?.Count == 0)
                 {
-                    if (GumroadHelper.GumroadId != null && SettingsHelper.GetSetting<string>("licenseKey") != null)
+                    if (GumroadHelper.GumroadId != null && SettingsHelper.GetSetting<string>("licenseKey", null) != null)
                     {
                         await GumroadHelper.CheckLicense(null, () =>
                         {

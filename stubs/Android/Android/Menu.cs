@@ -1,0 +1,240 @@
+// Stand-in for android.view's menus of Mono.Android and AndroidX's PopupMenu: menus are inflated from
+// the app's menu resource XML; the device taps an item by its id.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Android.Content;
+using Android.Content.Res;
+
+namespace Android.Views
+{
+    public interface IMenuItem : Android.Runtime.IJavaObject
+    {
+        int ItemId { get; }
+        int GroupId { get; }
+        string TitleFormatted { get; }
+        bool IsVisible { get; }
+        bool IsChecked { get; }
+        bool IsEnabled { get; }
+        bool HasSubMenu { get; }
+        ISubMenu SubMenu { get; }
+        View ActionView { get; }
+        IMenuItem SetVisible(bool visible);
+        IMenuItem SetChecked(bool isChecked);
+        IMenuItem SetEnabled(bool enabled);
+        IMenuItem SetTitle(string title);
+        IMenuItem SetTitle(int title);
+        IMenuItem SetIcon(int iconRes);
+    }
+
+    public interface IMenu : Android.Runtime.IJavaObject
+    {
+        int Size();
+        IMenuItem GetItem(int index);
+        IMenuItem FindItem(int id);
+        void RemoveItem(int id);
+        void Clear();
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+        void SetGroupVisible(int group, bool visible);
+    }
+
+    public interface ISubMenu : IMenu
+    {
+    }
+
+    /// <summary>A menu: its items in order, each with the state the code sets.</summary>
+    public class Menu : Java.Lang.Object, ISubMenu
+    {
+        internal readonly List<MenuItem> items = new List<MenuItem>();
+        private readonly Context context;
+
+        public Menu(Context context) { this.context = context; }
+
+        public int Size() => items.Count;
+        public IMenuItem GetItem(int index) => items[index];
+
+        public IMenuItem FindItem(int id)
+        {
+            foreach (var item in items)
+            {
+                if (item.ItemId == id)
+                {
+                    return item;
+                }
+                if (item.SubMenu?.FindItem(id) is IMenuItem found)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
+        public void Clear() => items.Clear();
+
+        public IMenuItem Add(int groupId, int itemId, int order, string title)
+        {
+            var item = new MenuItem(context, itemId, groupId) { TitleFormatted = title };
+            items.Add(item);
+            return item;
+        }
+
+        public void SetGroupVisible(int group, bool visible)
+        {
+            foreach (var item in items.Where(i => i.GroupId == group))
+            {
+                item.SetVisible(visible);
+            }
+        }
+
+        /// <summary>All items, with those of sub-menus.</summary>
+        public IEnumerable<IMenuItem> AllItems => items.SelectMany(i => new IMenuItem[] { i }.Concat(i.SubMenu is Menu m ? m.AllItems : Enumerable.Empty<IMenuItem>()));
+    }
+
+    public class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        private readonly Context context;
+
+        internal MenuItem(Context context, int id, int groupId)
+        {
+            this.context = context;
+            ItemId = id;
+            GroupId = groupId;
+        }
+
+        public int ItemId { get; }
+        public int GroupId { get; }
+        public string TitleFormatted { get; internal set; }
+        public bool IsVisible { get; private set; } = true;
+        public bool IsChecked { get; private set; }
+        public bool IsCheckable { get; internal set; }
+        public bool IsEnabled { get; private set; } = true;
+        public int IconRes { get; private set; }
+        public bool HasSubMenu => SubMenu != null;
+        public ISubMenu SubMenu { get; internal set; }
+        public View ActionView { get; set; }
+
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
+        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
+        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
+        public IMenuItem SetTitle(int title) => SetTitle(context.GetString(title));
+        public IMenuItem SetIcon(int iconRes) { IconRes = iconRes; return this; }
+    }
+
+    public class MenuInflater : Java.Lang.Object
+    {
+        private readonly Context context;
+
+        public MenuInflater(Context context) { this.context = context; }
+
+        private static int Id(XElement e, string attribute)
+        {
+            var value = (string)e.Attribute(Host.AndroidNs + attribute);
+            if (value == null)
+            {
+                return 0;
+            }
+            var slash = value.IndexOf('/');
+            return ResourceTable.IdOf(value.Substring(1, slash - 1).TrimStart('+'), value.Substring(slash + 1));
+        }
+
+        public void Inflate(int menuRes, IMenu menu)
+        {
+            var file = ResourceTable.FileOf(menuRes) ?? throw new ResourcesNotFoundException("Menu resource ID #0x" + menuRes.ToString("x"));
+            Fill(XElement.Load(file), (Menu)menu, 0);
+        }
+
+        private void Fill(XElement parent, Menu menu, int groupId)
+        {
+            foreach (var e in parent.Elements())
+            {
+                if (e.Name.LocalName == "group")
+                {
+                    Fill(e, menu, Id(e, "id"));
+                    continue;
+                }
+                if (e.Name.LocalName != "item")
+                {
+                    continue;
+                }
+                var item = (MenuItem)menu.Add(groupId, Id(e, "id"), 0, ResourceTable.Resolve((string)e.Attribute(Host.AndroidNs + "title")));
+                item.SetVisible((string)e.Attribute(Host.AndroidNs + "visible") != "false");
+                item.SetChecked((string)e.Attribute(Host.AndroidNs + "checked") == "true");
+                item.IsCheckable = (string)e.Attribute(Host.AndroidNs + "checkable") == "true";
+                item.SetIcon(Id(e, "icon"));
+                if (e.Element("menu") is XElement sub)
+                {
+                    var subMenu = new Menu(context);
+                    Fill(sub, subMenu, 0);
+                    item.SubMenu = subMenu;
+                }
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    using Android.Views;
+
+    /// <summary>A popup menu anchored on a view. While shown, the device can tap its items.</summary>
+    public class PopupMenu : Java.Lang.Object
+    {
+        /// <summary>The popup on screen, if any.</summary>
+        public static PopupMenu Showing { get; private set; }
+
+        private readonly Context context;
+
+        public PopupMenu(Context context, View anchor)
+        {
+            this.context = context;
+            Anchor = anchor;
+            Menu = new Menu(context);
+        }
+
+        public View Anchor { get; }
+        public IMenu Menu { get; }
+
+        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
+        public event EventHandler<DismissEventArgs> DismissEvent;
+
+        public void Inflate(int menuRes) => new MenuInflater(context).Inflate(menuRes, Menu);
+
+        public void Show() => Showing = this;
+
+        public void Dismiss()
+        {
+            if (Showing == this)
+            {
+                Showing = null;
+                DismissEvent?.Invoke(this, new DismissEventArgs());
+            }
+        }
+
+        /// <summary>A tap on the item with this id: the popup closes and the click handlers run.</summary>
+        public void PerformItemClick(int itemId)
+        {
+            var item = Menu.FindItem(itemId);
+            Dismiss();
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+        }
+
+        public class MenuItemClickEventArgs : EventArgs
+        {
+            public MenuItemClickEventArgs(bool handled, IMenuItem item)
+            {
+                Handled = handled;
+                Item = item;
+            }
+
+            public bool Handled { get; set; }
+            public IMenuItem Item { get; }
+        }
+
+        public class DismissEventArgs : EventArgs
+        {
+        }
+    }
+}

@@ -1,0 +1,507 @@
+// Stand-in for AndroidX Activity, Fragment and AppCompat: activities with a fragment manager, fragment
+// transactions that run the fragment lifecycle and OnCreateView, dialog fragments, and AppCompat's
+// alert dialog and toolbar.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Views
+{
+    public class LayoutInflater : Java.Lang.Object
+    {
+        private LayoutInflater(Context context) { Context = context; }
+        public Context Context { get; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+    }
+}
+
+namespace AndroidX.Activity
+{
+    public class ComponentActivity : Android.App.Activity
+    {
+    }
+}
+
+namespace AndroidX.Fragment.App
+{
+    public class FragmentActivity : AndroidX.Activity.ComponentActivity
+    {
+        private FragmentManager fragmentManager;
+
+        public FragmentManager SupportFragmentManager => fragmentManager ??= new FragmentManager(this, null);
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            SupportFragmentManager.MoveAllTo(FragmentManager.State.Resumed);
+        }
+
+        protected override void OnPause()
+        {
+            SupportFragmentManager.MoveAllTo(FragmentManager.State.Started);
+            base.OnPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            SupportFragmentManager.RemoveAll();
+            base.OnDestroy();
+        }
+    }
+
+    public class Fragment : Java.Lang.Object
+    {
+        internal FragmentManager.State state;
+        internal FragmentManager manager;
+        internal int containerId;
+        private FragmentManager childManager;
+
+        public Bundle Arguments { get; set; }
+        public string Tag { get; internal set; }
+        public int Id => containerId;
+        public FragmentActivity Activity => manager?.Host;
+        public Context Context => manager?.Host;
+        public Android.Content.Res.Resources Resources => Context.Resources;
+        public View View { get; private set; }
+        public bool IsAdded => manager != null && state > FragmentManager.State.None;
+        public bool IsVisible => IsAdded && View != null;
+        public bool IsResumed => state == FragmentManager.State.Resumed;
+        public Fragment ParentFragment => manager?.Parent;
+        public FragmentManager ParentFragmentManager => manager;
+        public FragmentManager FragmentManager => manager;
+        public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(Activity, this);
+
+        public Context RequireContext() => Context ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to a context.");
+        public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to an activity.");
+
+        public string GetString(int resId) => RequireContext().GetString(resId);
+
+        public void StartActivity(Intent intent) => RequireContext().StartActivity(intent);
+        public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
+
+        public virtual void OnAttach(Context context) { }
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
+        public virtual void OnStart() { }
+        public virtual void OnResume() { }
+        public virtual void OnPause() { }
+        public virtual void OnStop() { }
+        public virtual void OnDestroyView() { }
+        public virtual void OnDestroy() { }
+        public virtual void OnDetach() { }
+
+        internal virtual void PerformCreate()
+        {
+            OnAttach(Context);
+            OnCreate(null);
+        }
+
+        internal virtual void PerformCreateView()
+        {
+            var container = containerId != 0 ? (manager.Parent?.View?.FindViewById(containerId) ?? Activity.FindViewById(containerId)) as ViewGroup : null;
+            View = OnCreateView(LayoutInflater.From(Context), container, null);
+            if (View != null)
+            {
+                container?.AddView(View);
+                OnViewCreated(View, null);
+            }
+        }
+
+        internal virtual void PerformDestroyView()
+        {
+            childManager?.RemoveAll();
+            OnDestroyView();
+            if (View?.Parent is ViewGroup parent)
+            {
+                parent.RemoveView(View);
+            }
+            View = null;
+        }
+    }
+
+    public class DialogFragment : Fragment, IDialogInterface
+    {
+        private bool dismissed;
+
+        public Android.App.Dialog Dialog { get; private set; }
+        public bool Cancelable { get; set; } = true;
+        public bool ShowsDialog { get; set; } = true;
+
+        public virtual Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new Android.App.Dialog(Context);
+
+        public virtual void SetupDialog(Android.App.Dialog dialog, int style) { }
+
+        public virtual void OnDismiss(IDialogInterface dialog)
+        {
+            if (!dismissed)
+            {
+                dismissed = true;
+                manager?.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+            }
+        }
+
+        public virtual void OnCancel(IDialogInterface dialog) { }
+
+        public void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
+
+        public void Dismiss() => DismissInternal();
+        public virtual void DismissAllowingStateLoss() => DismissInternal();
+
+        private void DismissInternal()
+        {
+            if (Dialog != null && Dialog.IsShowing)
+            {
+                Dialog.Dismiss();
+            }
+            else
+            {
+                OnDismiss(Dialog);
+            }
+        }
+
+        void IDialogInterface.Dismiss() => Dismiss();
+        void IDialogInterface.Cancel() => Dialog?.Cancel();
+
+        internal override void PerformCreateView()
+        {
+            if (!ShowsDialog)
+            {
+                base.PerformCreateView();
+                return;
+            }
+            Dialog = OnCreateDialog(null);
+            SetupDialog(Dialog, 0);
+            if (dismissed || Dialog == null)
+            {
+                return;
+            }
+            var view = OnCreateView(LayoutInflater.From(Context), null, null);
+            if (view != null)
+            {
+                Dialog.SetContentView(view);
+                OnViewCreated(view, null);
+            }
+            Dialog.SetCancelable(Cancelable);
+            Dialog.CancelEvent += (s, e) => OnCancel(Dialog);
+            Dialog.DismissEvent += (s, e) => OnDismiss(Dialog);
+            Dialog.Show();
+        }
+
+        internal override void PerformDestroyView()
+        {
+            if (Dialog != null && Dialog.IsShowing)
+            {
+                dismissed = true;
+                Dialog.Dismiss();
+            }
+            base.PerformDestroyView();
+        }
+    }
+
+    public class FragmentManager : Java.Lang.Object
+    {
+        internal enum State { None, Created, Started, Resumed }
+
+        private readonly List<Fragment> fragments = new List<Fragment>();
+
+        internal FragmentManager(FragmentActivity host, Fragment parent)
+        {
+            Host = host;
+            Parent = parent;
+        }
+
+        internal FragmentActivity Host { get; }
+        internal Fragment Parent { get; }
+
+        public IList<Fragment> Fragments => fragments.ToList();
+
+        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.containerId == id);
+        public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
+
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+        public bool ExecutePendingTransactions() => true;
+
+        public void PopBackStack() { }
+
+        private State Target => Parent != null ? Parent.state : (Host.IsResumed ? State.Resumed : Host.IsDestroyed ? State.None : State.Started);
+
+        internal void Add(Fragment f, int containerId, string tag)
+        {
+            f.manager = this;
+            f.containerId = containerId;
+            f.Tag = tag;
+            fragments.Add(f);
+            f.state = State.Created;
+            f.PerformCreate();
+            f.PerformCreateView();
+            MoveTo(f, Target);
+        }
+
+        internal void Remove(Fragment f)
+        {
+            if (!fragments.Remove(f))
+            {
+                return;
+            }
+            if (f.state == State.Resumed)
+            {
+                f.OnPause();
+            }
+            if (f.state >= State.Started)
+            {
+                f.OnStop();
+            }
+            f.PerformDestroyView();
+            f.OnDestroy();
+            f.OnDetach();
+            f.state = State.None;
+        }
+
+        private void MoveTo(Fragment f, State target)
+        {
+            if (f.state < State.Started && target >= State.Started)
+            {
+                f.state = State.Started;
+                f.OnStart();
+            }
+            if (f.state < State.Resumed && target == State.Resumed)
+            {
+                f.state = State.Resumed;
+                f.OnResume();
+            }
+            if (f.state == State.Resumed && target < State.Resumed)
+            {
+                f.state = State.Started;
+                f.OnPause();
+            }
+            f.ChildFragmentManager.MoveAllTo(f.state);
+        }
+
+        internal void MoveAllTo(State target)
+        {
+            foreach (var f in fragments.ToArray())
+            {
+                MoveTo(f, target);
+            }
+        }
+
+        internal void RemoveAll()
+        {
+            foreach (var f in fragments.ToArray())
+            {
+                Remove(f);
+            }
+        }
+    }
+
+    public class FragmentTransaction : Java.Lang.Object
+    {
+        private readonly FragmentManager manager;
+        private readonly List<Action> operations = new List<Action>();
+
+        internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
+
+        public FragmentTransaction Add(Fragment fragment, string tag) { operations.Add(() => manager.Add(fragment, 0, tag)); return this; }
+        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) { operations.Add(() => manager.Add(fragment, containerViewId, tag)); return this; }
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
+
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
+        {
+            operations.Add(() =>
+            {
+                foreach (var old in manager.Fragments.Where(f => f.containerId == containerViewId))
+                {
+                    manager.Remove(old);
+                }
+                manager.Add(fragment, containerViewId, tag);
+            });
+            return this;
+        }
+
+        public FragmentTransaction Remove(Fragment fragment) { operations.Add(() => manager.Remove(fragment)); return this; }
+        public FragmentTransaction AddToBackStack(string name) => this;
+        public FragmentTransaction SetTransition(int transit) => this;
+        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
+
+        private void Run()
+        {
+            foreach (var op in operations)
+            {
+                op();
+            }
+        }
+
+        public int Commit()
+        {
+            new Handler(Looper.MainLooper).Post(Run);
+            return 0;
+        }
+
+        public int CommitAllowingStateLoss() => Commit();
+        public void CommitNow() => Looper.Run(Run);
+        public void CommitNowAllowingStateLoss() => CommitNow();
+    }
+}
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
+    {
+        public ActionBar SupportActionBar { get; private set; }
+
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = new ActionBar(toolbar);
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        private readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
+        internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) { this.toolbar = toolbar; }
+        public string Title { get => toolbar.Title; set => toolbar.Title = value; }
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
+    }
+
+    public class AppCompatDialog : Android.App.Dialog
+    {
+        public AppCompatDialog(Context context) : base(context) { }
+    }
+
+    /// <summary>A dialog with a title, a message or list, an optional view and up to three buttons.</summary>
+    public class AlertDialog : AppCompatDialog
+    {
+        private readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+
+        internal AlertDialog(Context context) : base(context) { }
+
+        public string Message { get; private set; }
+        public IReadOnlyList<string> Items { get; internal set; }
+        public EventHandler<DialogClickEventArgs> ItemClick { get; internal set; }
+
+        public void SetMessage(string message) => Message = message;
+
+        public Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
+
+        /// <summary>The buttons that are set, by which (-1 positive, -2 negative, -3 neutral).</summary>
+        public IReadOnlyDictionary<int, Button> Buttons => buttons;
+
+        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
+        {
+            var button = new Button(Context) { Text = text };
+            button.Click += (s, e) =>
+            {
+                handler?.Invoke(this, new DialogClickEventArgs(which));
+                Dismiss();
+            };
+            buttons[which] = button;
+        }
+
+        /// <summary>A tap on list item i: the handler runs, then the dialog closes.</summary>
+        public void ClickItem(int index)
+        {
+            ItemClick?.Invoke(this, new DialogClickEventArgs(index));
+            Dismiss();
+        }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Context context;
+            private string title;
+            private string message;
+            private View view;
+            private bool cancelable = true;
+            private string[] items;
+            private EventHandler<DialogClickEventArgs> itemClick;
+            private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(int, string, EventHandler<DialogClickEventArgs>)>();
+            private EventHandler dismiss;
+
+            public Builder(Context context) { this.context = context; }
+
+            public Context Context => context;
+
+            public virtual Builder SetTitle(string title) { this.title = title; return this; }
+            public virtual Builder SetTitle(int titleId) => SetTitle(context.GetString(titleId));
+            public virtual Builder SetMessage(string message) { this.message = message; return this; }
+            public virtual Builder SetMessage(int messageId) => SetMessage(context.GetString(messageId));
+            public virtual Builder SetView(View view) { this.view = view; return this; }
+            public virtual Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
+            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; itemClick = handler; return this; }
+            public virtual Builder SetOnDismissListener(EventHandler handler) { dismiss = handler; return this; }
+
+            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                buttons.RemoveAll(b => b.Which == which);
+                buttons.Add((which, text, handler));
+                return this;
+            }
+
+            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler);
+            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, context.GetString(textId), handler);
+            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler);
+            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, context.GetString(textId), handler);
+            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-3, text, handler);
+            public virtual Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-3, context.GetString(textId), handler);
+
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(context);
+                if (title != null)
+                {
+                    dialog.SetTitle(title);
+                }
+                dialog.SetMessage(message);
+                dialog.SetCancelable(cancelable);
+                if (view != null)
+                {
+                    dialog.SetContentView(view);
+                }
+                dialog.Items = items;
+                dialog.ItemClick = itemClick;
+                foreach (var b in buttons)
+                {
+                    dialog.AddButton(b.Which, b.Text, b.Handler);
+                }
+                if (dismiss != null)
+                {
+                    dialog.DismissEvent += dismiss;
+                }
+                return dialog;
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+
+        public event EventHandler<NavigationClickEventArgs> NavigationClick;
+
+        /// <summary>A tap on the navigation (back or menu) button.</summary>
+        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+
+        public class NavigationClickEventArgs : EventArgs
+        {
+        }
+    }
+}
