@@ -174,6 +174,13 @@ namespace Android.Views
         }
     }
 
+    public class LayoutInflater : Java.Lang.Object
+    {
+        private LayoutInflater(Context context) { Context = context; }
+        public Context Context { get; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+    }
+
     public interface IBinder : Android.Runtime.IJavaObject
     {
     }

@@ -11,16 +11,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-namespace Android.Views
-{
-    public class LayoutInflater : Java.Lang.Object
-    {
-        private LayoutInflater(Context context) { Context = context; }
-        public Context Context { get; }
-        public static LayoutInflater From(Context context) => new LayoutInflater(context);
-    }
-}
-
 namespace AndroidX.Activity
 {
     public class ComponentActivity : Android.App.Activity
