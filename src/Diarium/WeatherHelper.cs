@@ -10,8 +10,9 @@ namespace Diarium
 {
 	/// <summary>
 	/// Weather, sunrise and sunset, and new and full moon for an entry with a location. The
-	/// weather of a day is fetched once from Visual Crossing and stored with the entry; sun and
-	/// moon are worked out on the device each time and never stored.
+	/// weather of a day is fetched once from Visual Crossing and stored with the entry (among its
+	/// Events, which DatabaseHelper.AddUpdateEntry saves); sun and moon are worked out on the
+	/// device each time and never stored.
 	/// </summary>
 	public static class WeatherHelper
 	{
@@ -84,10 +85,10 @@ namespace Diarium
 						if (entry.Latitude != latitude || entry.Longitude != longitude || entry.Events.Any(x => x.Type == EventType.Weather) || entry.Deleted)
 							return;
 
+						// Kept with the entry: the next save stores events that have no id yet.
 						weather.DiaryEntryId = entry.DiaryEntryId;
 						entry.Events.Add(weather);
 						entry.AllEvents.Add(weather);
-						DatabaseHelper.AddEvent(weather);
 					});
 				}
 				finally
