@@ -8,6 +8,22 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string AccessMediaLocation = "android.permission.ACCESS_MEDIA_LOCATION";
+            public const string ReadCalendar = "android.permission.READ_CALENDAR";
+            public const string ReadContacts = "android.permission.READ_CONTACTS";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
+        }
+    }
+}
+
 namespace Android.App
 {
     [AttributeUsage(AttributeTargets.Class)]
@@ -64,6 +80,7 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public int Priority { get; set; }
+        public bool AutoVerify { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -75,24 +92,14 @@ namespace Android.App
         public bool Enabled { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BroadcastReceiverAttribute : Attribute
-    {
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public bool Exported { get; set; }
-        public bool Enabled { get; set; }
-        public string Permission { get; set; }
-    }
-
-    public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2 }
+    public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2, StateAlwaysHidden = 3 }
 
     [Flags]
     public enum PendingIntentFlags { UpdateCurrent = 0x08000000, CancelCurrent = 0x10000000, OneShot = 0x40000000, Immutable = 0x04000000, Mutable = 0x02000000 }
 
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
 
-    /// <summary>Which runtime permissions the device has granted; the device console can grant more.</summary>
+    /// <summary>Which runtime permissions the device has granted; the device console can grant more (or the app asks).</summary>
     public static class Permissions
     {
         public static readonly HashSet<string> Granted = new HashSet<string>();
@@ -122,6 +129,8 @@ namespace Android.App
         public override Context ApplicationContext => this;
 
         public virtual void OnCreate() { }
+
+        public virtual void OnTrimMemory(TrimMemory level) { }
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => callbacks.Add(callback);
 
@@ -156,6 +165,7 @@ namespace Android.App
         internal int requestCode = -1;
         internal int resultCode = (int)Result.Canceled;
         internal Intent resultData;
+        internal Action<int, Intent> resultCallback;
         private View contentView;
 
         public Intent Intent { get; set; }
@@ -182,6 +192,19 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
 
         public virtual void SetContentView(View view) => contentView = view;
+
+        /// <summary>Inflates the layout resource as the activity's views (the layout inflater is not in this stand-in yet: no views).</summary>
+        public virtual void SetContentView(int layoutResID) { }
+
+        public virtual void OnWindowFocusChanged(bool hasFocus) { }
+
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
+
+        /// <summary>Destroys the activity and makes a new one in its place from the same intent.</summary>
+        public virtual void Recreate() => ActivityStack.Recreate(this);
+
+        public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
+            new AndroidX.Activity.Result.ActivityResultLauncher(() => this, contract, callback);
 
         /// <summary>The view that has the focus, or null.</summary>
         public View CurrentFocus => Focused(contentView);
@@ -252,11 +275,13 @@ namespace Android.App
             OnResume();
             IsResumed = true;
             Application.Dispatch(c => c.OnActivityResumed(this));
+            OnWindowFocusChanged(true);
         }
 
         internal void PerformPause()
         {
             IsResumed = false;
+            OnWindowFocusChanged(false);
             OnPause();
             Application.Dispatch(c => c.OnActivityPaused(this));
         }
@@ -300,7 +325,10 @@ namespace Android.App
         /// <summary>Broadcast intents sent by the app, and where they went.</summary>
         public static readonly List<Intent> Broadcasts = new List<Intent>();
 
-        internal static void Start(Context from, Intent intent, int requestCode)
+        internal static void Start(Context from, Intent intent, int requestCode) => Start(from, intent, requestCode, null);
+
+        /// <summary>Starts the activity an intent names; onResult, when given, takes its result when it finishes.</summary>
+        internal static void Start(Context from, Intent intent, int requestCode, Action<int, Intent> onResult)
         {
             var type = intent.Component?.Type;
             if (type == null)
@@ -309,6 +337,15 @@ namespace Android.App
                 {
                     throw new ActivityNotFoundException("No Activity found to handle " + intent);
                 }
+                if (onResult == null && requestCode >= 0 && from is Activity caller)
+                {
+                    onResult = (code, data) => caller.PerformActivityResult(requestCode, code, data);
+                }
+                if (onResult != null)
+                {
+                    PendingRequests.Add(new PendingRequest(intent, onResult));
+                    return;
+                }
                 lock (Host.ExternalIntents)
                 {
                     Host.ExternalIntents.Add(intent);
@@ -316,10 +353,10 @@ namespace Android.App
                 Host.Raise("intent: " + intent);
                 return;
             }
-            new Handler(Looper.MainLooper).Post(() => Launch(from as Activity, intent, type, requestCode));
+            new Handler(Looper.MainLooper).Post(() => Launch(from as Activity, intent, type, requestCode, onResult));
         }
 
-        private static void Launch(Activity from, Intent intent, Type type, int requestCode)
+        private static void Launch(Activity from, Intent intent, Type type, int requestCode, Action<int, Intent> onResult)
         {
             var below = Top;
             if (intent.Flags.HasFlag(ActivityFlags.ClearTop) || intent.Flags.HasFlag(ActivityFlags.SingleTop))
@@ -357,6 +394,7 @@ namespace Android.App
             activity.Intent = intent;
             activity.caller = from;
             activity.requestCode = requestCode;
+            activity.resultCallback = onResult;
             if (below != null && below.IsResumed)
             {
                 below.PerformPause();
@@ -378,6 +416,49 @@ namespace Android.App
             Changed?.Invoke();
         }
 
+        internal static void Recreate(Activity activity)
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                int index;
+                lock (Activities)
+                {
+                    index = Activities.IndexOf(activity);
+                }
+                if (index < 0 || activity.IsFinishing)
+                {
+                    return;
+                }
+                bool wasResumed = activity.IsResumed;
+                if (wasResumed)
+                {
+                    activity.PerformPause();
+                }
+                activity.PerformStop();
+                activity.PerformDestroy();
+                var fresh = (Activity)Activator.CreateInstance(activity.GetType());
+                fresh.Intent = activity.Intent;
+                fresh.caller = activity.caller;
+                fresh.requestCode = activity.requestCode;
+                fresh.resultCallback = activity.resultCallback;
+                lock (Activities)
+                {
+                    Activities[index] = fresh;
+                }
+                fresh.PerformCreate(null);
+                fresh.PerformStart();
+                if (wasResumed)
+                {
+                    fresh.PerformResume();
+                }
+                else
+                {
+                    fresh.PerformStop();
+                }
+                Changed?.Invoke();
+            });
+        }
+
         internal static void Finish(Activity activity)
         {
             new Handler(Looper.MainLooper).Post(() =>
@@ -392,9 +473,10 @@ namespace Android.App
                     Activities.Remove(activity);
                 }
                 var below = Top;
+                activity.resultCallback?.Invoke(activity.resultCode, activity.resultData);
                 if (wasTop && below != null)
                 {
-                    if (activity.requestCode >= 0 && activity.caller == below)
+                    if (activity.resultCallback == null && activity.requestCode >= 0 && activity.caller == below)
                     {
                         below.PerformActivityResult(activity.requestCode, activity.resultCode, activity.resultData);
                     }
@@ -415,6 +497,127 @@ namespace Android.App
                 Broadcasts.Add(intent);
             }
             Host.Raise("broadcast: " + intent);
+            BroadcastReceiver.Deliver(intent);
+        }
+    }
+
+    /// <summary>
+    /// A request for a result that the app sent outside itself (a file picker, "create document", the
+    /// camera, the share sheet, the permission dialog); it waits until the device answers it.
+    /// </summary>
+    public sealed class PendingRequest
+    {
+        private readonly Action<int, Intent> deliver;
+        private bool answered;
+
+        internal PendingRequest(Intent intent, Action<int, Intent> deliver)
+        {
+            Intent = intent;
+            this.deliver = deliver;
+        }
+
+        public Intent Intent { get; }
+
+        /// <summary>Whether the request asks for runtime permissions (answered with Grant).</summary>
+        public bool IsPermissionRequest => Intent.Action == AndroidX.Activity.Result.Contract.ActivityResultContracts.ActionRequestPermissions;
+
+        /// <summary>The permissions a permission request asks for.</summary>
+        public string[] Permissions => Intent.GetStringArrayExtra(AndroidX.Activity.Result.Contract.ActivityResultContracts.ExtraPermissions) ?? Array.Empty<string>();
+
+        private void Deliver(int resultCode, Intent data)
+        {
+            lock (PendingRequests.All)
+            {
+                if (answered)
+                {
+                    throw new InvalidOperationException("The request was answered already");
+                }
+                answered = true;
+                PendingRequests.All.Remove(this);
+            }
+            new Handler(Looper.MainLooper).Post(() => deliver(resultCode, data));
+        }
+
+        /// <summary>The user backed out: the app gets Canceled and no data.</summary>
+        public void Cancel() => Deliver((int)Result.Canceled, null);
+
+        /// <summary>
+        /// The user chose local files. A picker returns their uris (several as clip data), "create document"
+        /// creates the file and returns its uri, and the camera copies the (first) file to where the app asked.
+        /// </summary>
+        public void Answer(params string[] paths)
+        {
+            var uris = paths.Select(p => Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(p)))).ToArray();
+            switch (Intent.Action)
+            {
+                case Intent.ActionCreateDocument:
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(paths[0])));
+                    System.IO.File.WriteAllBytes(paths[0], Array.Empty<byte>());
+                    Deliver((int)Result.Ok, new Intent().SetData(uris[0]));
+                    return;
+                case Android.Provider.MediaStore.ActionImageCapture:
+                case Android.Provider.MediaStore.ActionVideoCapture:
+                    if (Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) is Android.Net.Uri output)
+                    {
+                        var target = ContentResolver.LocalPath(output);
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+                        System.IO.File.Copy(paths[0], target, true);
+                        Deliver((int)Result.Ok, new Intent().SetData(output));
+                        return;
+                    }
+                    Deliver((int)Result.Ok, new Intent().SetData(uris[0]));
+                    return;
+            }
+            var data = new Intent().SetData(uris[0]);
+            if (uris.Length > 1)
+            {
+                var clip = new ClipData(null, new[] { Intent.Type ?? "*/*" }, new ClipData.Item(uris[0]));
+                foreach (var uri in uris.Skip(1))
+                {
+                    clip.AddItem(new ClipData.Item(uri));
+                }
+                data.ClipData = clip;
+            }
+            Deliver((int)Result.Ok, data);
+        }
+
+        /// <summary>Answers a permission request: grants (and remembers) or denies every permission asked for.</summary>
+        public void Grant(bool granted)
+        {
+            var permissions = Permissions;
+            if (granted)
+            {
+                lock (Android.App.Permissions.Granted)
+                {
+                    Android.App.Permissions.Granted.UnionWith(permissions);
+                }
+            }
+            var results = permissions.Select(p => (int)(Android.App.Permissions.IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied)).ToArray();
+            Deliver((int)Result.Ok, new Intent()
+                .PutExtra(AndroidX.Activity.Result.Contract.ActivityResultContracts.ExtraPermissions, permissions)
+                .PutExtra(AndroidX.Activity.Result.Contract.ActivityResultContracts.ExtraPermissionGrantResults, results));
+        }
+
+        public override string ToString() => IsPermissionRequest ? "permission request: " + string.Join(", ", Permissions) : Intent.ToString();
+    }
+
+    /// <summary>The requests for results that wait for the device's answer, oldest first.</summary>
+    public static class PendingRequests
+    {
+        internal static readonly List<PendingRequest> All = new List<PendingRequest>();
+
+        public static IList<PendingRequest> Requests { get { lock (All) { return All.ToList(); } } }
+
+        /// <summary>The newest request, or null.</summary>
+        public static PendingRequest Latest { get { lock (All) { return All.LastOrDefault(); } } }
+
+        internal static void Add(PendingRequest request)
+        {
+            lock (All)
+            {
+                All.Add(request);
+            }
+            Host.Raise("waiting for an answer: " + request);
         }
     }
 

@@ -15,6 +15,8 @@ namespace Android.Content
 {
     public enum FileCreationMode { Private = 0 }
 
+    public enum TrimMemory { RunningModerate = 5, RunningLow = 10, RunningCritical = 15, UiHidden = 20, Background = 40, Moderate = 60, Complete = 80 }
+
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ContentProviderAttribute : Attribute
     {
@@ -34,7 +36,23 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string JobSchedulerService = "jobscheduler";
 
+        public const string ClipboardService = "clipboard";
+        public const string ConnectivityService = "connectivity";
+
         private static readonly Dictionary<string, object> services = new Dictionary<string, object>();
+
+        /// <summary>The system's own services, made when first asked for.</summary>
+        private static object MakeService(string name) => name switch
+        {
+            NotificationService => new Android.App.NotificationManager(),
+            AlarmService => new Android.App.AlarmManager(),
+            JobSchedulerService => new Android.App.Job.JobScheduler(),
+            LocationService => new Android.Locations.LocationManager(),
+            ClipboardService => new ClipboardManager(),
+            ConnectivityService => new Android.Net.ConnectivityManager(),
+            InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
+            _ => null,
+        };
 
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public virtual string PackageName => Host.PackageName;
@@ -68,7 +86,11 @@ namespace Android.Content
         {
             lock (services)
             {
-                return services.TryGetValue(name, out var s) ? s : null;
+                if (!services.TryGetValue(name, out var s) && (s = MakeService(name)) != null)
+                {
+                    services[name] = s;
+                }
+                return s;
             }
         }
 
@@ -92,6 +114,7 @@ namespace Android.Content
     public class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context context, Type type) { ClassName = type.FullName; Type = type; PackageName = context.PackageName; }
+        public ComponentName(Context context, Java.Lang.Class cls) : this(context, cls.Type) { }
         public ComponentName(string packageName, string className) { PackageName = packageName; ClassName = className; }
         public string PackageName { get; }
         public string ClassName { get; }
@@ -115,6 +138,8 @@ namespace Android.Content
         GrantReadUriPermission = 0x1,
         GrantWriteUriPermission = 0x2,
         ClearTask = 0x8000,
+        ReorderToFront = 0x00020000,
+        IncludeStoppedPackages = 0x20,
     }
 
     public class Intent : Java.Lang.Object
@@ -130,6 +155,7 @@ namespace Android.Content
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
+        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
@@ -163,6 +189,8 @@ namespace Android.Content
                 extras.Put(kv.Key, kv.Value);
             }
             categories.AddRange(other.categories);
+            ClipData = other.ClipData;
+            Package = other.Package;
         }
 
         public string Action { get; set; }
@@ -171,6 +199,7 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         public ComponentName Component { get; set; }
         public ICollection<string> Categories => categories;
+        public ClipData ClipData { get; set; }
         public Bundle Extras => extras.values.Count == 0 ? null : extras;
 
         public Intent SetAction(string action) { Action = action; return this; }
@@ -187,6 +216,8 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, int value) { extras.Put(name, value); return this; }
+        public Intent PutExtra(string name, int[] value) { extras.Put(name, value); return this; }
+        public Intent PutExtra(string name, double[] value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, long value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, double value) { extras.Put(name, value); return this; }
@@ -206,6 +237,8 @@ namespace Android.Content
         public void RemoveExtra(string name) => extras.Remove(name);
         public string GetStringExtra(string name) => extras.GetString(name);
         public string[] GetStringArrayExtra(string name) => extras.GetStringArray(name);
+        public int[] GetIntArrayExtra(string name) => extras.GetIntArray(name);
+        public double[] GetDoubleArrayExtra(string name) => extras.Get(name) as double[];
         public int GetIntExtra(string name, int defaultValue) => extras.GetInt(name, defaultValue);
         public long GetLongExtra(string name, long defaultValue) => extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
@@ -427,6 +460,68 @@ namespace Android.Content
         }
     }
 
+    /// <summary>Clipped data: items of text, html or a uri.</summary>
+    public class ClipData : Java.Lang.Object
+    {
+        private readonly List<Item> items = new List<Item>();
+
+        public ClipData(Java.Lang.ICharSequence label, string[] mimeTypes, Item item)
+        {
+            Label = label?.ToString();
+            MimeTypes = mimeTypes;
+            items.Add(item);
+        }
+
+        public string Label { get; }
+        public string[] MimeTypes { get; }
+        public int ItemCount => items.Count;
+        public Item GetItemAt(int index) => items[index];
+        public void AddItem(Item item) => items.Add(item);
+
+        public static ClipData NewPlainText(Java.Lang.ICharSequence label, Java.Lang.ICharSequence text) =>
+            new ClipData(label, new[] { "text/plain" }, new Item(text));
+
+        public static ClipData NewPlainText(string label, string text) => NewPlainText(new Java.Lang.String(label), new Java.Lang.String(text));
+
+        public static ClipData NewHtmlText(Java.Lang.ICharSequence label, Java.Lang.ICharSequence text, string htmlText) =>
+            new ClipData(label, new[] { "text/html" }, new Item(text, htmlText));
+
+        public class Item : Java.Lang.Object
+        {
+            public Item(Java.Lang.ICharSequence text) { TextFormatted = text; }
+            public Item(Java.Lang.ICharSequence text, string htmlText) { TextFormatted = text; HtmlText = htmlText; }
+            public Item(Android.Net.Uri uri) { Uri = uri; }
+
+            public Java.Lang.ICharSequence TextFormatted { get; }
+            public string Text => TextFormatted?.ToString();
+            public string HtmlText { get; }
+            public Android.Net.Uri Uri { get; }
+        }
+    }
+
+    /// <summary>The device's clipboard.</summary>
+    public class ClipboardManager : Java.Lang.Object
+    {
+        private static ClipData primaryClip;
+
+        internal ClipboardManager() { }
+
+        public ClipData PrimaryClip
+        {
+            get => primaryClip;
+            set => primaryClip = value;
+        }
+
+        public bool HasPrimaryClip => primaryClip != null;
+    }
+
+    public static class ContentUris
+    {
+        public static Android.Net.Uri.Builder AppendId(Android.Net.Uri.Builder builder, long id) => builder.AppendPath(id.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+        public static Android.Net.Uri WithAppendedId(Android.Net.Uri contentUri, long id) => contentUri.BuildUpon().AppendPath(id.ToString(System.Globalization.CultureInfo.InvariantCulture)).Build();
+    }
+
     public class ContentValues : Java.Lang.Object
     {
         internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -441,7 +536,13 @@ namespace Android.Content
     /// </summary>
     public class ContentResolver : Java.Lang.Object
     {
+        public const string SchemeContent = "content";
+        public const string SchemeFile = "file";
+
         internal static readonly ContentResolver Instance = new ContentResolver();
+
+        /// <summary>The system's providers that hold no rows on the device (no calendar accounts, no media).</summary>
+        private static readonly HashSet<string> emptyProviders = new HashSet<string> { "com.android.calendar", "media" };
 
         internal static string LocalPath(Android.Net.Uri uri)
         {
@@ -460,12 +561,17 @@ namespace Android.Content
             throw new Java.IO.FileNotFoundException("No content provider: " + uri);
         }
 
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs) =>
+            Query(uri, projection, selection, selectionArgs, null);
+
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
             var path = LocalPath(uri);
             if (!File.Exists(path))
             {
-                return null;
+                return uri.Scheme == SchemeContent && emptyProviders.Contains(uri.Authority)
+                    ? new Android.Database.ListCursor(projection ?? Array.Empty<string>(), new List<Dictionary<string, object>>())
+                    : null;
             }
             var row = new Dictionary<string, object>
             {
@@ -553,7 +659,7 @@ namespace Java.Util
 namespace Android.Net
 {
     /// <summary>An Android uri: scheme, authority, path, query and fragment, kept as written.</summary>
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         private readonly string text;
 
@@ -576,7 +682,7 @@ namespace Android.Net
             }
             if (Scheme != null && !rest.StartsWith("/"))
             {
-                SchemeSpecificPart = rest;
+                SchemeSpecificPart = System.Uri.UnescapeDataString(rest);
                 return;
             }
             var question = rest.IndexOf('?');
@@ -596,6 +702,43 @@ namespace Android.Net
         }
 
         public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public static Uri FromParts(string scheme, string ssp, string fragment) =>
+            new Uri(scheme + ":" + System.Uri.EscapeDataString(ssp) + (fragment == null ? string.Empty : "#" + System.Uri.EscapeDataString(fragment)));
+
+        public static Uri WithAppendedPath(Uri baseUri, string pathSegment) => baseUri.BuildUpon().AppendEncodedPath(pathSegment).Build();
+
+        public Builder BuildUpon() => new Builder(this);
+
+        /// <summary>Builds a hierarchical uri from an existing one by adding path segments.</summary>
+        public sealed class Builder : Java.Lang.Object
+        {
+            private readonly string scheme;
+            private readonly string authority;
+            private string path;
+            private readonly string query;
+            private readonly string fragment;
+
+            internal Builder(Uri uri)
+            {
+                scheme = uri.Scheme;
+                authority = uri.Authority;
+                path = uri.EncodedPath ?? string.Empty;
+                query = uri.Query;
+                fragment = uri.Fragment;
+            }
+
+            public Builder AppendPath(string newSegment) => AppendEncodedPath(System.Uri.EscapeDataString(newSegment));
+
+            public Builder AppendEncodedPath(string newSegment)
+            {
+                path = path.TrimEnd('/') + "/" + newSegment;
+                return this;
+            }
+
+            public Uri Build() => new Uri((scheme != null ? scheme + ":" : string.Empty) + (authority != null ? "//" + authority : string.Empty)
+                + path + (query != null ? "?" + query : string.Empty) + (fragment != null ? "#" + fragment : string.Empty));
+        }
 
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + string.Join("/", file.AbsolutePath.Split('/').Select(System.Uri.EscapeDataString)));
 
@@ -629,6 +772,28 @@ namespace Android.Net
         public override string ToString() => text;
         public override bool Equals(object obj) => obj is Uri u && u.text == text;
         public override int GetHashCode() => text.GetHashCode();
+    }
+}
+
+namespace Android.Net
+{
+    /// <summary>The device's network: unmetered unless the device says otherwise.</summary>
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        internal ConnectivityManager() { }
+
+        /// <summary>Whether the device's network is metered (mobile data); the device can set it.</summary>
+        public static bool Metered { get; set; }
+
+        public bool IsActiveNetworkMetered => Metered;
+    }
+}
+
+namespace Android.Preferences
+{
+    public static class PreferenceManager
+    {
+        public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context) => context.GetSharedPreferences(context.PackageName + "_preferences", Android.Content.FileCreationMode.Private);
     }
 }
 
@@ -685,10 +850,87 @@ namespace Android.Provider
 {
     public static class MediaStore
     {
+        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ActionVideoCapture = "android.media.action.VIDEO_CAPTURE";
+        public const string ExtraOutput = "output";
+        public const string ExtraVideoQuality = "android.intent.extra.videoQuality";
+        public const string ExtraSizeLimit = "android.intent.extra.sizeLimit";
+        public const string ExtraDurationLimit = "android.intent.extra.durationLimit";
+
+        /// <summary>Asks for the original file, with its location metadata.</summary>
+        public static Android.Net.Uri SetRequireOriginal(Android.Net.Uri uri) => Android.Net.Uri.Parse(uri + (uri.Query == null ? "?" : "&") + "requireOriginal=1");
+
         public static class MediaColumns
         {
             public const string DisplayName = "_display_name";
             public const string Size = "_size";
+        }
+
+        public static class Images
+        {
+            public static class Media
+            {
+                public static Android.Net.Uri ExternalContentUri { get; } = Android.Net.Uri.Parse("content://media/external/images/media");
+            }
+        }
+
+        public static class Video
+        {
+            public static class Media
+            {
+                public static Android.Net.Uri ExternalContentUri { get; } = Android.Net.Uri.Parse("content://media/external/video/media");
+            }
+        }
+
+        public static class Audio
+        {
+            public static class Media
+            {
+                public static Android.Net.Uri ExternalContentUri { get; } = Android.Net.Uri.Parse("content://media/external/audio/media");
+            }
+        }
+
+        public static class Files
+        {
+            public static Android.Net.Uri GetContentUri(string volumeName) => Android.Net.Uri.Parse("content://media/" + (volumeName ?? "external") + "/file");
+        }
+    }
+
+    /// <summary>The calendar provider's uris and columns.</summary>
+    public static class CalendarContract
+    {
+        public static class Calendars
+        {
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://com.android.calendar/calendars");
+
+            public static class InterfaceConsts
+            {
+                public const string Id = "_id";
+                public const string Name = "name";
+                public const string AccountName = "account_name";
+                public const string CalendarColor = "calendar_color";
+            }
+        }
+
+        public static class Events
+        {
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://com.android.calendar/events");
+
+            public static class InterfaceConsts
+            {
+                public const string Title = "title";
+                public const string DisplayColor = "displayColor";
+                public const string AllDay = "allDay";
+            }
+        }
+
+        public static class Instances
+        {
+            public const string EventId = "event_id";
+            public const string Begin = "begin";
+            public const string DefaultSortOrder = "begin ASC";
+
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://com.android.calendar/instances/when");
         }
     }
 

@@ -151,7 +151,7 @@ namespace Android.OS
                 {
                     next.Action();
                 }
-                catch (System.Exception e)
+                catch (System.Exception e) when (!Android.Runtime.AndroidEnvironment.Raise(e))
                 {
                     if (UnhandledException != null)
                     {

@@ -408,6 +408,9 @@ namespace Android.Content.PM
         {
             Intent.ActionView, Intent.ActionSend, Intent.ActionSendto, Intent.ActionSendMultiple, Intent.ActionChooser,
             Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations,
+            Intent.ActionGetContent, Intent.ActionOpenDocument, Intent.ActionCreateDocument, Intent.ActionPick,
+            Android.Provider.MediaStore.ActionImageCapture, Android.Provider.MediaStore.ActionVideoCapture,
+            AndroidX.Activity.Result.Contract.ActivityResultContracts.ActionRequestPermissions,
         };
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)

@@ -1,4 +1,4 @@
-// Stand-in for android.util of Mono.Android: Base64, Log, attribute sets and display metrics.
+// Stand-in for android.util of Mono.Android: Base64, Log, attribute sets, display metrics and sizes.
 using System;
 
 namespace Android.Util
@@ -70,5 +70,17 @@ namespace Android.Util
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 2160;
         public int DensityDpi { get; set; } = 320;
+    }
+
+    public sealed class Size : Java.Lang.Object
+    {
+        public Size(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public int Width { get; }
+        public int Height { get; }
     }
 }

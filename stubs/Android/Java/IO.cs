@@ -153,3 +153,48 @@ namespace Java.Nio.Channels
         }
     }
 }
+
+namespace Java.Nio
+{
+    /// <summary>A byte buffer over an array, with a position and a limit.</summary>
+    public class ByteBuffer : Java.Lang.Object
+    {
+        private readonly byte[] data;
+        private int position;
+        private int limit;
+
+        private ByteBuffer(byte[] data) { this.data = data; limit = data.Length; }
+
+        public int Limit() => limit;
+
+        public ByteBuffer Get(byte[] dst)
+        {
+            if (dst.Length > limit - position)
+            {
+                throw new BufferUnderflowException();
+            }
+            Array.Copy(data, position, dst, 0, dst.Length);
+            position += dst.Length;
+            return this;
+        }
+
+        public ByteBuffer Put(byte[] src, int offset, int length)
+        {
+            if (length > limit - position)
+            {
+                throw new BufferOverflowException();
+            }
+            Array.Copy(src, offset, data, position, length);
+            position += length;
+            return this;
+        }
+    }
+
+    public class BufferUnderflowException : Java.Lang.RuntimeException
+    {
+    }
+
+    public class BufferOverflowException : Java.Lang.RuntimeException
+    {
+    }
+}

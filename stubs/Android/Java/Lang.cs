@@ -27,6 +27,32 @@ namespace Android.Runtime
         public bool AllMembers { get; set; }
     }
 
+    public class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(System.Exception exception) { Exception = exception; }
+        public System.Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    public static class AndroidEnvironment
+    {
+        /// <summary>Raised for an exception no code caught on the UI thread; a handler can mark it handled.</summary>
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+        /// <summary>Offers the exception to the handlers; returns whether one handled it.</summary>
+        internal static bool Raise(System.Exception exception)
+        {
+            var handler = UnhandledExceptionRaiser;
+            if (handler == null)
+            {
+                return false;
+            }
+            var args = new RaiseThrowableEventArgs(exception);
+            handler(null, args);
+            return args.Handled;
+        }
+    }
+
     public static class ResourceIdManager
     {
         public static void UpdateIdValues() { }
@@ -53,6 +79,9 @@ namespace Java.Lang
         public virtual void Dispose() { }
 
         public T JavaCast<T>() where T : class => this as T;
+
+        /// <summary>The object's class.</summary>
+        public Class Class => Class.FromType(GetType());
 
         public static implicit operator Object(bool value) => new Boolean(value);
         public static implicit operator Object(int value) => new Integer(value);
@@ -95,6 +124,7 @@ namespace Java.Lang
         public int Length() => value.Length;
         public char CharAt(int index) => value[index];
         public override string ToString() => value;
+        public static string Format(string format, params Object[] args) => JavaFormat.Format(format, args);
         public override bool Equals(object obj) => obj is String s && s.value == value;
         public override int GetHashCode() => value.GetHashCode();
         public IEnumerator<char> GetEnumerator() => value.GetEnumerator();
@@ -190,6 +220,41 @@ namespace Java.Lang
     {
         public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
+    }
+
+    public class NullPointerException : RuntimeException
+    {
+        public NullPointerException() { }
+        public NullPointerException(string message) : base(message) { }
+    }
+
+    public class UnsupportedOperationException : RuntimeException
+    {
+        public UnsupportedOperationException() { }
+        public UnsupportedOperationException(string message) : base(message) { }
+    }
+
+    public class ReflectiveOperationException : Exception
+    {
+        public ReflectiveOperationException() { }
+        public ReflectiveOperationException(string message) : base(message) { }
+    }
+
+    public class NoSuchFieldException : ReflectiveOperationException
+    {
+        public NoSuchFieldException(string message) : base(message) { }
+    }
+
+    public class Error : Throwable
+    {
+        public Error() { }
+        public Error(string message) : base(message) { }
+    }
+
+    public class LinkageError : Error
+    {
+        public LinkageError() { }
+        public LinkageError(string message) : base(message) { }
     }
 
     public class SecurityException : RuntimeException

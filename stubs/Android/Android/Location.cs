@@ -1,0 +1,146 @@
+// Stand-in for android.location of Mono.Android: no GPS; the device sets where it is, and the location
+// manager hands that fix to the app (as the last known location and to listeners). The geocoder has no
+// service behind it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.OS;
+
+namespace Android.Locations
+{
+    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+
+    public class Location : Java.Lang.Object
+    {
+        public Location(string provider) { Provider = provider; }
+
+        public string Provider { get; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public float Accuracy { get; set; }
+        public long Time { get; set; }
+    }
+
+    public interface ILocationListener : Android.Runtime.IJavaObject
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, Availability status, Bundle extras);
+    }
+
+    public class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps";
+        public const string NetworkProvider = "network";
+        public const string PassiveProvider = "passive";
+
+        private static readonly List<(string Provider, ILocationListener Listener)> listeners = new List<(string, ILocationListener)>();
+        private static Location current;
+
+        /// <summary>The providers that are switched on; the device can change the set.</summary>
+        public static readonly HashSet<string> EnabledProviders = new HashSet<string> { GpsProvider, NetworkProvider, PassiveProvider };
+
+        internal LocationManager() { }
+
+        /// <summary>
+        /// The device is now at the given place: it becomes every enabled provider's last known fix,
+        /// and listeners of enabled providers get it on the UI thread.
+        /// </summary>
+        public static void SetLocation(double latitude, double longitude, float accuracy = 10)
+        {
+            var now = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+            List<(string Provider, ILocationListener Listener)> toCall;
+            lock (listeners)
+            {
+                current = new Location(GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Time = now };
+                toCall = listeners.Where(l => IsEnabled(l.Provider)).ToList();
+            }
+            foreach (var (provider, listener) in toCall)
+            {
+                var fix = new Location(provider) { Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Time = now };
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    lock (listeners)
+                    {
+                        if (!listeners.Contains((provider, listener)))
+                        {
+                            return;
+                        }
+                    }
+                    listener.OnLocationChanged(fix);
+                });
+            }
+        }
+
+        /// <summary>The listeners waiting for fixes, with their providers.</summary>
+        public static IList<string> Listening { get { lock (listeners) { return listeners.Select(l => l.Provider + ": " + l.Listener.GetType().Name).ToList(); } } }
+
+        private static bool IsEnabled(string provider)
+        {
+            lock (EnabledProviders)
+            {
+                return EnabledProviders.Contains(provider);
+            }
+        }
+
+        public IList<string> GetProviders(bool enabledOnly)
+        {
+            var all = new List<string> { PassiveProvider, GpsProvider, NetworkProvider };
+            return enabledOnly ? all.Where(IsEnabled).ToList() : all;
+        }
+
+        public bool IsProviderEnabled(string provider) => IsEnabled(provider);
+
+        public Location GetLastKnownLocation(string provider)
+        {
+            lock (listeners)
+            {
+                if (current == null || !IsEnabled(provider))
+                {
+                    return null;
+                }
+                return new Location(provider) { Latitude = current.Latitude, Longitude = current.Longitude, Accuracy = current.Accuracy, Time = current.Time };
+            }
+        }
+
+        public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener)
+        {
+            lock (listeners)
+            {
+                if (!listeners.Contains((provider, listener)))
+                {
+                    listeners.Add((provider, listener));
+                }
+            }
+        }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (listeners)
+            {
+                listeners.RemoveAll(l => l.Listener == listener);
+            }
+        }
+    }
+
+    public class Address : Java.Lang.Object
+    {
+        public string Locality { get; set; }
+        public string SubAdminArea { get; set; }
+        public string AdminArea { get; set; }
+        public string CountryName { get; set; }
+    }
+
+    /// <summary>The geocoder: the device has no geocoding service.</summary>
+    public sealed class Geocoder : Java.Lang.Object
+    {
+        public Geocoder(Android.Content.Context context) { }
+
+        public static bool IsPresent => false;
+
+        public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults) =>
+            Task.FromException<IList<Address>>(new Java.IO.IOException("Service not Available"));
+    }
+}
