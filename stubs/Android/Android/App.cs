@@ -104,6 +104,9 @@ namespace Android.App
     {
         public static readonly HashSet<string> Granted = new HashSet<string>();
 
+        /// <summary>How often the user denied each permission when asked.</summary>
+        internal static readonly Dictionary<string, int> Denials = new Dictionary<string, int>();
+
         public static bool IsGranted(string permission)
         {
             lock (Granted)
@@ -202,6 +205,24 @@ namespace Android.App
 
         /// <summary>Destroys the activity and makes a new one in its place from the same intent.</summary>
         public virtual void Recreate() => ActivityStack.Recreate(this);
+
+        /// <summary>Whether to explain before asking again: after the user denied a permission once (a second denial means "don't ask again").</summary>
+        public bool ShouldShowRequestPermissionRationale(string permission)
+        {
+            lock (Permissions.Granted)
+            {
+                return !Permissions.Granted.Contains(permission) && Permissions.Denials.GetValueOrDefault(permission) == 1;
+            }
+        }
+
+        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
+
+        /// <summary>Sends the app's task to the background (as Home does); the activities stop.</summary>
+        public bool MoveTaskToBack(bool nonRoot)
+        {
+            ActivityStack.MoveTaskToBack();
+            return true;
+        }
 
         public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
             new AndroidX.Activity.Result.ActivityResultLauncher(() => this, contract, callback);
@@ -416,6 +437,41 @@ namespace Android.App
             Changed?.Invoke();
         }
 
+        /// <summary>Whether the app's task is in the background (after MoveTaskToBack or Home).</summary>
+        public static bool InBackground { get; private set; }
+
+        internal static void MoveTaskToBack()
+        {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var top = Top;
+                if (top != null && top.IsResumed)
+                {
+                    top.PerformPause();
+                    top.PerformStop();
+                }
+                InBackground = true;
+                Changed?.Invoke();
+            });
+        }
+
+        /// <summary>The user brings the app's task back (from recents or the launcher): the top activity restarts.</summary>
+        public static void BringToFront()
+        {
+            Looper.Run(() =>
+            {
+                var top = Top;
+                if (InBackground && top != null)
+                {
+                    InBackground = false;
+                    top.PerformRestart();
+                    top.PerformStart();
+                    top.PerformResume();
+                    Changed?.Invoke();
+                }
+            });
+        }
+
         internal static void Recreate(Activity activity)
         {
             new Handler(Looper.MainLooper).Post(() =>
@@ -592,6 +648,16 @@ namespace Android.App
                     Android.App.Permissions.Granted.UnionWith(permissions);
                 }
             }
+            if (!granted)
+            {
+                lock (Android.App.Permissions.Granted)
+                {
+                    foreach (var p in permissions)
+                    {
+                        Android.App.Permissions.Denials[p] = Android.App.Permissions.Denials.GetValueOrDefault(p) + 1;
+                    }
+                }
+            }
             var results = permissions.Select(p => (int)(Android.App.Permissions.IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied)).ToArray();
             Deliver((int)Result.Ok, new Intent()
                 .PutExtra(AndroidX.Activity.Result.Contract.ActivityResultContracts.ExtraPermissions, permissions)
@@ -717,15 +783,19 @@ namespace Android.Views
     public class Window : Java.Lang.Object
     {
         public void SetSoftInputMode(Android.App.SoftInput mode) { }
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
+        /// <summary>The window's flags (Secure keeps it out of screenshots and the recents preview).</summary>
+        public WindowManagerFlags Flags { get; private set; }
+
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public void SetStatusBarColor(Android.Graphics.Color color) => StatusBarColor = color;
         public void SetNavigationBarColor(Android.Graphics.Color color) { }
         public Android.Graphics.Color StatusBarColor { get; private set; }
     }
 
     [Flags]
-    public enum WindowManagerFlags { Secure = 8192, DrawsSystemBarBackgrounds = unchecked((int)0x80000000), TranslucentStatus = 0x4000000 }
+    public enum WindowManagerFlags { NotTouchable = 16, Secure = 8192, DrawsSystemBarBackgrounds = unchecked((int)0x80000000), TranslucentStatus = 0x4000000 }
 }
 
 namespace Android.Widget

@@ -139,6 +139,7 @@ namespace Android.Content
         GrantWriteUriPermission = 0x2,
         ClearTask = 0x8000,
         ReorderToFront = 0x00020000,
+        NoAnimation = 0x00010000,
         IncludeStoppedPackages = 0x20,
     }
 
@@ -218,6 +219,8 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, int[] value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, double[] value) { extras.Put(name, value); return this; }
+        public Intent PutExtra(string name, long[] value) { extras.Put(name, value); return this; }
+        public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) { extras.Put(name, new List<IParcelable>(value)); return this; }
         public Intent PutExtra(string name, long value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { extras.Put(name, value); return this; }
         public Intent PutExtra(string name, double value) { extras.Put(name, value); return this; }
@@ -238,13 +241,16 @@ namespace Android.Content
         public string GetStringExtra(string name) => extras.GetString(name);
         public string[] GetStringArrayExtra(string name) => extras.GetStringArray(name);
         public int[] GetIntArrayExtra(string name) => extras.GetIntArray(name);
-        public double[] GetDoubleArrayExtra(string name) => extras.Get(name) as double[];
+        public double[] GetDoubleArrayExtra(string name) => extras.Raw(name) as double[];
+        public long[] GetLongArrayExtra(string name) => extras.GetLongArray(name);
+        public System.Collections.IList GetParcelableArrayListExtra(string name) => extras.Raw(name) as System.Collections.IList;
+        public string DataString => Data?.ToString();
         public int GetIntExtra(string name, int defaultValue) => extras.GetInt(name, defaultValue);
         public long GetLongExtra(string name, long defaultValue) => extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
         public double GetDoubleExtra(string name, double defaultValue) => extras.GetDouble(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => extras.GetParcelable(name);
-        public Bundle GetBundleExtra(string name) => extras.Get(name) as Bundle;
+        public Bundle GetBundleExtra(string name) => extras.Raw(name) as Bundle;
 
         public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
 
@@ -268,6 +274,13 @@ namespace Android.Content
         void Dismiss();
         void Cancel();
     }
+
+    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
+    {
+        void OnClick(IDialogInterface dialog, int which);
+    }
+
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
     public class DialogClickEventArgs : EventArgs
     {
@@ -496,6 +509,10 @@ namespace Android.Content
             public string Text => TextFormatted?.ToString();
             public string HtmlText { get; }
             public Android.Net.Uri Uri { get; }
+
+            /// <summary>The item as styled text: its text (with its spans), else its uri as text.</summary>
+            public Java.Lang.ICharSequence CoerceToStyledTextFormatted(Context context) =>
+                TextFormatted ?? (Uri != null ? new Java.Lang.String(Uri.ToString()) : new Java.Lang.String(string.Empty));
         }
     }
 
@@ -541,8 +558,13 @@ namespace Android.Content
 
         internal static readonly ContentResolver Instance = new ContentResolver();
 
-        /// <summary>The system's providers that hold no rows on the device (no calendar accounts, no media).</summary>
-        private static readonly HashSet<string> emptyProviders = new HashSet<string> { "com.android.calendar", "media" };
+        /// <summary>The system's providers that hold no rows on the device (no calendar accounts, no media, no contacts), with their columns.</summary>
+        private static readonly Dictionary<string, string[]> emptyProviders = new Dictionary<string, string[]>
+        {
+            ["com.android.calendar"] = Array.Empty<string>(),
+            ["media"] = Array.Empty<string>(),
+            ["com.android.contacts"] = new[] { "_id", "display_name" },
+        };
 
         internal static string LocalPath(Android.Net.Uri uri)
         {
@@ -569,8 +591,8 @@ namespace Android.Content
             var path = LocalPath(uri);
             if (!File.Exists(path))
             {
-                return uri.Scheme == SchemeContent && emptyProviders.Contains(uri.Authority)
-                    ? new Android.Database.ListCursor(projection ?? Array.Empty<string>(), new List<Dictionary<string, object>>())
+                return uri.Scheme == SchemeContent && emptyProviders.TryGetValue(uri.Authority, out var columns)
+                    ? new Android.Database.ListCursor(projection ?? columns, new List<Dictionary<string, object>>())
                     : null;
             }
             var row = new Dictionary<string, object>
@@ -636,8 +658,16 @@ namespace Android.Content.Res
 
     public enum UiMode { NightMask = 0x30, NightNo = 0x10, NightYes = 0x20 }
 
+    public enum HardKeyboardHidden { Undefined = 0, No = 1, Yes = 2 }
+
     public class Configuration : Java.Lang.Object
     {
+        /// <summary>The screen's width in dp (the device's 1080 px at density 2).</summary>
+        public int ScreenWidthDp { get; set; } = 540;
+
+        /// <summary>Whether a hardware keyboard is hidden (the device has none).</summary>
+        public HardKeyboardHidden HardKeyboardHidden { get; set; } = HardKeyboardHidden.Yes;
+
         public UiMode UiMode { get; set; } = UiMode.NightNo;
         public Java.Util.Locale Locale => Java.Util.Locale.Default;
     }
@@ -934,9 +964,26 @@ namespace Android.Provider
         }
     }
 
+    public static class ContactsContract
+    {
+        public static class Contacts
+        {
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://com.android.contacts/contacts");
+        }
+    }
+
     public static class Settings
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
         public const string ActionRequestIgnoreBatteryOptimizations = "android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS";
+    }
+}
+
+namespace Android.Speech
+{
+    /// <summary>Speech recognition: the device has no recognition service.</summary>
+    public class SpeechRecognizer : Java.Lang.Object
+    {
+        public static bool IsRecognitionAvailable(Android.Content.Context context) => false;
     }
 }

@@ -188,11 +188,7 @@ namespace Android.App
                 context.SendBroadcast(toSend[0]);
                 return;
             }
-            toSend[0].AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
-            foreach (var intent in toSend)
-            {
-                context.StartActivity(intent);
-            }
+            TaskStackBuilder.Start(context, toSend);
         }
 
         /// <summary>Whether two pending intents are the same to the system: same kind, request code and intent (extras aside).</summary>
@@ -208,6 +204,42 @@ namespace Android.App
         }
 
         public override string ToString() => (kind == Kind.Broadcast ? "broadcast " : "start ") + Intent;
+    }
+
+    /// <summary>A back stack of activities to start at once (the platform's own builder).</summary>
+    public class TaskStackBuilder : Java.Lang.Object
+    {
+        private readonly Context context;
+        private readonly List<Intent> intents = new List<Intent>();
+
+        private TaskStackBuilder(Context context) { this.context = context; }
+
+        public static TaskStackBuilder Create(Context context) => new TaskStackBuilder(context);
+
+        public TaskStackBuilder AddNextIntent(Intent nextIntent)
+        {
+            intents.Add(nextIntent);
+            return this;
+        }
+
+        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => PendingIntent.GetActivities(context, requestCode, intents.ToArray(), flags);
+
+        public void StartActivities() => Start(context, intents);
+
+        /// <summary>Starts a stack of activities as a new task, bottom first.</summary>
+        internal static void Start(Context context, IList<Intent> intents)
+        {
+            if (intents.Count == 0)
+            {
+                throw new Java.Lang.IllegalStateException("No intents added to TaskStackBuilder; cannot startActivities");
+            }
+            var toStart = intents.Select(i => new Intent(i)).ToArray();
+            toStart[0].AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
+            foreach (var intent in toStart)
+            {
+                context.StartActivity(intent);
+            }
+        }
     }
 
     public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
@@ -391,18 +423,6 @@ namespace AndroidX.Core.App
         public Android.App.PendingIntent GetPendingIntent(int requestCode, int flags) =>
             Android.App.PendingIntent.GetActivities(context, requestCode, intents.ToArray(), (Android.App.PendingIntentFlags)flags);
 
-        public void StartActivities()
-        {
-            if (intents.Count == 0)
-            {
-                throw new Java.Lang.IllegalStateException("No intents added to TaskStackBuilder; cannot startActivities");
-            }
-            var toStart = intents.Select(i => new Intent(i)).ToArray();
-            toStart[0].AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
-            foreach (var intent in toStart)
-            {
-                context.StartActivity(intent);
-            }
-        }
+        public void StartActivities() => Android.App.TaskStackBuilder.Start(context, intents);
     }
 }

@@ -14,6 +14,7 @@ namespace Android.OS
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+            public static string Release => "13";
         }
 
         public static string Manufacturer => "stand-in";
@@ -30,7 +31,21 @@ namespace Android.OS
         public bool ContainsKey(string key) => values.ContainsKey(key);
         public ICollection<string> KeySet() => values.Keys;
         public void Remove(string key) => values.Remove(key);
-        internal object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        internal object Raw(string key) => values.TryGetValue(key, out var v) ? v : null;
+
+        /// <summary>The value of a key as a Java object (numbers, booleans and strings boxed), or null.</summary>
+        public Java.Lang.Object Get(string key) => Raw(key) switch
+        {
+            null => null,
+            Java.Lang.Object o => o,
+            string s => s,
+            int i => i,
+            long l => l,
+            bool b => b,
+            double d => d,
+            float f => f,
+            var other => throw new Java.Lang.ClassCastException(other.GetType().Name + " cannot be cast to java.lang.Object"),
+        };
         internal void Put(string key, object value) => values[key] = value;
 
         private T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;

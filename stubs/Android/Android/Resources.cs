@@ -269,6 +269,8 @@ namespace Android.Content.Res
             return Android.Graphics.Color.ParseColor(ResourceTable.GetValue("color", name));
         }
 
+        public ColorStateList GetColorStateList(int id, Theme theme) => ColorStateList.ValueOf(GetColor(id, theme));
+
         public float GetDimension(int id)
         {
             var (_, name) = ResourceTable.NameOf(id);
@@ -301,6 +303,11 @@ namespace Android.Content.Res
         public class Theme : Java.Lang.Object
         {
             internal static readonly Theme Instance = new Theme();
+
+            /// <summary>The style resources applied over the app's theme, in order.</summary>
+            public List<int> AppliedStyles { get; } = new List<int>();
+
+            public void ApplyStyle(int resId, bool force) => AppliedStyles.Add(resId);
         }
     }
 }
@@ -432,6 +439,17 @@ namespace Android.Content.PM
         }
 
         public string GetInstallerPackageName(string packageName) => null;
+
+        /// <summary>The device's system features (none: no Chromebook, no extras); the device can add some.</summary>
+        public static readonly HashSet<string> SystemFeatures = new HashSet<string>();
+
+        public bool HasSystemFeature(string featureName)
+        {
+            lock (SystemFeatures)
+            {
+                return SystemFeatures.Contains(featureName);
+            }
+        }
 
         public Permission CheckPermission(string permission, string packageName) => Android.App.Permissions.IsGranted(permission) ? Permission.Granted : Permission.Denied;
 

@@ -83,4 +83,13 @@ namespace Android.Util
         public int Width { get; }
         public int Height { get; }
     }
+
+    public static class Patterns
+    {
+        /// <summary>A web address: an optional http(s), rtsp or ftp scheme, a host name or IPv4 address, an optional port and path.</summary>
+        public static readonly Java.Util.Regex.Pattern WebUrl = Java.Util.Regex.Pattern.Compile(
+            @"(?:(?:https?|rtsp|ftp)://(?:(?:[\w$\-_.+!*'(),;?&=]|%[0-9a-fA-F]{2}){1,64}(?::(?:[\w$\-_.+!*'(),;?&=]|%[0-9a-fA-F]{2}){0,25})?@)?)?"
+            + @"(?:(?:[a-zA-Z0-9\u00a0-\uffff](?:[a-zA-Z0-9\u00a0-\uffff\-]{0,61}[a-zA-Z0-9\u00a0-\uffff])?\.)+[a-zA-Z\u00a0-\uffff]{2,63}|(?:\d{1,3}\.){3}\d{1,3})"
+            + @"(?::\d{1,5})?(?:[/?#][^\s]*)?");
+    }
 }

@@ -19,6 +19,8 @@ namespace Java.IO
 
     public class File : Java.Lang.Object
     {
+        public static readonly string Separator = "/";
+
         public File(string path) { Path = path; }
         public File(File parent, string child) : this(System.IO.Path.Combine(parent.Path, child)) { }
         public File(string parent, string child) : this(System.IO.Path.Combine(parent, child)) { }

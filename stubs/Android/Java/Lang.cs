@@ -58,6 +58,20 @@ namespace Android.Runtime
         public static void UpdateIdValues() { }
     }
 
+    /// <summary>A Java list as the runtime marshals it.</summary>
+    public class JavaList<T> : List<T>, IJavaObject
+    {
+        public IntPtr Handle => IntPtr.Zero;
+        public void Dispose() { }
+    }
+
+    /// <summary>A typed Java map as the runtime marshals it.</summary>
+    public class JavaDictionary<K, V> : Dictionary<K, V>, IJavaObject
+    {
+        public IntPtr Handle => IntPtr.Zero;
+        public void Dispose() { }
+    }
+
     /// <summary>A Java map as the runtime marshals it: keys and values are Java objects.</summary>
     public class JavaDictionary : Java.Lang.Object
     {
@@ -220,6 +234,11 @@ namespace Java.Lang
     {
         public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
+    }
+
+    public class ClassCastException : RuntimeException
+    {
+        public ClassCastException(string message) : base(message) { }
     }
 
     public class NullPointerException : RuntimeException

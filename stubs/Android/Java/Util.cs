@@ -1,4 +1,4 @@
-// Stand-in for java.util's HashMap and java.util.concurrent's executors of Mono.Android.
+// Stand-in for java.util's HashMap, java.util.regex and java.util.concurrent's executors of Mono.Android.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,5 +46,35 @@ namespace Java.Util.Concurrent
     internal sealed class MainThreadExecutor : Java.Lang.Object, IExecutor
     {
         public void Execute(Java.Lang.IRunnable command) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(command);
+    }
+}
+
+namespace Java.Util.Regex
+{
+    /// <summary>A compiled regular expression (.NET's engine; the patterns used are common to both).</summary>
+    public sealed class Pattern : Java.Lang.Object
+    {
+        private readonly System.Text.RegularExpressions.Regex regex;
+
+        private Pattern(string pattern) { regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.CultureInvariant); }
+
+        public static Pattern Compile(string regex) => new Pattern(regex);
+
+        public Matcher Matcher(string input) => new Matcher(regex, input);
+    }
+
+    public sealed class Matcher : Java.Lang.Object
+    {
+        private readonly System.Text.RegularExpressions.Regex regex;
+        private readonly string input;
+
+        internal Matcher(System.Text.RegularExpressions.Regex regex, string input)
+        {
+            this.regex = regex;
+            this.input = input;
+        }
+
+        /// <summary>Whether the whole input matches.</summary>
+        public bool Matches() => System.Text.RegularExpressions.Regex.IsMatch(input, @"\A(?:" + regex + @")\z", regex.Options);
     }
 }
