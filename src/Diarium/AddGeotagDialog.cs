@@ -33,7 +33,7 @@ namespace Diarium
                         entry.Location = latLng;
 
                     if (saveChoice)
-                        Settings.AddFoundGeotag = addGeotag ? AddFoundGeotag.Always : AddFoundGeotag.Never;
+                        Settings.AddFoundGeotag = addGeotag ? AddFoundGeotag.Yes : AddFoundGeotag.No;
 
                     tcs.SetResult(true);
                 }), fragmentActivity.SupportFragmentManager, "addgeotag");

@@ -84,7 +84,7 @@ namespace Diarium
         {
             Tools.ShowContextMenu(Activity, sender as Button, Resource.Menu.universal_menu, null, (s, c) =>
             {
-                Settings.TagSorting = c.Item.ItemId == Resource.Id.sortFreq ? 1 : 0;
+                Settings.TagSorting = c.Item.ItemId == Resource.Id.sortFreq ? TagSorting.ByOccurrences : TagSorting.ByValue;
                 // A copy is iterated because RearrangeItem moves items inside the collection being
                 // walked.
                 suggestions.ToList().ForEach(suggestions.RearrangeItem);

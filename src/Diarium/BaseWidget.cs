@@ -29,7 +29,7 @@ namespace Diarium
         public RemoteViews CreateWidget(Context context, List<DiaryEntry> entries)
         {
             // Without local login, the widget shows only the no-login layout and no entry content.
-            if (Settings.LoginMethod != LoginMethod.Local)
+            if (Settings.LoginMethod != LoginMethod.None)
             {
                 return new RemoteViews(context.PackageName, Resource.Layout.widget_on_this_day_nologin);
             }

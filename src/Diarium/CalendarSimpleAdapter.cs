@@ -10,7 +10,6 @@ using AndroidX.CardView.Widget;
 using AndroidX.RecyclerView.Widget;
 using Bumptech.Glide;
 using Bumptech.Glide.Request;
-using Diarium.Droid;
 using Google.Android.Material.Card;
 using Google.Android.Material.Elevation;
 using Google.Android.Material.FloatingActionButton;

@@ -201,7 +201,7 @@ namespace Diarium
 				{
 					Tools.ShowToast(Resource.String.toast_dataReset, ToastLength.Short);
 					MainApplication.Restart(Activity);
-				}, resetClouds: false);
+				});
 			};
 
 			// ----- migrate -----//

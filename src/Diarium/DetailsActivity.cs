@@ -12,7 +12,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.View;
 using AndroidX.RecyclerView.Widget;
 using Bumptech.Glide;
-using Diarium.PictureEditor;
 using Google.Android.Flexbox;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Dialog;

@@ -8,7 +8,6 @@ using Android.Net;
 using Android.Views;
 using Android.Content;
 using Android.Widget;
-using Android.Preferences;
 using Android.Gms.Maps.Model;
 
 using Android.Graphics;

@@ -7,7 +7,6 @@ using System.Globalization;
 using StringTools = MeltaRo.Tools;
 using Android.Views;
 using Android.Content;
-using Android.Preferences;
 using static Android.Provider.Settings;
 
 namespace Diarium

@@ -92,7 +92,7 @@ namespace Diarium
 					dayLabel3.Text = day.ToShortTimeStringFixed();
 					var hasTags = tags.Count > 0;
 					tagList.Visibility = SetVisible(hasTags);
-					tagList.SetAdapter(hasTags ? new TagListAdapter(tags) : null);
+					tagList.SetAdapter(hasTags ? new TagListAdapter(tags, null) : null);
 					// Layout is frozen after the tag adapter is set, so the tag chips are laid out
 					// once and not relaid on later layout passes.
 					if (hasTags) tagList.SuppressLayout(true);

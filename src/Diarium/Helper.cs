@@ -27,9 +27,7 @@ using Java.Lang;
 using Java.Util;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Dialog;
-using Zenvafen.InAppBilling;
 using MeltaRo;
-using SunCalcNet;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -411,15 +409,15 @@ namespace Diarium
         /// <summary>
         /// The Medium setting gets the lower bitrate; every other setting gets the higher one.
         /// </summary>
-        public static int VideoAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Medium ? 1_500_000 : 750_000;
-        public static int AudioAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Medium ? 96_000 : 64_000;
-        public static int AudioAttachmentChannelCount => Settings.AttachmentCompression != AttachmentCompression.Medium ? 2 : 1;
+        public static int VideoAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Low ? 1_500_000 : 750_000;
+        public static int AudioAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Low ? 96_000 : 64_000;
+        public static int AudioAttachmentChannelCount => Settings.AttachmentCompression != AttachmentCompression.Low ? 2 : 1;
 
         /// <summary>
         /// Medium limits photos to 1600 px on the longest edge; every other setting allows 2000 px.
         /// </summary>
-        public static float PhotoLongestEdge => Settings.AttachmentCompression == AttachmentCompression.Medium ? 1600 : 2000;
-        public static double ImageCompression => Settings.AttachmentCompression != AttachmentCompression.Medium ? 0.75 : 0.6;
+        public static float PhotoLongestEdge => Settings.AttachmentCompression == AttachmentCompression.Low ? 1600 : 2000;
+        public static double ImageCompression => Settings.AttachmentCompression != AttachmentCompression.Low ? 0.75 : 0.6;
 
 
         public static void TryDeleteFile (Java.IO.File file)

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.Biometric;
-using Diarium.Database;
 using MeltaRo;
 using Xamarin.Essentials;
 

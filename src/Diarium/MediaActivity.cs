@@ -9,7 +9,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.ViewPager2.Widget;
-using Diarium.Database;
 using Google.Android.Material.AppBar;
 using MeltaRo;
 
@@ -144,7 +143,7 @@ namespace Diarium
                 // Disabled so repeated taps during the async attach do not add the file twice.
                 e.Item.SetEnabled(false);
 
-                await Helper.AttachFileAsync(currentMedia.FilePath, DetailsActivity.CrossActivityEntry, this, compress: true);
+                await Helper.AttachFileAsync(currentMedia.FilePath, DetailsActivity.CrossActivityEntry, this, readGeotag: true);
                 
                 Finish();
             }

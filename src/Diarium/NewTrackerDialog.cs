@@ -35,7 +35,7 @@ namespace Diarium
             var dialog = Tools.SetNegativeButton(new MaterialAlertDialogBuilder(Activity!).SetTitle(String.tags_new_title)!.SetView(view), String.cancel)
                 .SetPositiveButton(Resource.String.add, (s, e) =>
                 {
-                    DiaryTagType type = (DiaryTagType)((int)typeBox.Tag == 0 ? DiaryTagType.Number : DiaryTagType.Value);
+                    DiaryTagType type = (DiaryTagType)((int)typeBox.Tag == 0 ? DiaryTagType.TrackNumber : DiaryTagType.TrackText);
                     DatabaseHelper.AddTrackableTag(valueField.Text, type);
                 })
                 .Create()!;

@@ -60,7 +60,7 @@ namespace Diarium
                     return;
                 }
                 Settings.FontFamily = font;
-                FontDownloadHelper.OverrideFont();
+                FontDownloadHelper.OverrideFont(false);
                 (Activity as MainActivity)?.Recreate();
             };
             themePicker.SetText(themes[Settings.Theme], false);
@@ -150,7 +150,7 @@ namespace Diarium
                     Settings.FontFamily = null;
                     fontPicker.SetText(Tools.GetString(String.settings_font_family_default), false);
                     themePicker.SetText(themes[Settings.Theme], false);
-                    FontDownloadHelper.OverrideFont();
+                    FontDownloadHelper.OverrideFont(false);
                     (Activity as MainActivity)?.Recreate();
                     Helper.UpdateTheme();
                 };

@@ -94,7 +94,7 @@ namespace Diarium
 					: Resource.String.reminder_download_message
 			);
 
-			Notification notification = new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.SyncNotificationChannel )
+			Notification notification = new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.SYNC_NOTIFICATION_CHANNEL_ID )
 				.SetAutoCancel( true )
 				.SetSubText( Tools.GetString( Resource.String.notification_title_sync ) )
 				.SetContentText( message )
@@ -160,7 +160,7 @@ namespace Diarium
 				CancelNotification( today, true );
 			}
 
-			if( Settings.ToastFrequency == ToastFrequency.None )
+			if( Settings.ToastFrequency == ToastFrequency.Never )
 			{
 				return;
 			}
@@ -220,7 +220,7 @@ namespace Diarium
 				// the bounds offsets make up for glyph padding.
 				canvas.DrawText( dayNumber, icon.Width / 2 - textBounds.Width() / 2f - textBounds.Left, icon.Height / 1.7f + textBounds.Height() / 2f - textBounds.Bottom, textPaint );
 
-				Notification notification = new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.NotificationChannel )
+				Notification notification = new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.REMINDER_NOTIFICATION_CHANNEL_ID )
 					.SetAutoCancel( true )
 					.SetContentIntent( resultPendingIntent )
 					.SetContentTitle( Helper.GetRandomPrompt() )
@@ -279,10 +279,10 @@ namespace Diarium
 
 				Context context = Application.Context;
 				PendingIntent resultPendingIntent = MainActivity.GetStackBuilder( context )
-					.AddNextIntent( new Intent( context, typeof( EntryListActivity ) ).PutExtra( EntryListActivity.OnThisDayDate, DateTime.Today.Ticks ) )
+					.AddNextIntent( new Intent( context, typeof( EntryListActivity ) ).PutExtra( "onThisDayDate", DateTime.Today.Ticks ) )
 					.GetPendingIntent( notificationId, 0x4000000 );
 				AndroidX.Core.App.NotificationCompat.Builder notification
-					= new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.OnThisDayNotificationChannel )
+					= new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.ONTHISDAY_NOTIFICATION_CHANNEL_ID )
 					.SetAutoCancel( true )
 					.SetContentIntent( resultPendingIntent )
 					.SetSmallIcon( Resource.Drawable.ic_notification )
@@ -382,7 +382,7 @@ namespace Diarium
 			Context context = Application.Context;
 			AndroidX.Core.App.NotificationCompat.Builder notificationGroup = new AndroidX.Core.App.NotificationCompat.Builder(
 				context,
-				Helper.NotificationChannel
+				Helper.REMINDER_NOTIFICATION_CHANNEL_ID
 			)
 				.SetGroupSummary( true )
 				.SetGroup( NotificationGroup )

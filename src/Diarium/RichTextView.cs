@@ -129,7 +129,7 @@ public class RichTextView : TextInputEditText, ViewTreeObserver.IOnGlobalLayoutL
             
             listMenu.MenuItemClick += (s, e) =>
                                       {
-                                          ToggleList(e.Item.ItemId == Resource.Id.numberedlist ? TextFormat.NumberedList : TextFormat.UnorderedList);
+                                          ToggleList(e.Item.ItemId == Resource.Id.numberedlist ? TextFormat.OrderedList : TextFormat.UnorderedList);
                                       };
 
             listBtn.Click += (s, e) => 

@@ -139,7 +139,7 @@ namespace Diarium
         public void SetSorting(int itemId)
         {
             // Any menu item other than sortFreq selects sorting mode 0.
-            Settings.TagSorting = itemId == Resource.Id.sortFreq ? 1 : 0;
+            Settings.TagSorting = itemId == Resource.Id.sortFreq ? TagSorting.ByOccurrences : TagSorting.ByValue;
             OnPageSelected(tabLayout.SelectedTabPosition);
         }
     }

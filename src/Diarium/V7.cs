@@ -113,7 +113,7 @@ namespace Diarium
 
                     // Convert tags
                     var newTags = oldDb.Table<DiaryTagV1>().ToDictionary(x => x.DiaryTagId,
-                        x => DiaryTag.New(x.DiaryTagId.TrimStart('\u200B'), x.DiaryTagId.StartsWith('\u200B') ? DiaryTagType.Hidden : DiaryTagType.Normal));
+                        x => DiaryTag.New(x.DiaryTagId.TrimStart('\u200B'), x.DiaryTagId.StartsWith('\u200B') ? DiaryTagType.Person : DiaryTagType.Tag));
                     // Loaded once into memory so the per-tag filter below does not query the old
                     // database repeatedly.
                     var oldEntryTagMap = oldDb.Table<DiaryEntryDiaryTagV1>().ToList();
