@@ -516,7 +516,7 @@ namespace Diarium
                 foreach (var m in photos)
                 {
                     if (m is not Match match) continue;
-                    var media = match.Groups.FirstOrDefault(x => x.Name == "url");
+                    var media = match.Groups.Values.FirstOrDefault(x => x.Name == "url");
                     if (media == null) continue;
                     var attachment = archive.Entries.FirstOrDefault(x => x.FullName.EndsWith(media.Value));
                     if (attachment == null) continue;
@@ -534,10 +534,10 @@ namespace Diarium
                 var position = locationMatch.FirstOrDefault();
                 if (position != null)
                 {
-                    var lat = position.Groups.FirstOrDefault(x => x.Name == "lat");
+                    var lat = position.Groups.Values.FirstOrDefault(x => x.Name == "lat");
                     if (lat != null)
                     {
-                        var lon = position.Groups.FirstOrDefault(x => x.Name == "lon");
+                        var lon = position.Groups.Values.FirstOrDefault(x => x.Name == "lon");
                         if (lon != null)
                         {
                             if (double.TryParse(lat.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var latitude) 
