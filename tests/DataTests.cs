@@ -578,6 +578,7 @@ namespace Tests
             Assert.Equal(1, DatabaseHelper.GetEntryCount(copy));
             Assert.Equal("a", DatabaseHelper.GetNewMedia(copy).Single().Name);
             Assert.Equal(0, copy.ExecuteScalar<int>("SELECT COUNT(*) FROM Media WHERE Data IS NOT NULL"));
+            Assert.Equal(DatabaseHelper.DatabaseVersion, copy.ExecuteScalar<int>("PRAGMA user_version"));
         }
 
         [Fact]
