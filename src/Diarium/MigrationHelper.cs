@@ -516,7 +516,7 @@ namespace Diarium
                 foreach (var m in photos)
                 {
                     if (m is not Match match) continue;
-                    var media = match.Groups.FirstOrDefault(x => x.Name == "url");
+                    var media = match.Groups.Values.FirstOrDefault(x => x.Name == "url");
                     if (media == null) continue;
                     var attachment = archive.Entries.FirstOrDefault(x => x.FullName.EndsWith(media.Value));
                     if (attachment == null) continue;
@@ -534,10 +534,10 @@ namespace Diarium
                 var position = locationMatch.FirstOrDefault();
                 if (position != null)
                 {
-                    var lat = position.Groups.FirstOrDefault(x => x.Name == "lat");
+                    var lat = position.Groups.Values.FirstOrDefault(x => x.Name == "lat");
                     if (lat != null)
                     {
-                        var lon = position.Groups.FirstOrDefault(x => x.Name == "lon");
+                        var lon = position.Groups.Values.FirstOrDefault(x => x.Name == "lon");
                         if (lon != null)
                         {
                             if (double.TryParse(lat.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var latitude) 
@@ -595,8 +595,8 @@ namespace Diarium
                 }
                 // Images go through the regular attach path via a temporary file and the current
                 // activity; audio and video are added to the entry's media list directly as bytes.
-                if(Helper.MediaTypeFromExtension(fileExtension) == DiaryMedia.MediaType.Image)
-                    await Helper.AttachFileAsync(Android.Net.Uri.FromFile(Tools.GetTempFile(fileName, fileExtension, memStream.ToArray())), entry, Platform.CurrentActivity as FragmentActivity);
+                if(Helper.MediaTypeFromExtension(fileExtension) == MediaType.Image)
+                    await Helper.AttachFileAsync(Android.Net.Uri.FromFile(Tools.GetTempFile(fileName, fileExtension, memStream.ToArray())), entry, Platform.CurrentActivity as FragmentActivity, false);
                 else
                     entry.Media.Add(DiaryMedia.New(entry, memStream.ToArray(), fileName, fileExtension));
 
@@ -622,216 +622,5 @@ namespace Diarium
             
             entry.Location = new LatLng(latitude, longitude);
         }
-    }
-
-    public class Diaro
-    {
-        public List<DiaroTable> Table { get; set; }
-    }
-
-    public class DiaroTable
-    {
-        public string Name { get; set; }
-        public List<DiaroEntry> R { get; set; }
-    }
-    
-    public class DiaroEntry
-    {
-        public string Uid { get; set; }
-        public string Entry_uid { get; set; }
-        public DateTime DateTime { get; set; }
-        public int TimezoneDifference { get; set; }
-        public string Location_uid { get; set; }
-        public string Folder_uid { get; set; }
-        public string Weather_uid { get; set; }
-        public string Tags { get; set; }
-        public string Options { get; set; }
-        public string Lat { get; set; }
-        public string Lng { get; set; }
-        public string Mood { get; set; }
-        public string Title { get; set; }
-        public string Text { get; set; }
-        public string AttachmentCount { get; set; }
-        public string Data { get; set; }
-        public string Filename { get; set; }
-        public string Description { get; set; }
-        public string Type { get; set; }
-        public string Duration { get; set; }
-        public string Resolution { get; set; }
-        public string Size { get; set; }
-        public string Width { get; set; }
-        public string Height { get; set; }
-        public string Sort { get; set; }
-        public string Received { get; set; }
-        public string Changed { get; set; }
-        public string Deleted { get; set; }
-        public string Color { get; set; }
-    }
-
-#region Dayone
-
-    public class DayOne
-    {
-        public List<DayOneEntry> entries { get; set; }
-    }
-
-    public class DayOneWeather
-    {
-        public DayOneCurrentWeather currentWeather { get; set; } = new();
-    }
-
-    public class DayOneCurrentWeather
-    {
-        public string symbolName { get; set; }
-        public int pressureMB { get; set; }
-        public string conditionsDescription { get; set; }
-        public DayOneTemperatureCelsius temperatureCelsius { get; set; } = new();
-        public int relativeHumidity { get; set; }
-    }
-
-    public class DayOneTemperatureCelsius
-    {
-        public double? value { get; set; }
-        public string unit { get; set; }
-    }
-
-    
-    public class DayOneEntry
-    {
-        public DateTime creationDate { get; set; }
-        /// <summary>
-        /// The creation date is converted to device local time; this value is used both for the
-        /// duplicate check and for the new entry.
-        /// </summary>
-        public DateTime LocalDateTime => creationDate.ToLocalTime();
-        public string starred { get; set; }
-        public string text { get; set; }
-        public string uuid { get; set; }
-        public DayOneLocation location { get; set; }
-        public List<DayOnePhoto> photos { get; set; }
-        public List<DayOneVideo> videos { get; set; }
-        public List<DayOneAudio> audios { get; set; }
-        public List<string> tags { get; set; } = new();
-    }
-    
-    public class DayOneLocation
-    {
-        public int? timeZoneOffset { get; set; }
-        public double? longitude { get; set; }
-        public double? latitude { get; set; }
-    }
-
-    public class DayOnePhoto
-    {
-        public int height { get; set; }
-        public int width { get; set; }
-        public string md5 { get; set; }
-        public string type { get; set; }
-        public string identifier { get; set; }
-    }
-
-    public class DayOneVideo
-    {
-        public int height { get; set; }
-        public int width { get; set; }
-        public string type { get; set; }
-        public string md5 { get; set; }
-        public string identifier { get; set; }
-    }
-
-    public class DayOneAudio
-    {
-        public string md5 { get; set; }
-        public string identifier { get; set; }
-        public string type { get; set; }
-    }
-#endregion
-    
-    public class DaybookEntry
-    {
-        [CsvHelper.Configuration.Attributes.Name("Index")]
-        public string Index { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Date")]
-        [CsvHelper.Configuration.Attributes.TypeConverter(typeof(DateConverter))]
-        public DateTime Date { get; set; }
-
-        [CsvHelper.Configuration.Attributes.Name("Text")]
-        public string Text { get; set; }
-
-        [CsvHelper.Configuration.Attributes.Name("Images")]
-        public string Images { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Dictated")]
-        public string Dictated { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Label")]
-        public string Label { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("CreationDate")]
-        public string CreationDate { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Latitude")]
-        public string Latitude { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Longitude")]
-        public string Longitude { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Altitude")]
-        public string Altitude { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Speed")]
-        public string Speed { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Status")]
-        public string Status { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Locked")]
-        public string Locked { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("Folder")]
-        public string Folder { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("AccesToken")]
-        public string AccesToken { get; set; }
-    }
-    
-    public class DaylioEntry
-    {
-        [CsvHelper.Configuration.Attributes.Name("full_date")]
-        [CsvHelper.Configuration.Attributes.TypeConverter(typeof(DateTimeConverter))]
-        public DateTime DateTime { get; set; }
-
-        [CsvHelper.Configuration.Attributes.Name("mood")]
-        public string mood { get; set; }
-
-        [CsvHelper.Configuration.Attributes.Name("activities")]
-        public string activities { get; set; }
-
-        [CsvHelper.Configuration.Attributes.Name("note")]
-        public string note { get; set; }
-        
-        [CsvHelper.Configuration.Attributes.Name("note_title")]
-        public string note_title { get; set; }
-    }
-
-    public class Memorize
-    {
-        public DateTime Date { get; set; }
-        public double? latitude { get; set; }
-        public double? longitude { get; set; }
-        public List<string> photos { get; set; } = new();
-        public List<MemorizeAudio> audio { get; set; } = new();
-        public List<string> tags { get; set; } = new();
-        public string title { get; set; }
-        public string text { get; set; }
-        public string moodName { get; set; }
-        public string categoryName { get; set; }
-    }
-
-    public class MemorizeAudio
-    {
-        public string md5 { get; set; }
-        public string extension { get; set; }
     }
 }
