@@ -503,6 +503,11 @@ namespace MeltaRo
             RunOnUiThread(() => Toast.MakeText(Application.Context, text, length).Show());
         }
 
+        public static void ShowToast(Java.Lang.ICharSequence text, ToastLength length = ToastLength.Short)
+        {
+            ShowToast(text?.ToString(), length);
+        }
+
         public static void ShowToast(this int resId, ToastLength length = ToastLength.Short)
         {
             ShowToast(GetString(resId), length);
