@@ -8,6 +8,9 @@ namespace Diarium
 		public partial class Color
 		{
 			
+			// aapt resource value: 0x7f060000
+			public const int bgcolor = 2131099648;
+			
 			static Color()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

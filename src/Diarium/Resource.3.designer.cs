@@ -3,7 +3,7 @@ namespace Diarium {
     ///  Auto-generated class that holds application resources.
     /// </summary>
     public partial class Resource {
-        public class String {
+        public partial class String {
             
             public const int Android_BackgroundTaskDetectionHeader = 2131886096;
             
@@ -1238,6 +1238,360 @@ namespace Diarium {
             public const int AddVideoCapture = 2131886094;
             
             public const int AndroidApp = 2131886095;
+            
+            public const int accent = 2131886697;
+            
+            public const int action_close = 2131886698;
+            
+            public const int action_share = 2131886699;
+            
+            public const int activate = 2131886700;
+            
+            public const int add = 2131886701;
+            
+            public const int add_geotag = 2131886702;
+            
+            public const int AllowBackgroundTasksBody = 2131886703;
+            
+            public const int AllowBackgroundTasksTitle = 2131886704;
+            
+            public const int AttachmentSkippedFileSize = 2131886705;
+            
+            public const int AudioTranscodingError = 2131886706;
+            
+            public const int backup_diary = 2131886707;
+            
+            public const int bNo = 2131886708;
+            
+            public const int buy_for = 2131886709;
+            
+            public const int calendar_add_entry = 2131886710;
+            
+            public const int cancel = 2131886711;
+            
+            public const int changed_location_unsaved = 2131886712;
+            
+            public const int changepassword = 2131886713;
+            
+            public const int choose_cloud_title = 2131886714;
+            
+            public const int choose_color = 2131886715;
+            
+            public const int choose_data = 2131886716;
+            
+            public const int chooseTime = 2131886717;
+            
+            public const int clear = 2131886718;
+            
+            public const int color_picker_accent = 2131886719;
+            
+            public const int color_wheel = 2131886720;
+            
+            public const int dailyReminding = 2131886721;
+            
+            public const int date = 2131886722;
+            
+            public const int delete_template_question = 2131886723;
+            
+            public const int deleteEntryQuestion = 2131886724;
+            
+            public const int deleteTag = 2131886725;
+            
+            public const int dialog_edit_tag_title = 2131886726;
+            
+            public const int dialogTitlePerson = 2131886727;
+            
+            public const int dialogTitleTag = 2131886728;
+            
+            public const int dictationDialogText = 2131886729;
+            
+            public const int dictationTooltip = 2131886730;
+            
+            public const int discard = 2131886731;
+            
+            public const int done = 2131886732;
+            
+            public const int DoNotRemindAgain = 2131886733;
+            
+            public const int enter_number = 2131886734;
+            
+            public const int enter_words = 2131886735;
+            
+            public const int entry_change_date_time = 2131886736;
+            
+            public const int entry_modified_date = 2131886737;
+            
+            public const int error = 2131886738;
+            
+            public const int ErrorHappened = 2131886739;
+            
+            public const int ErrorSend = 2131886740;
+            
+            public const int example_date = 2131886741;
+            
+            public const int export_success = 2131886742;
+            
+            public const int exporting = 2131886743;
+            
+            public const int external_app_dialog_cancel_button_text = 2131886744;
+            
+            public const int f2accept = 2131886745;
+            
+            public const int f2deny = 2131886746;
+            
+            public const int featurelocked = 2131886747;
+            
+            public const int featurelocked_maxattachments = 2131886748;
+            
+            public const int featurelockedmessage = 2131886749;
+            
+            public const int file_saved_success = 2131886750;
+            
+            public const int filter_dialog_title = 2131886751;
+            
+            public const int gallery_no_items = 2131886752;
+            
+            public const int hd = 2131886753;
+            
+            public const int iap_full_3 = 2131886754;
+            
+            public const int importDiaryMessage = 2131886755;
+            
+            public const int importDiaryTitle = 2131886756;
+            
+            public const int importing = 2131886757;
+            
+            public const int linkDialogTitle = 2131886758;
+            
+            public const int Loading = 2131886759;
+            
+            public const int location = 2131886760;
+            
+            public const int lunarphase = 2131886761;
+            
+            public const int manageAccountSummary = 2131886762;
+            
+            public const int media_rename = 2131886763;
+            
+            public const int mediafiles = 2131886764;
+            
+            public const int migration = 2131886765;
+            
+            public const int migrationEntriesMigrated = 2131886766;
+            
+            public const int migrationFinished = 2131886767;
+            
+            public const int mood = 2131886768;
+            
+            public const int NoDiaryEntriesFound = 2131886769;
+            
+            public const int noEntriesFound = 2131886770;
+            
+            public const int noPersonsInfo = 2131886771;
+            
+            public const int noTagsInfo = 2131886772;
+            
+            public const int notification_title_on_this_day_header = 2131886773;
+            
+            public const int notification_title_sync = 2131886774;
+            
+            public const int NotificationChannelSync = 2131886775;
+            
+            public const int noTrackerInfo = 2131886776;
+            
+            public const int OK = 2131886777;
+            
+            public const int ok = 2131886778;
+            
+            public const int on_this_day = 2131886779;
+            
+            public const int on_this_day_title = 2131886780;
+            
+            public const int password = 2131886781;
+            
+            public const int password_cannot_tell = 2131886782;
+            
+            public const int password_wrong = 2131886783;
+            
+            public const int passwords_differ = 2131886784;
+            
+            public const int people = 2131886785;
+            
+            public const int persons = 2131886786;
+            
+            public const int pick_date = 2131886787;
+            
+            public const int pickFile = 2131886788;
+            
+            public const int pin = 2131886789;
+            
+            public const int pleaseWait = 2131886790;
+            
+            public const int plugin_needed = 2131886791;
+            
+            public const int plugin_not_installed = 2131886792;
+            
+            public const int proversion = 2131886793;
+            
+            public const int rating = 2131886794;
+            
+            public const int really_delete_media = 2131886795;
+            
+            public const int record_audio_paused = 2131886796;
+            
+            public const int record_audio_ready = 2131886797;
+            
+            public const int record_audio_recording = 2131886798;
+            
+            public const int record_audio_save = 2131886799;
+            
+            public const int record_audio_title = 2131886800;
+            
+            public const int reminder_download_message = 2131886801;
+            
+            public const int reminder_upload_message = 2131886802;
+            
+            public const int Reminders = 2131886803;
+            
+            public const int removeText = 2131886804;
+            
+            public const int repeatpassword = 2131886805;
+            
+            public const int repeatpin = 2131886806;
+            
+            public const int save = 2131886807;
+            
+            public const int save_on_device = 2131886808;
+            
+            public const int saveFile = 2131886809;
+            
+            public const int sd = 2131886810;
+            
+            public const int see_faq = 2131886811;
+            
+            public const int select_calendars_dialog_title = 2131886812;
+            
+            public const int settings_customize = 2131886813;
+            
+            public const int settings_database = 2131886814;
+            
+            public const int settings_feeds = 2131886815;
+            
+            public const int settings_font_family_default = 2131886816;
+            
+            public const int settings_general = 2131886817;
+            
+            public const int settings_notifications = 2131886818;
+            
+            public const int settings_personalization = 2131886819;
+            
+            public const int settings_reset = 2131886820;
+            
+            public const int settings_theme_dark = 2131886821;
+            
+            public const int settings_theme_light = 2131886822;
+            
+            public const int settings_theme_system_default = 2131886823;
+            
+            public const int shareEntryWithOtherApps = 2131886824;
+            
+            public const int shareFile = 2131886825;
+            
+            public const int show_plugin = 2131886826;
+            
+            public const int stat_avg_rating = 2131886827;
+            
+            public const int stat_avg_words_per_entry = 2131886828;
+            
+            public const int stat_database_size = 2131886829;
+            
+            public const int stat_max_words_per_entry = 2131886830;
+            
+            public const int stat_min_words_per_entry = 2131886831;
+            
+            public const int stat_most_tagged_person = 2131886832;
+            
+            public const int stat_most_used_tag = 2131886833;
+            
+            public const int stat_num_entries = 2131886834;
+            
+            public const int stat_num_media_audios = 2131886835;
+            
+            public const int stat_num_media_photos = 2131886836;
+            
+            public const int stat_num_media_total = 2131886837;
+            
+            public const int stat_num_media_videos = 2131886838;
+            
+            public const int stat_words_total = 2131886839;
+            
+            public const int successLogout = 2131886840;
+            
+            public const int sun = 2131886841;
+            
+            public const int systemFont = 2131886842;
+            
+            public const int tags = 2131886843;
+            
+            public const int tags_new_title = 2131886844;
+            
+            public const int tags_type_number = 2131886845;
+            
+            public const int tags_type_value = 2131886846;
+            
+            public const int template_discard = 2131886847;
+            
+            public const int template_discard_title = 2131886848;
+            
+            public const int template_new = 2131886849;
+            
+            public const int templates_add_title = 2131886850;
+            
+            public const int templates_edit_title = 2131886851;
+            
+            public const int text = 2131886852;
+            
+            public const int textCancel = 2131886853;
+            
+            public const int textOk = 2131886854;
+            
+            public const int thanks_iap = 2131886855;
+            
+            public const int timeframe = 2131886856;
+            
+            public const int toast_dataExported = 2131886857;
+            
+            public const int toast_dataImported = 2131886858;
+            
+            public const int toast_dataImportFailed = 2131886859;
+            
+            public const int toast_dataReset = 2131886860;
+            
+            public const int today = 2131886861;
+            
+            public const int tools_close = 2131886862;
+            
+            public const int tools_help = 2131886863;
+            
+            public const int tools_ok = 2131886864;
+            
+            public const int tracker = 2131886865;
+            
+            public const int trackerNew = 2131886866;
+            
+            public const int TranscodingAudio = 2131886867;
+            
+            public const int TranscodingError = 2131886868;
+            
+            public const int TranscodingVideo = 2131886869;
+            
+            public const int trialEndedMessage = 2131886870;
+            
+            public const int trialEndedTitle = 2131886871;
+            
+            public const int unlock_with_biometrics = 2131886872;
+            
+            public const int weather = 2131886873;
             
             static String() {
                 Android.Runtime.ResourceIdManager.UpdateIdValues();
