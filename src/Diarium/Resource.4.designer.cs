@@ -46,10 +46,16 @@ namespace Diarium
 			public const int BlackBackgroundOverlay = 2131952223;
 			
 			// aapt resource value: 0x7f130260
-			public const int Widget_Design_TextInputLayout = 2131952224;
+			public const int MyTheme = 2131952224;
 			
 			// aapt resource value: 0x7f130261
-			public const int Widget_MaterialComponents_TextInputLayout_OutlinedBox = 2131952225;
+			public const int MyTheme_Splash = 2131952225;
+			
+			// aapt resource value: 0x7f130262
+			public const int Widget_Design_TextInputLayout = 2131952226;
+			
+			// aapt resource value: 0x7f130263
+			public const int Widget_MaterialComponents_TextInputLayout_OutlinedBox = 2131952227;
 			
 			static Style()
 			{

@@ -53,6 +53,52 @@ namespace Diarium {
 			}
 		}
 		
+		public partial class Array {
+			
+			// aapt resource value: 0x7f030000
+			public const int pref_autoSync_entries = 2130903040;
+			
+			// aapt resource value: 0x7f030001
+			public const int pref_autoSync_values = 2130903041;
+			
+			// aapt resource value: 0x7f030002
+			public const int pref_login_method_entries = 2130903042;
+			
+			// aapt resource value: 0x7f030003
+			public const int pref_login_method_values = 2130903043;
+			
+			// aapt resource value: 0x7f030004
+			public const int pref_sync_mode_entries = 2130903044;
+			
+			// aapt resource value: 0x7f030005
+			public const int pref_sync_mode_values = 2130903045;
+			
+			// aapt resource value: 0x7f030006
+			public const int pref_theme_entries = 2130903046;
+			
+			// aapt resource value: 0x7f030007
+			public const int pref_theme_values = 2130903047;
+			
+			// aapt resource value: 0x7f030008
+			public const int pref_toastFrequency_entries = 2130903048;
+			
+			// aapt resource value: 0x7f030009
+			public const int pref_toastFrequency_values = 2130903049;
+			
+			// aapt resource value: 0x7f03000a
+			public const int weatherUnits_entries = 2130903050;
+			
+			// aapt resource value: 0x7f03000b
+			public const int weatherUnits_values = 2130903051;
+			
+			static Array() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Array() {
+			}
+		}
+
 		public partial class Drawable {
 			
 			// aapt resource value: 0x7f080000
@@ -1316,55 +1362,58 @@ namespace Diarium {
 			public const int month_item = 2131558449;
 			
 			// aapt resource value: 0x7f0d0032
-			public const int search = 2131558450;
+			public const int nav_header = 2131558450;
 			
 			// aapt resource value: 0x7f0d0033
-			public const int select_calendars_dialog = 2131558451;
+			public const int search = 2131558451;
 			
 			// aapt resource value: 0x7f0d0034
-			public const int select_item_calendar = 2131558452;
+			public const int select_calendars_dialog = 2131558452;
 			
 			// aapt resource value: 0x7f0d0035
-			public const int select_item_template = 2131558453;
+			public const int select_item_calendar = 2131558453;
 			
 			// aapt resource value: 0x7f0d0036
-			public const int setpassword = 2131558454;
+			public const int select_item_template = 2131558454;
 			
 			// aapt resource value: 0x7f0d0037
-			public const int share_target = 2131558455;
+			public const int setpassword = 2131558455;
 			
 			// aapt resource value: 0x7f0d0038
-			public const int simple_spinner_item = 2131558456;
+			public const int share_target = 2131558456;
 			
 			// aapt resource value: 0x7f0d0039
-			public const int tag_overview = 2131558457;
+			public const int simple_spinner_item = 2131558457;
 			
 			// aapt resource value: 0x7f0d003a
-			public const int tag_suggestion = 2131558458;
+			public const int tag_overview = 2131558458;
 			
 			// aapt resource value: 0x7f0d003b
-			public const int template = 2131558459;
+			public const int tag_suggestion = 2131558459;
 			
 			// aapt resource value: 0x7f0d003c
-			public const int templates_dialog = 2131558460;
+			public const int template = 2131558460;
 			
 			// aapt resource value: 0x7f0d003d
-			public const int timeline = 2131558461;
+			public const int templates_dialog = 2131558461;
 			
 			// aapt resource value: 0x7f0d003e
-			public const int timeline_month_item = 2131558462;
+			public const int timeline = 2131558462;
 			
 			// aapt resource value: 0x7f0d003f
-			public const int webdav_dialog = 2131558463;
+			public const int timeline_month_item = 2131558463;
 			
 			// aapt resource value: 0x7f0d0040
-			public const int widget_content = 2131558464;
+			public const int webdav_dialog = 2131558464;
 			
 			// aapt resource value: 0x7f0d0041
-			public const int widget_on_this_day = 2131558465;
+			public const int widget_content = 2131558465;
 			
 			// aapt resource value: 0x7f0d0042
-			public const int widget_on_this_day_nologin = 2131558466;
+			public const int widget_on_this_day = 2131558466;
+			
+			// aapt resource value: 0x7f0d0043
+			public const int widget_on_this_day_nologin = 2131558467;
 			
 			static Layout() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1398,31 +1447,43 @@ namespace Diarium {
 			public const int menu_camera_roll = 2131623942;
 			
 			// aapt resource value: 0x7f0e0007
-			public const int menu_list = 2131623943;
+			public const int menu_details = 2131623943;
 			
 			// aapt resource value: 0x7f0e0008
-			public const int menu_media = 2131623944;
+			public const int menu_list = 2131623944;
 			
 			// aapt resource value: 0x7f0e0009
-			public const int search = 2131623945;
+			public const int menu_location = 2131623945;
 			
 			// aapt resource value: 0x7f0e000a
-			public const int tag_context = 2131623946;
+			public const int menu_media = 2131623946;
 			
 			// aapt resource value: 0x7f0e000b
-			public const int tag_context_2 = 2131623947;
+			public const int menu_template = 2131623947;
 			
 			// aapt resource value: 0x7f0e000c
-			public const int tags = 2131623948;
+			public const int nav_menu = 2131623948;
 			
 			// aapt resource value: 0x7f0e000d
-			public const int tags_sort = 2131623949;
+			public const int search = 2131623949;
 			
 			// aapt resource value: 0x7f0e000e
-			public const int toolbar_calendar = 2131623950;
+			public const int tag_context = 2131623950;
 			
 			// aapt resource value: 0x7f0e000f
-			public const int universal_menu = 2131623951;
+			public const int tag_context_2 = 2131623951;
+			
+			// aapt resource value: 0x7f0e0010
+			public const int tags = 2131623952;
+			
+			// aapt resource value: 0x7f0e0011
+			public const int tags_sort = 2131623953;
+			
+			// aapt resource value: 0x7f0e0012
+			public const int toolbar_calendar = 2131623954;
+			
+			// aapt resource value: 0x7f0e0013
+			public const int universal_menu = 2131623955;
 			
 			static Menu() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1467,6 +1528,12 @@ namespace Diarium {
 			
 			// aapt resource value: 0x7f140004
 			public const int personalization = 2132017156;
+			
+			// aapt resource value: 0x7f140005
+			public const int shortcuts = 2132017157;
+			
+			// aapt resource value: 0x7f140006
+			public const int widget_info = 2132017158;
 			
 			static Xml() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
