@@ -1,0 +1,38 @@
+// Stand-in for the services' web hosts that the app reaches with plain HTTP rather than through an
+// SDK: the Microsoft sign-in token endpoint, and the API hosts, which answer every request with their
+// clock in the Date header, as any web server does.
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Xamarin.Android.Net;
+
+namespace Cloud
+{
+    internal static class Servers
+    {
+        [ModuleInitializer]
+        internal static void Register()
+        {
+            lock (AndroidMessageHandler.Servers)
+            {
+                AndroidMessageHandler.Servers[MicrosoftAccount.Host] = MicrosoftAccount.HandleTokenRequestAsync;
+                AndroidMessageHandler.Servers["graph.microsoft.com"] = AnswerNotFound;
+                AndroidMessageHandler.Servers["api.dropboxapi.com"] = AnswerNotFound;
+            }
+        }
+
+        private static Task<HttpResponseMessage> AnswerNotFound(HttpRequestMessage request)
+        {
+            return Task.FromResult(Answer(request, HttpStatusCode.NotFound, null));
+        }
+
+        internal static HttpResponseMessage Answer(HttpRequestMessage request, HttpStatusCode status, HttpContent content)
+        {
+            var response = new HttpResponseMessage(status) { RequestMessage = request, Content = content ?? new ByteArrayContent(Array.Empty<byte>()) };
+            response.Headers.Date = DateTimeOffset.UtcNow;
+            return response;
+        }
+    }
+}
