@@ -230,7 +230,7 @@ namespace Diarium
                         Settings.SyncedTimestampCloud_Dropbox = currentSyncStatus.DbLastWriteTime - currentSyncStatus.TimeDiff;
                         Settings.SyncedTimestamp_Dropbox = currentSyncStatus.DbLastWriteTime;
                         SyncManager.UploadFinished(merge);
-                        return merge ? SyncResult.Merged : SyncResult.NewCloud;
+                        return merge ? SyncResult.NewDatabase : SyncResult.NoNewDatabase;
                     }
                     else if (syncAction == SyncAction.Download || currentSyncStatus.SyncStatus == SyncStatus.DownloadPending)
                     {

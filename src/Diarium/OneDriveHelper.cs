@@ -313,7 +313,7 @@ namespace Diarium
 
                         // When merge is true, the local database came from a download and merge,
                         // so the caller is told the data is new.
-                        return merge ? SyncResult.NewDatabase : SyncResult.Uploaded;
+                        return merge ? SyncResult.NewDatabase : SyncResult.NoNewDatabase;
                     }
                 }
 

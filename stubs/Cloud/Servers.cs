@@ -1,6 +1,8 @@
 // Stand-in for the services' web hosts that the app reaches with plain HTTP rather than through an
 // SDK: the Microsoft sign-in token endpoint, and the API hosts, which answer every request with their
-// clock in the Date header, as any web server does.
+// clock in the Date header, as any web server does. They are registered when the cloud stand-ins are
+// first used; a host that starts the app calls Register so that they also answer a first request
+// that comes before any SDK call (the To Do sign-in).
 using System;
 using System.Net;
 using System.Net.Http;
@@ -10,10 +12,10 @@ using Xamarin.Android.Net;
 
 namespace Cloud
 {
-    internal static class Servers
+    public static class Servers
     {
         [ModuleInitializer]
-        internal static void Register()
+        public static void Register()
         {
             lock (AndroidMessageHandler.Servers)
             {

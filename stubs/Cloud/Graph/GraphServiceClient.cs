@@ -485,6 +485,7 @@ namespace Microsoft.Graph
             this.path = path;
         }
 
+        /// <summary>The service gives the children in pages of 200.</summary>
         public DriveItemChildrenCollectionRequest Request() => new DriveItemChildrenCollectionRequest(client, path, 0, 200);
     }
 
@@ -493,7 +494,7 @@ namespace Microsoft.Graph
         private readonly GraphServiceClient client;
         private readonly string path;
         private readonly int skip;
-        private int top;
+        private readonly int top;
 
         internal DriveItemChildrenCollectionRequest(GraphServiceClient client, string path, int skip, int top)
         {
@@ -501,13 +502,6 @@ namespace Microsoft.Graph
             this.path = path;
             this.skip = skip;
             this.top = top;
-        }
-
-        /// <summary>Page size; the service gives 200 when not asked.</summary>
-        public DriveItemChildrenCollectionRequest Top(int value)
-        {
-            top = Math.Max(1, value);
-            return this;
         }
 
         public Task<DriveItemChildrenCollectionPage> GetAsync()

@@ -151,7 +151,7 @@ namespace Microsoft.Identity.Client
         {
             if (parent == null)
             {
-                throw new MsalClientException("activity_required", "On Android, a parent activity is needed for an interactive sign-in (WithParentActivityOrWindow).");
+                throw new InvalidOperationException("On Xamarin.Android, you have to specify the current Activity from which the browser pop-up will be displayed using the WithParentActivityOrWindow method.");
             }
             var redirectUri = "msal" + application.ClientId + "://auth";
             var state = CloudFolder.NewId(16);
