@@ -33,7 +33,8 @@ namespace Cloud
         internal static HttpResponseMessage Answer(HttpRequestMessage request, HttpStatusCode status, HttpContent content)
         {
             var response = new HttpResponseMessage(status) { RequestMessage = request, Content = content ?? new ByteArrayContent(Array.Empty<byte>()) };
-            response.Headers.Date = DateTimeOffset.UtcNow;
+            // The header carries whole seconds, as on the wire.
+            response.Headers.Date = new DateTimeOffset(CloudFolder.ToSeconds(DateTime.UtcNow));
             return response;
         }
     }
