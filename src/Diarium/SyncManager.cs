@@ -486,7 +486,7 @@ namespace Diarium
                 {
                     builder.SetNeutralButton(Resource.String.MailDeveloper, (s, e) =>
                     {
-                        Tools.SendMail("Sync error Diarium (Android - v" + AppInfo.VersionString + ")",
+                        Tools.SendMail("Sync error Diarium (Android - v" + MeltaRo.AppInfo.VersionString + ")",
                             "\n\nDevice: " + Build.Model
                             + ", Android version: " + Build.VERSION.Release
                             + ", Sync: " + Settings.SyncMode + '\n' + report);
