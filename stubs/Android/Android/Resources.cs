@@ -27,6 +27,14 @@ namespace Android
             public const int Text2 = 0x01020015;
             public const int Home = 0x0102002c;
             public const int Content = 0x01020002;
+            public const int Background = 0x01020000;
+            public const int Icon = 0x01020006;
+            public const int Copy = 0x01020021;
+            public const int Cut = 0x01020020;
+            public const int Paste = 0x01020022;
+            public const int PasteAsPlainText = 0x01020031;
+            public const int Undo = 0x01020032;
+            public const int Redo = 0x01020033;
         }
 
         public static class Layout
@@ -94,7 +102,7 @@ namespace Android.Content.Res
                     .Where(t => t.Name == "Resource" && t.DeclaringType == null);
                 foreach (var resource in resourceClasses)
                 {
-                    foreach (var nested in resource.GetNestedTypes())
+                    foreach (var nested in resource.GetNestedTypes().Where(t => t.Name != "Styleable"))
                     {
                         var type = TypeName(nested);
                         foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
