@@ -1,5 +1,5 @@
 // Stand-in for Google's Material Components (Xamarin.Google.Android.Material): app bar, toolbar,
-// buttons, the alert dialog builder, text fields, progress indicator, date picker and snackbar.
+// the alert dialog builder, text input, circular progress indicator, snackbar, colours and slider.
 using System;
 using Android.Content;
 using Android.Util;
@@ -28,18 +28,6 @@ namespace Google.Android.Material.AppBar
     {
         public MaterialToolbar(Context context) : base(context) { }
         public MaterialToolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-}
-
-namespace Google.Android.Material.Button
-{
-    public class MaterialButton : global::Android.Widget.Button
-    {
-        public MaterialButton(Context context) : base(context) { }
-        public MaterialButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public MaterialButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
-        public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
     }
 }
 
@@ -147,6 +135,97 @@ namespace Google.Android.Material.Color
             var value = global::Android.Content.Res.ResourceTable.ThemeAttribute(theme, attribute);
             return value == null ? defaultValue : global::Android.Graphics.Color.ParseColor(value).ToArgb();
         }
+
+        /// <summary>The colour roles of a seed colour: its hue and chroma at the tones of the theme.</summary>
+        public static ColorRoles GetColorRoles(int color, bool isLightTheme) =>
+            new ColorRoles(Tone.Set(color, isLightTheme ? 90 : 30));
+    }
+
+    public class ColorRoles : Java.Lang.Object
+    {
+        internal ColorRoles(int accentContainer) { AccentContainer = accentContainer; }
+
+        public int AccentContainer { get; }
+    }
+
+    /// <summary>Dynamic colour needs the system's wallpaper palette, which the device stand-in has not.</summary>
+    public static class DynamicColors
+    {
+        public static bool IsDynamicColorAvailable => false;
+
+        /// <summary>Applies nothing, as dynamic colour is not available.</summary>
+        public static void ApplyToActivityIfAvailable(global::Android.App.Activity activity) { }
+    }
+
+    /// <summary>
+    /// A colour at another tone (CIELAB lightness L*, 0 black to 100 white) with its hue kept; the
+    /// chroma is lowered as far as needed to stay within sRGB.
+    /// </summary>
+    internal static class Tone
+    {
+        public static int Set(int argb, double tone)
+        {
+            var (_, a, b) = ToLab(argb);
+            var chroma = Math.Sqrt(a * a + b * b);
+            var hue = Math.Atan2(b, a);
+            for (var c = chroma; ; c = Math.Max(0, c - 1))
+            {
+                var rgb = FromLab(tone, c * Math.Cos(hue), c * Math.Sin(hue));
+                if (rgb != null || c == 0)
+                {
+                    return unchecked((int)0xFF000000) | (rgb ?? Gray(tone));
+                }
+            }
+        }
+
+        private static int Gray(double tone)
+        {
+            var v = Encode(YFromL(tone));
+            return v << 16 | v << 8 | v;
+        }
+
+        private static (double L, double A, double B) ToLab(int argb)
+        {
+            double r = Linear((argb >> 16) & 0xFF), g = Linear((argb >> 8) & 0xFF), bl = Linear(argb & 0xFF);
+            double x = (0.41233895 * r + 0.35762064 * g + 0.18051042 * bl) / 0.95047;
+            double y = 0.2126 * r + 0.7152 * g + 0.0722 * bl;
+            double z = (0.01932141 * r + 0.11916382 * g + 0.95034478 * bl) / 1.08883;
+            double fx = F(x), fy = F(y), fz = F(z);
+            return (116 * fy - 16, 500 * (fx - fy), 200 * (fy - fz));
+        }
+
+        // The sRGB colour of a Lab colour, or null when it lies outside sRGB.
+        private static int? FromLab(double l, double a, double b)
+        {
+            double fy = (l + 16) / 116, fx = fy + a / 500, fz = fy - b / 200;
+            double x = FInverse(fx) * 0.95047, y = YFromL(l), z = FInverse(fz) * 1.08883;
+            double r = 3.2413774792388685 * x - 1.5376652402851851 * y - 0.49885366846268053 * z;
+            double g = -0.9691452513005321 * x + 1.8758853451067872 * y + 0.04156585616912061 * z;
+            double bl = 0.05562093689691305 * x - 0.20395524564742123 * y + 1.0571799111220335 * z;
+            const double e = 1e-4;
+            if (r < -e || r > 1 + e || g < -e || g > 1 + e || bl < -e || bl > 1 + e)
+            {
+                return null;
+            }
+            return Encode(r) << 16 | Encode(g) << 8 | Encode(bl);
+        }
+
+        private static double Linear(int channel)
+        {
+            var c = channel / 255.0;
+            return c <= 0.04045 ? c / 12.92 : Math.Pow((c + 0.055) / 1.055, 2.4);
+        }
+
+        private static int Encode(double linear)
+        {
+            linear = Math.Clamp(linear, 0, 1);
+            var c = linear <= 0.0031308 ? linear * 12.92 : 1.055 * Math.Pow(linear, 1 / 2.4) - 0.055;
+            return (int)Math.Round(c * 255);
+        }
+
+        private static double F(double t) => t > 216.0 / 24389 ? Math.Cbrt(t) : (24389.0 / 27 * t + 16) / 116;
+        private static double FInverse(double t) => t * t * t > 216.0 / 24389 ? t * t * t : (116 * t - 16) / (24389.0 / 27);
+        private static double YFromL(double l) => FInverse((l + 16) / 116);
     }
 }
 
