@@ -51,7 +51,7 @@ namespace Bumptech.Glide
             if (view is ImageView image)
             {
                 Track(image, null);
-                image.SetImageDrawable(null);
+                image.SetImageBitmap(null);
             }
         }
 
@@ -139,7 +139,7 @@ namespace Bumptech.Glide
                     bitmap = Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888);
                 }
             }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+            catch (Exception e)
             {
                 error = new GlideException("Failed to load resource: " + e.Message);
             }

@@ -63,6 +63,7 @@ namespace Android.Gms.Maps.Utils.Clustering
             {
                 renderer?.Clear();
                 renderer = value;
+                Cluster();
             }
         }
 
@@ -80,7 +81,7 @@ namespace Android.Gms.Maps.Utils.Clustering
         {
             clusteredZoom = map.CameraZoom;
             var zoom = Math.Floor(map.CameraZoom);
-            var span = MaxDistanceDp * map.Density / 2;
+            var span = MaxDistanceDp / 2.0;
             var points = items.Select(i => (Item: i, World: Mercator.ToWorld(i.Position, zoom))).ToList();
             var taken = new HashSet<IClusterItem>();
             var clusters = new List<ICluster>();

@@ -70,10 +70,15 @@ namespace Android.Gms.Maps
             Density = metrics.Density;
         }
 
-        /// <summary>The size the map is taken to have on screen: the display's.</summary>
+        /// <summary>The size the map is taken to have on screen (the display's), in pixels.</summary>
         internal int ViewWidth { get; }
         internal int ViewHeight { get; }
         internal float Density { get; }
+
+        /// <summary>The map's size inside its padding and the extra padding, in dp (world units at zoom 0 are 256 dp).</summary>
+        internal (double Width, double Height) InnerSizeDp(int extraPadding) =>
+            ((ViewWidth - Padding.Left - Padding.Right - 2 * extraPadding) / Density,
+             (ViewHeight - Padding.Top - Padding.Bottom - 2 * extraPadding) / Density);
 
         public int MapType { get; set; } = MapTypeNormal;
         public UiSettings UiSettings { get; } = new UiSettings();
@@ -210,7 +215,7 @@ namespace Android.Gms.Maps
         public bool MapToolbarEnabled { get; set; } = true;
     }
 
-    /// <summary>Web Mercator world pixels (256 at zoom 0), which the camera and the clustering use.</summary>
+    /// <summary>Web Mercator world coordinates (256 dp wide at zoom 0), which the camera and the clustering use.</summary>
     internal static class Mercator
     {
         public static (double X, double Y) ToWorld(LatLng p, double zoom)
@@ -240,8 +245,7 @@ namespace Android.Gms.Maps
             get
             {
                 var (cx, cy) = Mercator.ToWorld(map.CameraTarget, map.CameraZoom);
-                var width = map.ViewWidth - map.Padding.Left - map.Padding.Right;
-                var height = map.ViewHeight - map.Padding.Top - map.Padding.Bottom;
+                var (width, height) = map.InnerSizeDp(0);
                 var southWest = Mercator.FromWorld(cx - width / 2.0, cy + height / 2.0, map.CameraZoom);
                 var northEast = Mercator.FromWorld(cx + width / 2.0, cy - height / 2.0, map.CameraZoom);
                 return new VisibleRegion(new LatLngBounds(southWest, northEast));
@@ -267,8 +271,7 @@ namespace Android.Gms.Maps
         /// <summary>The camera that shows the bounds with the padding (pixels) left at each edge.</summary>
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) => new CameraUpdate(map =>
         {
-            var width = map.ViewWidth - map.Padding.Left - map.Padding.Right - 2 * padding;
-            var height = map.ViewHeight - map.Padding.Top - map.Padding.Bottom - 2 * padding;
+            var (width, height) = map.InnerSizeDp(padding);
             if (width <= 0 || height <= 0)
             {
                 throw new Java.Lang.IllegalStateException("Error using newLatLngBounds(LatLngBounds, int): View size is too small after padding is applied.");
