@@ -1,5 +1,5 @@
-// Stand-in for Glide (Xamarin.Android.Glide, Bumptech.Glide): nothing is fetched from the network or
-// drawn; a load reads the image's size from its header and hands over a Bitmap of that size.
+// Stand-in for Glide (Xamarin.Android.Glide, Bumptech.Glide): nothing is fetched from the network (such
+// a load fails) or drawn; a load reads the image's size from its header and hands over a Bitmap of that size.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -171,8 +171,10 @@ namespace Bumptech.Glide
             {
                 case byte[] bytes:
                     return new MemoryStream(bytes, false);
-                case string path:
+                case string path when path.StartsWith("/"):
                     return File.OpenRead(path);
+                case string text:
+                    return manager.Context.ContentResolver.OpenInputStream(Android.Net.Uri.Parse(text));
                 case Android.Net.Uri uri:
                     return manager.Context.ContentResolver.OpenInputStream(uri);
                 default:
