@@ -118,7 +118,6 @@ namespace Google.Android.Material
         {
             public const int ColorPrimary = 0x7d010000;
             public const int ColorOnPrimary = 0x7d010001;
-            public const int ColorSurface = 0x7d010002;
         }
     }
 }
@@ -231,14 +230,43 @@ namespace Google.Android.Material.Color
 
 namespace Google.Android.Material.Elevation
 {
+    /// <summary>
+    /// The tint that Material lays over a surface by its elevation: the theme's elevationOverlayColor
+    /// (in Material 3 themes, colorPrimary) at 4.5 ln(dp + 1) + 2 percent.
+    /// </summary>
     public class ElevationOverlayProvider : Java.Lang.Object
     {
-        private readonly Context context;
-        public ElevationOverlayProvider(Context context) { this.context = context; }
+        private readonly bool enabled;
+        private readonly int overlayColor;
+        private readonly int surfaceColor;
+        private readonly float density;
 
-        /// <summary>The theme's surface colour; the stand-in draws no elevation overlay.</summary>
-        public int CompositeOverlayWithThemeSurfaceColorIfNeeded(float elevation) =>
-            Color.MaterialColors.GetColor(context, Resource.Attribute.ColorSurface, global::Android.Graphics.Color.White.ToArgb());
+        public ElevationOverlayProvider(Context context)
+        {
+            var theme = context is ContextThemeWrapper w ? w.ThemeResId : 0;
+            string Attribute(string name) => global::Android.Content.Res.ResourceTable.ThemeAttribute(theme, name);
+            int ColorOf(string value, int fallback) => value == null ? fallback : global::Android.Graphics.Color.ParseColor(value).ToArgb();
+            enabled = (Attribute("elevationOverlayEnabled") ?? "true") == "true";
+            overlayColor = ColorOf(Attribute("elevationOverlayColor") ?? Attribute("colorPrimary"), 0);
+            surfaceColor = ColorOf(Attribute("colorSurface"), global::Android.Graphics.Color.White.ToArgb());
+            density = context.Resources.DisplayMetrics.Density;
+        }
+
+        /// <summary>The theme's surface colour with the overlay for the elevation (pixels), if the theme uses overlays.</summary>
+        public int CompositeOverlayWithThemeSurfaceColorIfNeeded(float elevation) => enabled ? CompositeOverlay(surfaceColor, elevation) : surfaceColor;
+
+        /// <summary>The colour with the overlay for the elevation (pixels) laid over it; its alpha is kept.</summary>
+        public int CompositeOverlay(int backgroundColor, float elevation)
+        {
+            float fraction = 0;
+            if (density > 0 && elevation > 0)
+            {
+                fraction = Math.Min((4.5f * (float)Math.Log(elevation / density + 1) + 2f) / 100f, 1f);
+            }
+            float alpha = ((overlayColor >> 24) & 0xFF) / 255f * fraction;
+            int Mix(int shift) => (int)Math.Round(((overlayColor >> shift) & 0xFF) * alpha + ((backgroundColor >> shift) & 0xFF) * (1 - alpha)) << shift;
+            return (backgroundColor & unchecked((int)0xFF000000)) | Mix(16) | Mix(8) | Mix(0);
+        }
     }
 }
 
