@@ -8,6 +8,7 @@ using Android.Widget;
 
 namespace Google.Android.Material.AppBar
 {
+    [global::Android.Runtime.Register("com.google.android.material.appbar.AppBarLayout")]
     public class AppBarLayout : LinearLayout
     {
         public AppBarLayout(Context context) : base(context) { }
@@ -24,6 +25,7 @@ namespace Google.Android.Material.AppBar
         }
     }
 
+    [global::Android.Runtime.Register("com.google.android.material.appbar.MaterialToolbar")]
     public class MaterialToolbar : AndroidX.AppCompat.Widget.Toolbar
     {
         public MaterialToolbar(Context context) : base(context) { }
@@ -33,6 +35,7 @@ namespace Google.Android.Material.AppBar
 
 namespace Google.Android.Material.ProgressIndicator
 {
+    [global::Android.Runtime.Register("com.google.android.material.progressindicator.CircularProgressIndicator")]
     public class CircularProgressIndicator : View
     {
         public CircularProgressIndicator(Context context) : base(context) { }
@@ -46,6 +49,7 @@ namespace Google.Android.Material.ProgressIndicator
 
 namespace Google.Android.Material.TextField
 {
+    [global::Android.Runtime.Register("com.google.android.material.textfield.TextInputEditText")]
     public class TextInputEditText : EditText
     {
         public TextInputEditText(Context context) : base(context) { }
@@ -277,6 +281,7 @@ namespace Google.Android.Material.Slider
         void OnValueChange(Java.Lang.Object slider, float value, bool fromUser);
     }
 
+    [global::Android.Runtime.Register("com.google.android.material.slider.Slider")]
     public class Slider : View
     {
         private readonly System.Collections.Generic.List<IBaseOnChangeListener> listeners = new System.Collections.Generic.List<IBaseOnChangeListener>();
