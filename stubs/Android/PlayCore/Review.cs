@@ -25,8 +25,11 @@ namespace Xamarin.Google.Android.Play.Core.Review
         internal ReviewInfo() { }
     }
 
-    internal class ReviewManager : Java.Lang.Object, IReviewManager
+    /// <summary>The manager the factory hands out; Requests lists what the app asked of it.</summary>
+    public class ReviewManager : Java.Lang.Object, IReviewManager
     {
+        internal ReviewManager() { }
+
         /// <summary>What the app asked for, in order ("request", "launch").</summary>
         public static readonly List<string> Requests = new List<string>();
 
