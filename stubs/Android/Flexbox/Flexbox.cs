@@ -4,10 +4,8 @@ using Android.Content;
 
 namespace Google.Android.Flexbox
 {
-    public class FlexboxLayoutManager : Java.Lang.Object
+    public class FlexboxLayoutManager : AndroidX.RecyclerView.Widget.RecyclerView.LayoutManager
     {
-        public FlexboxLayoutManager(Context context) { Context = context; }
-
-        public Context Context { get; }
+        public FlexboxLayoutManager(Context context) { }
     }
 }

@@ -124,7 +124,11 @@ namespace Google.Android.Material.DatePicker
         }
 
         /// <summary>The device presses OK: the listeners get the selection, then the picker closes.</summary>
-        public bool PressOk() => dialog?.GetButton(-1)?.PerformClick() ?? false;
+        public bool PressOk()
+        {
+            var ok = dialog?.GetButton(-1);
+            return ok != null && ok.Enabled && ok.PerformClick();
+        }
 
         public override global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
@@ -244,7 +248,11 @@ namespace Google.Android.Material.TimePicker
         }
 
         /// <summary>The device presses OK: the listeners run, then the picker closes.</summary>
-        public bool PressOk() => dialog?.GetButton(-1)?.PerformClick() ?? false;
+        public bool PressOk()
+        {
+            var ok = dialog?.GetButton(-1);
+            return ok != null && ok.Enabled && ok.PerformClick();
+        }
 
         public override global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {

@@ -281,9 +281,16 @@ namespace Google.Android.Material.TextField
             {
                 EditText.Text = string.Empty;
             }
-            else if (EndIconMode == EndIconDropdownMenu && EditText != null)
+            else if (EndIconMode == EndIconDropdownMenu && EditText is AutoCompleteTextView dropDown)
             {
-                EditText.PerformClick();
+                if (dropDown.IsPopupShowing)
+                {
+                    dropDown.DismissDropDown();
+                }
+                else
+                {
+                    dropDown.ShowDropDown();
+                }
             }
             else
             {
@@ -293,45 +300,12 @@ namespace Google.Android.Material.TextField
         }
     }
 
-    /// <summary>An edit text with a drop-down list of suggestions from its adapter.</summary>
+    /// <summary>The Material auto-complete field: AutoCompleteTextView with its drop-down.</summary>
     [Register("com.google.android.material.textfield.MaterialAutoCompleteTextView")]
-    public class MaterialAutoCompleteTextView : EditText
+    public class MaterialAutoCompleteTextView : AutoCompleteTextView
     {
         public MaterialAutoCompleteTextView(Context context) : base(context) { }
         public MaterialAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public BaseAdapter Adapter { get; set; }
-        public int Threshold { get; set; } = 2;
-
-        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
-
-        /// <summary>Sets the text; the stand-in shows no drop-down, so filter changes nothing.</summary>
-        public void SetText(string text, bool filter) => Text = text;
-
-        /// <summary>The texts of the drop-down's items, as the adapter shows them.</summary>
-        public IList<string> DropDownItems => Enumerable.Range(0, Adapter?.Count ?? 0).Select(i => TextOf(Adapter.GetView(i, null, null))).ToList();
-
-        /// <summary>The user picks a drop-down item: its text goes into the field, then ItemClick runs.</summary>
-        public void PerformItemClick(int position)
-        {
-            var view = Adapter.GetView(position, null, null);
-            Text = TextOf(view);
-            SetSelection(Text.Length);
-            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, view, position, Adapter.GetItemId(position)));
-        }
-
-        private static string TextOf(View view)
-        {
-            switch (view)
-            {
-                case TextView text:
-                    return text.Text;
-                case ViewGroup group:
-                    return group.Children.Select(TextOf).FirstOrDefault(t => t != null);
-                default:
-                    return null;
-            }
-        }
     }
 }
 
