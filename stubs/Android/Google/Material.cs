@@ -39,7 +39,10 @@ namespace Google.Android.Material.ProgressIndicator
     public class CircularProgressIndicator : View
     {
         public CircularProgressIndicator(Context context) : base(context) { }
-        public CircularProgressIndicator(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public CircularProgressIndicator(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Indeterminate = Attributes.Get(attrs, Attributes.Android, "indeterminate") == "true";
+        }
 
         public int TrackCornerRadius { get; set; }
         public bool Indeterminate { get; set; }
@@ -115,6 +118,41 @@ namespace Google.Android.Material.Snackbar
 
 namespace Google.Android.Material
 {
+    /// <summary>The layout attributes that the Material views read in their (Context, IAttributeSet) constructors.</summary>
+    internal static class Attributes
+    {
+        public const string Android = "http://schemas.android.com/apk/res/android";
+        public const string App = "http://schemas.android.com/apk/res-auto";
+
+        public static string Get(IAttributeSet attrs, string ns, string name) => attrs?.GetAttributeValue(ns, name);
+
+        /// <summary>A text: a literal or a @string resource.</summary>
+        public static string Text(IAttributeSet attrs, string ns, string name)
+        {
+            var value = Get(attrs, ns, name);
+            return value != null && value.StartsWith("@") ? global::Android.Content.Res.ResourceTable.Resolve(value) : value;
+        }
+
+        /// <summary>The id of a resource reference such as @menu/name (0 for none).</summary>
+        public static int Resource(IAttributeSet attrs, string ns, string name)
+        {
+            var value = Get(attrs, ns, name);
+            if (value == null || !value.StartsWith("@") || !value.Contains('/'))
+            {
+                return 0;
+            }
+            var slash = value.IndexOf('/');
+            return global::Android.Content.Res.ResourceTable.IdOf(value.Substring(1, slash - 1), value.Substring(slash + 1));
+        }
+
+        /// <summary>A number in the android or the app namespace.</summary>
+        public static float? Float(IAttributeSet attrs, string name)
+        {
+            var value = Get(attrs, Android, name) ?? Get(attrs, App, name);
+            return float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : (float?)null;
+        }
+    }
+
     /// <summary>The Material library's own resource ids that the app names.</summary>
     public partial class Resource
     {
@@ -288,7 +326,13 @@ namespace Google.Android.Material.Slider
         private float value;
 
         public Slider(Context context) : base(context) { }
-        public Slider(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Slider(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            ValueFrom = Attributes.Float(attrs, "valueFrom") ?? ValueFrom;
+            ValueTo = Attributes.Float(attrs, "valueTo") ?? ValueTo;
+            StepSize = Attributes.Float(attrs, "stepSize") ?? StepSize;
+            value = Attributes.Float(attrs, "value") ?? ValueFrom;
+        }
 
         public float ValueFrom { get; set; }
         public float ValueTo { get; set; } = 1;

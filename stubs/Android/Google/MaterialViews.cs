@@ -19,8 +19,12 @@ namespace Google.Android.Material.Button
         private bool isChecked;
 
         public MaterialButton(Context context) : base(context) { }
-        public MaterialButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public MaterialButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public MaterialButton(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+
+        public MaterialButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+            Checkable = Attributes.Get(attrs, Attributes.Android, "checkable") == "true";
+        }
 
         public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
 
@@ -148,8 +152,22 @@ namespace Google.Android.Material.Navigation
     {
         private readonly List<View> headers = new List<View>();
 
-        public NavigationView(Context context) : base(context) { Menu = new global::Android.Views.Menu(context); }
-        public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs) { Menu = new global::Android.Views.Menu(context); }
+        public NavigationView(Context context) : this(context, null) { }
+
+        public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Menu = new global::Android.Views.Menu(context);
+            var menu = Attributes.Resource(attrs, Attributes.App, "menu");
+            if (menu != 0)
+            {
+                InflateMenu(menu);
+            }
+            var header = Attributes.Resource(attrs, Attributes.App, "headerLayout");
+            if (header != 0)
+            {
+                InflateHeaderView(header);
+            }
+        }
 
         public IMenu Menu { get; }
 
@@ -161,6 +179,7 @@ namespace Google.Android.Material.Navigation
         {
             var header = LayoutInflater.From(Context).Inflate(res, this, false);
             headers.Add(header);
+            AddView(header);
             return header;
         }
 
@@ -235,6 +254,15 @@ namespace Google.Android.Material.TextField
             Orientation = Orientation.Vertical;
             inputFrame = new FrameLayout(context);
             base.AddView(inputFrame, -1);
+            Hint = Attributes.Text(attrs, Attributes.Android, "hint");
+            EndIconMode = Attributes.Get(attrs, Attributes.App, "endIconMode") switch
+            {
+                "custom" => EndIconCustom,
+                "password_toggle" => EndIconPasswordToggle,
+                "clear_text" => EndIconClearText,
+                "dropdown_menu" => EndIconDropdownMenu,
+                _ => EndIconNone,
+            };
         }
 
         public EditText EditText { get; private set; }
