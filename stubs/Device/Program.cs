@@ -1,0 +1,402 @@
+// The device console: the host's part of the Android stand-in. It starts the app as Android would
+// (the Application class, then the activity marked MainLauncher), shows the current screen as text and
+// takes a user's input as lines, from a terminal or a file. `help` lists the commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+
+namespace Device
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string data = "device-data";
+            string script = null;
+            bool fresh = false;
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--data": data = args[++i]; break;
+                    case "--fresh": fresh = true; break;
+                    default: script = args[i]; break;
+                }
+            }
+            if (fresh && Directory.Exists(data))
+            {
+                Directory.Delete(data, true);
+            }
+            var console = new DeviceConsole(Console.Out);
+            console.Boot(data);
+            console.Show();
+            var input = script == null ? Console.In : new StringReader(File.ReadAllText(script));
+            string line;
+            while (true)
+            {
+                if (script == null)
+                {
+                    Console.Write("> ");
+                }
+                if ((line = input.ReadLine()) == null)
+                {
+                    break;
+                }
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                if (script != null)
+                {
+                    Console.WriteLine("> " + line);
+                }
+                if (line == "quit" || line == "exit")
+                {
+                    break;
+                }
+                try
+                {
+                    console.Execute(line);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + e.Message);
+                }
+            }
+            return 0;
+        }
+    }
+
+    /// <summary>Runs the app on the stand-in, and is what a user (or a test) acts through.</summary>
+    public class DeviceConsole
+    {
+        private readonly TextWriter output;
+        private int toastsShown;
+        private int intentsShown;
+        private int crashesShown;
+
+        public DeviceConsole(TextWriter output) { this.output = output; }
+
+        /// <summary>Starts the app on a data folder: Application.OnCreate, then the launcher activity.</summary>
+        public void Boot(string dataDirectory)
+        {
+            Android.Host.DataDirectory = dataDirectory;
+            var app = Assembly.Load("Diarium");
+            var appType = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            Looper.Run(() =>
+            {
+                var application = (Application)Activator.CreateInstance(appType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+                application.OnCreate();
+                application.StartActivity(new Intent(application, launcher).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask));
+            });
+            Settle();
+        }
+
+        /// <summary>Waits until the app has nothing left to do on its UI thread.</summary>
+        public void Settle() => Looper.WaitIdle(150, 15000);
+
+        public void Execute(string line)
+        {
+            var parts = line.Split(' ', 2);
+            var arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            switch (parts[0])
+            {
+                case "show": break;
+                case "wait": System.Threading.Thread.Sleep(arg.Length > 0 ? int.Parse(arg) : 0); break;
+                case "tap": Looper.Run(() => Tap(arg, false)); break;
+                case "longtap": Looper.Run(() => Tap(arg, true)); break;
+                case "type":
+                    {
+                        var typed = arg.Split(' ', 2);
+                        Looper.Run(() => ((TextView)Find(typed[0])).Text = typed.Length > 1 ? typed[1] : string.Empty);
+                        break;
+                    }
+                case "enter": Looper.Run(() => ((TextView)Find(arg)).OnEditorAction(Android.Views.InputMethods.ImeAction.Done, null)); break;
+                case "button": Looper.Run(() => PressButton(arg)); break;
+                case "item": Looper.Run(() => TopAlert().ClickItem(int.Parse(arg))); break;
+                case "back": Looper.Run(Back); break;
+                case "help": output.WriteLine(Help); return;
+                default: throw new ArgumentException("unknown command '" + parts[0] + "' (help lists them)");
+            }
+            Settle();
+            Show();
+        }
+
+        public const string Help = @"show                      print the screen again
+tap ID[#N]                tap the view or menu item with this id (the N-th of that id, from 1)
+longtap ID[#N]            long-press the view
+type ID TEXT              type TEXT into the text field (replacing its text)
+enter ID                  press the keyboard's action key in the text field
+button positive|negative|neutral   press the dialog's button
+item N                    tap list item N (from 0) of the dialog
+back                      press back
+wait MS                   let MS milliseconds pass
+quit                      leave";
+
+        private static Dialog TopDialog()
+        {
+            lock (Dialog.Showing)
+            {
+                return Dialog.Showing.LastOrDefault();
+            }
+        }
+
+        private static AndroidX.AppCompat.App.AlertDialog TopAlert() =>
+            TopDialog() as AndroidX.AppCompat.App.AlertDialog ?? throw new InvalidOperationException("no dialog with buttons or items on screen");
+
+        private static void PressButton(string which)
+        {
+            int code = which switch { "positive" => -1, "negative" => -2, "neutral" => -3, _ => throw new ArgumentException("positive, negative or neutral") };
+            var dialog = TopAlert();
+            if (!dialog.Buttons.TryGetValue(code, out var button))
+            {
+                throw new InvalidOperationException("the dialog has no " + which + " button");
+            }
+            button.PerformClick();
+        }
+
+        private static void Back()
+        {
+            var dialog = TopDialog();
+            if (dialog != null)
+            {
+                dialog.PressBack();
+            }
+            else if (AndroidX.AppCompat.Widget.PopupMenu.Showing is AndroidX.AppCompat.Widget.PopupMenu popup)
+            {
+                popup.Dismiss();
+            }
+            else
+            {
+                ActivityStack.Top?.OnBackPressed();
+            }
+        }
+
+        /// <summary>The views on screen that the user can reach: the top dialog's, else the top activity's.</summary>
+        private static IEnumerable<View> Roots()
+        {
+            var dialog = TopDialog();
+            if (dialog != null)
+            {
+                if (dialog.ContentView != null)
+                {
+                    yield return dialog.ContentView;
+                }
+                yield break;
+            }
+            if (ActivityStack.Top?.ContentView is View content)
+            {
+                yield return content;
+            }
+        }
+
+        private static IEnumerable<View> Walk(View v)
+        {
+            if (v.Visibility != ViewStates.Visible)
+            {
+                yield break;
+            }
+            yield return v;
+            if (v is ViewGroup g)
+            {
+                foreach (var c in g.Children.ToArray())
+                {
+                    foreach (var d in Walk(c))
+                    {
+                        yield return d;
+                    }
+                }
+            }
+        }
+
+        private static (int Id, int Index) Parse(string idText)
+        {
+            var hash = idText.IndexOf('#');
+            var name = hash < 0 ? idText : idText.Substring(0, hash);
+            var index = hash < 0 ? 1 : int.Parse(idText.Substring(hash + 1));
+            var id = ResourceTable.IdOf("id", name);
+            if (id == 0 && !int.TryParse(name, out id))
+            {
+                throw new ArgumentException("no view id named '" + name + "'");
+            }
+            return (id, index);
+        }
+
+        private static View Find(string idText)
+        {
+            var (id, index) = Parse(idText);
+            var matches = Roots().SelectMany(Walk).Where(v => v.Id == id).ToList();
+            if (matches.Count < index)
+            {
+                throw new InvalidOperationException("'" + idText + "' is not on screen");
+            }
+            return matches[index - 1];
+        }
+
+        private static void Tap(string idText, bool longPress)
+        {
+            var (id, _) = Parse(idText);
+            if (!longPress && AndroidX.AppCompat.Widget.PopupMenu.Showing is AndroidX.AppCompat.Widget.PopupMenu popup && popup.Menu.FindItem(id) != null)
+            {
+                popup.PerformItemClick(id);
+                return;
+            }
+            var view = Find(idText);
+            if (longPress)
+            {
+                view.PerformLongClick();
+            }
+            else if (!view.PerformClick())
+            {
+                throw new InvalidOperationException("'" + idText + "' does not react to a tap");
+            }
+        }
+
+        private static string IdName(int id)
+        {
+            if (id == -1)
+            {
+                return null;
+            }
+            try
+            {
+                return ResourceTable.NameOf(id).Name;
+            }
+            catch (ResourcesNotFoundException)
+            {
+                return id.ToString();
+            }
+        }
+
+        private static string Describe(View v)
+        {
+            var parts = new List<string> { v.GetType().Name };
+            var id = IdName(v.Id);
+            if (id != null)
+            {
+                parts[0] += "#" + id;
+            }
+            if (v is CompoundButton cb)
+            {
+                parts.Add(cb.Checked ? "[x]" : "[ ]");
+            }
+            if (v is TextView tv)
+            {
+                if (!string.IsNullOrEmpty(tv.Text))
+                {
+                    parts.Add("\"" + tv.Text.Replace("\n", "\\n") + "\"");
+                }
+                else if (!string.IsNullOrEmpty(tv.Hint))
+                {
+                    parts.Add("(hint: " + tv.Hint + ")");
+                }
+            }
+            if (v is AndroidX.AppCompat.Widget.Toolbar tb && tb.Title != null)
+            {
+                parts.Add("title \"" + tb.Title + "\"");
+            }
+            if (!v.Enabled)
+            {
+                parts.Add("(disabled)");
+            }
+            return string.Join(" ", parts);
+        }
+
+        private void PrintTree(View v, int depth)
+        {
+            if (v.Visibility != ViewStates.Visible)
+            {
+                return;
+            }
+            bool plainContainer = v is ViewGroup && v.GetType().Namespace == "Android.Widget" && IdName(v.Id) == null;
+            if (!plainContainer)
+            {
+                output.WriteLine(new string(' ', 2 * depth) + Describe(v));
+            }
+            if (v is ViewGroup g)
+            {
+                foreach (var c in g.Children.ToArray())
+                {
+                    PrintTree(c, plainContainer ? depth : depth + 1);
+                }
+            }
+        }
+
+        /// <summary>Prints the screen: the activity and its views, a dialog or popup on top, and what the app told the user since.</summary>
+        public void Show() => Looper.Run(() =>
+        {
+            var top = ActivityStack.Top;
+            output.WriteLine("== " + (top == null ? "(no activity: the app is closed)" : top.GetType().Name + (top.Title != null ? " \"" + top.Title + "\"" : string.Empty)) + " ==");
+            if (top?.ContentView != null)
+            {
+                PrintTree(top.ContentView, 1);
+            }
+            foreach (var dialog in Dialog.Showing.ToArray())
+            {
+                output.WriteLine("-- dialog" + (dialog.TitleText != null ? " \"" + dialog.TitleText + "\"" : string.Empty) + " --");
+                if (dialog is AndroidX.AppCompat.App.AlertDialog alert)
+                {
+                    if (alert.Message != null)
+                    {
+                        output.WriteLine("  " + alert.Message.Replace("\n", "\n  "));
+                    }
+                    for (int i = 0; i < (alert.Items?.Count ?? 0); i++)
+                    {
+                        output.WriteLine("  item " + i + ": " + alert.Items[i]);
+                    }
+                }
+                if (dialog.ContentView != null)
+                {
+                    PrintTree(dialog.ContentView, 1);
+                }
+                if (dialog is AndroidX.AppCompat.App.AlertDialog withButtons && withButtons.Buttons.Count > 0)
+                {
+                    var names = new Dictionary<int, string> { [-1] = "positive", [-2] = "negative", [-3] = "neutral" };
+                    output.WriteLine("  buttons: " + string.Join("  ", withButtons.Buttons.OrderBy(b => b.Key).Select(b => "[" + names[b.Key] + ": " + b.Value.Text + "]")));
+                }
+            }
+            if (AndroidX.AppCompat.Widget.PopupMenu.Showing is AndroidX.AppCompat.Widget.PopupMenu popup)
+            {
+                output.WriteLine("-- menu --");
+                foreach (var item in ((Menu)popup.Menu).AllItems.Where(i => i.IsVisible))
+                {
+                    output.WriteLine("  " + IdName(item.ItemId) + ": " + item.TitleFormatted);
+                }
+            }
+            lock (Android.Host.Toasts)
+            {
+                foreach (var toast in Android.Host.Toasts.Skip(toastsShown))
+                {
+                    output.WriteLine("toast: " + toast);
+                }
+                toastsShown = Android.Host.Toasts.Count;
+            }
+            lock (Android.Host.ExternalIntents)
+            {
+                foreach (var intent in Android.Host.ExternalIntents.Skip(intentsShown))
+                {
+                    output.WriteLine("sent to another app: " + intent);
+                }
+                intentsShown = Android.Host.ExternalIntents.Count;
+            }
+            lock (Looper.Crashes)
+            {
+                foreach (var crash in Looper.Crashes.Skip(crashesShown))
+                {
+                    output.WriteLine("crash: " + crash.GetType().Name + ": " + crash.Message + "\n" + crash.StackTrace);
+                }
+                crashesShown = Looper.Crashes.Count;
+            }
+        });
+    }
+}
