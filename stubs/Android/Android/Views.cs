@@ -30,13 +30,27 @@ namespace Android.Views
         public View(Context context, IAttributeSet attrs) : this(context) { }
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
         public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
+        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : this(Android.App.Application.Context) { }
 
         public Context Context { get; }
         public Android.Content.Res.Resources Resources => Context.Resources;
         public virtual int Id { get; set; } = -1;
         public IViewParent Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public virtual ViewStates Visibility { get; set; }
+        private ViewStates visibility;
+
+        public virtual ViewStates Visibility
+        {
+            get => visibility;
+            set
+            {
+                if (visibility != value)
+                {
+                    visibility = value;
+                    RequestLayout();
+                }
+            }
+        }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
@@ -53,8 +67,9 @@ namespace Android.Views
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
-        public int Width => 0;
-        public int Height => 0;
+        /// <summary>Nothing is measured: a root view fills the window, the views inside it have no size.</summary>
+        public int Width => Parent == null ? Resources.DisplayMetrics.WidthPixels : 0;
+        public int Height => Parent == null ? Resources.DisplayMetrics.HeightPixels : 0;
         public int MeasuredHeight { get; private set; }
         public int MeasuredWidth { get; private set; }
         public Android.Graphics.Color? BackgroundColor { get; private set; }
@@ -71,6 +86,47 @@ namespace Android.Views
         public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
 
         public bool HasOnClickListeners => Click != null || clickListener != null;
+
+        public event EventHandler<TouchEventArgs> Touch;
+
+        private IOnTouchListener touchListener;
+        public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
+
+        /// <summary>A touch on the view: the touch listeners first, then the view's own handling.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (Enabled && touchListener != null && touchListener.OnTouch(this, e))
+            {
+                return true;
+            }
+            if (Enabled && Touch != null)
+            {
+                var args = new TouchEventArgs(true, e);
+                Touch(this, args);
+                if (args.Handled)
+                {
+                    return true;
+                }
+            }
+            return OnTouchEvent(e);
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action == MotionEventActions.Up && (Clickable || HasOnClickListeners))
+            {
+                PerformClick();
+                return true;
+            }
+            return Clickable;
+        }
+
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
+
+        private ViewTreeObserver viewTreeObserver;
+
+        /// <summary>The observer of the whole tree the view is in (kept by its root).</summary>
+        public ViewTreeObserver ViewTreeObserver => Parent is View p ? p.ViewTreeObserver : viewTreeObserver ??= new ViewTreeObserver();
         public bool HasOnLongClickListeners => LongClick != null;
 
         /// <summary>A tap: the click listeners run when the view is enabled.</summary>
@@ -110,7 +166,14 @@ namespace Android.Views
         public virtual void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
         public void SetBackgroundResource(int resid) => Background = new Android.Graphics.Drawables.Drawable(resid);
         public void SetFitsSystemWindows(bool fitSystemWindows) { }
-        public void RequestLayout() { }
+        public void RequestLayout() => ViewTreeObserver.PostLayout();
+
+        /// <summary>The part of the window not covered by the soft keyboard.</summary>
+        public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect)
+        {
+            var metrics = Resources.DisplayMetrics;
+            outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels - (Android.Views.InputMethods.InputMethodManager.KeyboardShown ? Android.Views.InputMethods.InputMethodManager.KeyboardHeight : 0));
+        }
         public void Invalidate() { }
 
         public bool RequestFocus()
@@ -167,6 +230,23 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
+        public interface IOnTouchListener : Android.Runtime.IJavaObject
+        {
+            bool OnTouch(View v, MotionEvent e);
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public MotionEvent Event { get; }
+        }
+
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
@@ -215,6 +295,7 @@ namespace Android.Views
                 throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             }
             child.Parent = this;
+            RequestLayout();
             if (index < 0 || index > children.Count)
             {
                 children.Add(child);
@@ -236,6 +317,7 @@ namespace Android.Views
             if (children.Remove(view))
             {
                 view.Parent = null;
+                RequestLayout();
             }
         }
 
@@ -303,6 +385,68 @@ namespace Android.Views
         }
     }
 
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+
+    /// <summary>A touch at a point of a view.</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        private readonly float x;
+        private readonly float y;
+
+        private MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            this.x = x;
+            this.y = y;
+        }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+
+        public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked => Action;
+        public float GetX() => x;
+        public float GetY() => y;
+        public float RawX => x;
+        public float RawY => y;
+        public void Recycle() { }
+    }
+
+    /// <summary>The listeners of a view tree; the global layout listeners run after a layout pass is requested.</summary>
+    public sealed class ViewTreeObserver : Java.Lang.Object
+    {
+        private readonly List<IOnGlobalLayoutListener> globalLayout = new List<IOnGlobalLayoutListener>();
+        private bool layoutPosted;
+
+        public bool IsAlive => true;
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => globalLayout.Add(listener);
+        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => globalLayout.Remove(listener);
+
+        /// <summary>Runs the global layout listeners (a layout pass of the tree).</summary>
+        public void DispatchOnGlobalLayout()
+        {
+            layoutPosted = false;
+            foreach (var l in globalLayout.ToArray())
+            {
+                l.OnGlobalLayout();
+            }
+        }
+
+        internal void PostLayout()
+        {
+            if (!layoutPosted && globalLayout.Count > 0)
+            {
+                layoutPosted = true;
+                new Handler(Looper.MainLooper).Post(DispatchOnGlobalLayout);
+            }
+        }
+
+        public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject
+        {
+            void OnGlobalLayout();
+        }
+    }
+
     public enum KeyEventActions { Down = 0, Up = 1 }
 
     public enum Keycode { Enter = 66, Back = 4, Del = 67 }
@@ -327,318 +471,28 @@ namespace Android.Views
         /// <summary>The soft keyboard: it only remembers whether it is shown and for which view.</summary>
         public class InputMethodManager : Java.Lang.Object
         {
-            public View ShownFor { get; private set; }
+            /// <summary>The height the keyboard takes when shown, in pixels.</summary>
+            public const int KeyboardHeight = 900;
+
+            private static View shownFor;
+
+            public static bool KeyboardShown => shownFor != null;
+
+            public View ShownFor { get => shownFor; private set => shownFor = value; }
 
             public bool ShowSoftInput(View view, ShowFlags flags)
             {
                 ShownFor = view;
+                view?.RequestLayout();
                 return true;
             }
 
             public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
             {
+                ShownFor?.RequestLayout();
                 ShownFor = null;
                 return true;
             }
-        }
-    }
-}
-
-namespace Android.Text
-{
-    [Flags]
-    public enum InputTypes
-    {
-        Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4,
-        TextFlagCapSentences = 16384, TextFlagMultiLine = 131072, TextFlagNoSuggestions = 524288,
-        TextVariationEmailAddress = 32, TextVariationPassword = 128, TextVariationVisiblePassword = 144,
-        NumberFlagDecimal = 8192, NumberFlagSigned = 4096, NumberVariationPassword = 16,
-    }
-
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
-        }
-
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
-    }
-
-    public class AfterTextChangedEventArgs : EventArgs
-    {
-    }
-}
-
-namespace Android.Text.Format
-{
-    public static class DateFormat
-    {
-        /// <summary>The device's clock setting; the device console can change it.</summary>
-        public static bool DeviceUses24HourFormat { get; set; } = true;
-
-        public static bool Is24HourFormat(Android.Content.Context context) => DeviceUses24HourFormat;
-    }
-}
-
-namespace Android.Text.Method
-{
-    public class LinkMovementMethod : Java.Lang.Object
-    {
-        public static LinkMovementMethod Instance { get; } = new LinkMovementMethod();
-    }
-}
-
-namespace Android.Widget
-{
-    using Android.Views;
-    using Android.Text;
-
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
-
-    public class TextView : View
-    {
-        private string text = string.Empty;
-
-        public TextView(Context context) : base(context) { }
-        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
-
-        public virtual string Text
-        {
-            get => text;
-            set
-            {
-                var before = text;
-                text = value ?? string.Empty;
-                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
-            }
-        }
-
-        public void SetText(int resId) => Text = Context.GetString(resId);
-        public void SetText(string value, BufferType type) => Text = value;
-
-        public string Hint { get; set; }
-        public InputTypes InputType { get; set; } = InputTypes.ClassText;
-        public GravityFlags Gravity { get; set; }
-        public float TextSize { get; set; } = 14;
-        public Android.Graphics.Color? TextColor { get; private set; }
-        public int MaxLines { get; set; } = int.MaxValue;
-        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
-
-        public void SetTextColor(Android.Graphics.Color color) => TextColor = color;
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
-
-        /// <summary>The keyboard's action key (or Enter) on this view, as the device sends it.</summary>
-        public bool OnEditorAction(Android.Views.InputMethods.ImeAction actionId, KeyEvent e)
-        {
-            var args = new EditorActionEventArgs(true, actionId, e);
-            EditorAction?.Invoke(this, args);
-            return EditorAction != null && args.Handled;
-        }
-
-        public enum BufferType { Normal, Spannable, Editable }
-
-        public class EditorActionEventArgs : EventArgs
-        {
-            public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, KeyEvent e)
-            {
-                Handled = handled;
-                ActionId = actionId;
-                Event = e;
-            }
-
-            public bool Handled { get; set; }
-            public Android.Views.InputMethods.ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
-        }
-    }
-
-    public class EditText : TextView
-    {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
-        public void SetSelection(int index) => SelectionStart = SelectionEnd = index;
-        public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
-    }
-
-    public class Button : TextView
-    {
-        public Button(Context context) : base(context) { }
-        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
-    public class CompoundButton : Button
-    {
-        public CompoundButton(Context context) : base(context) { }
-        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        private bool isChecked;
-
-        public virtual bool Checked
-        {
-            get => isChecked;
-            set
-            {
-                if (isChecked != value)
-                {
-                    isChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-                }
-            }
-        }
-
-        internal override void OnPerformClick() => Checked = !Checked;
-
-        public override bool PerformClick()
-        {
-            if (!Enabled)
-            {
-                return false;
-            }
-            if (!base.PerformClick())
-            {
-                OnPerformClick();
-            }
-            return true;
-        }
-
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-            public bool IsChecked { get; }
-        }
-    }
-
-    public class ImageView : View
-    {
-        public ImageView(Context context) : base(context) { }
-        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
-        public Android.Graphics.Bitmap Bitmap { get; private set; }
-        public Android.Content.Res.ColorStateList ImageTintList { get; set; }
-
-        public void SetImageResource(int resId) => Drawable = new Android.Graphics.Drawables.Drawable(resId);
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
-
-        public void SetImageBitmap(Android.Graphics.Bitmap bm)
-        {
-            Bitmap = bm;
-            Drawable = null;
-        }
-    }
-
-    public class LinearLayout : ViewGroup
-    {
-        public LinearLayout(Context context) : base(context) { }
-        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public Orientation Orientation { get; set; }
-        public GravityFlags Gravity { get; private set; }
-        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
-            public GravityFlags Gravity { get; set; }
-        }
-    }
-
-    public class FrameLayout : ViewGroup
-    {
-        public FrameLayout(Context context) : base(context) { }
-        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
-            public GravityFlags Gravity { get; set; }
-        }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    /// <summary>The result of a filter pass of an adapter.</summary>
-    public class Filter : Java.Lang.Object
-    {
-        protected virtual FilterResults PerformFiltering(Java.Lang.ICharSequence constraint) => new FilterResults();
-        protected virtual void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results) { }
-
-        public void InvokeFilter(string constraint)
-        {
-            var c = constraint == null ? null : new Java.Lang.String(constraint);
-            PublishResults(c, PerformFiltering(c));
-        }
-
-        public class FilterResults : Java.Lang.Object
-        {
-            public Java.Lang.Object Values { get; set; }
-            public int Count { get; set; }
-        }
-    }
-
-    public abstract class BaseAdapter : Java.Lang.Object
-    {
-        public abstract int Count { get; }
-        public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual long GetItemId(int position) => position;
-        public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
-        internal event EventHandler DataSetChanged;
-    }
-
-    public class ArrayAdapter<T> : BaseAdapter
-    {
-        private readonly Context context;
-        private readonly int resource;
-        private readonly int textViewResourceId;
-        private readonly IList<T> items;
-
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : this(context, textViewResourceId, 0, objects) { }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects)
-        {
-            this.context = context;
-            this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
-            items = objects;
-        }
-
-        public Context Context => context;
-        public override int Count => items.Count;
-        public T GetItem(int position) => items[position];
-        public virtual Filter Filter => new Filter();
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            var view = convertView as TextView ?? new TextView(context) { Id = textViewResourceId != 0 ? textViewResourceId : Android.Resource.Id.Text1 };
-            view.Text = items[position]?.ToString();
-            return view;
         }
     }
 }
