@@ -26,10 +26,62 @@ namespace Android.Widget
         private int lastSelectionEnd = -1;
 
         public TextView(Context context) : base(context) { }
-        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { ReadTextAttributes(attrs); }
+        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { ReadTextAttributes(attrs); }
+        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { ReadTextAttributes(attrs); }
         protected TextView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        private void ReadTextAttributes(IAttributeSet attrs)
+        {
+            if (attrs == null)
+            {
+                return;
+            }
+            string Attr(string name) => attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name);
+            if (Attr("inputType") is string inputType)
+            {
+                InputType = InputTypeOf(inputType);
+            }
+            if (Attr("imeOptions") is string ime && Enum.TryParse<Android.Views.InputMethods.ImeAction>(ime.Split('|')[0].Replace("action", string.Empty), true, out var action))
+            {
+                ImeOptions = action;
+            }
+            if (Attr("hint") is string hint)
+            {
+                Hint = XmlAttributeSet.Text(hint);
+            }
+            if (int.TryParse(Attr("maxLines"), out var maxLines))
+            {
+                MaxLines = maxLines;
+            }
+            SetText(new Java.Lang.String(XmlAttributeSet.Text(Attr("text")) ?? string.Empty), BufferType.Normal);
+        }
+
+        private static InputTypes InputTypeOf(string value)
+        {
+            var result = InputTypes.Null;
+            foreach (var part in value.Split('|'))
+            {
+                result |= part switch
+                {
+                    "text" => InputTypes.ClassText,
+                    "textCapSentences" => InputTypes.ClassText | InputTypes.TextFlagCapSentences,
+                    "textMultiLine" => InputTypes.ClassText | InputTypes.TextFlagMultiLine,
+                    "textNoSuggestions" => InputTypes.ClassText | InputTypes.TextFlagNoSuggestions,
+                    "textEmailAddress" => InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
+                    "textPassword" => InputTypes.ClassText | InputTypes.TextVariationPassword,
+                    "textVisiblePassword" => InputTypes.ClassText | InputTypes.TextVariationVisiblePassword,
+                    "number" => InputTypes.ClassNumber,
+                    "numberDecimal" => InputTypes.ClassNumber | InputTypes.NumberFlagDecimal,
+                    "numberSigned" => InputTypes.ClassNumber | InputTypes.NumberFlagSigned,
+                    "numberPassword" => InputTypes.ClassNumber | InputTypes.NumberVariationPassword,
+                    "phone" => InputTypes.ClassPhone,
+                    "datetime" or "date" or "time" => InputTypes.ClassDatetime,
+                    _ => InputTypes.Null,
+                };
+            }
+            return result;
+        }
 
         /// <summary>Whether the text is kept editable (EditText).</summary>
         protected virtual bool DefaultEditable => false;
@@ -342,14 +394,32 @@ namespace Android.Widget
         public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public Button(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+        protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        protected override bool ClickableByDefault => true;
     }
 
-    public class CompoundButton : Button
+    public interface ICheckable : Android.Runtime.IJavaObject
     {
-        public CompoundButton(Context context) : base(context) { }
-        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        bool Checked { get; set; }
+        void Toggle();
+    }
 
+    public class CompoundButton : Button, ICheckable
+    {
         private bool isChecked;
+        private bool broadcasting;
+
+        public CompoundButton(Context context) : base(context) { }
+        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { ReadCheckedAttribute(attrs); }
+        public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { ReadCheckedAttribute(attrs); }
+        public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { ReadCheckedAttribute(attrs); }
+
+        private void ReadCheckedAttribute(IAttributeSet attrs)
+        {
+            isChecked = XmlAttributeSet.Bool(attrs?.GetAttributeValue(XmlAttributeSet.AndroidNs, "checked")) ?? false;
+        }
 
         public virtual bool Checked
         {
@@ -359,24 +429,32 @@ namespace Android.Widget
                 if (isChecked != value)
                 {
                     isChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    // As on Android, a listener that changes the state again is not called back inside itself.
+                    if (broadcasting)
+                    {
+                        return;
+                    }
+                    broadcasting = true;
+                    try
+                    {
+                        CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    }
+                    finally
+                    {
+                        broadcasting = false;
+                    }
                 }
             }
         }
 
-        internal override void OnPerformClick() => Checked = !Checked;
+        public virtual void Toggle() => Checked = !Checked;
 
+        /// <summary>A click toggles the state, then the click listeners run.</summary>
         public override bool PerformClick()
         {
-            if (!Enabled)
-            {
-                return false;
-            }
-            if (!base.PerformClick())
-            {
-                OnPerformClick();
-            }
-            return true;
+            Toggle();
+            var handled = base.PerformClick();
+            return handled;
         }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
@@ -388,19 +466,57 @@ namespace Android.Widget
         }
     }
 
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public CheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+    }
+
+    public class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        /// <summary>A radio button is only checked by a tap, never unchecked.</summary>
+        public override void Toggle()
+        {
+            if (!Checked)
+            {
+                base.Toggle();
+            }
+        }
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
         public Android.Graphics.Bitmap Bitmap { get; private set; }
         public Android.Content.Res.ColorStateList ImageTintList { get; set; }
 
-        public void SetImageResource(int resId) => Drawable = new Android.Graphics.Drawables.Drawable(resId);
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
+        public virtual void SetImageResource(int resId)
+        {
+            Drawable = new Android.Graphics.Drawables.Drawable(resId);
+            Bitmap = null;
+        }
 
-        public void SetImageBitmap(Android.Graphics.Bitmap bm)
+        public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable)
+        {
+            Drawable = drawable;
+            Bitmap = null;
+        }
+
+        public virtual void SetImageBitmap(Android.Graphics.Bitmap bm)
         {
             Bitmap = bm;
             Drawable = null;
@@ -410,18 +526,47 @@ namespace Android.Widget
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
-        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Orientation = attrs?.GetAttributeValue(XmlAttributeSet.AndroidNs, "orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
+        }
+
+        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 
         public Orientation Orientation { get; set; }
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
+
+            public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
+            {
+                Weight = float.TryParse(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var w) ? w : 0;
+                Gravity = Gravities(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_gravity"));
+            }
+
             public float Weight { get; set; }
             public GravityFlags Gravity { get; set; }
+        }
+
+        /// <summary>layout_gravity values such as "center_vertical|end".</summary>
+        internal static GravityFlags Gravities(string value)
+        {
+            var result = GravityFlags.NoGravity;
+            foreach (var part in (value ?? string.Empty).Split('|', StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (Enum.TryParse<GravityFlags>(part.Replace("_", string.Empty), true, out var g))
+                {
+                    result |= g;
+                }
+            }
+            return result;
         }
     }
 
@@ -429,12 +574,70 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
 
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
+
+            public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
+            {
+                Gravity = LinearLayout.Gravities(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_gravity"));
+            }
+
             public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public enum LayoutRules
+    {
+        LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignBaseline = 4, AlignLeft = 5, AlignTop = 6, AlignRight = 7,
+        AlignBottom = 8, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12,
+        CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18,
+        AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21,
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public const int True = -1;
+
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+
+        /// <summary>The placement rules of a child (the rules are kept; nothing is laid out).</summary>
+        public new class LayoutParams : MarginLayoutParams
+        {
+            private readonly int[] rules = new int[22];
+
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
+            {
+                foreach (LayoutRules rule in Enum.GetValues(typeof(LayoutRules)))
+                {
+                    var name = "layout_" + char.ToLowerInvariant(rule.ToString()[0]) + rule.ToString().Substring(1);
+                    var value = attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name);
+                    if (value == "true")
+                    {
+                        rules[(int)rule] = True;
+                    }
+                    else if (value != null && value.StartsWith("@"))
+                    {
+                        rules[(int)rule] = XmlAttributeSet.IdOf(value);
+                    }
+                }
+            }
+
+            public void AddRule(LayoutRules verb) => rules[(int)verb] = True;
+            public void AddRule(LayoutRules verb, int subject) => rules[(int)verb] = subject;
+            public void RemoveRule(LayoutRules verb) => rules[(int)verb] = 0;
+            public int[] GetRules() => (int[])rules.Clone();
         }
     }
 
@@ -442,19 +645,42 @@ namespace Android.Widget
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int ScrollY { get; private set; }
+        public void ScrollTo(int x, int y) => ScrollY = y;
+        public void SmoothScrollTo(int x, int y) => ScrollY = y;
+    }
+
+    public class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class GridLayout : ViewGroup
+    {
+        public GridLayout(Context context) : base(context) { }
+        public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            ColumnCount = int.TryParse(attrs?.GetAttributeValue(XmlAttributeSet.AndroidNs, "columnCount"), out var c) ? c : int.MinValue;
+        }
+
+        public int ColumnCount { get; set; } = int.MinValue;
+        public int RowCount { get; set; } = int.MinValue;
     }
 
     /// <summary>The result of a filter pass of an adapter.</summary>
     public class Filter : Java.Lang.Object
     {
-        protected virtual FilterResults PerformFiltering(Java.Lang.ICharSequence constraint) => new FilterResults();
-        protected virtual void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results) { }
+        protected virtual FilterResults PerformFiltering(ICharSequence constraint) => new FilterResults();
+        protected virtual void PublishResults(ICharSequence constraint, FilterResults results) { }
 
-        public void InvokeFilter(string constraint)
-        {
-            var c = constraint == null ? null : new Java.Lang.String(constraint);
-            PublishResults(c, PerformFiltering(c));
-        }
+        /// <summary>Filters at once (on Android it runs on a worker thread, then publishes on the UI thread).</summary>
+        public void InvokeFilter(string constraint) => InvokeFilter(constraint == null ? null : new Java.Lang.String(constraint));
+
+        public void InvokeFilter(ICharSequence constraint) => PublishResults(constraint, PerformFiltering(constraint));
+
+        public virtual string ConvertResultToString(Java.Lang.Object resultValue) => resultValue?.ToString() ?? string.Empty;
 
         public class FilterResults : Java.Lang.Object
         {
@@ -463,42 +689,729 @@ namespace Android.Widget
         }
     }
 
-    public abstract class BaseAdapter : Java.Lang.Object
+    public interface IFilterable : Android.Runtime.IJavaObject
+    {
+        Filter Filter { get; }
+    }
+
+    public interface IAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+        Java.Lang.Object GetItem(int position);
+        long GetItemId(int position);
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+
+    public interface IListAdapter : IAdapter
+    {
+    }
+
+    public interface ISpinnerAdapter : IAdapter
+    {
+        View GetDropDownView(int position, View convertView, ViewGroup parent);
+    }
+
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
         public abstract int Count { get; }
-        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public virtual Java.Lang.Object GetItem(int position) => null;
         public virtual long GetItemId(int position) => position;
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
+        public virtual bool IsEmpty => Count == 0;
         public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
+        public virtual void NotifyDataSetInvalidated() => DataSetChanged?.Invoke(this, EventArgs.Empty);
         internal event EventHandler DataSetChanged;
     }
 
-    public class ArrayAdapter<T> : BaseAdapter
+    /// <summary>A list of items shown one a row, from the row layout the adapter was given.</summary>
+    public class ArrayAdapter<T> : BaseAdapter, IFilterable, IListAdapter, ISpinnerAdapter
     {
         private readonly Context context;
         private readonly int resource;
-        private readonly int textViewResourceId;
-        private readonly IList<T> items;
+        private readonly int fieldId;
+        private int dropDownResource;
+        private List<T> items;
+        private List<T> originalItems;
+        private bool notifyOnChange = true;
+        private Filter filter;
 
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : this(context, textViewResourceId, 0, objects) { }
+        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, new List<T>()) { }
+        public ArrayAdapter(Context context, int resource, IList<T> objects) : this(context, resource, 0, objects) { }
 
         public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects)
         {
             this.context = context;
-            this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
-            items = objects;
+            this.resource = dropDownResource = resource;
+            fieldId = textViewResourceId;
+            items = new List<T>(objects ?? new List<T>());
         }
 
         public Context Context => context;
         public override int Count => items.Count;
-        public T GetItem(int position) => items[position];
-        public virtual Filter Filter => new Filter();
+        public new T GetItem(int position) => items[position];
+        public int GetPosition(T item) => items.IndexOf(item);
+        public override long GetItemId(int position) => position;
+        public virtual Filter Filter => filter ??= new ArrayFilter(this);
+
+        Java.Lang.Object IAdapter.GetItem(int position) => ToJava(items[position]);
+
+        private static Java.Lang.Object ToJava(T item) => item is Java.Lang.Object o ? o : item is string s ? new Java.Lang.String(s) : item == null ? null : new Java.Lang.String(item.ToString());
+
+        private void Changed()
+        {
+            if (notifyOnChange)
+            {
+                NotifyDataSetChanged();
+            }
+        }
+
+        private List<T> Target => originalItems ?? items;
+
+        public void Add(T item)
+        {
+            Target.Add(item);
+            Changed();
+        }
+
+        public void AddAll(ICollection<T> collection)
+        {
+            Target.AddRange(collection);
+            Changed();
+        }
+
+        public void AddAll(params T[] values) => AddAll((ICollection<T>)values);
+
+        public void Insert(T item, int index)
+        {
+            Target.Insert(index, item);
+            Changed();
+        }
+
+        public void Remove(T item)
+        {
+            Target.Remove(item);
+            Changed();
+        }
+
+        public void Clear()
+        {
+            Target.Clear();
+            Changed();
+        }
+
+        public void Sort(IComparer<T> comparer)
+        {
+            Target.Sort(comparer);
+            Changed();
+        }
+
+        public void SetNotifyOnChange(bool value) => notifyOnChange = value;
+
+        public override void NotifyDataSetChanged()
+        {
+            base.NotifyDataSetChanged();
+            notifyOnChange = true;
+        }
+
+        public void SetDropDownViewResource(int resource) => dropDownResource = resource;
+
+        public override View GetView(int position, View convertView, ViewGroup parent) => ViewFromResource(position, convertView, parent, resource);
+
+        public override View GetDropDownView(int position, View convertView, ViewGroup parent) => ViewFromResource(position, convertView, parent, dropDownResource);
+
+        /// <summary>As Android does: the row layout is inflated and the item's text goes into its text view.</summary>
+        private View ViewFromResource(int position, View convertView, ViewGroup parent, int layout)
+        {
+            var view = convertView ?? LayoutInflater.From(context).Inflate(layout, parent, false);
+            var text = fieldId == 0 ? view as TextView : view.FindViewById<TextView>(fieldId);
+            if (text == null)
+            {
+                throw new Java.Lang.IllegalStateException("ArrayAdapter requires the resource ID to be a TextView");
+            }
+            var item = items[position];
+            if (item is ICharSequence cs)
+            {
+                text.TextFormatted = cs;
+            }
+            else
+            {
+                text.Text = item?.ToString();
+            }
+            return view;
+        }
+
+        /// <summary>Android's array filter: items whose text, or a word of it, starts with the prefix.</summary>
+        private sealed class ArrayFilter : Filter
+        {
+            private readonly ArrayAdapter<T> adapter;
+
+            public ArrayFilter(ArrayAdapter<T> adapter) { this.adapter = adapter; }
+
+            protected override FilterResults PerformFiltering(ICharSequence prefix)
+            {
+                var all = adapter.originalItems ?? adapter.items;
+                var values = all.ToList();
+                if (prefix != null && prefix.Length() > 0)
+                {
+                    var p = prefix.ToString().ToLowerInvariant();
+                    values = all.Where(v =>
+                    {
+                        var text = v?.ToString().ToLowerInvariant() ?? string.Empty;
+                        return text.StartsWith(p) || text.Split(' ').Any(w => w.StartsWith(p));
+                    }).ToList();
+                }
+                return new FilterResults { Values = new FilteredList(values), Count = values.Count };
+            }
+
+            protected override void PublishResults(ICharSequence constraint, FilterResults results)
+            {
+                adapter.originalItems ??= adapter.items;
+                adapter.items = ((FilteredList)results.Values).Items;
+                adapter.NotifyDataSetChanged();
+            }
+
+            private sealed class FilteredList : Java.Lang.Object
+            {
+                public FilteredList(List<T> items) { Items = items; }
+                public List<T> Items { get; }
+            }
+        }
+    }
+
+    /// <summary>Rows from maps: the value under each key goes into the view with the matching id.</summary>
+    public class SimpleAdapter : BaseAdapter
+    {
+        private readonly Context context;
+        private readonly IList<IDictionary<string, object>> data;
+        private readonly int resource;
+        private readonly string[] from;
+        private readonly int[] to;
+
+        public SimpleAdapter(Context context, IList<IDictionary<string, object>> data, int resource, string[] from, int[] to)
+        {
+            this.context = context;
+            this.data = data;
+            this.resource = resource;
+            this.from = from;
+            this.to = to;
+        }
+
+        public override int Count => data.Count;
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var view = convertView as TextView ?? new TextView(context) { Id = textViewResourceId != 0 ? textViewResourceId : Android.Resource.Id.Text1 };
-            view.Text = items[position]?.ToString();
+            var view = convertView ?? LayoutInflater.From(context).Inflate(resource, parent, false);
+            var row = data[position];
+            for (int i = 0; i < to.Length; i++)
+            {
+                var target = view.FindViewById(to[i]);
+                if (target == null || !row.TryGetValue(from[i], out var value))
+                {
+                    continue;
+                }
+                var text = value?.ToString() ?? string.Empty;
+                if (target is ICheckable checkable)
+                {
+                    checkable.Checked = value is bool b ? b : text == "true";
+                }
+                else if (target is TextView tv)
+                {
+                    tv.Text = text;
+                }
+                else if (target is ImageView image && int.TryParse(text, out var res))
+                {
+                    image.SetImageResource(res);
+                }
+            }
             return view;
+        }
+    }
+
+    /// <summary>
+    /// A view that shows an adapter's items as its children: whenever the adapter is set or notified
+    /// it asks the adapter for every item's view. A tap on a row raises the item click.
+    /// </summary>
+    public abstract class AdapterView : ViewGroup
+    {
+        public const int InvalidPosition = -1;
+
+        private IAdapter adapter;
+        private int selectedPosition = InvalidPosition;
+
+        protected AdapterView(Context context) : base(context) { }
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        internal IAdapter RawAdapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is BaseAdapter old)
+                {
+                    old.DataSetChanged -= OnDataSetChanged;
+                }
+                adapter = value;
+                if (adapter is BaseAdapter added)
+                {
+                    added.DataSetChanged += OnDataSetChanged;
+                }
+                Refresh();
+            }
+        }
+
+        private void OnDataSetChanged(object sender, EventArgs e) => Refresh();
+
+        /// <summary>Asks the adapter again for the view of each item.</summary>
+        internal virtual void Refresh()
+        {
+            RemoveAllViews();
+            if (adapter == null)
+            {
+                return;
+            }
+            for (int i = 0; i < adapter.Count; i++)
+            {
+                AddView(adapter.GetView(i, null, this));
+            }
+        }
+
+        public int Count => adapter?.Count ?? 0;
+        public Java.Lang.Object GetItemAtPosition(int position) => adapter == null || position < 0 ? null : adapter.GetItem(position);
+        public long GetItemIdAtPosition(int position) => adapter == null || position < 0 ? long.MinValue : adapter.GetItemId(position);
+
+        public int GetPositionForView(View view)
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Parent == this)
+                {
+                    return IndexOfChild(v);
+                }
+            }
+            return InvalidPosition;
+        }
+
+        public virtual int SelectedItemPosition => selectedPosition;
+        public virtual Java.Lang.Object SelectedItem => GetItemAtPosition(selectedPosition);
+        public virtual View SelectedView => GetChildAt(selectedPosition);
+
+        public virtual void SetSelection(int position)
+        {
+            if (position == selectedPosition)
+            {
+                return;
+            }
+            selectedPosition = position;
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, GetItemIdAtPosition(position)));
+        }
+
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
+
+        public virtual bool PerformItemClick(View view, int position, long id)
+        {
+            if (ItemClick == null)
+            {
+                return false;
+            }
+            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+            return true;
+        }
+
+        internal bool PerformItemLongClick(View view, int position, long id)
+        {
+            if (ItemLongClick == null)
+            {
+                return false;
+            }
+            var args = new ItemLongClickEventArgs(true, this, view, position, id);
+            ItemLongClick(this, args);
+            return args.Handled;
+        }
+
+        internal override bool HandleTap(View child)
+        {
+            int position = child == null ? InvalidPosition : IndexOfChild(child);
+            if (position >= 0)
+            {
+                return PerformItemClick(child, position, GetItemIdAtPosition(position));
+            }
+            return base.HandleTap(child);
+        }
+
+        internal override bool HandleLongTap(View child)
+        {
+            int position = child == null ? InvalidPosition : IndexOfChild(child);
+            if (position >= 0)
+            {
+                return PerformItemLongClick(child, position, GetItemIdAtPosition(position));
+            }
+            return base.HandleLongTap(child);
+        }
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public class ItemLongClickEventArgs : EventArgs
+        {
+            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            {
+                Handled = handled;
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public bool Handled { get; set; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+
+        public class NothingSelectedEventArgs : EventArgs
+        {
+            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
+            public AdapterView Parent { get; }
+        }
+    }
+
+    public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
+    {
+        protected AdapterView(Context context) : base(context) { }
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public virtual T Adapter
+        {
+            get => RawAdapter as T;
+            set => RawAdapter = value;
+        }
+    }
+
+    public abstract class AbsListView : AdapterView<IListAdapter>
+    {
+        protected AbsListView(Context context) : base(context) { }
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class ListView : AbsListView
+    {
+        public ListView(Context context) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    /// <summary>A spinner: the selected item's view is its child; the device picks another item with SetSelection.</summary>
+    public class Spinner : AdapterView<ISpinnerAdapter>
+    {
+        public Spinner(Context context) : base(context) { }
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public override ISpinnerAdapter Adapter
+        {
+            get => base.Adapter;
+            set
+            {
+                base.Adapter = value;
+                if (value != null && value.Count > 0 && SelectedItemPosition == InvalidPosition)
+                {
+                    SetSelection(0);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A text field with a list of suggestions: typing filters the adapter and shows its items in a
+    /// drop-down; tapping one puts its text in the field and raises ItemClick.
+    /// </summary>
+    public class AutoCompleteTextView : EditText
+    {
+        private IListAdapter adapter;
+        private bool blockCompletion;
+
+        public AutoCompleteTextView(Context context) : base(context) { AddTextChangedListener(new Watcher(this)); }
+        public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { AddTextChangedListener(new Watcher(this)); }
+        public AutoCompleteTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { AddTextChangedListener(new Watcher(this)); }
+
+        public int Threshold { get; set; } = 2;
+
+        public IListAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is BaseAdapter old)
+                {
+                    old.DataSetChanged -= OnDataSetChanged;
+                }
+                adapter = value;
+                if (adapter is BaseAdapter added)
+                {
+                    added.DataSetChanged += OnDataSetChanged;
+                }
+                if (IsPopupShowing)
+                {
+                    OnDataSetChanged(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        public Filter Filter => (adapter as IFilterable)?.Filter;
+
+        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
+
+        /// <summary>Whether the drop-down is showing, and the views of its rows.</summary>
+        public bool IsPopupShowing { get; private set; }
+        public List<View> DropDownViews { get; } = new List<View>();
+        public int ListSelection { get; set; } = AdapterView.InvalidPosition;
+
+        public bool EnoughToFilter() => Length() >= Threshold;
+
+        public void SetText(string text, bool filter)
+        {
+            if (filter)
+            {
+                Text = text;
+                return;
+            }
+            blockCompletion = true;
+            try
+            {
+                Text = text;
+            }
+            finally
+            {
+                blockCompletion = false;
+            }
+        }
+
+        private void OnDataSetChanged(object sender, EventArgs e)
+        {
+            if (adapter == null || adapter.Count == 0)
+            {
+                DismissDropDown();
+            }
+            else if (IsPopupShowing || EnoughToFilter())
+            {
+                ShowDropDown();
+            }
+        }
+
+        private void Refresh()
+        {
+            if (blockCompletion)
+            {
+                return;
+            }
+            if (EnoughToFilter())
+            {
+                if (Filter != null)
+                {
+                    Filter.InvokeFilter(TextFormatted);
+                    if (adapter != null && adapter.Count > 0)
+                    {
+                        ShowDropDown();
+                    }
+                    else
+                    {
+                        DismissDropDown();
+                    }
+                }
+            }
+            else
+            {
+                DismissDropDown();
+            }
+        }
+
+        public void ShowDropDown()
+        {
+            DropDownViews.Clear();
+            if (adapter != null)
+            {
+                for (int i = 0; i < adapter.Count; i++)
+                {
+                    DropDownViews.Add(adapter.GetView(i, null, null));
+                }
+            }
+            IsPopupShowing = true;
+        }
+
+        public void DismissDropDown()
+        {
+            IsPopupShowing = false;
+            DropDownViews.Clear();
+        }
+
+        public void ClearListSelection() => ListSelection = AdapterView.InvalidPosition;
+
+        /// <summary>Completes with the item under ListSelection, as a tap on that drop-down row does.</summary>
+        public void PerformCompletion()
+        {
+            if (IsPopupShowing && ListSelection >= 0 && adapter != null && ListSelection < adapter.Count)
+            {
+                int position = ListSelection;
+                var view = position < DropDownViews.Count ? DropDownViews[position] : null;
+                var item = adapter.GetItem(position);
+                blockCompletion = true;
+                try
+                {
+                    Text = Filter != null ? Filter.ConvertResultToString(item) : item?.ToString();
+                    SetSelection(Length());
+                }
+                finally
+                {
+                    blockCompletion = false;
+                }
+                ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, view, position, adapter.GetItemId(position)));
+            }
+            DismissDropDown();
+        }
+
+        /// <summary>A tap on the drop-down's row at position.</summary>
+        public void ClickDropDownItem(int position)
+        {
+            ListSelection = position;
+            PerformCompletion();
+        }
+
+        private sealed class Watcher : Java.Lang.Object, ITextWatcher
+        {
+            private readonly AutoCompleteTextView view;
+            public Watcher(AutoCompleteTextView view) { this.view = view; }
+            public void BeforeTextChanged(ICharSequence s, int start, int count, int after) { }
+            public void OnTextChanged(ICharSequence s, int start, int before, int count) { }
+            public void AfterTextChanged(IEditable s) => view.Refresh();
+        }
+    }
+
+    /// <summary>Plays a video file (plain stand-in: it keeps the source and the play state; nothing is decoded).</summary>
+    public class VideoView : SurfaceView, MediaController.IMediaPlayerControl
+    {
+        private MediaController controller;
+
+        public VideoView(Context context) : base(context) { }
+        public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string VideoPath { get; private set; }
+        public int CurrentPosition { get; private set; }
+        public int Duration => -1;
+        public bool IsPlaying { get; private set; }
+        public int AudioSessionId => 0;
+        public int BufferPercentage => 0;
+
+        public void SetVideoPath(string path) => VideoPath = path;
+        public void SetVideoURI(Android.Net.Uri uri) => VideoPath = uri?.ToString();
+
+        public void SetMediaController(MediaController controller)
+        {
+            this.controller?.Hide();
+            this.controller = controller;
+            controller?.SetMediaPlayer(this);
+            controller?.SetAnchorView(Parent as View ?? this);
+        }
+
+        public void Start() => IsPlaying = VideoPath != null;
+        public void Pause() => IsPlaying = false;
+        public void SeekTo(int msec) => CurrentPosition = Math.Max(0, msec);
+
+        public void StopPlayback()
+        {
+            IsPlaying = false;
+            CurrentPosition = 0;
+        }
+
+        public bool CanPause() => true;
+        public bool CanSeekBackward() => true;
+        public bool CanSeekForward() => true;
+    }
+
+    public class SurfaceView : View
+    {
+        public SurfaceView(Context context) : base(context) { }
+        public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    /// <summary>The play/pause and seek controls of a media player, shown anchored to a view.</summary>
+    public class MediaController : FrameLayout
+    {
+        public MediaController(Context context) : base(context) { }
+        public MediaController(Context context, bool useFastForward) : base(context) { }
+        public MediaController(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public IMediaPlayerControl Player { get; private set; }
+        public View Anchor { get; private set; }
+        public bool IsShowing { get; private set; }
+
+        public virtual void SetMediaPlayer(IMediaPlayerControl player) => Player = player;
+        public virtual void SetAnchorView(View view) => Anchor = view;
+        public virtual void Show() => IsShowing = true;
+        public virtual void Show(int timeout) => Show();
+        public virtual void Hide() => IsShowing = false;
+
+        /// <summary>A tap on the play/pause button.</summary>
+        public void PerformPlayPause()
+        {
+            if (Player == null)
+            {
+                return;
+            }
+            if (Player.IsPlaying)
+            {
+                Player.Pause();
+            }
+            else
+            {
+                Player.Start();
+            }
+        }
+
+        public interface IMediaPlayerControl : Android.Runtime.IJavaObject
+        {
+            int AudioSessionId { get; }
+            int BufferPercentage { get; }
+            int CurrentPosition { get; }
+            int Duration { get; }
+            bool IsPlaying { get; }
+            bool CanPause();
+            bool CanSeekBackward();
+            bool CanSeekForward();
+            void Pause();
+            void SeekTo(int pos);
+            void Start();
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Android.Views
         Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7, FillVertical = 112,
     }
 
+    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
 
     public class View : Java.Lang.Object
@@ -26,15 +28,61 @@ namespace Android.Views
         private Java.Lang.Object tag;
         private readonly Dictionary<int, Java.Lang.Object> keyedTags = new Dictionary<int, Java.Lang.Object>();
 
-        public View(Context context) { Context = context; }
-        public View(Context context, IAttributeSet attrs) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
+        public const int NoId = -1;
+
+        private static int nextGeneratedId = 1;
+
+        /// <summary>A fresh id for a view made in code (below the range of resource ids).</summary>
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref nextGeneratedId);
+
+        public OverScrollMode OverScrollMode { get; set; }
+
+        public View(Context context)
+        {
+            Context = context;
+            Clickable = ClickableByDefault;
+        }
+
+        /// <summary>Whether the kind of view takes taps without being told (buttons do).</summary>
+        protected virtual bool ClickableByDefault => false;
+        public View(Context context, IAttributeSet attrs) : this(context) { ReadAttributes(attrs); }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs) { }
         protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : this(Android.App.Application.Context) { }
+
+        /// <summary>The attributes a plain view reads from its layout element.</summary>
+        private void ReadAttributes(IAttributeSet attrs)
+        {
+            if (attrs == null)
+            {
+                return;
+            }
+            string Attr(string name) => attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name);
+            Id = XmlAttributeSet.IdOf(Attr("id"));
+            if (Attr("visibility") is string visibility)
+            {
+                this.visibility = XmlAttributeSet.Visibility(visibility);
+            }
+            Enabled = XmlAttributeSet.Bool(Attr("enabled")) ?? true;
+            Clickable = XmlAttributeSet.Bool(Attr("clickable")) ?? Clickable;
+            LongClickable = XmlAttributeSet.Bool(Attr("longClickable")) ?? LongClickable;
+            Focusable = XmlAttributeSet.Bool(Attr("focusable")) ?? Focusable;
+            if (Attr("tag") is string tag)
+            {
+                Tag = XmlAttributeSet.Text(tag);
+            }
+            if (Attr("contentDescription") is string description)
+            {
+                ContentDescription = XmlAttributeSet.Text(description);
+            }
+        }
+
+        /// <summary>Called when the inflater has made the view's children.</summary>
+        protected internal virtual void OnFinishInflate() { }
 
         public Context Context { get; }
         public Android.Content.Res.Resources Resources => Context.Resources;
-        public virtual int Id { get; set; } = -1;
+        public virtual int Id { get; set; } = NoId;
         public IViewParent Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         private ViewStates visibility;
@@ -78,14 +126,42 @@ namespace Android.Views
         public Java.Lang.Object GetTag(int key) => keyedTags.TryGetValue(key, out var v) ? v : null;
         public void SetTag(int key, Java.Lang.Object value) => keyedTags[key] = value;
 
-        public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
+        private EventHandler click;
+        private EventHandler<LongClickEventArgs> longClick;
+
+        public event EventHandler Click
+        {
+            add
+            {
+                click += value;
+                Clickable = true;
+            }
+            remove => click -= value;
+        }
+
+        public event EventHandler<LongClickEventArgs> LongClick
+        {
+            add
+            {
+                longClick += value;
+                LongClickable = true;
+            }
+            remove => longClick -= value;
+        }
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         private IOnClickListener clickListener;
-        public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
 
-        public bool HasOnClickListeners => Click != null || clickListener != null;
+        public void SetOnClickListener(IOnClickListener listener)
+        {
+            clickListener = listener;
+            if (listener != null)
+            {
+                Clickable = true;
+            }
+        }
+
+        public bool HasOnClickListeners => click != null || clickListener != null;
 
         public event EventHandler<TouchEventArgs> Touch;
 
@@ -113,12 +189,16 @@ namespace Android.Views
 
         public virtual bool OnTouchEvent(MotionEvent e)
         {
-            if (e.Action == MotionEventActions.Up && (Clickable || HasOnClickListeners))
+            bool clickable = Clickable || LongClickable;
+            if (!Enabled)
+            {
+                return clickable;
+            }
+            if (clickable && e.Action == MotionEventActions.Up)
             {
                 PerformClick();
-                return true;
             }
-            return Clickable;
+            return clickable;
         }
 
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
@@ -127,33 +207,100 @@ namespace Android.Views
 
         /// <summary>The observer of the whole tree the view is in (kept by its root).</summary>
         public ViewTreeObserver ViewTreeObserver => Parent is View p ? p.ViewTreeObserver : viewTreeObserver ??= new ViewTreeObserver();
-        public bool HasOnLongClickListeners => LongClick != null;
+        public bool HasOnLongClickListeners => longClick != null;
 
-        /// <summary>A tap: the click listeners run when the view is enabled.</summary>
+        /// <summary>The click listeners run (Android's performClick; whether the view is enabled is the caller's matter).</summary>
         public virtual bool PerformClick()
         {
-            if (!Enabled || (Click == null && clickListener == null))
+            if (click == null && clickListener == null)
             {
                 return false;
             }
-            OnPerformClick();
-            Click?.Invoke(this, EventArgs.Empty);
+            click?.Invoke(this, EventArgs.Empty);
             clickListener?.OnClick(this);
             return true;
         }
 
-        internal virtual void OnPerformClick() { }
+        public bool CallOnClick() => PerformClick();
 
         public virtual bool PerformLongClick()
         {
-            if (!Enabled || LongClick == null)
+            if (longClick == null)
             {
                 return false;
             }
             var args = new LongClickEventArgs(true);
-            LongClick(this, args);
+            longClick(this, args);
             return args.Handled;
         }
+
+        /// <summary>
+        /// A tap on the view, as a finger gives it: the touch goes to the view, and when the view
+        /// does not take it, to its parent, and so on up (a row of a list raises the item click).
+        /// </summary>
+        public bool Tap()
+        {
+            View child = null;
+            for (var v = this; v != null; child = v, v = v.Parent as View)
+            {
+                if (v.HandleTap(child))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>A long press on the view, passed up the same way as a tap.</summary>
+        public bool LongTap()
+        {
+            View child = null;
+            for (var v = this; v != null; child = v, v = v.Parent as View)
+            {
+                if (v.HandleLongTap(child))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        internal virtual bool HandleTap(View child)
+        {
+            if (!DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0)))
+            {
+                return false;
+            }
+            DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            return true;
+        }
+
+        internal virtual bool HandleLongTap(View child)
+        {
+            if (Enabled && LongClickable)
+            {
+                PerformLongClick();
+                return true;
+            }
+            return Clickable || LongClickable;
+        }
+
+        public event EventHandler<UnhandledKeyEventEventArgs> UnhandledKeyEvent;
+
+        /// <summary>A key: OnKeyDown or OnKeyUp, then the unhandled-key listeners if the view did not use it.</summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            var handled = e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+            if (!handled && UnhandledKeyEvent != null)
+            {
+                var args = new UnhandledKeyEventEventArgs(false, e);
+                UnhandledKeyEvent(this, args);
+                handled = args.Handled;
+            }
+            return handled;
+        }
+
+        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e) => false;
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
@@ -247,18 +394,23 @@ namespace Android.Views
             public MotionEvent Event { get; }
         }
 
+        public class UnhandledKeyEventEventArgs : EventArgs
+        {
+            public UnhandledKeyEventEventArgs(bool handled, KeyEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public KeyEvent Event { get; }
+        }
+
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
             public bool HasFocus { get; }
         }
-    }
-
-    public class LayoutInflater : Java.Lang.Object
-    {
-        private LayoutInflater(Context context) { Context = context; }
-        public Context Context { get; }
-        public static LayoutInflater From(Context context) => new LayoutInflater(context);
     }
 
     public interface IBinder : Android.Runtime.IJavaObject
@@ -335,6 +487,9 @@ namespace Android.Views
         /// <summary>The children, in order.</summary>
         public IReadOnlyList<View> Children => children;
 
+        /// <summary>The layout parameters of a child, from the layout_* attributes of its element.</summary>
+        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+
         public override View FindViewById(int id)
         {
             if (Id == id)
@@ -360,6 +515,12 @@ namespace Android.Views
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
+
+            public LayoutParams(Context c, IAttributeSet attrs)
+            {
+                Width = XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_width"));
+                Height = XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_height"));
+            }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -368,6 +529,21 @@ namespace Android.Views
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public MarginLayoutParams(LayoutParams source) : base(source) { }
+
+            public MarginLayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
+            {
+                int Margin(string name) => XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name) ?? "0px");
+                var all = attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_margin");
+                if (all != null)
+                {
+                    SetMargins(Margin("layout_margin"), Margin("layout_margin"), Margin("layout_margin"), Margin("layout_margin"));
+                    return;
+                }
+                LeftMargin = Margin(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_marginStart") != null ? "layout_marginStart" : "layout_marginLeft");
+                RightMargin = Margin(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_marginEnd") != null ? "layout_marginEnd" : "layout_marginRight");
+                TopMargin = Margin("layout_marginTop");
+                BottomMargin = Margin("layout_marginBottom");
+            }
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }

@@ -50,11 +50,13 @@ namespace AndroidX.Fragment.App
         internal FragmentManager.State state;
         internal FragmentManager manager;
         internal int containerId;
+        internal int fragmentId;
+        internal bool fromLayout;
         private FragmentManager childManager;
 
         public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
-        public int Id => containerId;
+        public int Id => fragmentId != 0 ? fragmentId : containerId;
         public FragmentActivity Activity => manager?.Host;
         public Context Context => manager?.Host;
         public Android.Content.Res.Resources Resources => Context.Resources;
@@ -96,10 +98,28 @@ namespace AndroidX.Fragment.App
         internal virtual void PerformCreateView()
         {
             var container = containerId != 0 ? (manager.Parent?.View?.FindViewById(containerId) ?? Activity.FindViewById(containerId)) as ViewGroup : null;
-            View = OnCreateView(LayoutInflater.From(Context), container, null);
+            View = OnCreateView(Inflater(), container, null);
             if (View != null)
             {
                 container?.AddView(View);
+                OnViewCreated(View, null);
+            }
+        }
+
+        /// <summary>The inflater the fragment's views are made with: fragments in its layouts become its children.</summary>
+        internal LayoutInflater Inflater()
+        {
+            var inflater = LayoutInflater.From(Context);
+            inflater.FragmentManager = ChildFragmentManager;
+            return inflater;
+        }
+
+        /// <summary>A fragment declared in a layout: its view goes where the element was.</summary>
+        internal void PerformCreateViewFromLayout(ViewGroup parent)
+        {
+            View = OnCreateView(Inflater(), parent, null);
+            if (View != null)
+            {
                 OnViewCreated(View, null);
             }
         }
@@ -172,7 +192,7 @@ namespace AndroidX.Fragment.App
             {
                 return;
             }
-            var view = OnCreateView(LayoutInflater.From(Context), null, null);
+            var view = OnCreateView(Inflater(), null, null);
             if (view != null)
             {
                 Dialog.SetContentView(view);
@@ -212,7 +232,7 @@ namespace AndroidX.Fragment.App
 
         public IList<Fragment> Fragments => fragments.ToList();
 
-        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.containerId == id);
+        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.fragmentId == id) ?? fragments.LastOrDefault(f => f.containerId == id);
         public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
@@ -233,6 +253,31 @@ namespace AndroidX.Fragment.App
             f.PerformCreate();
             f.PerformCreateView();
             MoveTo(f, Target);
+        }
+
+        /// <summary>
+        /// A &lt;fragment&gt; of a layout being inflated: it is added under the element's id, made up to
+        /// its view (which the inflater puts in the layout), then brought to the host's state.
+        /// </summary>
+        internal View AddFromLayout(Fragment f, int id, int containerId, string tag, ViewGroup parent)
+        {
+            f.manager = this;
+            f.fromLayout = true;
+            f.fragmentId = id == View.NoId ? 0 : id;
+            f.containerId = containerId == View.NoId ? 0 : containerId;
+            f.Tag = tag;
+            fragments.Add(f);
+            f.state = State.Created;
+            f.PerformCreate();
+            f.PerformCreateViewFromLayout(parent);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                if (fragments.Contains(f))
+                {
+                    MoveTo(f, Target);
+                }
+            });
+            return f.View;
         }
 
         internal void Remove(Fragment f)
