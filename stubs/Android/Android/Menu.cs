@@ -26,7 +26,21 @@ namespace Android.Views
         IMenuItem SetTitle(string title);
         IMenuItem SetTitle(int title);
         IMenuItem SetIcon(int iconRes);
+        bool IsActionViewExpanded { get; }
+        IMenuItem SetActionView(View view);
+        IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener);
+        bool ExpandActionView();
+        bool CollapseActionView();
     }
+
+    public interface IMenuItemOnActionExpandListener : Android.Runtime.IJavaObject
+    {
+        bool OnMenuItemActionExpand(IMenuItem item);
+        bool OnMenuItemActionCollapse(IMenuItem item);
+    }
+
+    [Flags]
+    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
 
     public interface IMenu : Android.Runtime.IJavaObject
     {
@@ -36,7 +50,10 @@ namespace Android.Views
         void RemoveItem(int id);
         void Clear();
         IMenuItem Add(int groupId, int itemId, int order, string title);
+        IMenuItem Add(string title);
         void SetGroupVisible(int group, bool visible);
+        void SetGroupDividerEnabled(bool groupDividerEnabled);
+        bool HasVisibleItems { get; }
     }
 
     public interface ISubMenu : IMenu
@@ -70,13 +87,38 @@ namespace Android.Views
             return null;
         }
 
-        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
-        public void Clear() => items.Clear();
+        /// <summary>Raised when items are added, removed or change how they show.</summary>
+        internal event Action Changed;
 
+        internal void OnChanged() => Changed?.Invoke();
+
+        public bool GroupDividerEnabled { get; private set; }
+
+        public void SetGroupDividerEnabled(bool groupDividerEnabled) => GroupDividerEnabled = groupDividerEnabled;
+
+        public bool HasVisibleItems => items.Any(i => i.IsVisible);
+
+        public void RemoveItem(int id)
+        {
+            items.RemoveAll(i => i.ItemId == id);
+            OnChanged();
+        }
+
+        public void Clear()
+        {
+            items.Clear();
+            OnChanged();
+        }
+
+        public IMenuItem Add(string title) => Add(0, 0, 0, title);
+
+        /// <summary>Adds an item; items keep the order of their order number, then of adding.</summary>
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var item = new MenuItem(context, itemId, groupId) { TitleFormatted = title };
-            items.Add(item);
+            var item = new MenuItem(context, itemId, groupId) { TitleFormatted = title, Order = order, Owner = this };
+            int index = items.FindLastIndex(i => i.Order <= order) + 1;
+            items.Insert(index, item);
+            OnChanged();
             return item;
         }
 
@@ -103,6 +145,10 @@ namespace Android.Views
             GroupId = groupId;
         }
 
+        internal Menu Owner { get; set; }
+        internal int Order { get; set; }
+        private IMenuItemOnActionExpandListener expandListener;
+
         public int ItemId { get; }
         public int GroupId { get; }
         public string TitleFormatted { get; internal set; }
@@ -114,13 +160,99 @@ namespace Android.Views
         public bool HasSubMenu => SubMenu != null;
         public ISubMenu SubMenu { get; internal set; }
         public View ActionView { get; set; }
+        public ShowAsAction ShowAsAction { get; set; }
+        public bool IsActionViewExpanded { get; private set; }
 
-        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
+        /// <summary>Items of a group with checkableBehavior "single": checking one unchecks the others.</summary>
+        internal bool Exclusive { get; set; }
+
+        private IMenuItem Changed()
+        {
+            Owner?.OnChanged();
+            return this;
+        }
+
+        public IMenuItem SetVisible(bool visible)
+        {
+            IsVisible = visible;
+            return Changed();
+        }
+
+        public IMenuItem SetChecked(bool isChecked)
+        {
+            if (isChecked && Exclusive && Owner != null)
+            {
+                foreach (var other in Owner.items.Where(i => i != this && i.GroupId == GroupId))
+                {
+                    other.IsChecked = false;
+                }
+            }
+            IsChecked = isChecked;
+            return Changed();
+        }
+
+        public IMenuItem SetEnabled(bool enabled)
+        {
+            IsEnabled = enabled;
+            return Changed();
+        }
+
+        public IMenuItem SetTitle(string title)
+        {
+            TitleFormatted = title;
+            return Changed();
+        }
+
         public IMenuItem SetTitle(int title) => SetTitle(context.GetString(title));
-        public IMenuItem SetIcon(int iconRes) { IconRes = iconRes; return this; }
+
+        public IMenuItem SetIcon(int iconRes)
+        {
+            IconRes = iconRes;
+            return Changed();
+        }
+
+        public IMenuItem SetActionView(View view)
+        {
+            ActionView = view;
+            return Changed();
+        }
+
+        public IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener)
+        {
+            expandListener = listener;
+            return this;
+        }
+
+        /// <summary>Shows the item's action view in place of the item, when the listener agrees.</summary>
+        public bool ExpandActionView()
+        {
+            if (ActionView == null || IsActionViewExpanded)
+            {
+                return false;
+            }
+            if (expandListener != null && !expandListener.OnMenuItemActionExpand(this))
+            {
+                return false;
+            }
+            IsActionViewExpanded = true;
+            Changed();
+            return true;
+        }
+
+        public bool CollapseActionView()
+        {
+            if (!IsActionViewExpanded)
+            {
+                return false;
+            }
+            if (expandListener != null && !expandListener.OnMenuItemActionCollapse(this))
+            {
+                return false;
+            }
+            IsActionViewExpanded = false;
+            Changed();
+            return true;
+        }
     }
 
     public class MenuInflater : Java.Lang.Object
@@ -146,13 +278,13 @@ namespace Android.Views
             Fill(XElement.Load(file), (Menu)menu, 0);
         }
 
-        private void Fill(XElement parent, Menu menu, int groupId)
+        private void Fill(XElement parent, Menu menu, int groupId, string checkableBehavior = null)
         {
             foreach (var e in parent.Elements())
             {
                 if (e.Name.LocalName == "group")
                 {
-                    Fill(e, menu, Id(e, "id"));
+                    Fill(e, menu, Id(e, "id"), (string)e.Attribute(Host.AndroidNs + "checkableBehavior"));
                     continue;
                 }
                 if (e.Name.LocalName != "item")
@@ -162,8 +294,25 @@ namespace Android.Views
                 var item = (MenuItem)menu.Add(groupId, Id(e, "id"), 0, ResourceTable.Resolve((string)e.Attribute(Host.AndroidNs + "title")));
                 item.SetVisible((string)e.Attribute(Host.AndroidNs + "visible") != "false");
                 item.SetChecked((string)e.Attribute(Host.AndroidNs + "checked") == "true");
-                item.IsCheckable = (string)e.Attribute(Host.AndroidNs + "checkable") == "true";
+                item.IsCheckable = (string)e.Attribute(Host.AndroidNs + "checkable") == "true" || checkableBehavior == "single" || checkableBehavior == "all";
+                item.Exclusive = checkableBehavior == "single";
+                item.SetEnabled((string)e.Attribute(Host.AndroidNs + "enabled") != "false");
                 item.SetIcon(Id(e, "icon"));
+                var app = XNamespace.Get(Android.Views.XmlAttributeSet.AppNs);
+                var showAsAction = (string)e.Attribute(app + "showAsAction") ?? (string)e.Attribute(Host.AndroidNs + "showAsAction");
+                foreach (var flag in (showAsAction ?? string.Empty).Split('|', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (Enum.TryParse<ShowAsAction>(flag.Replace("_", string.Empty), true, out var f))
+                    {
+                        item.ShowAsAction |= f;
+                    }
+                }
+                var actionViewClass = (string)e.Attribute(app + "actionViewClass") ?? (string)e.Attribute(Host.AndroidNs + "actionViewClass");
+                if (actionViewClass != null)
+                {
+                    var type = ViewClasses.Resolve(actionViewClass, typeof(View)) ?? throw new InflateException("Cannot instantiate class: " + actionViewClass);
+                    item.ActionView = (View)Activator.CreateInstance(type, context);
+                }
                 if (e.Element("menu") is XElement sub)
                 {
                     var subMenu = new Menu(context);
@@ -175,9 +324,23 @@ namespace Android.Views
     }
 }
 
+namespace AndroidX.AppCompat.View.Menu
+{
+    /// <summary>The menus AppCompat builds (popup and toolbar menus); they can show their items' icons.</summary>
+    public class MenuBuilder : Android.Views.Menu
+    {
+        public MenuBuilder(Context context) : base(context) { }
+
+        public bool OptionalIconsVisible { get; private set; }
+
+        public void SetOptionalIconsVisible(bool visible) => OptionalIconsVisible = visible;
+    }
+}
+
 namespace AndroidX.AppCompat.Widget
 {
     using Android.Views;
+    using View = Android.Views.View;
 
     /// <summary>A popup menu anchored on a view. While shown, the device can tap its items.</summary>
     public class PopupMenu : Java.Lang.Object
@@ -191,7 +354,7 @@ namespace AndroidX.AppCompat.Widget
         {
             this.context = context;
             Anchor = anchor;
-            Menu = new Menu(context);
+            Menu = new AndroidX.AppCompat.View.Menu.MenuBuilder(context);
         }
 
         public View Anchor { get; }

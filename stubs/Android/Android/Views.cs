@@ -133,6 +133,8 @@ namespace Android.Views
         {
             add
             {
+                // As in Xamarin, the event is the view's one click listener: it replaces a listener set before.
+                clickListener = null;
                 click += value;
                 Clickable = true;
             }
@@ -154,6 +156,7 @@ namespace Android.Views
 
         public void SetOnClickListener(IOnClickListener listener)
         {
+            click = null;
             clickListener = listener;
             if (listener != null)
             {

@@ -55,6 +55,14 @@ namespace AndroidX.Fragment.App
         private FragmentManager childManager;
 
         public Bundle Arguments { get; set; }
+        public Fragment TargetFragment { get; private set; }
+        public int TargetRequestCode { get; private set; }
+
+        public void SetTargetFragment(Fragment fragment, int requestCode)
+        {
+            TargetFragment = fragment;
+            TargetRequestCode = requestCode;
+        }
         public string Tag { get; internal set; }
         public int Id => fragmentId != 0 ? fragmentId : containerId;
         public FragmentActivity Activity => manager?.Host;
@@ -409,40 +417,81 @@ namespace AndroidX.AppCompat.App
         public AppCompatDialog(Context context) : base(context) { }
     }
 
-    /// <summary>A dialog with a title, a message or list, an optional view and up to three buttons.</summary>
+    /// <summary>
+    /// A dialog with a title, a message or list, an optional view and up to three buttons. A button
+    /// runs its handler, then closes the dialog (unless the app put its own click listener on it).
+    /// </summary>
     public class AlertDialog : AppCompatDialog
     {
-        private readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+        private readonly Dictionary<int, Android.Widget.Button> buttons = new Dictionary<int, Android.Widget.Button>();
 
         internal AlertDialog(Context context) : base(context) { }
 
         public string Message { get; private set; }
+        public int IconResource { get; private set; }
+
+        /// <summary>The texts of the list's items, if the dialog has a list.</summary>
         public IReadOnlyList<string> Items { get; internal set; }
-        public EventHandler<DialogClickEventArgs> ItemClick { get; internal set; }
+
+        /// <summary>The checked item of a single-choice list (-1 for none).</summary>
+        public int CheckedItem { get; internal set; } = -1;
+
+        internal Action<int> itemClick;
+        internal bool dismissOnItemClick = true;
 
         public void SetMessage(string message) => Message = message;
 
-        public Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
+        public Android.Widget.Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
 
         /// <summary>The buttons that are set, by which (-1 positive, -2 negative, -3 neutral).</summary>
-        public IReadOnlyDictionary<int, Button> Buttons => buttons;
+        public IReadOnlyDictionary<int, Android.Widget.Button> Buttons => buttons;
 
-        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
+        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
         {
-            var button = new Button(Context) { Text = text };
-            button.Click += (s, e) =>
-            {
-                handler?.Invoke(this, new DialogClickEventArgs(which));
-                Dismiss();
-            };
+            var button = new Android.Widget.Button(Context) { Text = text };
+            button.SetOnClickListener(new ButtonHandler(this, which, handler, listener));
             buttons[which] = button;
         }
 
-        /// <summary>A tap on list item i: the handler runs, then the dialog closes.</summary>
+        private sealed class ButtonHandler : Java.Lang.Object, Android.Views.View.IOnClickListener
+        {
+            private readonly AlertDialog dialog;
+            private readonly int which;
+            private readonly EventHandler<DialogClickEventArgs> handler;
+            private readonly IDialogInterfaceOnClickListener listener;
+
+            public ButtonHandler(AlertDialog dialog, int which, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
+            {
+                this.dialog = dialog;
+                this.which = which;
+                this.handler = handler;
+                this.listener = listener;
+            }
+
+            public void OnClick(Android.Views.View v)
+            {
+                handler?.Invoke(dialog, new DialogClickEventArgs(which));
+                listener?.OnClick(dialog, which);
+                dialog.Dismiss();
+            }
+        }
+
+        /// <summary>A tap on list item i: the handler runs; a plain list then closes, a single-choice list marks the item.</summary>
         public void ClickItem(int index)
         {
-            ItemClick?.Invoke(this, new DialogClickEventArgs(index));
-            Dismiss();
+            if (Items == null || index < 0 || index >= Items.Count)
+            {
+                return;
+            }
+            if (!dismissOnItemClick)
+            {
+                CheckedItem = index;
+            }
+            itemClick?.Invoke(index);
+            if (dismissOnItemClick)
+            {
+                Dismiss();
+            }
         }
 
         public class Builder : Java.Lang.Object
@@ -450,12 +499,17 @@ namespace AndroidX.AppCompat.App
             private readonly Context context;
             private string title;
             private string message;
-            private View view;
+            private int icon;
+            private Android.Views.View view;
             private bool cancelable = true;
             private string[] items;
-            private EventHandler<DialogClickEventArgs> itemClick;
-            private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(int, string, EventHandler<DialogClickEventArgs>)>();
+            private int checkedItem = -1;
+            private bool singleChoice;
+            private Action<AlertDialog, int> itemClick;
+            private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler, IDialogInterfaceOnClickListener Listener)> buttons =
+                new List<(int, string, EventHandler<DialogClickEventArgs>, IDialogInterfaceOnClickListener)>();
             private EventHandler dismiss;
+            private EventHandler cancel;
 
             public Builder(Context context) { this.context = context; }
 
@@ -465,24 +519,61 @@ namespace AndroidX.AppCompat.App
             public virtual Builder SetTitle(int titleId) => SetTitle(context.GetString(titleId));
             public virtual Builder SetMessage(string message) { this.message = message; return this; }
             public virtual Builder SetMessage(int messageId) => SetMessage(context.GetString(messageId));
-            public virtual Builder SetView(View view) { this.view = view; return this; }
+            public virtual Builder SetIcon(int iconId) { icon = iconId; return this; }
+            public virtual Builder SetView(Android.Views.View view) { this.view = view; return this; }
+            public virtual Builder SetView(int layoutResId) => SetView(Android.Views.LayoutInflater.From(context).Inflate(layoutResId, null));
             public virtual Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; itemClick = handler; return this; }
             public virtual Builder SetOnDismissListener(EventHandler handler) { dismiss = handler; return this; }
+            public virtual Builder SetOnCancelListener(EventHandler handler) { cancel = handler; return this; }
 
-            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler)
+            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {
-                buttons.RemoveAll(b => b.Which == which);
-                buttons.Add((which, text, handler));
+                this.items = items;
+                singleChoice = false;
+                itemClick = (d, i) => handler?.Invoke(d, new DialogClickEventArgs(i));
                 return this;
             }
 
-            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler);
-            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, context.GetString(textId), handler);
-            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler);
-            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, context.GetString(textId), handler);
-            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-3, text, handler);
-            public virtual Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-3, context.GetString(textId), handler);
+            public virtual Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(context.Resources.GetStringArray(itemsId), handler);
+
+            public virtual Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
+            {
+                this.items = items;
+                this.checkedItem = checkedItem;
+                singleChoice = true;
+                itemClick = (d, i) => handler?.Invoke(d, new DialogClickEventArgs(i));
+                return this;
+            }
+
+            /// <summary>A single-choice list whose rows come from the adapter (the item texts are its items).</summary>
+            public virtual Builder SetSingleChoiceItems(Android.Widget.IListAdapter adapter, int checkedItem, IDialogInterfaceOnClickListener listener)
+            {
+                items = Enumerable.Range(0, adapter.Count).Select(i => adapter.GetView(i, null, null) is Android.Widget.TextView t ? t.Text : adapter.GetItem(i)?.ToString()).ToArray();
+                this.checkedItem = checkedItem;
+                singleChoice = true;
+                itemClick = (d, i) => listener?.OnClick(d, i);
+                return this;
+            }
+
+            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
+            {
+                buttons.RemoveAll(b => b.Which == which);
+                if (text != null)
+                {
+                    buttons.Add((which, text, handler, listener));
+                }
+                return this;
+            }
+
+            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler, null);
+            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, context.GetString(textId), handler, null);
+            public virtual Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => Button(-1, text, null, listener);
+            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler, null);
+            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, context.GetString(textId), handler, null);
+            public virtual Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => Button(-2, text, null, listener);
+            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-3, text, handler, null);
+            public virtual Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-3, context.GetString(textId), handler, null);
+            public virtual Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => Button(-3, text, null, listener);
 
             public AlertDialog Create()
             {
@@ -492,20 +583,31 @@ namespace AndroidX.AppCompat.App
                     dialog.SetTitle(title);
                 }
                 dialog.SetMessage(message);
+                dialog.IconResource = icon;
                 dialog.SetCancelable(cancelable);
                 if (view != null)
                 {
                     dialog.SetContentView(view);
                 }
                 dialog.Items = items;
-                dialog.ItemClick = itemClick;
+                dialog.CheckedItem = checkedItem;
+                dialog.dismissOnItemClick = !singleChoice;
+                if (itemClick != null)
+                {
+                    var click = itemClick;
+                    dialog.itemClick = i => click(dialog, i);
+                }
                 foreach (var b in buttons)
                 {
-                    dialog.AddButton(b.Which, b.Text, b.Handler);
+                    dialog.AddButton(b.Which, b.Text, b.Handler, b.Listener);
                 }
                 if (dismiss != null)
                 {
                     dialog.DismissEvent += dismiss;
+                }
+                if (cancel != null)
+                {
+                    dialog.CancelEvent += cancel;
                 }
                 return dialog;
             }
@@ -516,27 +618,6 @@ namespace AndroidX.AppCompat.App
                 dialog.Show();
                 return dialog;
             }
-        }
-    }
-}
-
-namespace AndroidX.AppCompat.Widget
-{
-    public class Toolbar : ViewGroup
-    {
-        public Toolbar(Context context) : base(context) { }
-        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
-
-        public event EventHandler<NavigationClickEventArgs> NavigationClick;
-
-        /// <summary>A tap on the navigation (back or menu) button.</summary>
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-
-        public class NavigationClickEventArgs : EventArgs
-        {
         }
     }
 }
