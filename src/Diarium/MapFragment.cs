@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using AndroidX.Transition;
 using MeltaRo;
 
 namespace Diarium

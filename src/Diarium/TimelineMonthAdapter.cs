@@ -9,7 +9,6 @@ using Android.Graphics;
 using System.Linq;
 using MeltaRo;
 using Android.Content.Res;
-using AndroidX.Core.Graphics.Drawable;
 using AndroidX.Fragment.App;
 
 namespace Diarium

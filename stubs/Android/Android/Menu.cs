@@ -51,6 +51,7 @@ namespace Android.Views
         void Clear();
         IMenuItem Add(int groupId, int itemId, int order, string title);
         IMenuItem Add(string title);
+        IMenuItem Add(int groupId, int itemId, int order, int titleRes);
         void SetGroupVisible(int group, bool visible);
         void SetGroupDividerEnabled(bool groupDividerEnabled);
         bool HasVisibleItems { get; }
@@ -111,6 +112,8 @@ namespace Android.Views
         }
 
         public IMenuItem Add(string title) => Add(0, 0, 0, title);
+
+        public IMenuItem Add(int groupId, int itemId, int order, int titleRes) => Add(groupId, itemId, order, context.GetString(titleRes));
 
         /// <summary>Adds an item; items keep the order of their order number, then of adding.</summary>
         public IMenuItem Add(int groupId, int itemId, int order, string title)

@@ -632,6 +632,28 @@ namespace Android.Text.Method
     using Android.Widget;
     using Android.Text.Style;
 
+    public interface IKeyListener : Android.Runtime.IJavaObject
+    {
+        InputTypes InputType { get; }
+
+        /// <summary>The typed text with the characters the listener does not take left out.</summary>
+        string Filter(string typed);
+    }
+
+    /// <summary>Takes only the given characters (digits and separators, say).</summary>
+    public class DigitsKeyListener : Java.Lang.Object, IKeyListener
+    {
+        private readonly string accepted;
+
+        private DigitsKeyListener(string accepted) { this.accepted = accepted; }
+
+        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener(accepted);
+
+        public InputTypes InputType => InputTypes.ClassNumber | InputTypes.NumberFlagDecimal;
+
+        public string Filter(string typed) => new string((typed ?? string.Empty).Where(c => accepted.IndexOf(c) >= 0).ToArray());
+    }
+
     public interface IMovementMethod : Android.Runtime.IJavaObject
     {
         bool OnTouchEvent(TextView widget, ISpannable text, MotionEvent e);

@@ -261,6 +261,10 @@ namespace Android.Widget
         /// </summary>
         public void TypeText(string value)
         {
+            if (keyListener != null)
+            {
+                value = keyListener.Filter(value);
+            }
             if (text is IEditable editable && SelectionStart >= 0)
             {
                 int start = System.Math.Min(SelectionStart, SelectionEnd);
@@ -280,17 +284,63 @@ namespace Android.Widget
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
         public GravityFlags Gravity { get; set; }
         public float TextSize { get; set; } = 14;
+        /// <summary>The text colours (the theme's default colour until the code sets one).</summary>
+        public Android.Content.Res.ColorStateList TextColors { get; private set; } = Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.Black);
+        public int CurrentTextColor => TextColors.DefaultColor;
         public Android.Graphics.Color? TextColor { get; private set; }
+        public int MaxWidth { get; private set; } = int.MaxValue;
+        public float ShadowRadius { get; private set; }
+        public Android.Content.Res.ColorStateList CompoundDrawableTintList { get; set; }
+
+        /// <summary>The drawables at the left, top, right and bottom of the text.</summary>
+        public Android.Graphics.Drawables.Drawable[] GetCompoundDrawables() => (Android.Graphics.Drawables.Drawable[])compoundDrawables.Clone();
+
+        private Android.Graphics.Drawables.Drawable[] compoundDrawables = new Android.Graphics.Drawables.Drawable[4];
+
+        public void SetCompoundDrawables(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) =>
+            compoundDrawables = new[] { left, top, right, bottom };
+
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) =>
+            compoundDrawables = new[] { left, top, right, bottom }.Select(id => id == 0 ? null : new Android.Graphics.Drawables.Drawable(id)).ToArray();
+
+        public void SetMaxWidth(int maxPixels) => MaxWidth = maxPixels;
+        public void SetShadowLayer(float radius, float dx, float dy, Android.Graphics.Color color) => ShadowRadius = radius;
+
+        public void SetTextColor(Android.Content.Res.ColorStateList colors)
+        {
+            TextColors = colors ?? throw new ArgumentNullException(nameof(colors));
+            TextColor = new Android.Graphics.Color(colors.DefaultColor);
+        }
         public int MaxLines { get; set; } = int.MaxValue;
         public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
+
+        private Android.Text.Method.IKeyListener keyListener;
+
+        /// <summary>What keys the field takes; setting it also sets the input type, as on Android.</summary>
+        public Android.Text.Method.IKeyListener KeyListener
+        {
+            get => keyListener;
+            set
+            {
+                keyListener = value;
+                if (value != null)
+                {
+                    InputType = value.InputType;
+                }
+            }
+        }
         public bool SaveEnabled { get; set; } = true;
         public Android.Graphics.Typeface Typeface { get; set; }
         public Layout Layout => new Layout(() => text);
         public int TotalPaddingLeft => PaddingLeft;
         public int TotalPaddingTop => PaddingTop;
 
-        public void SetTextColor(Android.Graphics.Color color) => TextColor = color;
+        public void SetTextColor(Android.Graphics.Color color)
+        {
+            TextColor = color;
+            TextColors = Android.Content.Res.ColorStateList.ValueOf(color);
+        }
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
         public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) => Typeface = Android.Graphics.Typeface.Create(tf, style);
 

@@ -8,6 +8,24 @@ using Android.Content;
 using Android.OS;
 using Android.Util;
 
+namespace Android.Animation
+{
+    public enum LayoutTransitionType { ChangeAppearing = 0, ChangeDisappearing = 1, Appearing = 2, Disappearing = 3, Changing = 4 }
+
+    /// <summary>Which layout changes a view group animates (kept; nothing is animated).</summary>
+    public class LayoutTransition : Java.Lang.Object
+    {
+        private readonly HashSet<LayoutTransitionType> enabled = new HashSet<LayoutTransitionType>
+        {
+            LayoutTransitionType.ChangeAppearing, LayoutTransitionType.ChangeDisappearing, LayoutTransitionType.Appearing, LayoutTransitionType.Disappearing,
+        };
+
+        public void EnableTransitionType(LayoutTransitionType transitionType) => enabled.Add(transitionType);
+        public void DisableTransitionType(LayoutTransitionType transitionType) => enabled.Remove(transitionType);
+        public bool IsTransitionTypeEnabled(LayoutTransitionType transitionType) => enabled.Contains(transitionType);
+    }
+}
+
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
@@ -107,6 +125,9 @@ namespace Android.Views
         public bool Activated { get; set; }
         public bool IsFocused { get; private set; }
         public float Alpha { get; set; } = 1f;
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public Android.Graphics.Drawables.Drawable Foreground { get; set; }
         public float Elevation { get; set; }
         public string ContentDescription { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
@@ -145,6 +166,7 @@ namespace Android.Views
         {
             add
             {
+                longClickListener = null;
                 longClick += value;
                 LongClickable = true;
             }
@@ -210,7 +232,19 @@ namespace Android.Views
 
         /// <summary>The observer of the whole tree the view is in (kept by its root).</summary>
         public ViewTreeObserver ViewTreeObserver => Parent is View p ? p.ViewTreeObserver : viewTreeObserver ??= new ViewTreeObserver();
-        public bool HasOnLongClickListeners => longClick != null;
+        public bool HasOnLongClickListeners => longClick != null || longClickListener != null;
+
+        private IOnLongClickListener longClickListener;
+
+        public void SetOnLongClickListener(IOnLongClickListener listener)
+        {
+            longClick = null;
+            longClickListener = listener;
+            if (listener != null)
+            {
+                LongClickable = true;
+            }
+        }
 
         /// <summary>The click listeners run (Android's performClick; whether the view is enabled is the caller's matter).</summary>
         public virtual bool PerformClick()
@@ -228,6 +262,10 @@ namespace Android.Views
 
         public virtual bool PerformLongClick()
         {
+            if (longClickListener != null)
+            {
+                return longClickListener.OnLongClick(this);
+            }
             if (longClick == null)
             {
                 return false;
@@ -380,6 +418,11 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
+        public interface IOnLongClickListener : Android.Runtime.IJavaObject
+        {
+            bool OnLongClick(View v);
+        }
+
         public interface IOnTouchListener : Android.Runtime.IJavaObject
         {
             bool OnTouch(View v, MotionEvent e);
@@ -422,6 +465,7 @@ namespace Android.Views
 
     public interface IViewParent : Android.Runtime.IJavaObject
     {
+        IViewParent Parent { get; }
     }
 
     public class ViewGroup : View, IViewParent
@@ -429,7 +473,16 @@ namespace Android.Views
         private readonly List<View> children = new List<View>();
 
         public ViewGroup(Context context) : base(context) { }
-        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            if (attrs?.GetAttributeValue(XmlAttributeSet.AndroidNs, "animateLayoutChanges") == "true")
+            {
+                LayoutTransition = new Android.Animation.LayoutTransition();
+            }
+        }
+
+        /// <summary>The animations of layout changes (android:animateLayoutChanges); nothing is animated here.</summary>
+        public Android.Animation.LayoutTransition LayoutTransition { get; set; }
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public int ChildCount => children.Count;

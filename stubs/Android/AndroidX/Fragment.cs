@@ -11,6 +11,22 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
+namespace Android.Content
+{
+    /// <summary>A tap on an item of a dialog's multi-choice list.</summary>
+    public class DialogMultiChoiceClickEventArgs : EventArgs
+    {
+        public DialogMultiChoiceClickEventArgs(int which, bool isChecked)
+        {
+            Which = which;
+            IsChecked = isChecked;
+        }
+
+        public int Which { get; }
+        public bool IsChecked { get; }
+    }
+}
+
 namespace AndroidX.Activity
 {
     public class ComponentActivity : Android.App.Activity
@@ -42,6 +58,13 @@ namespace AndroidX.Fragment.App
         {
             SupportFragmentManager.RemoveAll();
             base.OnDestroy();
+        }
+
+        /// <summary>The fragments hear of the configuration change too.</summary>
+        public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            SupportFragmentManager.DispatchConfigurationChanged(newConfig);
         }
     }
 
@@ -84,6 +107,14 @@ namespace AndroidX.Fragment.App
 
         public void StartActivity(Intent intent) => RequireContext().StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
+
+        /// <summary>A launcher whose results come back to this fragment (its host activity starts the request).</summary>
+        public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
+            new AndroidX.Activity.Result.ActivityResultLauncher(() => Activity, contract, callback);
+
+        public bool ShouldShowRequestPermissionRationale(string permission) => Activity?.ShouldShowRequestPermissionRationale(permission) ?? false;
+
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -328,6 +359,15 @@ namespace AndroidX.Fragment.App
             f.ChildFragmentManager.MoveAllTo(f.state);
         }
 
+        internal void DispatchConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            foreach (var f in fragments.ToArray())
+            {
+                f.OnConfigurationChanged(newConfig);
+                f.ChildFragmentManager.DispatchConfigurationChanged(newConfig);
+            }
+        }
+
         internal void MoveAllTo(State target)
         {
             foreach (var f in fragments.ToArray())
@@ -404,6 +444,19 @@ namespace AndroidX.AppCompat.App
         public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = new ActionBar(toolbar);
     }
 
+    /// <summary>AppCompat's night mode setting for the whole app.</summary>
+    public static class AppCompatDelegate
+    {
+        public const int ModeNightFollowSystem = -1;
+        public const int ModeNightUnspecified = -100;
+        public const int ModeNightAuto = 0;
+        public const int ModeNightNo = 1;
+        public const int ModeNightYes = 2;
+        public const int ModeNightAutoBattery = 3;
+
+        public static int DefaultNightMode { get; set; } = ModeNightUnspecified;
+    }
+
     public class ActionBar : Java.Lang.Object
     {
         private readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
@@ -435,6 +488,9 @@ namespace AndroidX.AppCompat.App
 
         /// <summary>The checked item of a single-choice list (-1 for none).</summary>
         public int CheckedItem { get; internal set; } = -1;
+
+        /// <summary>The checked items of a multi-choice list (null for other lists).</summary>
+        public bool[] CheckedItems { get; internal set; }
 
         internal Action<int> itemClick;
         internal bool dismissOnItemClick = true;
@@ -483,7 +539,7 @@ namespace AndroidX.AppCompat.App
             {
                 return;
             }
-            if (!dismissOnItemClick)
+            if (!dismissOnItemClick && CheckedItems == null)
             {
                 CheckedItem = index;
             }
@@ -505,6 +561,7 @@ namespace AndroidX.AppCompat.App
             private string[] items;
             private int checkedItem = -1;
             private bool singleChoice;
+            private bool[] multiChecked;
             private Action<AlertDialog, int> itemClick;
             private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler, IDialogInterfaceOnClickListener Listener)> buttons =
                 new List<(int, string, EventHandler<DialogClickEventArgs>, IDialogInterfaceOnClickListener)>();
@@ -535,6 +592,21 @@ namespace AndroidX.AppCompat.App
             }
 
             public virtual Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(context.Resources.GetStringArray(itemsId), handler);
+
+            /// <summary>A list of check boxes: a tap flips the item in checkedItems and tells the handler; the dialog stays open.</summary>
+            public virtual Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler)
+            {
+                this.items = items;
+                multiChecked = checkedItems ?? new bool[items.Length];
+                singleChoice = true;
+                itemClick = (d, i) =>
+                {
+                    multiChecked[i] = !multiChecked[i];
+                    d.CheckedItems = multiChecked;
+                    handler?.Invoke(d, new DialogMultiChoiceClickEventArgs(i, multiChecked[i]));
+                };
+                return this;
+            }
 
             public virtual Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
             {
@@ -591,6 +663,7 @@ namespace AndroidX.AppCompat.App
                 }
                 dialog.Items = items;
                 dialog.CheckedItem = checkedItem;
+                dialog.CheckedItems = multiChecked;
                 dialog.dismissOnItemClick = !singleChoice;
                 if (itemClick != null)
                 {

@@ -222,6 +222,84 @@ namespace AndroidX.AppCompat.Widget
         }
     }
 
+    /// <summary>
+    /// Styled attributes: for each attribute id asked for, the value from the element's attributes,
+    /// else from the default style (the style resources' items, with their parents).
+    /// </summary>
+    public class TintTypedArray : Java.Lang.Object
+    {
+        private readonly string[] values;
+
+        private TintTypedArray(string[] values) { this.values = values; }
+
+        public static TintTypedArray ObtainStyledAttributes(Context context, IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes)
+        {
+            var values = new string[attrs.Length];
+            for (int i = 0; i < attrs.Length; i++)
+            {
+                string name;
+                try
+                {
+                    name = Android.Content.Res.ResourceTable.NameOf(attrs[i]).Name;
+                }
+                catch (Android.Content.Res.ResourcesNotFoundException)
+                {
+                    continue;
+                }
+                values[i] = set?.GetAttributeValue(XmlAttributeSet.AppNs, name) ?? set?.GetAttributeValue(XmlAttributeSet.AndroidNs, name);
+                foreach (var style in new[] { defStyleAttr, defStyleRes })
+                {
+                    if (values[i] == null && style != 0 && IsStyle(style))
+                    {
+                        values[i] = Android.Content.Res.ResourceTable.ThemeAttribute(style, name);
+                    }
+                }
+            }
+            return new TintTypedArray(values);
+        }
+
+        private static bool IsStyle(int id)
+        {
+            try
+            {
+                return Android.Content.Res.ResourceTable.NameOf(id).Type == "style";
+            }
+            catch (Android.Content.Res.ResourcesNotFoundException)
+            {
+                return false;
+            }
+        }
+
+        private string Value(int index) => index >= 0 && index < values.Length ? Android.Content.Res.ResourceTable.Resolve(values[index]) : null;
+
+        public int Length() => values.Length;
+
+        public bool HasValue(int index) => Value(index) != null;
+
+        public string GetString(int index) => Value(index);
+
+        public bool GetBoolean(int index, bool defValue) => Value(index) is string v ? v == "true" : defValue;
+
+        public Android.Content.Res.ColorStateList GetColorStateList(int index)
+        {
+            var v = Value(index);
+            if (v == null)
+            {
+                return null;
+            }
+            try
+            {
+                return Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.ParseColor(v));
+            }
+            catch (Java.Lang.IllegalArgumentException)
+            {
+                return null;
+            }
+        }
+
+        public void Recycle() { }
+    }
+
     public class LinearLayoutCompat : ViewGroup
     {
         public LinearLayoutCompat(Context context) : base(context) { }
