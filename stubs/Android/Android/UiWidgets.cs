@@ -354,6 +354,29 @@ namespace Android.Widget
             return EditorAction != null && args.Handled;
         }
 
+        /// <summary>A touch goes to the movement method first (it moves the cursor or opens a link), as on Android.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            bool handled = false;
+            if (MovementMethod != null && text is ISpannable spannable && Enabled)
+            {
+                handled = MovementMethod.OnTouchEvent(this, spannable, e);
+            }
+            return base.OnTouchEvent(e) || handled;
+        }
+
+        /// <summary>A tap on the character at offset of the text (on a link, say), in the plain grid of Layout.</summary>
+        public bool TapText(int offset)
+        {
+            var layout = Layout;
+            int line = layout.GetLineForOffset(offset);
+            float x = TotalPaddingLeft + (offset - layout.GetLineStart(line)) * Android.Text.Layout.CharWidth + 1;
+            float y = TotalPaddingTop + line * Android.Text.Layout.LineHeight + 1;
+            bool down = DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+            bool up = DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, y, 0));
+            return down || up;
+        }
+
         /// <summary>The context menu's text actions; the device has no clipboard of its own here, so only Select all is done.</summary>
         public virtual bool OnTextContextMenuItem(int id)
         {
@@ -424,6 +447,26 @@ namespace Android.Widget
         protected EditText(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         protected override bool DefaultEditable => true;
+        protected override bool ClickableByDefault => true;
+        protected override bool FocusableByDefault => true;
+
+        /// <summary>The movement method of a text field (it moves the cursor where the touch lands).</summary>
+        internal static readonly Android.Text.Method.ArrowKeyMovementMethod DefaultMovement = new Android.Text.Method.ArrowKeyMovementMethod();
+
+        /// <summary>A tap puts the cursor where it lands, gives the field the focus and shows the keyboard.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (MovementMethod == null && Enabled && EditableText is ISpannable s)
+            {
+                DefaultMovement.OnTouchEvent(this, s, e);
+            }
+            var handled = base.OnTouchEvent(e);
+            if (e.Action == MotionEventActions.Up && Enabled && RequestFocus())
+            {
+                new Android.Views.InputMethods.InputMethodManager().ShowSoftInput(this, Android.Views.InputMethods.ShowFlags.Implicit);
+            }
+            return handled;
+        }
 
         public void SetSelection(int index) => SetSelection(index, index);
 

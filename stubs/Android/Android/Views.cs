@@ -59,7 +59,11 @@ namespace Android.Views
         {
             Context = context;
             Clickable = ClickableByDefault;
+            Focusable = FocusableByDefault;
         }
+
+        /// <summary>Whether the kind of view takes the focus without being told (text fields do).</summary>
+        protected virtual bool FocusableByDefault => false;
 
         /// <summary>Whether the kind of view takes taps without being told (buttons do).</summary>
         protected virtual bool ClickableByDefault => false;
@@ -364,12 +368,33 @@ namespace Android.Views
         }
         public void Invalidate() { }
 
+        /// <summary>The view takes the focus from the view of its tree that had it (when it can take focus).</summary>
         public bool RequestFocus()
         {
+            if (!Focusable || !Enabled || Visibility != ViewStates.Visible)
+            {
+                return false;
+            }
+            if (IsFocused)
+            {
+                return true;
+            }
+            FindFocus(RootView)?.ClearFocus();
             IsFocused = true;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             return true;
         }
+
+        private static View FindFocus(View v)
+        {
+            if (v.IsFocused)
+            {
+                return v;
+            }
+            return v is ViewGroup g ? g.Children.Select(FindFocus).FirstOrDefault(f => f != null) : null;
+        }
+
+        public View FindFocus() => FindFocus(this);
 
         public void ClearFocus()
         {
