@@ -101,12 +101,21 @@ namespace Android.Views
 
         public void RemoveItem(int id)
         {
-            items.RemoveAll(i => i.ItemId == id);
+            foreach (var item in items.Where(i => i.ItemId == id).ToArray())
+            {
+                item.CollapseActionView();
+                items.Remove(item);
+            }
             OnChanged();
         }
 
+        /// <summary>Removes every item; an expanded action view is collapsed first, as on Android.</summary>
         public void Clear()
         {
+            foreach (var item in items.Where(i => i.IsActionViewExpanded).ToArray())
+            {
+                item.CollapseActionView();
+            }
             items.Clear();
             OnChanged();
         }

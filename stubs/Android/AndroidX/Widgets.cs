@@ -1,6 +1,5 @@
-// Stand-in for AndroidX Preference, RecyclerView, ViewPager2, CoordinatorLayout and Core (views):
-// lists ask their adapters for their items so the adapter code runs, preference
-// screens show their preferences as views the device can tap.
+// Stand-in for AndroidX CoordinatorLayout and Core's view helpers (pairs, insets): they keep what the
+// code gives them; the device has no system bars or keyboard insets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,9 +17,12 @@ namespace AndroidX.CoordinatorLayout.Widget
         public CoordinatorLayout(Context context) : base(context) { }
         public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs) { }
             public Behavior Behavior { get; set; }
         }
 
