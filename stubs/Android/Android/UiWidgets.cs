@@ -377,13 +377,51 @@ namespace Android.Widget
             return down || up;
         }
 
-        /// <summary>The context menu's text actions; the device has no clipboard of its own here, so only Select all is done.</summary>
+        // android.R.id of the text context menu's actions.
+        private const int IdSelectAll = 0x0102001f;
+        private const int IdCut = 0x01020020;
+        private const int IdCopy = 0x01020021;
+        private const int IdPaste = 0x01020022;
+        private const int IdPasteAsPlainText = 0x01020031;
+
+        /// <summary>The text context menu's actions on the selection, with the device's clipboard.</summary>
         public virtual bool OnTextContextMenuItem(int id)
         {
-            if (id == 0x0102001f /* android.R.id.selectAll */ && text is ISpannable s)
+            if (!(text is ISpannable spannable))
             {
-                Selection.SetSelection(s, 0, s.Length());
-                return true;
+                return false;
+            }
+            int min = Math.Max(0, Math.Min(SelectionStart, SelectionEnd));
+            int max = Math.Max(0, Math.Max(SelectionStart, SelectionEnd));
+            var clipboard = Context.GetSystemService(Android.Content.Context.ClipboardService) as Android.Content.ClipboardManager;
+            switch (id)
+            {
+                case IdSelectAll:
+                    Selection.SetSelection(spannable, 0, spannable.Length());
+                    return true;
+                case IdCopy:
+                case IdCut:
+                    if (clipboard == null || min == max)
+                    {
+                        return false;
+                    }
+                    clipboard.PrimaryClip = Android.Content.ClipData.NewPlainText(string.Empty, spannable.SubSequence(min, max));
+                    if (id == IdCut && text is IEditable cut)
+                    {
+                        cut.Delete(min, max);
+                    }
+                    return true;
+                case IdPaste:
+                case IdPasteAsPlainText:
+                    if (!(text is IEditable editable) || clipboard?.PrimaryClip == null || clipboard.PrimaryClip.ItemCount == 0)
+                    {
+                        return false;
+                    }
+                    var item = clipboard.PrimaryClip.GetItemAt(0);
+                    ICharSequence paste = id == IdPaste ? item.CoerceToStyledTextFormatted(Context) : new Java.Lang.String(item.CoerceToStyledTextFormatted(Context).ToString());
+                    editable.Replace(min, max, paste);
+                    Selection.SetSelection(editable, min + paste.Length());
+                    return true;
             }
             return false;
         }
