@@ -8,6 +8,24 @@ using Android.Content;
 using Android.OS;
 using Android.Util;
 
+namespace Android.Animation
+{
+    public enum LayoutTransitionType { ChangeAppearing = 0, ChangeDisappearing = 1, Appearing = 2, Disappearing = 3, Changing = 4 }
+
+    /// <summary>Which layout changes a view group animates (kept; nothing is animated).</summary>
+    public class LayoutTransition : Java.Lang.Object
+    {
+        private readonly HashSet<LayoutTransitionType> enabled = new HashSet<LayoutTransitionType>
+        {
+            LayoutTransitionType.ChangeAppearing, LayoutTransitionType.ChangeDisappearing, LayoutTransitionType.Appearing, LayoutTransitionType.Disappearing,
+        };
+
+        public void EnableTransitionType(LayoutTransitionType transitionType) => enabled.Add(transitionType);
+        public void DisableTransitionType(LayoutTransitionType transitionType) => enabled.Remove(transitionType);
+        public bool IsTransitionTypeEnabled(LayoutTransitionType transitionType) => enabled.Contains(transitionType);
+    }
+}
+
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
@@ -19,6 +37,8 @@ namespace Android.Views
         Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7, FillVertical = 112,
     }
 
+    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
 
     public class View : Java.Lang.Object
@@ -26,17 +46,81 @@ namespace Android.Views
         private Java.Lang.Object tag;
         private readonly Dictionary<int, Java.Lang.Object> keyedTags = new Dictionary<int, Java.Lang.Object>();
 
-        public View(Context context) { Context = context; }
-        public View(Context context, IAttributeSet attrs) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
+        public const int NoId = -1;
+
+        private static int nextGeneratedId = 1;
+
+        /// <summary>A fresh id for a view made in code (below the range of resource ids).</summary>
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref nextGeneratedId);
+
+        public OverScrollMode OverScrollMode { get; set; }
+
+        public View(Context context)
+        {
+            Context = context;
+            Clickable = ClickableByDefault;
+            Focusable = FocusableByDefault;
+        }
+
+        /// <summary>Whether the kind of view takes the focus without being told (text fields do).</summary>
+        protected virtual bool FocusableByDefault => false;
+
+        /// <summary>Whether the kind of view takes taps without being told (buttons do).</summary>
+        protected virtual bool ClickableByDefault => false;
+        public View(Context context, IAttributeSet attrs) : this(context) { ReadAttributes(attrs); }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs) { }
+        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : this(Android.App.Application.Context) { }
+
+        /// <summary>The attributes a plain view reads from its layout element.</summary>
+        private void ReadAttributes(IAttributeSet attrs)
+        {
+            if (attrs == null)
+            {
+                return;
+            }
+            string Attr(string name) => attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name);
+            Id = XmlAttributeSet.IdOf(Attr("id"));
+            if (Attr("visibility") is string visibility)
+            {
+                this.visibility = XmlAttributeSet.Visibility(visibility);
+            }
+            Enabled = XmlAttributeSet.Bool(Attr("enabled")) ?? true;
+            Clickable = XmlAttributeSet.Bool(Attr("clickable")) ?? Clickable;
+            LongClickable = XmlAttributeSet.Bool(Attr("longClickable")) ?? LongClickable;
+            Focusable = XmlAttributeSet.Bool(Attr("focusable")) ?? Focusable;
+            if (Attr("tag") is string tag)
+            {
+                Tag = XmlAttributeSet.Text(tag);
+            }
+            if (Attr("contentDescription") is string description)
+            {
+                ContentDescription = XmlAttributeSet.Text(description);
+            }
+        }
+
+        /// <summary>Called when the inflater has made the view's children.</summary>
+        protected internal virtual void OnFinishInflate() { }
 
         public Context Context { get; }
         public Android.Content.Res.Resources Resources => Context.Resources;
-        public virtual int Id { get; set; } = -1;
+        public virtual int Id { get; set; } = NoId;
         public IViewParent Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public virtual ViewStates Visibility { get; set; }
+        private ViewStates visibility;
+
+        public virtual ViewStates Visibility
+        {
+            get => visibility;
+            set
+            {
+                if (visibility != value)
+                {
+                    visibility = value;
+                    RequestLayout();
+                }
+            }
+        }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
@@ -45,6 +129,9 @@ namespace Android.Views
         public bool Activated { get; set; }
         public bool IsFocused { get; private set; }
         public float Alpha { get; set; } = 1f;
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public Android.Graphics.Drawables.Drawable Foreground { get; set; }
         public float Elevation { get; set; }
         public string ContentDescription { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
@@ -53,8 +140,9 @@ namespace Android.Views
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
-        public int Width => 0;
-        public int Height => 0;
+        /// <summary>Nothing is measured: a root view fills the window, the views inside it have no size.</summary>
+        public int Width => Parent == null ? Resources.DisplayMetrics.WidthPixels : 0;
+        public int Height => Parent == null ? Resources.DisplayMetrics.HeightPixels : 0;
         public int MeasuredHeight { get; private set; }
         public int MeasuredWidth { get; private set; }
         public Android.Graphics.Color? BackgroundColor { get; private set; }
@@ -63,41 +151,201 @@ namespace Android.Views
         public Java.Lang.Object GetTag(int key) => keyedTags.TryGetValue(key, out var v) ? v : null;
         public void SetTag(int key, Java.Lang.Object value) => keyedTags[key] = value;
 
-        public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
+        private EventHandler click;
+        private EventHandler<LongClickEventArgs> longClick;
+
+        public event EventHandler Click
+        {
+            add
+            {
+                // As in Xamarin, the event is the view's one click listener: it replaces a listener set before.
+                clickListener = null;
+                click += value;
+                Clickable = true;
+            }
+            remove => click -= value;
+        }
+
+        public event EventHandler<LongClickEventArgs> LongClick
+        {
+            add
+            {
+                longClickListener = null;
+                longClick += value;
+                LongClickable = true;
+            }
+            remove => longClick -= value;
+        }
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         private IOnClickListener clickListener;
-        public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
 
-        public bool HasOnClickListeners => Click != null || clickListener != null;
-        public bool HasOnLongClickListeners => LongClick != null;
+        public void SetOnClickListener(IOnClickListener listener)
+        {
+            click = null;
+            clickListener = listener;
+            if (listener != null)
+            {
+                Clickable = true;
+            }
+        }
 
-        /// <summary>A tap: the click listeners run when the view is enabled.</summary>
+        public bool HasOnClickListeners => click != null || clickListener != null;
+
+        public event EventHandler<TouchEventArgs> Touch;
+
+        private IOnTouchListener touchListener;
+        public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
+
+        /// <summary>A touch on the view: the touch listeners first, then the view's own handling.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (Enabled && touchListener != null && touchListener.OnTouch(this, e))
+            {
+                return true;
+            }
+            if (Enabled && Touch != null)
+            {
+                var args = new TouchEventArgs(true, e);
+                Touch(this, args);
+                if (args.Handled)
+                {
+                    return true;
+                }
+            }
+            return OnTouchEvent(e);
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            bool clickable = Clickable || LongClickable;
+            if (!Enabled)
+            {
+                return clickable;
+            }
+            if (clickable && e.Action == MotionEventActions.Up)
+            {
+                PerformClick();
+            }
+            return clickable;
+        }
+
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
+
+        private ViewTreeObserver viewTreeObserver;
+
+        /// <summary>The observer of the whole tree the view is in (kept by its root).</summary>
+        public ViewTreeObserver ViewTreeObserver => Parent is View p ? p.ViewTreeObserver : viewTreeObserver ??= new ViewTreeObserver();
+        public bool HasOnLongClickListeners => longClick != null || longClickListener != null;
+
+        private IOnLongClickListener longClickListener;
+
+        public void SetOnLongClickListener(IOnLongClickListener listener)
+        {
+            longClick = null;
+            longClickListener = listener;
+            if (listener != null)
+            {
+                LongClickable = true;
+            }
+        }
+
+        /// <summary>The click listeners run (Android's performClick; whether the view is enabled is the caller's matter).</summary>
         public virtual bool PerformClick()
         {
-            if (!Enabled || (Click == null && clickListener == null))
+            if (click == null && clickListener == null)
             {
                 return false;
             }
-            OnPerformClick();
-            Click?.Invoke(this, EventArgs.Empty);
+            click?.Invoke(this, EventArgs.Empty);
             clickListener?.OnClick(this);
             return true;
         }
 
-        internal virtual void OnPerformClick() { }
+        public bool CallOnClick() => PerformClick();
 
         public virtual bool PerformLongClick()
         {
-            if (!Enabled || LongClick == null)
+            if (longClickListener != null)
+            {
+                return longClickListener.OnLongClick(this);
+            }
+            if (longClick == null)
             {
                 return false;
             }
             var args = new LongClickEventArgs(true);
-            LongClick(this, args);
+            longClick(this, args);
             return args.Handled;
         }
+
+        /// <summary>
+        /// A tap on the view, as a finger gives it: the touch goes to the view, and when the view
+        /// does not take it, to its parent, and so on up (a row of a list raises the item click).
+        /// </summary>
+        public bool Tap()
+        {
+            View child = null;
+            for (var v = this; v != null; child = v, v = v.Parent as View)
+            {
+                if (v.HandleTap(child))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>A long press on the view, passed up the same way as a tap.</summary>
+        public bool LongTap()
+        {
+            View child = null;
+            for (var v = this; v != null; child = v, v = v.Parent as View)
+            {
+                if (v.HandleLongTap(child))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        internal virtual bool HandleTap(View child)
+        {
+            if (!DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0)))
+            {
+                return false;
+            }
+            DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+            return true;
+        }
+
+        internal virtual bool HandleLongTap(View child)
+        {
+            if (Enabled && LongClickable)
+            {
+                PerformLongClick();
+                return true;
+            }
+            return Clickable || LongClickable;
+        }
+
+        public event EventHandler<UnhandledKeyEventEventArgs> UnhandledKeyEvent;
+
+        /// <summary>A key: OnKeyDown or OnKeyUp, then the unhandled-key listeners if the view did not use it.</summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            var handled = e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+            if (!handled && UnhandledKeyEvent != null)
+            {
+                var args = new UnhandledKeyEventEventArgs(false, e);
+                UnhandledKeyEvent(this, args);
+                handled = args.Handled;
+            }
+            return handled;
+        }
+
+        public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e) => false;
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
@@ -110,15 +358,43 @@ namespace Android.Views
         public virtual void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
         public void SetBackgroundResource(int resid) => Background = new Android.Graphics.Drawables.Drawable(resid);
         public void SetFitsSystemWindows(bool fitSystemWindows) { }
-        public void RequestLayout() { }
+        public void RequestLayout() => ViewTreeObserver.PostLayout();
+
+        /// <summary>The part of the window not covered by the soft keyboard.</summary>
+        public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect)
+        {
+            var metrics = Resources.DisplayMetrics;
+            outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels - (Android.Views.InputMethods.InputMethodManager.KeyboardShown ? Android.Views.InputMethods.InputMethodManager.KeyboardHeight : 0));
+        }
         public void Invalidate() { }
 
+        /// <summary>The view takes the focus from the view of its tree that had it (when it can take focus).</summary>
         public bool RequestFocus()
         {
+            if (!Focusable || !Enabled || Visibility != ViewStates.Visible)
+            {
+                return false;
+            }
+            if (IsFocused)
+            {
+                return true;
+            }
+            FindFocus(RootView)?.ClearFocus();
             IsFocused = true;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             return true;
         }
+
+        private static View FindFocus(View v)
+        {
+            if (v.IsFocused)
+            {
+                return v;
+            }
+            return v is ViewGroup g ? g.Children.Select(FindFocus).FirstOrDefault(f => f != null) : null;
+        }
+
+        public View FindFocus() => FindFocus(this);
 
         public void ClearFocus()
         {
@@ -167,18 +443,45 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
+        public interface IOnLongClickListener : Android.Runtime.IJavaObject
+        {
+            bool OnLongClick(View v);
+        }
+
+        public interface IOnTouchListener : Android.Runtime.IJavaObject
+        {
+            bool OnTouch(View v, MotionEvent e);
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public MotionEvent Event { get; }
+        }
+
+        public class UnhandledKeyEventEventArgs : EventArgs
+        {
+            public UnhandledKeyEventEventArgs(bool handled, KeyEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public KeyEvent Event { get; }
+        }
+
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
             public bool HasFocus { get; }
         }
-    }
-
-    public class LayoutInflater : Java.Lang.Object
-    {
-        private LayoutInflater(Context context) { Context = context; }
-        public Context Context { get; }
-        public static LayoutInflater From(Context context) => new LayoutInflater(context);
     }
 
     public interface IBinder : Android.Runtime.IJavaObject
@@ -187,6 +490,7 @@ namespace Android.Views
 
     public interface IViewParent : Android.Runtime.IJavaObject
     {
+        IViewParent Parent { get; }
     }
 
     public class ViewGroup : View, IViewParent
@@ -194,7 +498,16 @@ namespace Android.Views
         private readonly List<View> children = new List<View>();
 
         public ViewGroup(Context context) : base(context) { }
-        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            if (attrs?.GetAttributeValue(XmlAttributeSet.AndroidNs, "animateLayoutChanges") == "true")
+            {
+                LayoutTransition = new Android.Animation.LayoutTransition();
+            }
+        }
+
+        /// <summary>The animations of layout changes (android:animateLayoutChanges); nothing is animated here.</summary>
+        public Android.Animation.LayoutTransition LayoutTransition { get; set; }
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public int ChildCount => children.Count;
@@ -215,6 +528,7 @@ namespace Android.Views
                 throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             }
             child.Parent = this;
+            RequestLayout();
             if (index < 0 || index > children.Count)
             {
                 children.Add(child);
@@ -236,6 +550,7 @@ namespace Android.Views
             if (children.Remove(view))
             {
                 view.Parent = null;
+                RequestLayout();
             }
         }
 
@@ -252,6 +567,9 @@ namespace Android.Views
 
         /// <summary>The children, in order.</summary>
         public IReadOnlyList<View> Children => children;
+
+        /// <summary>The layout parameters of a child, from the layout_* attributes of its element.</summary>
+        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
 
         public override View FindViewById(int id)
         {
@@ -278,6 +596,12 @@ namespace Android.Views
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
+
+            public LayoutParams(Context c, IAttributeSet attrs)
+            {
+                Width = XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_width"));
+                Height = XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_height"));
+            }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -286,6 +610,21 @@ namespace Android.Views
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public MarginLayoutParams(LayoutParams source) : base(source) { }
+
+            public MarginLayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
+            {
+                int Margin(string name) => XmlAttributeSet.Dimension(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, name) ?? "0px");
+                var all = attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_margin");
+                if (all != null)
+                {
+                    SetMargins(Margin("layout_margin"), Margin("layout_margin"), Margin("layout_margin"), Margin("layout_margin"));
+                    return;
+                }
+                LeftMargin = Margin(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_marginStart") != null ? "layout_marginStart" : "layout_marginLeft");
+                RightMargin = Margin(attrs.GetAttributeValue(XmlAttributeSet.AndroidNs, "layout_marginEnd") != null ? "layout_marginEnd" : "layout_marginRight");
+                TopMargin = Margin("layout_marginTop");
+                BottomMargin = Margin("layout_marginBottom");
+            }
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
@@ -300,6 +639,68 @@ namespace Android.Views
                 RightMargin = right;
                 BottomMargin = bottom;
             }
+        }
+    }
+
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+
+    /// <summary>A touch at a point of a view.</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        private readonly float x;
+        private readonly float y;
+
+        private MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            this.x = x;
+            this.y = y;
+        }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+
+        public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked => Action;
+        public float GetX() => x;
+        public float GetY() => y;
+        public float RawX => x;
+        public float RawY => y;
+        public void Recycle() { }
+    }
+
+    /// <summary>The listeners of a view tree; the global layout listeners run after a layout pass is requested.</summary>
+    public sealed class ViewTreeObserver : Java.Lang.Object
+    {
+        private readonly List<IOnGlobalLayoutListener> globalLayout = new List<IOnGlobalLayoutListener>();
+        private bool layoutPosted;
+
+        public bool IsAlive => true;
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => globalLayout.Add(listener);
+        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => globalLayout.Remove(listener);
+
+        /// <summary>Runs the global layout listeners (a layout pass of the tree).</summary>
+        public void DispatchOnGlobalLayout()
+        {
+            layoutPosted = false;
+            foreach (var l in globalLayout.ToArray())
+            {
+                l.OnGlobalLayout();
+            }
+        }
+
+        internal void PostLayout()
+        {
+            if (!layoutPosted && globalLayout.Count > 0)
+            {
+                layoutPosted = true;
+                new Handler(Looper.MainLooper).Post(DispatchOnGlobalLayout);
+            }
+        }
+
+        public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject
+        {
+            void OnGlobalLayout();
         }
     }
 
@@ -327,318 +728,28 @@ namespace Android.Views
         /// <summary>The soft keyboard: it only remembers whether it is shown and for which view.</summary>
         public class InputMethodManager : Java.Lang.Object
         {
-            public View ShownFor { get; private set; }
+            /// <summary>The height the keyboard takes when shown, in pixels.</summary>
+            public const int KeyboardHeight = 900;
+
+            private static View shownFor;
+
+            public static bool KeyboardShown => shownFor != null;
+
+            public View ShownFor { get => shownFor; private set => shownFor = value; }
 
             public bool ShowSoftInput(View view, ShowFlags flags)
             {
                 ShownFor = view;
+                view?.RequestLayout();
                 return true;
             }
 
             public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
             {
+                ShownFor?.RequestLayout();
                 ShownFor = null;
                 return true;
             }
-        }
-    }
-}
-
-namespace Android.Text
-{
-    [Flags]
-    public enum InputTypes
-    {
-        Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4,
-        TextFlagCapSentences = 16384, TextFlagMultiLine = 131072, TextFlagNoSuggestions = 524288,
-        TextVariationEmailAddress = 32, TextVariationPassword = 128, TextVariationVisiblePassword = 144,
-        NumberFlagDecimal = 8192, NumberFlagSigned = 4096, NumberVariationPassword = 16,
-    }
-
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
-        }
-
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
-    }
-
-    public class AfterTextChangedEventArgs : EventArgs
-    {
-    }
-}
-
-namespace Android.Text.Format
-{
-    public static class DateFormat
-    {
-        /// <summary>The device's clock setting; the device console can change it.</summary>
-        public static bool DeviceUses24HourFormat { get; set; } = true;
-
-        public static bool Is24HourFormat(Android.Content.Context context) => DeviceUses24HourFormat;
-    }
-}
-
-namespace Android.Text.Method
-{
-    public class LinkMovementMethod : Java.Lang.Object
-    {
-        public static LinkMovementMethod Instance { get; } = new LinkMovementMethod();
-    }
-}
-
-namespace Android.Widget
-{
-    using Android.Views;
-    using Android.Text;
-
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
-
-    public class TextView : View
-    {
-        private string text = string.Empty;
-
-        public TextView(Context context) : base(context) { }
-        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
-
-        public virtual string Text
-        {
-            get => text;
-            set
-            {
-                var before = text;
-                text = value ?? string.Empty;
-                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
-            }
-        }
-
-        public void SetText(int resId) => Text = Context.GetString(resId);
-        public void SetText(string value, BufferType type) => Text = value;
-
-        public string Hint { get; set; }
-        public InputTypes InputType { get; set; } = InputTypes.ClassText;
-        public GravityFlags Gravity { get; set; }
-        public float TextSize { get; set; } = 14;
-        public Android.Graphics.Color? TextColor { get; private set; }
-        public int MaxLines { get; set; } = int.MaxValue;
-        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
-
-        public void SetTextColor(Android.Graphics.Color color) => TextColor = color;
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
-
-        /// <summary>The keyboard's action key (or Enter) on this view, as the device sends it.</summary>
-        public bool OnEditorAction(Android.Views.InputMethods.ImeAction actionId, KeyEvent e)
-        {
-            var args = new EditorActionEventArgs(true, actionId, e);
-            EditorAction?.Invoke(this, args);
-            return EditorAction != null && args.Handled;
-        }
-
-        public enum BufferType { Normal, Spannable, Editable }
-
-        public class EditorActionEventArgs : EventArgs
-        {
-            public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, KeyEvent e)
-            {
-                Handled = handled;
-                ActionId = actionId;
-                Event = e;
-            }
-
-            public bool Handled { get; set; }
-            public Android.Views.InputMethods.ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
-        }
-    }
-
-    public class EditText : TextView
-    {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
-        public void SetSelection(int index) => SelectionStart = SelectionEnd = index;
-        public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
-    }
-
-    public class Button : TextView
-    {
-        public Button(Context context) : base(context) { }
-        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-    }
-
-    public class CompoundButton : Button
-    {
-        public CompoundButton(Context context) : base(context) { }
-        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        private bool isChecked;
-
-        public virtual bool Checked
-        {
-            get => isChecked;
-            set
-            {
-                if (isChecked != value)
-                {
-                    isChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-                }
-            }
-        }
-
-        internal override void OnPerformClick() => Checked = !Checked;
-
-        public override bool PerformClick()
-        {
-            if (!Enabled)
-            {
-                return false;
-            }
-            if (!base.PerformClick())
-            {
-                OnPerformClick();
-            }
-            return true;
-        }
-
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
-            public bool IsChecked { get; }
-        }
-    }
-
-    public class ImageView : View
-    {
-        public ImageView(Context context) : base(context) { }
-        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
-        public Android.Graphics.Bitmap Bitmap { get; private set; }
-        public Android.Content.Res.ColorStateList ImageTintList { get; set; }
-
-        public void SetImageResource(int resId) => Drawable = new Android.Graphics.Drawables.Drawable(resId);
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
-
-        public void SetImageBitmap(Android.Graphics.Bitmap bm)
-        {
-            Bitmap = bm;
-            Drawable = null;
-        }
-    }
-
-    public class LinearLayout : ViewGroup
-    {
-        public LinearLayout(Context context) : base(context) { }
-        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public Orientation Orientation { get; set; }
-        public GravityFlags Gravity { get; private set; }
-        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
-            public GravityFlags Gravity { get; set; }
-        }
-    }
-
-    public class FrameLayout : ViewGroup
-    {
-        public FrameLayout(Context context) : base(context) { }
-        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
-            public GravityFlags Gravity { get; set; }
-        }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    /// <summary>The result of a filter pass of an adapter.</summary>
-    public class Filter : Java.Lang.Object
-    {
-        protected virtual FilterResults PerformFiltering(Java.Lang.ICharSequence constraint) => new FilterResults();
-        protected virtual void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results) { }
-
-        public void InvokeFilter(string constraint)
-        {
-            var c = constraint == null ? null : new Java.Lang.String(constraint);
-            PublishResults(c, PerformFiltering(c));
-        }
-
-        public class FilterResults : Java.Lang.Object
-        {
-            public Java.Lang.Object Values { get; set; }
-            public int Count { get; set; }
-        }
-    }
-
-    public abstract class BaseAdapter : Java.Lang.Object
-    {
-        public abstract int Count { get; }
-        public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual long GetItemId(int position) => position;
-        public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
-        internal event EventHandler DataSetChanged;
-    }
-
-    public class ArrayAdapter<T> : BaseAdapter
-    {
-        private readonly Context context;
-        private readonly int resource;
-        private readonly int textViewResourceId;
-        private readonly IList<T> items;
-
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : this(context, textViewResourceId, 0, objects) { }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects)
-        {
-            this.context = context;
-            this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
-            items = objects;
-        }
-
-        public Context Context => context;
-        public override int Count => items.Count;
-        public T GetItem(int position) => items[position];
-        public virtual Filter Filter => new Filter();
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            var view = convertView as TextView ?? new TextView(context) { Id = textViewResourceId != 0 ? textViewResourceId : Android.Resource.Id.Text1 };
-            view.Text = items[position]?.ToString();
-            return view;
         }
     }
 }

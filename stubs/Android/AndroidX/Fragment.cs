@@ -11,6 +11,22 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
+namespace Android.Content
+{
+    /// <summary>A tap on an item of a dialog's multi-choice list.</summary>
+    public class DialogMultiChoiceClickEventArgs : EventArgs
+    {
+        public DialogMultiChoiceClickEventArgs(int which, bool isChecked)
+        {
+            Which = which;
+            IsChecked = isChecked;
+        }
+
+        public int Which { get; }
+        public bool IsChecked { get; }
+    }
+}
+
 namespace AndroidX.Activity
 {
     public class ComponentActivity : Android.App.Activity
@@ -43,6 +59,13 @@ namespace AndroidX.Fragment.App
             SupportFragmentManager.RemoveAll();
             base.OnDestroy();
         }
+
+        /// <summary>The fragments hear of the configuration change too.</summary>
+        public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            SupportFragmentManager.DispatchConfigurationChanged(newConfig);
+        }
     }
 
     public class Fragment : Java.Lang.Object
@@ -50,11 +73,21 @@ namespace AndroidX.Fragment.App
         internal FragmentManager.State state;
         internal FragmentManager manager;
         internal int containerId;
+        internal int fragmentId;
+        internal bool fromLayout;
         private FragmentManager childManager;
 
         public Bundle Arguments { get; set; }
+        public Fragment TargetFragment { get; private set; }
+        public int TargetRequestCode { get; private set; }
+
+        public void SetTargetFragment(Fragment fragment, int requestCode)
+        {
+            TargetFragment = fragment;
+            TargetRequestCode = requestCode;
+        }
         public string Tag { get; internal set; }
-        public int Id => containerId;
+        public int Id => fragmentId != 0 ? fragmentId : containerId;
         public FragmentActivity Activity => manager?.Host;
         public Context Context => manager?.Host;
         public Android.Content.Res.Resources Resources => Context.Resources;
@@ -74,6 +107,14 @@ namespace AndroidX.Fragment.App
 
         public void StartActivity(Intent intent) => RequireContext().StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
+
+        /// <summary>A launcher whose results come back to this fragment (its host activity starts the request).</summary>
+        public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
+            new AndroidX.Activity.Result.ActivityResultLauncher(() => Activity, contract, callback);
+
+        public bool ShouldShowRequestPermissionRationale(string permission) => Activity?.ShouldShowRequestPermissionRationale(permission) ?? false;
+
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -96,10 +137,28 @@ namespace AndroidX.Fragment.App
         internal virtual void PerformCreateView()
         {
             var container = containerId != 0 ? (manager.Parent?.View?.FindViewById(containerId) ?? Activity.FindViewById(containerId)) as ViewGroup : null;
-            View = OnCreateView(LayoutInflater.From(Context), container, null);
+            View = OnCreateView(Inflater(), container, null);
             if (View != null)
             {
                 container?.AddView(View);
+                OnViewCreated(View, null);
+            }
+        }
+
+        /// <summary>The inflater the fragment's views are made with: fragments in its layouts become its children.</summary>
+        internal LayoutInflater Inflater()
+        {
+            var inflater = LayoutInflater.From(Context);
+            inflater.FragmentManager = ChildFragmentManager;
+            return inflater;
+        }
+
+        /// <summary>A fragment declared in a layout: its view goes where the element was.</summary>
+        internal void PerformCreateViewFromLayout(ViewGroup parent)
+        {
+            View = OnCreateView(Inflater(), parent, null);
+            if (View != null)
+            {
                 OnViewCreated(View, null);
             }
         }
@@ -172,7 +231,7 @@ namespace AndroidX.Fragment.App
             {
                 return;
             }
-            var view = OnCreateView(LayoutInflater.From(Context), null, null);
+            var view = OnCreateView(Inflater(), null, null);
             if (view != null)
             {
                 Dialog.SetContentView(view);
@@ -212,7 +271,7 @@ namespace AndroidX.Fragment.App
 
         public IList<Fragment> Fragments => fragments.ToList();
 
-        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.containerId == id);
+        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.fragmentId == id) ?? fragments.LastOrDefault(f => f.containerId == id);
         public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
@@ -233,6 +292,31 @@ namespace AndroidX.Fragment.App
             f.PerformCreate();
             f.PerformCreateView();
             MoveTo(f, Target);
+        }
+
+        /// <summary>
+        /// A &lt;fragment&gt; of a layout being inflated: it is added under the element's id, made up to
+        /// its view (which the inflater puts in the layout), then brought to the host's state.
+        /// </summary>
+        internal View AddFromLayout(Fragment f, int id, int containerId, string tag, ViewGroup parent)
+        {
+            f.manager = this;
+            f.fromLayout = true;
+            f.fragmentId = id == View.NoId ? 0 : id;
+            f.containerId = containerId == View.NoId ? 0 : containerId;
+            f.Tag = tag;
+            fragments.Add(f);
+            f.state = State.Created;
+            f.PerformCreate();
+            f.PerformCreateViewFromLayout(parent);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                if (fragments.Contains(f))
+                {
+                    MoveTo(f, Target);
+                }
+            });
+            return f.View;
         }
 
         internal void Remove(Fragment f)
@@ -273,6 +357,15 @@ namespace AndroidX.Fragment.App
                 f.OnPause();
             }
             f.ChildFragmentManager.MoveAllTo(f.state);
+        }
+
+        internal void DispatchConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            foreach (var f in fragments.ToArray())
+            {
+                f.OnConfigurationChanged(newConfig);
+                f.ChildFragmentManager.DispatchConfigurationChanged(newConfig);
+            }
         }
 
         internal void MoveAllTo(State target)
@@ -351,6 +444,19 @@ namespace AndroidX.AppCompat.App
         public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = new ActionBar(toolbar);
     }
 
+    /// <summary>AppCompat's night mode setting for the whole app.</summary>
+    public static class AppCompatDelegate
+    {
+        public const int ModeNightFollowSystem = -1;
+        public const int ModeNightUnspecified = -100;
+        public const int ModeNightAuto = 0;
+        public const int ModeNightNo = 1;
+        public const int ModeNightYes = 2;
+        public const int ModeNightAutoBattery = 3;
+
+        public static int DefaultNightMode { get; set; } = ModeNightUnspecified;
+    }
+
     public class ActionBar : Java.Lang.Object
     {
         private readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
@@ -364,40 +470,84 @@ namespace AndroidX.AppCompat.App
         public AppCompatDialog(Context context) : base(context) { }
     }
 
-    /// <summary>A dialog with a title, a message or list, an optional view and up to three buttons.</summary>
+    /// <summary>
+    /// A dialog with a title, a message or list, an optional view and up to three buttons. A button
+    /// runs its handler, then closes the dialog (unless the app put its own click listener on it).
+    /// </summary>
     public class AlertDialog : AppCompatDialog
     {
-        private readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+        private readonly Dictionary<int, Android.Widget.Button> buttons = new Dictionary<int, Android.Widget.Button>();
 
         internal AlertDialog(Context context) : base(context) { }
 
         public string Message { get; private set; }
+        public int IconResource { get; private set; }
+
+        /// <summary>The texts of the list's items, if the dialog has a list.</summary>
         public IReadOnlyList<string> Items { get; internal set; }
-        public EventHandler<DialogClickEventArgs> ItemClick { get; internal set; }
+
+        /// <summary>The checked item of a single-choice list (-1 for none).</summary>
+        public int CheckedItem { get; internal set; } = -1;
+
+        /// <summary>The checked items of a multi-choice list (null for other lists).</summary>
+        public bool[] CheckedItems { get; internal set; }
+
+        internal Action<int> itemClick;
+        internal bool dismissOnItemClick = true;
 
         public void SetMessage(string message) => Message = message;
 
-        public Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
+        public Android.Widget.Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var b) ? b : null;
 
         /// <summary>The buttons that are set, by which (-1 positive, -2 negative, -3 neutral).</summary>
-        public IReadOnlyDictionary<int, Button> Buttons => buttons;
+        public IReadOnlyDictionary<int, Android.Widget.Button> Buttons => buttons;
 
-        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
+        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
         {
-            var button = new Button(Context) { Text = text };
-            button.Click += (s, e) =>
-            {
-                handler?.Invoke(this, new DialogClickEventArgs(which));
-                Dismiss();
-            };
+            var button = new Android.Widget.Button(Context) { Text = text };
+            button.SetOnClickListener(new ButtonHandler(this, which, handler, listener));
             buttons[which] = button;
         }
 
-        /// <summary>A tap on list item i: the handler runs, then the dialog closes.</summary>
+        private sealed class ButtonHandler : Java.Lang.Object, Android.Views.View.IOnClickListener
+        {
+            private readonly AlertDialog dialog;
+            private readonly int which;
+            private readonly EventHandler<DialogClickEventArgs> handler;
+            private readonly IDialogInterfaceOnClickListener listener;
+
+            public ButtonHandler(AlertDialog dialog, int which, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
+            {
+                this.dialog = dialog;
+                this.which = which;
+                this.handler = handler;
+                this.listener = listener;
+            }
+
+            public void OnClick(Android.Views.View v)
+            {
+                handler?.Invoke(dialog, new DialogClickEventArgs(which));
+                listener?.OnClick(dialog, which);
+                dialog.Dismiss();
+            }
+        }
+
+        /// <summary>A tap on list item i: the handler runs; a plain list then closes, a single-choice list marks the item.</summary>
         public void ClickItem(int index)
         {
-            ItemClick?.Invoke(this, new DialogClickEventArgs(index));
-            Dismiss();
+            if (Items == null || index < 0 || index >= Items.Count)
+            {
+                return;
+            }
+            if (!dismissOnItemClick && CheckedItems == null)
+            {
+                CheckedItem = index;
+            }
+            itemClick?.Invoke(index);
+            if (dismissOnItemClick)
+            {
+                Dismiss();
+            }
         }
 
         public class Builder : Java.Lang.Object
@@ -405,12 +555,18 @@ namespace AndroidX.AppCompat.App
             private readonly Context context;
             private string title;
             private string message;
-            private View view;
+            private int icon;
+            private Android.Views.View view;
             private bool cancelable = true;
             private string[] items;
-            private EventHandler<DialogClickEventArgs> itemClick;
-            private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(int, string, EventHandler<DialogClickEventArgs>)>();
+            private int checkedItem = -1;
+            private bool singleChoice;
+            private bool[] multiChecked;
+            private Action<AlertDialog, int> itemClick;
+            private readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler, IDialogInterfaceOnClickListener Listener)> buttons =
+                new List<(int, string, EventHandler<DialogClickEventArgs>, IDialogInterfaceOnClickListener)>();
             private EventHandler dismiss;
+            private EventHandler cancel;
 
             public Builder(Context context) { this.context = context; }
 
@@ -420,24 +576,76 @@ namespace AndroidX.AppCompat.App
             public virtual Builder SetTitle(int titleId) => SetTitle(context.GetString(titleId));
             public virtual Builder SetMessage(string message) { this.message = message; return this; }
             public virtual Builder SetMessage(int messageId) => SetMessage(context.GetString(messageId));
-            public virtual Builder SetView(View view) { this.view = view; return this; }
+            public virtual Builder SetIcon(int iconId) { icon = iconId; return this; }
+            public virtual Builder SetView(Android.Views.View view) { this.view = view; return this; }
+            public virtual Builder SetView(int layoutResId) => SetView(Android.Views.LayoutInflater.From(context).Inflate(layoutResId, null));
             public virtual Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; itemClick = handler; return this; }
             public virtual Builder SetOnDismissListener(EventHandler handler) { dismiss = handler; return this; }
+            public virtual Builder SetOnCancelListener(EventHandler handler) { cancel = handler; return this; }
 
-            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler)
+            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {
-                buttons.RemoveAll(b => b.Which == which);
-                buttons.Add((which, text, handler));
+                this.items = items;
+                singleChoice = false;
+                itemClick = (d, i) => handler?.Invoke(d, new DialogClickEventArgs(i));
                 return this;
             }
 
-            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler);
-            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, context.GetString(textId), handler);
-            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler);
-            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, context.GetString(textId), handler);
-            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-3, text, handler);
-            public virtual Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-3, context.GetString(textId), handler);
+            public virtual Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(context.Resources.GetStringArray(itemsId), handler);
+
+            /// <summary>A list of check boxes: a tap flips the item in checkedItems and tells the handler; the dialog stays open.</summary>
+            public virtual Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler)
+            {
+                this.items = items;
+                multiChecked = checkedItems ?? new bool[items.Length];
+                singleChoice = true;
+                itemClick = (d, i) =>
+                {
+                    multiChecked[i] = !multiChecked[i];
+                    d.CheckedItems = multiChecked;
+                    handler?.Invoke(d, new DialogMultiChoiceClickEventArgs(i, multiChecked[i]));
+                };
+                return this;
+            }
+
+            public virtual Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
+            {
+                this.items = items;
+                this.checkedItem = checkedItem;
+                singleChoice = true;
+                itemClick = (d, i) => handler?.Invoke(d, new DialogClickEventArgs(i));
+                return this;
+            }
+
+            /// <summary>A single-choice list whose rows come from the adapter (the item texts are its items).</summary>
+            public virtual Builder SetSingleChoiceItems(Android.Widget.IListAdapter adapter, int checkedItem, IDialogInterfaceOnClickListener listener)
+            {
+                items = Enumerable.Range(0, adapter.Count).Select(i => adapter.GetView(i, null, null) is Android.Widget.TextView t ? t.Text : adapter.GetItem(i)?.ToString()).ToArray();
+                this.checkedItem = checkedItem;
+                singleChoice = true;
+                itemClick = (d, i) => listener?.OnClick(d, i);
+                return this;
+            }
+
+            private Builder Button(int which, string text, EventHandler<DialogClickEventArgs> handler, IDialogInterfaceOnClickListener listener)
+            {
+                buttons.RemoveAll(b => b.Which == which);
+                if (text != null)
+                {
+                    buttons.Add((which, text, handler, listener));
+                }
+                return this;
+            }
+
+            public virtual Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler, null);
+            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, context.GetString(textId), handler, null);
+            public virtual Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => Button(-1, text, null, listener);
+            public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler, null);
+            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, context.GetString(textId), handler, null);
+            public virtual Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => Button(-2, text, null, listener);
+            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-3, text, handler, null);
+            public virtual Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-3, context.GetString(textId), handler, null);
+            public virtual Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => Button(-3, text, null, listener);
 
             public AlertDialog Create()
             {
@@ -447,20 +655,32 @@ namespace AndroidX.AppCompat.App
                     dialog.SetTitle(title);
                 }
                 dialog.SetMessage(message);
+                dialog.IconResource = icon;
                 dialog.SetCancelable(cancelable);
                 if (view != null)
                 {
                     dialog.SetContentView(view);
                 }
                 dialog.Items = items;
-                dialog.ItemClick = itemClick;
+                dialog.CheckedItem = checkedItem;
+                dialog.CheckedItems = multiChecked;
+                dialog.dismissOnItemClick = !singleChoice;
+                if (itemClick != null)
+                {
+                    var click = itemClick;
+                    dialog.itemClick = i => click(dialog, i);
+                }
                 foreach (var b in buttons)
                 {
-                    dialog.AddButton(b.Which, b.Text, b.Handler);
+                    dialog.AddButton(b.Which, b.Text, b.Handler, b.Listener);
                 }
                 if (dismiss != null)
                 {
                     dialog.DismissEvent += dismiss;
+                }
+                if (cancel != null)
+                {
+                    dialog.CancelEvent += cancel;
                 }
                 return dialog;
             }
@@ -471,27 +691,6 @@ namespace AndroidX.AppCompat.App
                 dialog.Show();
                 return dialog;
             }
-        }
-    }
-}
-
-namespace AndroidX.AppCompat.Widget
-{
-    public class Toolbar : ViewGroup
-    {
-        public Toolbar(Context context) : base(context) { }
-        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
-
-        public event EventHandler<NavigationClickEventArgs> NavigationClick;
-
-        /// <summary>A tap on the navigation (back or menu) button.</summary>
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-
-        public class NavigationClickEventArgs : EventArgs
-        {
         }
     }
 }
