@@ -173,6 +173,11 @@ namespace Diarium
 		}
 
 		/// <summary>
+		/// The weather preference's unit system: "metric" or "us" (written by the feed settings).
+		/// </summary>
+		public static string WeatherUnits => Get<string>("weatherUnits");
+
+		/// <summary>
 		/// Null means the system font.
 		/// </summary>
 		public static string FontFamily

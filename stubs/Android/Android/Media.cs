@@ -200,6 +200,15 @@ namespace Android.Media
         public const string KeyDurationUs = "durationUs";
         public const string KeyAacProfile = "aac-profile";
         public const string KeyBitRate = "bitrate";
+        public const string KeyWidth = "width";
+        public const string KeyHeight = "height";
+        public const string KeyColorFormat = "color-format";
+        public const string KeyFrameRate = "frame-rate";
+        public const string KeyIFrameInterval = "i-frame-interval";
+        public const string KeyRotation = "rotation-degrees";
+        public const string KeyStride = "stride";
+        public const string KeySliceHeight = "slice-height";
+        public const string KeyMaxInputSize = "max-input-size";
 
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -212,6 +221,17 @@ namespace Android.Media
             return format;
         }
 
+        public static MediaFormat CreateVideoFormat(string mime, int width, int height)
+        {
+            var format = new MediaFormat();
+            format.values[KeyMime] = mime;
+            format.values[KeyWidth] = width;
+            format.values[KeyHeight] = height;
+            return format;
+        }
+
+        public bool ContainsKey(string name) => values.ContainsKey(name);
+
         public int GetInteger(string name) => values.TryGetValue(name, out var v) ? Convert.ToInt32(v) : throw new Java.Lang.NullPointerException(name);
         public long GetLong(string name) => values.TryGetValue(name, out var v) ? Convert.ToInt64(v) : throw new Java.Lang.NullPointerException(name);
         public string GetString(string name) => values.TryGetValue(name, out var v) ? (string)v : null;
@@ -222,6 +242,7 @@ namespace Android.Media
     public class MediaExtractor : Java.Lang.Object
     {
         public long SampleTime => -1;
+        public int TrackCount => 0;
 
         public void SetDataSource(string path) => throw new Java.IO.IOException("Failed to instantiate extractor.");
 
@@ -268,6 +289,14 @@ namespace Android.Media
             public int Size { get; set; }
             public long PresentationTimeUs { get; set; }
             public MediaCodecBufferFlags Flags { get; set; }
+
+            public void Set(int newOffset, int newSize, long newTimeUs, MediaCodecBufferFlags newFlags)
+            {
+                Offset = newOffset;
+                Size = newSize;
+                PresentationTimeUs = newTimeUs;
+                Flags = newFlags;
+            }
         }
 
         public sealed class CodecException : Java.Lang.IllegalStateException
@@ -291,6 +320,8 @@ namespace Android.Media
     public class MediaMuxer : Java.Lang.Object
     {
         public MediaMuxer(string path, MuxerOutputType format) { }
+
+        public void SetOrientationHint(int degrees) { }
 
         public int AddTrack(MediaFormat format) => throw new Java.Lang.IllegalStateException("Muxer is not initialized.");
         public void Start() => throw new Java.Lang.IllegalStateException("Muxer is not initialized.");

@@ -380,7 +380,7 @@ namespace Android.Content.PM
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 
     [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
+    public enum PackageInfoFlags { Activities = 1, Receivers = 2, MetaData = 128 }
 
     public enum Permission { Granted = 0, Denied = -1 }
 
@@ -439,6 +439,9 @@ namespace Android.Content.PM
 
         public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlagsQuery flags) =>
             intent.Component != null || (intent.Action != null && HandledActions.Contains(intent.Action)) ? new ResolveInfo { Name = intent.Action } : null;
+
+        /// <summary>The receivers of other apps for a broadcast: no other app on the device has any.</summary>
+        public IList<ResolveInfo> QueryBroadcastReceivers(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlagsQuery flags)
         {

@@ -87,7 +87,6 @@ namespace AndroidX.Fragment.App
             TargetRequestCode = requestCode;
         }
         public string Tag { get; internal set; }
-        public int Id => fragmentId != 0 ? fragmentId : containerId;
         public FragmentActivity Activity => manager?.Host;
         public Context Context => manager?.Host;
         public Android.Content.Res.Resources Resources => Context.Resources;

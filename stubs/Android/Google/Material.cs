@@ -57,6 +57,7 @@ namespace Google.Android.Material.TextField
     {
         public TextInputEditText(Context context) : base(context) { }
         public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        protected TextInputEditText(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }
 

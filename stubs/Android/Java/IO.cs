@@ -167,6 +167,8 @@ namespace Java.Nio
 
         private ByteBuffer(byte[] data) { this.data = data; limit = data.Length; }
 
+        public static ByteBuffer Allocate(int capacity) => new ByteBuffer(new byte[capacity]);
+
         public int Limit() => limit;
 
         public ByteBuffer Get(byte[] dst)
