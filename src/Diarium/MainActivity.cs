@@ -92,6 +92,7 @@ namespace Diarium
                 return;
             }
 
+            Helper.CheckDefaultEntry();
             Helper.CheckWhatsNew(this);
             Helper.CheckBlockedBackgroundTask(this);
 

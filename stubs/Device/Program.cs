@@ -319,7 +319,8 @@ quit                      leave";
                 return;
             }
             bool plainContainer = v is ViewGroup && v.GetType().Namespace == "Android.Widget" && IdName(v.Id) == null;
-            if (!plainContainer)
+            bool bare = v.GetType() == typeof(View) && !v.HasOnClickListeners && !v.HasOnLongClickListeners;
+            if (!plainContainer && !bare)
             {
                 output.WriteLine(new string(' ', 2 * depth) + Describe(v));
             }

@@ -194,10 +194,21 @@ namespace Android.App
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnBackPressed() => Finish();
 
-        public virtual void SetContentView(View view) => contentView = view;
+        /// <summary>The view becomes the activity's content, inside the window's content frame.</summary>
+        public virtual void SetContentView(View view)
+        {
+            var content = new Android.Widget.FrameLayout(this) { Id = Android.Resource.Id.Content };
+            content.AddView(view);
+            contentView = content;
+        }
 
-        /// <summary>Inflates the layout resource as the activity's views (the layout inflater is not in this stand-in yet: no views).</summary>
-        public virtual void SetContentView(int layoutResID) { }
+        /// <summary>Inflates the layout resource into the window's content frame.</summary>
+        public virtual void SetContentView(int layoutResID)
+        {
+            var content = new Android.Widget.FrameLayout(this) { Id = Android.Resource.Id.Content };
+            LayoutInflater.From(this).Inflate(layoutResID, content, true);
+            contentView = content;
+        }
 
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 

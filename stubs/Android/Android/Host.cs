@@ -27,6 +27,8 @@ namespace Android
             {
                 dataDirectory = Path.GetFullPath(value);
                 Directory.CreateDirectory(dataDirectory);
+                // The app's documents folder (Environment.SpecialFolder.MyDocuments) is HOME/Documents.
+                Directory.CreateDirectory(Path.Combine(dataDirectory, "Documents"));
                 Environment.SetEnvironmentVariable("HOME", dataDirectory);
             }
         }
