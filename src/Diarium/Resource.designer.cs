@@ -1388,6 +1388,8 @@ namespace Diarium {
 			// aapt resource value: 0x7f0d003a
 			public const int tag_overview = 2131558458;
 			
+			public const int tag_overview_item = 2131558468;
+			
 			// aapt resource value: 0x7f0d003b
 			public const int tag_suggestion = 2131558459;
 			

@@ -30,7 +30,7 @@ namespace Diarium
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.tag_overview, parent, false);
+            var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.tag_overview_item, parent, false);
 
             return new TagOverviewViewHolder(view, onClick, onLongClick);
         }

@@ -3,6 +3,7 @@
 // takes a user's input as lines, from a terminal or a file. `help` lists the commands.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -67,13 +68,23 @@ namespace Device
                 {
                     console.Execute(line);
                 }
-                catch (Exception e)
+                catch (DeviceException e)
                 {
                     Console.WriteLine("! " + e.Message);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("crash: " + e);
                 }
             }
             return 0;
         }
+    }
+
+    /// <summary>A command the device could not carry out (not an error of the app).</summary>
+    public class DeviceException : Exception
+    {
+        public DeviceException(string message) : base(message) { }
     }
 
     /// <summary>Runs the app on the stand-in, and is what a user (or a test) acts through.</summary>
@@ -90,6 +101,8 @@ namespace Device
         public void Boot(string dataDirectory)
         {
             Android.Host.DataDirectory = dataDirectory;
+            // The cloud services' web hosts answer on the device's network from the start.
+            Cloud.Servers.Register();
             var app = Assembly.Load("Diarium");
             var appType = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -125,8 +138,44 @@ namespace Device
                 case "button": Looper.Run(() => PressButton(arg)); break;
                 case "item": Looper.Run(() => TopAlert().ClickItem(int.Parse(arg))); break;
                 case "back": Looper.Run(Back); break;
+                case "nav": Looper.Run(() => Toolbar().PerformNavigationClick()); break;
+                case "date":
+                    {
+                        var days = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(d => DateTime.ParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray();
+                        var picker = Google.Android.Material.DatePicker.MaterialDatePicker.Showing ?? throw new DeviceException("no date picker on screen");
+                        Looper.Run(() => _ = days.Length == 2 ? picker.SelectRange(days[0], days[1]) : picker.Select(days[0]));
+                        break;
+                    }
+                case "time":
+                    {
+                        var hm = TimeSpan.ParseExact(arg, "h\\:mm", CultureInfo.InvariantCulture);
+                        var picker = Google.Android.Material.TimePicker.MaterialTimePicker.Showing ?? throw new DeviceException("no time picker on screen");
+                        Looper.Run(() => picker.SetTime(hm.Hours, hm.Minutes));
+                        break;
+                    }
+                case "pick": Looper.Run(() => Pending().Answer(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Path.GetFullPath).ToArray())); break;
+                case "cancelpick": Looper.Run(() => Pending().Cancel()); break;
+                case "grant": Looper.Run(() => Pending().Grant(arg != "no")); break;
+                case "biometric":
+                    {
+                        var prompt = AndroidX.Biometric.BiometricPrompt.Showing ?? throw new DeviceException("no biometric prompt on screen");
+                        Looper.Run(() =>
+                        {
+                            if (arg == "fail") prompt.Fail();
+                            else prompt.Succeed();
+                        });
+                        break;
+                    }
+                case "notification": Looper.Run(() => NotificationManager.Tap(int.Parse(arg))); break;
+                case "runjob": Android.App.Job.JobScheduler.Run(int.Parse(arg)); break;
+                case "location":
+                    {
+                        var ll = arg.Split(' ');
+                        Android.Locations.LocationManager.SetLocation(double.Parse(ll[0], CultureInfo.InvariantCulture), double.Parse(ll[1], CultureInfo.InvariantCulture));
+                        break;
+                    }
                 case "help": output.WriteLine(Help); return;
-                default: throw new ArgumentException("unknown command '" + parts[0] + "' (help lists them)");
+                default: throw new DeviceException("unknown command '" + parts[0] + "' (help lists them)");
             }
             Settle();
             Show();
@@ -140,6 +189,16 @@ enter ID                  press the keyboard's action key in the text field
 button positive|negative|neutral   press the dialog's button
 item N                    tap list item N (from 0) of the dialog
 back                      press back
+nav                       tap the toolbar's navigation button (opens the drawer)
+date YYYY-MM-DD [YYYY-MM-DD]   choose a day (or a range) in the date picker; then: button positive
+time HH:MM                set the time picker; then: button positive
+pick PATH...              answer the pending file picker or save-as request with local files
+cancelpick                cancel the pending picker
+grant yes|no              answer the pending permission request
+biometric ok|fail         answer the fingerprint prompt
+notification ID           tap the notification
+runjob ID                 let the system run the scheduled job now
+location LAT LON          set the device's location
 wait MS                   let MS milliseconds pass
 quit                      leave";
 
@@ -152,15 +211,20 @@ quit                      leave";
         }
 
         private static AndroidX.AppCompat.App.AlertDialog TopAlert() =>
-            TopDialog() as AndroidX.AppCompat.App.AlertDialog ?? throw new InvalidOperationException("no dialog with buttons or items on screen");
+            TopDialog() as AndroidX.AppCompat.App.AlertDialog ?? throw new DeviceException("no dialog with buttons or items on screen");
+
+        private static AndroidX.AppCompat.Widget.Toolbar Toolbar() =>
+            Roots().SelectMany(Walk).OfType<AndroidX.AppCompat.Widget.Toolbar>().FirstOrDefault() ?? throw new DeviceException("no toolbar on screen");
+
+        private static PendingRequest Pending() => PendingRequests.Latest ?? throw new DeviceException("nothing is waiting for an answer");
 
         private static void PressButton(string which)
         {
-            int code = which switch { "positive" => -1, "negative" => -2, "neutral" => -3, _ => throw new ArgumentException("positive, negative or neutral") };
+            int code = which switch { "positive" => -1, "negative" => -2, "neutral" => -3, _ => throw new DeviceException("positive, negative or neutral") };
             var dialog = TopAlert();
             if (!dialog.Buttons.TryGetValue(code, out var button))
             {
-                throw new InvalidOperationException("the dialog has no " + which + " button");
+                throw new DeviceException("the dialog has no " + which + " button");
             }
             button.PerformClick();
         }
@@ -227,7 +291,7 @@ quit                      leave";
             var id = ResourceTable.IdOf("id", name);
             if (id == 0 && !int.TryParse(name, out id))
             {
-                throw new ArgumentException("no view id named '" + name + "'");
+                throw new DeviceException("no view id named '" + name + "'");
             }
             return (id, index);
         }
@@ -238,7 +302,7 @@ quit                      leave";
             var matches = Roots().SelectMany(Walk).Where(v => v.Id == id).ToList();
             if (matches.Count < index)
             {
-                throw new InvalidOperationException("'" + idText + "' is not on screen");
+                throw new DeviceException("'" + idText + "' is not on screen");
             }
             return matches[index - 1];
         }
@@ -251,14 +315,15 @@ quit                      leave";
                 popup.PerformItemClick(id);
                 return;
             }
-            var view = Find(idText);
-            if (longPress)
+            if (!longPress && Roots().SelectMany(Walk).OfType<Google.Android.Material.Navigation.NavigationView>().FirstOrDefault(n => n.Menu.FindItem(id) != null) is var nav && nav != null)
             {
-                view.PerformLongClick();
+                nav.PerformItemClick(id);
+                return;
             }
-            else if (!view.PerformClick())
+            var view = Find(idText);
+            if (!(longPress ? view.LongTap() : view.Tap()))
             {
-                throw new InvalidOperationException("'" + idText + "' does not react to a tap");
+                throw new DeviceException("'" + idText + "' does not react to a " + (longPress ? "long press" : "tap"));
             }
         }
 
@@ -373,6 +438,30 @@ quit                      leave";
                 {
                     output.WriteLine("  " + IdName(item.ItemId) + ": " + item.TitleFormatted);
                 }
+            }
+            foreach (var nav in (top?.ContentView == null ? Enumerable.Empty<View>() : Walk(top.ContentView)).OfType<Google.Android.Material.Navigation.NavigationView>())
+            {
+                output.WriteLine("-- drawer menu --");
+                foreach (var item in ((Menu)nav.Menu).AllItems.Where(i => i.IsVisible && !i.HasSubMenu))
+                {
+                    output.WriteLine("  " + IdName(item.ItemId) + ": " + item.TitleFormatted + (item.IsChecked ? " (checked)" : string.Empty));
+                }
+            }
+            if (Google.Android.Material.DatePicker.MaterialDatePicker.Showing is var datePicker && datePicker != null)
+            {
+                output.WriteLine("date picker: " + datePicker.HeaderText);
+            }
+            if (AndroidX.Biometric.BiometricPrompt.Showing != null)
+            {
+                output.WriteLine("fingerprint prompt (biometric ok|fail)");
+            }
+            foreach (var request in PendingRequests.Requests)
+            {
+                output.WriteLine("waiting for an answer: " + request);
+            }
+            foreach (var n in NotificationManager.Active)
+            {
+                output.WriteLine("notification " + n.Id + ": " + n.Notification.Title + " - " + n.Notification.Text);
             }
             lock (Android.Host.Toasts)
             {

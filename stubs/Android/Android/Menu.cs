@@ -112,9 +112,11 @@ namespace Android.Views
         /// <summary>Removes every item; an expanded action view is collapsed first, as on Android.</summary>
         public void Clear()
         {
+            // The menu closes an expanded action view as it clears, without asking its listener (as
+            // MenuBuilder.clear does).
             foreach (var item in items.Where(i => i.IsActionViewExpanded).ToArray())
             {
-                item.CollapseActionView();
+                item.IsActionViewExpanded = false;
             }
             items.Clear();
             OnChanged();
@@ -173,7 +175,7 @@ namespace Android.Views
         public ISubMenu SubMenu { get; internal set; }
         public View ActionView { get; set; }
         public ShowAsAction ShowAsAction { get; set; }
-        public bool IsActionViewExpanded { get; private set; }
+        public bool IsActionViewExpanded { get; internal set; }
 
         /// <summary>Items of a group with checkableBehavior "single": checking one unchecks the others.</summary>
         internal bool Exclusive { get; set; }

@@ -208,11 +208,13 @@ namespace Android.Views
                 return View.NoId;
             }
             var name = value.Substring(value.IndexOf('/') + 1);
-            var id = ResourceTable.IdOf("id", name);
-            if (id == 0 && value.StartsWith("@android:"))
+            if (value.StartsWith("@android:"))
             {
-                id = ResourceTable.IdOf("id", char.ToUpperInvariant(name[0]) + name.Substring(1));
+                // The framework's own ids, not an app id of the same name.
+                var field = typeof(Android.Resource.Id).GetField(char.ToUpperInvariant(name[0]) + name.Substring(1));
+                return field == null ? View.NoId : (int)field.GetValue(null);
             }
+            var id = ResourceTable.IdOf("id", name);
             return id == 0 ? View.NoId : id;
         }
 

@@ -320,7 +320,25 @@ namespace AndroidX.RecyclerView.Widget
             Relayout();
         }
 
-        internal void Relayout() => Relayout(true);
+        private bool layoutRequested;
+
+        /// <summary>
+        /// Asks for a layout pass, which runs on the UI thread after the current message, as Android
+        /// lays out on the next frame: the adapter is asked for its items then, not while it is set.
+        /// </summary>
+        internal void Relayout()
+        {
+            if (layoutRequested)
+            {
+                return;
+            }
+            layoutRequested = true;
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                layoutRequested = false;
+                Relayout(true);
+            });
+        }
 
         /// <summary>
         /// Binds the window: holders that left it are recycled, changed ones are bound again, new
