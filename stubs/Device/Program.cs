@@ -182,7 +182,8 @@ namespace Device
         }
 
         public const string Help = @"show                      print the screen again
-tap ID[#N]                tap the view or menu item with this id (the N-th of that id, from 1)
+tap ID[#N] | ID=TEXT      tap the view or menu item with this id (the N-th of that id, from 1,
+                          or the one showing TEXT)
 longtap ID[#N]            long-press the view
 type ID TEXT              type TEXT into the text field (replacing its text)
 enter ID                  press the keyboard's action key in the text field
@@ -264,9 +265,17 @@ quit                      leave";
             }
         }
 
+        /// <summary>Whether the view takes room on screen: visible, and not squeezed to no height or width.</summary>
+        private static bool IsShown(View v)
+        {
+            var lp = v.LayoutParameters;
+            bool weighted = lp is LinearLayout.LayoutParams l && l.Weight > 0;
+            return v.Visibility == ViewStates.Visible && (lp == null || weighted || (lp.Height != 0 && lp.Width != 0));
+        }
+
         private static IEnumerable<View> Walk(View v)
         {
-            if (v.Visibility != ViewStates.Visible)
+            if (!IsShown(v))
             {
                 yield break;
             }
@@ -285,6 +294,11 @@ quit                      leave";
 
         private static (int Id, int Index) Parse(string idText)
         {
+            var eq = idText.IndexOf('=');
+            if (eq >= 0)
+            {
+                idText = idText.Substring(0, eq);
+            }
             var hash = idText.IndexOf('#');
             var name = hash < 0 ? idText : idText.Substring(0, hash);
             var index = hash < 0 ? 1 : int.Parse(idText.Substring(hash + 1));
@@ -299,7 +313,9 @@ quit                      leave";
         private static View Find(string idText)
         {
             var (id, index) = Parse(idText);
-            var matches = Roots().SelectMany(Walk).Where(v => v.Id == id).ToList();
+            var eq = idText.IndexOf('=');
+            var text = eq < 0 ? null : idText.Substring(eq + 1);
+            var matches = Roots().SelectMany(Walk).Where(v => v.Id == id && (text == null || (v as TextView)?.Text == text)).ToList();
             if (matches.Count < index)
             {
                 throw new DeviceException("'" + idText + "' is not on screen");
@@ -366,6 +382,10 @@ quit                      leave";
                     parts.Add("(hint: " + tv.Hint + ")");
                 }
             }
+            if (v is ImageView image && (image.Bitmap != null || image.Drawable != null))
+            {
+                parts.Add(image.Bitmap != null ? "(picture " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")" : "(" + image.Drawable + ")");
+            }
             if (v is AndroidX.AppCompat.Widget.Toolbar tb && tb.Title != null)
             {
                 parts.Add("title \"" + tb.Title + "\"");
@@ -379,7 +399,7 @@ quit                      leave";
 
         private void PrintTree(View v, int depth)
         {
-            if (v.Visibility != ViewStates.Visible)
+            if (!IsShown(v))
             {
                 return;
             }
@@ -458,6 +478,10 @@ quit                      leave";
             foreach (var request in PendingRequests.Requests)
             {
                 output.WriteLine("waiting for an answer: " + request);
+            }
+            foreach (var job in Android.App.Job.JobScheduler.Jobs)
+            {
+                output.WriteLine("scheduled job " + job.Id + ": " + job.Service.ClassName + (job.IsPeriodic ? " every " + job.IntervalMillis / 60000 + " min" : string.Empty));
             }
             foreach (var n in NotificationManager.Active)
             {

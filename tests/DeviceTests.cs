@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The jobs as a user runs them: the device console starts the app and takes the user's input.</summary>
+    [Collection("device")]
+    public class DeviceTests
+    {
+        private readonly string data = Path.Combine(Path.GetTempPath(), "device-tests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>Runs the device console on this test's data folder with the lines as input; returns what it printed.</summary>
+        private string Run(bool fresh, params string[] lines)
+        {
+            var script = data + "-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllLines(script, lines);
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(data);
+            if (fresh)
+            {
+                start.ArgumentList.Add("--fresh");
+            }
+            start.ArgumentList.Add(script);
+            using var device = Process.Start(start);
+            var errors = device.StandardError.ReadToEndAsync();
+            var output = device.StandardOutput.ReadToEnd();
+            Assert.True(device.WaitForExit(120000), "the device did not finish");
+            Assert.Equal(string.Empty, errors.Result);
+            Assert.DoesNotContain("crash:", output);
+            Assert.DoesNotContain("\n! ", output);
+            return output;
+        }
+
+        /// <summary>The screen printed after the n-th input line (0: the first screen).</summary>
+        private static string Screen(string output, int n) => Regex.Split(output, @"^> .*$", RegexOptions.Multiline)[n];
+
+        [Fact]
+        public void J1_StartShowsTheViewOnboardingTrialAndSchedulesTheBackgroundJob()
+        {
+            var output = Run(true, "button positive", "nav");
+            var first = Screen(output, 0);
+            Assert.Contains("== MainActivity ==", first);
+            Assert.Contains("MaterialToolbar#toolbar", first);
+            Assert.Contains("RecyclerView#recyclerView", first);
+            Assert.Contains("-- dialog \"Customise\" --", first);
+            Assert.Contains("scheduled job 123: Diarium.PeriodicTask every 30 min", first);
+            // Nothing was bought, so the drawer counts down the trial.
+            var drawer = Screen(output, 2);
+            Assert.Contains("\"Trial version: 6 days left\"", drawer);
+            Assert.Contains("nav_calendar: Calendar", drawer);
+
+            var second = Screen(Run(false), 0);
+            Assert.Contains("-- dialog \"What's new in version 1.0?\" --", second);
+            Assert.DoesNotContain("Customise", second);
+        }
+
+        [Fact]
+        public void J1_EachDrawerItemOpensItsViewOrScreen()
+        {
+            var items = new[]
+            {
+                ("nav_calendar", "title \"Calendar\"", false), ("nav_map", "MapView", false), ("nav_attachments", "title \"Attachments\"", false),
+                ("nav_search", "RecyclerView#resultList", true), ("nav_tags", "TabLayout#tab_layout", false), ("nav_export", "title \"Export\"", false),
+                ("nav_on_this_day", "== EntryListActivity ==", true), ("nav_settings", "== SettingsActivity ==", true),
+                ("nav_upgrade", "== IapActivity ==", true), ("nav_about", "== AboutActivity ==", true), ("nav_timeline", "FloatingActionButton#fab", false),
+            };
+            var lines = new[] { "button positive" }.Concat(items.SelectMany(i => i.Item3 ? new[] { "nav", "tap " + i.Item1, "back" } : new[] { "nav", "tap " + i.Item1 })).ToArray();
+            var output = Run(true, lines);
+            int line = 1;
+            foreach (var (item, shows, back) in items)
+            {
+                line += 2;
+                Assert.Contains(shows, Screen(output, line));
+                if (back)
+                {
+                    line++;
+                    Assert.Contains("== MainActivity ==", Screen(output, line));
+                }
+            }
+        }
+
+        [Fact]
+        public void J3_CalendarShowsTheEntryDayAndATapOpensItsEntry()
+        {
+            var calendar = Screen(Run(true, "button positive", "nav", "tap nav_calendar"), 3);
+            // The day of the first start's sample entry shows its picture.
+            var day = DateTime.Today.Day.ToString(CultureInfo.InvariantCulture);
+            var cells = Regex.Matches(calendar, @"ImageView#PreviewImg( \(picture \d+x\d+\))?\s+TextView#DayText ""(\d+)""").Cast<Match>().ToList();
+            var withPicture = cells.Where(c => c.Groups[1].Success).ToList();
+            Assert.Single(withPicture);
+            Assert.Equal(day, withPicture[0].Groups[2].Value);
+            int occurrence = cells.Where(c => c.Groups[2].Value == day).ToList().IndexOf(withPicture[0]) + 1;
+
+            var output = Run(false, "button positive", "nav", "tap nav_calendar", "tap DayText#" + occurrence + "=" + day);
+            var details = Screen(output, 4);
+            Assert.Contains("== DetailsActivity ==", details);
+            Assert.Contains("Welcome to Diarium", details);
+        }
+
+        [Fact]
+        public void J4_TimelineNewEntryButtonAsksForTheDayAndTheListShowsTheNewEntry()
+        {
+            var day = DateTime.Today.AddDays(-3);
+            var output = Run(true, "button positive", "tap fab", "date " + day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive",
+                "type detailsText Walked to the lake today.", "back", "tap menu_toggle_calendar", "tap menu_toggle_calendar");
+            Assert.Contains("date picker: ", Screen(output, 2));
+            Assert.Contains("== DetailsActivity ==", Screen(output, 4));
+            var timeline = Screen(output, 6);
+            Assert.Contains("== MainActivity ==", timeline);
+            Assert.Contains("TextView#eventText \"Walked to the lake today.\"", timeline);
+            Assert.Contains("LinearLayout#monthCalendarWrapper", timeline);
+            Assert.DoesNotContain("monthCalendarWrapper", Screen(output, 7));
+            Assert.Contains("LinearLayout#monthCalendarWrapper", Screen(output, 8));
+        }
+    }
+}
