@@ -182,8 +182,8 @@ namespace Device
         }
 
         public const string Help = @"show                      print the screen again
-tap ID[#N] | ID=TEXT      tap the view or menu item with this id (the N-th of that id, from 1,
-                          or the one showing TEXT)
+tap ID[#N][=TEXT]         tap the view or menu item with this id (the N-th of that id, from 1;
+                          with =TEXT, of those showing TEXT)
 longtap ID[#N]            long-press the view
 type ID TEXT              type TEXT into the text field (replacing its text)
 enter ID                  press the keyboard's action key in the text field

@@ -104,10 +104,7 @@ namespace Android.OS
         private long order;
         private int running;
 
-        /// <summary>Raised on the UI thread when a message throws; without a handler the exception is kept.</summary>
-        public static event Action<System.Exception> UnhandledException;
-
-        /// <summary>Exceptions thrown by messages that no UnhandledException handler took.</summary>
+        /// <summary>Exceptions thrown by messages that no handler of the app took.</summary>
         public static readonly List<System.Exception> Crashes = new List<System.Exception>();
 
         private Looper()
@@ -166,13 +163,11 @@ namespace Android.OS
                 {
                     next.Action();
                 }
-                catch (System.Exception e) when (!Android.Runtime.AndroidEnvironment.Raise(e))
+                catch (System.Exception e)
                 {
-                    if (UnhandledException != null)
-                    {
-                        UnhandledException(e);
-                    }
-                    else
+                    // An exception that the app's handler takes leaves the app running; any other
+                    // would close it on a phone, and is kept for the device to show.
+                    if (!Android.Runtime.AndroidEnvironment.Raise(e))
                     {
                         lock (Crashes)
                         {
