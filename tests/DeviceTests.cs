@@ -89,13 +89,20 @@ namespace Tests
         [Fact]
         public void J3_CalendarShowsTheEntryDayAndATapOpensItsEntry()
         {
-            var calendar = Screen(Run(true, "button positive", "nav", "tap nav_calendar"), 3);
+            var written = DateTime.Today.AddDays(DateTime.Today.Day > 3 ? -3 : 3);
+            var first = Run(true, "button positive", "nav", "tap nav_calendar", "tap menu_new_entry",
+                "date " + written.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive", "type detailsText Rain all day.", "back");
+            // The day written on shows as a day with an entry once the editor is left.
+            Assert.Contains("TextView#DayText \"" + written.Day + "\" (selected)", Screen(first, 8));
+            Assert.DoesNotContain("TextView#DayText \"" + written.Day + "\" (selected)", Screen(first, 3));
+            var calendar = Screen(first, 3);
             // The day of the first start's sample entry shows its picture.
             var day = DateTime.Today.Day.ToString(CultureInfo.InvariantCulture);
-            var cells = Regex.Matches(calendar, @"ImageView#PreviewImg( \(picture \d+x\d+\))?\s+TextView#DayText ""(\d+)""").Cast<Match>().ToList();
+            var cells = Regex.Matches(calendar, @"ImageView#PreviewImg( \(picture \d+x\d+\))?\s+TextView#DayText ""(\d+)""( \(selected\))?").Cast<Match>().ToList();
             var withPicture = cells.Where(c => c.Groups[1].Success).ToList();
             Assert.Single(withPicture);
             Assert.Equal(day, withPicture[0].Groups[2].Value);
+            Assert.Equal(withPicture, cells.Where(c => c.Groups[3].Success));
             int occurrence = cells.Where(c => c.Groups[2].Value == day).ToList().IndexOf(withPicture[0]) + 1;
 
             var output = Run(false, "button positive", "nav", "tap nav_calendar", "tap DayText#" + occurrence + "=" + day);

@@ -139,6 +139,28 @@ namespace Device
                 case "item": Looper.Run(() => TopAlert().ClickItem(int.Parse(arg))); break;
                 case "back": Looper.Run(Back); break;
                 case "nav": Looper.Run(() => Toolbar().PerformNavigationClick()); break;
+                case "scroll":
+                    {
+                        var sc = arg.Split(' ');
+                        Looper.Run(() => ((AndroidX.RecyclerView.Widget.RecyclerView)Find(sc[0])).ScrollBy(0, int.Parse(sc[1]) * AndroidX.RecyclerView.Widget.RecyclerView.ItemHeight));
+                        break;
+                    }
+                case "swipe":
+                    {
+                        var sw = arg.Split(' ');
+                        Looper.Run(() =>
+                        {
+                            var view = Find(sw[0]);
+                            int by = sw[1] == "left" ? 1 : -1;
+                            if (view is AndroidX.ViewPager2.Widget.ViewPager2 pager2)
+                                pager2.SwipeTo(pager2.CurrentItem + by);
+                            else if (view is AndroidX.ViewPager.Widget.ViewPager pager)
+                                pager.SwipeTo(pager.CurrentItem + by);
+                            else
+                                throw new DeviceException("'" + sw[0] + "' is not a pager");
+                        });
+                        break;
+                    }
                 case "date":
                     {
                         var days = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(d => DateTime.ParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray();
@@ -191,6 +213,8 @@ button positive|negative|neutral   press the dialog's button
 item N                    tap list item N (from 0) of the dialog
 back                      press back
 nav                       tap the toolbar's navigation button (opens the drawer)
+scroll ID ROWS            scroll the list by ROWS rows (negative: up)
+swipe ID left|right       swipe the pager to the next (left) or previous (right) page
 date YYYY-MM-DD [YYYY-MM-DD]   choose a day (or a range) in the date picker; then: button positive
 time HH:MM                set the time picker; then: button positive
 pick PATH...              answer the pending file picker or save-as request with local files
@@ -390,6 +414,10 @@ quit                      leave";
             {
                 parts.Add("title \"" + tb.Title + "\"");
             }
+            if (v.Selected)
+            {
+                parts.Add("(selected)");
+            }
             if (!v.Enabled)
             {
                 parts.Add("(disabled)");
@@ -456,7 +484,7 @@ quit                      leave";
                 output.WriteLine("-- menu --");
                 foreach (var item in ((Menu)popup.Menu).AllItems.Where(i => i.IsVisible))
                 {
-                    output.WriteLine("  " + IdName(item.ItemId) + ": " + item.TitleFormatted);
+                    output.WriteLine("  " + (IdName(item.ItemId) ?? item.ItemId.ToString()) + ": " + item.TitleFormatted);
                 }
             }
             foreach (var nav in (top?.ContentView == null ? Enumerable.Empty<View>() : Walk(top.ContentView)).OfType<Google.Android.Material.Navigation.NavigationView>())
@@ -464,7 +492,7 @@ quit                      leave";
                 output.WriteLine("-- drawer menu --");
                 foreach (var item in ((Menu)nav.Menu).AllItems.Where(i => i.IsVisible && !i.HasSubMenu))
                 {
-                    output.WriteLine("  " + IdName(item.ItemId) + ": " + item.TitleFormatted + (item.IsChecked ? " (checked)" : string.Empty));
+                    output.WriteLine("  " + (IdName(item.ItemId) ?? item.ItemId.ToString()) + ": " + item.TitleFormatted + (item.IsChecked ? " (checked)" : string.Empty));
                 }
             }
             if (Google.Android.Material.DatePicker.MaterialDatePicker.Showing is var datePicker && datePicker != null)
