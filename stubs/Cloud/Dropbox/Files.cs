@@ -176,9 +176,10 @@ namespace Dropbox.Api.Files
         public bool IsNotFound => Tag == "not_found";
     }
 
-    public class DownloadError
+    /// <summary>The error of a call on one path: the path's lookup failed.</summary>
+    public abstract class PathError
     {
-        internal DownloadError(LookupError path)
+        internal PathError(LookupError path)
         {
             AsPath = new Path(path);
         }
@@ -198,48 +199,19 @@ namespace Dropbox.Api.Files
         }
     }
 
-    public class ListFolderError
+    public class DownloadError : PathError
     {
-        internal ListFolderError(LookupError path)
-        {
-            AsPath = new Path(path);
-        }
-
-        public bool IsPath => AsPath != null;
-
-        public Path AsPath { get; }
-
-        public sealed class Path
-        {
-            internal Path(LookupError value)
-            {
-                Value = value;
-            }
-
-            public LookupError Value { get; }
-        }
+        internal DownloadError(LookupError path) : base(path) { }
     }
 
-    public class GetMetadataError
+    public class ListFolderError : PathError
     {
-        internal GetMetadataError(LookupError path)
-        {
-            AsPath = new Path(path);
-        }
+        internal ListFolderError(LookupError path) : base(path) { }
+    }
 
-        public bool IsPath => AsPath != null;
-
-        public Path AsPath { get; }
-
-        public sealed class Path
-        {
-            internal Path(LookupError value)
-            {
-                Value = value;
-            }
-
-            public LookupError Value { get; }
-        }
+    public class GetMetadataError : PathError
+    {
+        internal GetMetadataError(LookupError path) : base(path) { }
     }
 
     public class WriteError
