@@ -33,8 +33,6 @@ namespace Android.App
         public string Icon { get; set; }
         public string Theme { get; set; }
         public bool AllowBackup { get; set; }
-        public bool LargeHeap { get; set; }
-        public bool Debuggable { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -48,8 +46,6 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public bool ExcludeFromRecents { get; set; }
         public string Name { get; set; }
-        public string TaskAffinity { get; set; }
-        public string ParentActivity { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
@@ -73,13 +69,10 @@ namespace Android.App
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string DataHost { get; set; }
-        public string DataPath { get; set; }
         public string DataPathPrefix { get; set; }
-        public string DataMimeType { get; set; }
         public string[] DataMimeTypes { get; set; }
         public string Label { get; set; }
         public string Icon { get; set; }
-        public int Priority { get; set; }
         public bool AutoVerify { get; set; }
     }
 
@@ -137,7 +130,6 @@ namespace Android.App
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => callbacks.Add(callback);
 
-        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => callbacks.Remove(callback);
 
         internal static void Dispatch(Action<IActivityLifecycleCallbacks> call)
         {
@@ -793,7 +785,6 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        public void SetSoftInputMode(Android.App.SoftInput mode) { }
         /// <summary>The window's flags (Secure keeps it out of screenshots and the recents preview).</summary>
         public WindowManagerFlags Flags { get; private set; }
 
@@ -801,7 +792,6 @@ namespace Android.Views
         public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public void SetStatusBarColor(Android.Graphics.Color color) => StatusBarColor = color;
-        public void SetNavigationBarColor(Android.Graphics.Color color) { }
         public Android.Graphics.Color StatusBarColor { get; private set; }
     }
 

@@ -32,7 +32,6 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string AlarmService = "alarm";
         public const string InputMethodService = "input_method";
-        public const string PowerService = "power";
         public const string LocationService = "location";
         public const string JobSchedulerService = "jobscheduler";
 
@@ -151,13 +150,10 @@ namespace Android.Content
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string ActionEdit = "android.intent.action.EDIT";
-        public const string ActionInsert = "android.intent.action.INSERT";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
         public const string ActionPick = "android.intent.action.PICK";
-        public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string CategoryOpenable = "android.intent.category.OPENABLE";
@@ -210,7 +206,6 @@ namespace Android.Content
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
-        public Intent SetClass(Context context, Type type) { Component = new ComponentName(context, type); return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
         public string Package { get; set; }
 
@@ -250,7 +245,6 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
         public double GetDoubleExtra(string name, double defaultValue) => extras.GetDouble(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => extras.GetParcelable(name);
-        public Bundle GetBundleExtra(string name) => extras.Raw(name) as Bundle;
 
         public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
 
@@ -539,14 +533,6 @@ namespace Android.Content
         public static Android.Net.Uri WithAppendedId(Android.Net.Uri contentUri, long id) => contentUri.BuildUpon().AppendPath(id.ToString(System.Globalization.CultureInfo.InvariantCulture)).Build();
     }
 
-    public class ContentValues : Java.Lang.Object
-    {
-        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void Put(string key, string value) => values[key] = value;
-        public void Put(string key, long value) => values[key] = value;
-        public void Put(string key, int value) => values[key] = value;
-    }
-
     /// <summary>
     /// Opens file:// uris and the app's file-provider content:// uris as local files. A content uri
     /// of another authority is a file the device handed to the app, kept under DataDirectory/content.
@@ -554,7 +540,6 @@ namespace Android.Content
     public class ContentResolver : Java.Lang.Object
     {
         public const string SchemeContent = "content";
-        public const string SchemeFile = "file";
 
         internal static readonly ContentResolver Instance = new ContentResolver();
 
@@ -640,7 +625,6 @@ namespace Android.Content
             return new FileStream(path, mode.Contains('a') ? FileMode.Append : FileMode.Create, FileAccess.Write);
         }
 
-        public void TakePersistableUriPermission(Android.Net.Uri uri, ActivityFlags modeFlags) { }
     }
 }
 
@@ -680,9 +664,6 @@ namespace Java.Util
         private readonly System.Globalization.CultureInfo culture;
         private Locale(System.Globalization.CultureInfo culture) { this.culture = culture; }
         public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture);
-        public string Language => culture.TwoLetterISOLanguageName;
-        public string Country => culture.Name.Contains('-') ? culture.Name.Substring(culture.Name.IndexOf('-') + 1) : string.Empty;
-        public string ToLanguageTag() => culture.Name;
     }
 }
 

@@ -26,7 +26,6 @@ namespace Android.Webkit
 
         public string GetMimeTypeFromExtension(string extension) => extension != null && types.TryGetValue(extension, out var t) ? t : null;
 
-        public string GetExtensionFromMimeType(string mimeType) => types.FirstOrDefault(kv => kv.Value == mimeType).Key;
 
         public static string GetFileExtensionFromUrl(string url)
         {

@@ -17,7 +17,6 @@ namespace Android.OS
             public static string Release => "13";
         }
 
-        public static string Manufacturer => "stand-in";
         public static string Model => "Device stand-in";
     }
 
@@ -53,13 +52,8 @@ namespace Android.OS
         public void PutInt(string key, int value) => values[key] = value;
         public void PutLong(string key, long value) => values[key] = value;
         public void PutBoolean(string key, bool value) => values[key] = value;
-        public void PutDouble(string key, double value) => values[key] = value;
         public void PutString(string key, string value) => values[key] = value;
         public void PutStringArray(string key, string[] value) => values[key] = value;
-        public void PutIntArray(string key, int[] value) => values[key] = value;
-        public void PutLongArray(string key, long[] value) => values[key] = value;
-        public void PutParcelable(string key, IParcelable value) => values[key] = value;
-        public void PutSerializable(string key, Java.Lang.Object value) => values[key] = value;
 
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
@@ -75,7 +69,6 @@ namespace Android.OS
         public int[] GetIntArray(string key) => Get<int[]>(key, null);
         public long[] GetLongArray(string key) => Get<long[]>(key, null);
         public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
-        public Java.Lang.Object GetSerializable(string key) => Get<Java.Lang.Object>(key, null);
     }
 
     public interface IParcelable : Android.Runtime.IJavaObject
@@ -280,6 +273,5 @@ namespace Android.OS
 
         public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
 
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => looper.RemoveAll(this);
     }
 }

@@ -39,15 +39,10 @@ namespace Android
 
         public static class Layout
         {
-            public const int SimpleListItem1 = 0x01090003;
-            public const int SimpleSpinnerItem = 0x01090008;
-            public const int SimpleSpinnerDropDownItem = 0x01090009;
-            public const int SimpleDropDownItem1Line = 0x0109000a;
         }
 
         public static class Attribute
         {
-            public const int SelectableItemBackground = 0x0101045c;
         }
     }
 }
@@ -267,7 +262,6 @@ namespace Android.Content.Res
 
         public int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.IdOf(defType, name);
 
-        public string GetResourceEntryName(int id) => ResourceTable.NameOf(id).Name;
 
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => new Android.Graphics.Drawables.Drawable(id);
 
@@ -396,7 +390,6 @@ namespace Android.Content.PM
         internal static readonly ApplicationInfo Instance = new ApplicationInfo();
 
         public string PackageName => Host.PackageName;
-        public string DataDir => Host.DataDirectory;
 
         public string LoadLabel(PackageManager pm) => Host.Label;
 
@@ -462,7 +455,6 @@ namespace Android.Content.PM
             }
         }
 
-        public Permission CheckPermission(string permission, string packageName) => Android.App.Permissions.IsGranted(permission) ? Permission.Granted : Permission.Denied;
 
         public class NameNotFoundException : Java.Lang.Exception
         {

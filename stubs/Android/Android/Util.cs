@@ -48,7 +48,6 @@ namespace Android.Util
 
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
 
         private static int Write(string level, string tag, string msg)
@@ -69,7 +68,6 @@ namespace Android.Util
         public float ScaledDensity { get; set; } = 2f;
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 2160;
-        public int DensityDpi { get; set; } = 320;
     }
 
     public sealed class Size : Java.Lang.Object

@@ -126,10 +126,8 @@ namespace Android.Views
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
         public bool IsFocused { get; private set; }
         public float Alpha { get; set; } = 1f;
-        public float TranslationX { get; set; }
         public float TranslationY { get; set; }
         public Android.Graphics.Drawables.Drawable Foreground { get; set; }
         public float Elevation { get; set; }
@@ -148,8 +146,6 @@ namespace Android.Views
         public Android.Graphics.Color? BackgroundColor { get; private set; }
 
         public Java.Lang.Object Tag { get => tag; set => tag = value; }
-        public Java.Lang.Object GetTag(int key) => keyedTags.TryGetValue(key, out var v) ? v : null;
-        public void SetTag(int key, Java.Lang.Object value) => keyedTags[key] = value;
 
         private EventHandler click;
         private EventHandler<LongClickEventArgs> longClick;
@@ -366,7 +362,6 @@ namespace Android.Views
             var metrics = Resources.DisplayMetrics;
             outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels - (Android.Views.InputMethods.InputMethodManager.KeyboardShown ? Android.Views.InputMethods.InputMethodManager.KeyboardHeight : 0));
         }
-        public void Invalidate() { }
 
         /// <summary>The view takes the focus from the view of its tree that had it (when it can take focus).</summary>
         public bool RequestFocus()
@@ -423,13 +418,11 @@ namespace Android.Views
             MeasuredHeight = measuredHeight;
         }
 
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
 
         public static class MeasureSpec
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
             public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
-            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xC0000000));
         }
 
         public interface IOnClickListener : Android.Runtime.IJavaObject
@@ -554,7 +547,6 @@ namespace Android.Views
             }
         }
 
-        public void RemoveViewAt(int index) => RemoveView(children[index]);
 
         public virtual void RemoveAllViews()
         {
@@ -591,7 +583,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }

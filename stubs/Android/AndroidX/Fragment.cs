@@ -94,7 +94,6 @@ namespace AndroidX.Fragment.App
         public bool IsAdded => manager != null && state > FragmentManager.State.None;
         public bool IsVisible => IsAdded && View != null;
         public bool IsResumed => state == FragmentManager.State.Resumed;
-        public Fragment ParentFragment => manager?.Parent;
         public FragmentManager ParentFragmentManager => manager;
         public FragmentManager FragmentManager => manager;
         public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(Activity, this);
@@ -275,9 +274,7 @@ namespace AndroidX.Fragment.App
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        public bool ExecutePendingTransactions() => true;
 
-        public void PopBackStack() { }
 
         private State Target => Parent != null ? Parent.state : (Host.IsResumed ? State.Resumed : Host.IsDestroyed ? State.None : State.Started);
 
@@ -410,9 +407,6 @@ namespace AndroidX.Fragment.App
         }
 
         public FragmentTransaction Remove(Fragment fragment) { operations.Add(() => manager.Remove(fragment)); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
-        public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
 
         private void Run()
         {
@@ -448,10 +442,8 @@ namespace AndroidX.AppCompat.App
     {
         public const int ModeNightFollowSystem = -1;
         public const int ModeNightUnspecified = -100;
-        public const int ModeNightAuto = 0;
         public const int ModeNightNo = 1;
         public const int ModeNightYes = 2;
-        public const int ModeNightAutoBattery = 3;
 
         public static int DefaultNightMode { get; set; } = ModeNightUnspecified;
     }
@@ -579,8 +571,6 @@ namespace AndroidX.AppCompat.App
             public virtual Builder SetView(Android.Views.View view) { this.view = view; return this; }
             public virtual Builder SetView(int layoutResId) => SetView(Android.Views.LayoutInflater.From(context).Inflate(layoutResId, null));
             public virtual Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-            public virtual Builder SetOnDismissListener(EventHandler handler) { dismiss = handler; return this; }
-            public virtual Builder SetOnCancelListener(EventHandler handler) { cancel = handler; return this; }
 
             public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {

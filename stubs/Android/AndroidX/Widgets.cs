@@ -73,10 +73,7 @@ namespace AndroidX.Core.View
 
         public static class Type
         {
-            public static int StatusBars() => 1;
-            public static int NavigationBars() => 2;
             public static int Ime() => 8;
-            public static int SystemBars() => 7;
         }
     }
 }

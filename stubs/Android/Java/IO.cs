@@ -27,13 +27,9 @@ namespace Java.IO
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string CanonicalPath => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(Path);
-        public File ParentFile => new File(System.IO.Path.GetDirectoryName(AbsolutePath));
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-        public bool IsDirectory => Directory.Exists(Path);
         public long Length() => System.IO.File.Exists(Path) ? new FileInfo(Path).Length : 0;
-        public bool Mkdirs() { Directory.CreateDirectory(Path); return true; }
 
         public bool Delete()
         {
@@ -42,7 +38,6 @@ namespace Java.IO
             return false;
         }
 
-        public File[] ListFiles() => Array.ConvertAll(Directory.GetFileSystemEntries(Path), p => new File(p));
         public override string ToString() => Path;
     }
 
