@@ -91,10 +91,13 @@ namespace Tests
         {
             var written = DateTime.Today.AddDays(DateTime.Today.Day > 3 ? -3 : 3);
             var first = Run(true, "button positive", "nav", "tap nav_calendar", "tap menu_new_entry",
-                "date " + written.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive", "type detailsText Rain all day.", "back");
+                "date " + written.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive", "type detailsText Rain all day.", "back",
+                "tap menu_calendar_date_picker", "date 2020-02-10", "button positive");
             // The day written on shows as a day with an entry once the editor is left.
             Assert.Contains("TextView#DayText \"" + written.Day + "\" (selected)", Screen(first, 8));
             Assert.DoesNotContain("TextView#DayText \"" + written.Day + "\" (selected)", Screen(first, 3));
+            // Jumping to a date shows its month.
+            Assert.Matches(@"TextView ""\w+ 2020""", Screen(first, 11));
             var calendar = Screen(first, 3);
             // The day of the first start's sample entry shows its picture.
             var day = DateTime.Today.Day.ToString(CultureInfo.InvariantCulture);
@@ -116,7 +119,7 @@ namespace Tests
         {
             var day = DateTime.Today.AddDays(-3);
             var output = Run(true, "button positive", "tap fab", "date " + day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive",
-                "type detailsText Walked to the lake today.", "back", "tap menu_toggle_calendar", "tap menu_toggle_calendar");
+                "type detailsText Walked to the lake today.", "back", "tap menu_toggle_calendar", "tap menu_toggle_calendar", "swipe monthAdapter right");
             Assert.Contains("date picker: ", Screen(output, 2));
             Assert.Contains("== DetailsActivity ==", Screen(output, 4));
             var timeline = Screen(output, 6);
@@ -125,6 +128,11 @@ namespace Tests
             Assert.Contains("LinearLayout#monthCalendarWrapper", timeline);
             Assert.DoesNotContain("monthCalendarWrapper", Screen(output, 7));
             Assert.Contains("LinearLayout#monthCalendarWrapper", Screen(output, 8));
+            // The month pager goes back a month, and the toolbar names it.
+            var previous = DateTime.Today.AddMonths(-1);
+            var title = Regex.Match(Screen(output, 9), @"MaterialToolbar#toolbar title ""([^""]*)""").Groups[1].Value;
+            Assert.Contains(previous.ToString("MMMM", CultureInfo.InvariantCulture), title);
+            Assert.Contains(previous.Year.ToString(CultureInfo.InvariantCulture), title);
         }
     }
 }
