@@ -326,7 +326,7 @@ quit                      leave";
             var hash = idText.IndexOf('#');
             var name = hash < 0 ? idText : idText.Substring(0, hash);
             var index = hash < 0 ? 1 : int.Parse(idText.Substring(hash + 1));
-            var id = ResourceTable.IdOf("id", name);
+            var id = FrameworkIds.TryGetValue(name, out var framework) ? framework : ResourceTable.IdOf("id", name);
             if (id == 0 && !int.TryParse(name, out id))
             {
                 throw new DeviceException("no view id named '" + name + "'");
@@ -367,6 +367,12 @@ quit                      leave";
             }
         }
 
+        /// <summary>Framework ids of the rows that the stand-in's lists and preference screens build.</summary>
+        private static readonly Dictionary<string, int> FrameworkIds = new Dictionary<string, int>
+        {
+            ["android:title"] = 0x01020016, ["android:summary"] = 0x01020010, ["android:widget_frame"] = 0x01020018, ["android:list"] = 0x0102000a,
+        };
+
         private static string IdName(int id)
         {
             if (id == -1)
@@ -379,7 +385,7 @@ quit                      leave";
             }
             catch (ResourcesNotFoundException)
             {
-                return id.ToString();
+                return FrameworkIds.FirstOrDefault(f => f.Value == id).Key ?? id.ToString();
             }
         }
 
