@@ -134,5 +134,80 @@ namespace Tests
             Assert.Contains(previous.ToString("MMMM", CultureInfo.InvariantCulture), title);
             Assert.Contains(previous.Year.ToString(CultureInfo.InvariantCulture), title);
         }
+
+        /// <summary>The lines that open a new entry on a day from the timeline.</summary>
+        private static string[] NewEntry(int daysAgo) =>
+            new[] { "tap fab", "date " + DateTime.Today.AddDays(-daysAgo).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive" };
+
+        private string StoredText(string like)
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(data, "Documents", "diary.db"));
+            return db.ExecuteScalar<string>("select Text from Entries where Text like ?", "%" + like + "%");
+        }
+
+        [Fact]
+        public void J5_FormattingButtonsStyleWhatIsTypedAndTheSelection()
+        {
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]
+            {
+                "type heading Walk", "type detailsText Plain", "tap bold", "type detailsText  Bb", "tap bold", "tap italic", "type detailsText  Ii",
+                "select detailsText 0 5", "tap underline", "back",
+            }).ToArray());
+            Assert.Contains("MaterialButton#underline [x]", Screen(output, 13));
+            Assert.Contains("TextView#eventText \"Walk\\nPlain Bb Ii\"", Screen(output, 14));
+            Assert.Equal("<p><u>Plain<strong></strong></u><strong> Bb</strong><em> Ii</em></p>", StoredText("Plain"));
+        }
+
+        [Fact]
+        public void J6_NewTextTrackerANumberValueThatMustParseAndARating()
+        {
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]
+            {
+                "tap addTagButton", "tap -1", "type dialog_tag_value_tv Mood", "tap dialog_tag_value_type_et", "item 1", "button positive",
+                "tap addTagButton", "tap -1", "type dialog_tag_value_tv Steps", "button positive",
+                "tap addTagButton", "tap 3", "type add_tracker_value 1..2", "select add_tracker_value 0 end", "type add_tracker_value 1.5", "button positive",
+                "tap addTagButton", "tap 2", "type add_tracker_value good", "button positive", "tap addRatingButton", "slide add_rating_slider 4",
+            }).ToArray());
+            Assert.Contains("item 1: Text", Screen(output, 8));
+            Assert.Contains("[positive: Add (disabled)]", Screen(output, 17));
+            Assert.Contains("TextView#Text1 \"Steps: 1.5\"", Screen(output, 20));
+            var rated = Screen(output, 26);
+            Assert.Contains("TextView#Text1 \"Mood: good\"", rated);
+            Assert.Equal(4, Regex.Matches(rated, @"displayRating\d \(@drawable/round_star_24\)").Count);
+        }
+
+        [Fact]
+        public void J8_MapShowsAClusterAndASingleEntryAndTheirMarkersOpenThem()
+        {
+            // The location permission is asked for once.
+            string[] Located(int daysAgo, string text, string where) => NewEntry(daysAgo).Concat(new[] { "type detailsText " + text, "location " + where, "tap addLocationButton" }).Concat(daysAgo == 1 ? new[] { "grant yes" } : new string[0]).Concat(new[] { "back" }).ToArray();
+            var lines = new[] { "button positive" }.Concat(Located(1, "Lake", "47.07 15.44")).Concat(Located(2, "Shore", "47.0701 15.4401")).Concat(Located(3, "Far", "48.2 16.37"))
+                .Concat(new[] { "nav", "tap nav_map", "marker 1", "back", "marker 2" }).ToArray();
+            var output = Run(true, lines);
+            var map = Screen(output, 25);
+            Assert.Contains("marker 1 at 47.07,15.44 \"2\"", map);
+            Assert.Contains("marker 2 at 48.2,16.37 \"1\"", map);
+            Assert.Contains("RichTextView#detailsText \"Far\"", Screen(output, 28));
+            var list = Screen(output, 26);
+            Assert.Contains("== EntryListActivity ==", list);
+            Assert.Contains("\"Lake\"", list);
+            Assert.Contains("\"Shore\"", list);
+        }
+
+        [Fact]
+        public void J11_SearchFilterByRatingAndTags()
+        {
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]
+            {
+                "type detailsText Rainy walk", "back", "nav", "tap nav_search", "tap menu_search_show_filter",
+                "tap dialog_search_rating_5_cb", "button positive", "tap menu_search_show_filter", "tap dialog_search_rating_5_cb", "tap list_item_tag_filterable_cb", "button positive",
+            }).ToArray());
+            var unrated = Screen(output, 11);
+            Assert.Contains("Rainy walk", unrated);
+            Assert.DoesNotContain("Welcome to Diarium", unrated);
+            var tagged = Screen(output, 15);
+            Assert.DoesNotContain("Rainy walk", tagged);
+            Assert.Contains("Welcome to Diarium", tagged);
+        }
     }
 }

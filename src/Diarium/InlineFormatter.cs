@@ -28,7 +28,7 @@ namespace Diarium
 					editable.RemoveSpan(span);
 					
 					// Example: span 2..10 toggled off over 4..6 leaves 2..4 and 6..10.
-					if (spanStart < start) editable.SetSpan(textFormat.ToSpan(), spanStart, start, SpanTypes.ExclusiveInclusive);
+					if (spanStart < start) editable.SetSpan(textFormat.ToSpan(), spanStart, start, SpanTypes.ExclusiveExclusive);
 					if (spanEnd > end) editable.SetSpan(textFormat.ToSpan(), end, spanEnd, SpanTypes.ExclusiveInclusive);
 				}
             }

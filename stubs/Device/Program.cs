@@ -131,13 +131,56 @@ namespace Device
                 case "type":
                     {
                         var typed = arg.Split(' ', 2);
-                        Looper.Run(() => ((TextView)Find(typed[0])).Text = typed.Length > 1 ? typed[1] : string.Empty);
+                        Looper.Run(() =>
+                        {
+                            var field = (TextView)Find(typed[0]);
+                            if (field.RequestFocus())
+                            {
+                                new Android.Views.InputMethods.InputMethodManager().ShowSoftInput(field, Android.Views.InputMethods.ShowFlags.Implicit);
+                            }
+                            field.TypeText(typed.Length > 1 ? typed[1] : string.Empty);
+                        });
+                        break;
+                    }
+                case "select":
+                    {
+                        var sel = arg.Split(' ');
+                        Looper.Run(() =>
+                        {
+                            var field = (EditText)Find(sel[0]);
+                            int Offset(string o) => o == "end" ? field.Length() : int.Parse(o);
+                            field.RequestFocus();
+                            field.SetSelection(Offset(sel[1]), Offset(sel[sel.Length > 2 ? 2 : 1]));
+                        });
                         break;
                     }
                 case "enter": Looper.Run(() => ((TextView)Find(arg)).OnEditorAction(Android.Views.InputMethods.ImeAction.Done, null)); break;
                 case "button": Looper.Run(() => PressButton(arg)); break;
-                case "item": Looper.Run(() => TopAlert().ClickItem(int.Parse(arg))); break;
+                case "slide":
+                    {
+                        var sl = arg.Split(' ');
+                        Looper.Run(() => ((Google.Android.Material.Slider.Slider)Find(sl[0])).Drag(float.Parse(sl[1], CultureInfo.InvariantCulture)));
+                        break;
+                    }
+                case "item":
+                    Looper.Run(() =>
+                    {
+                        if (DropDown() is AutoCompleteTextView dropDown)
+                            dropDown.ClickDropDownItem(int.Parse(arg));
+                        else
+                            TopAlert().ClickItem(int.Parse(arg));
+                    });
+                    break;
                 case "back": Looper.Run(Back); break;
+                case "marker":
+                    Looper.Run(() =>
+                    {
+                        var map = (Roots().SelectMany(Walk).OfType<Android.Gms.Maps.MapView>().FirstOrDefault() ?? throw new DeviceException("no map on screen")).Map;
+                        var markers = map.Markers;
+                        int n = int.Parse(arg);
+                        map.ClickMarker(n >= 1 && n <= markers.Count ? markers[n - 1] : throw new DeviceException("the map has no marker " + n));
+                    });
+                    break;
                 case "nav": Looper.Run(() => Toolbar().PerformNavigationClick()); break;
                 case "scroll":
                     {
@@ -205,13 +248,17 @@ namespace Device
 
         public const string Help = @"show                      print the screen again
 tap ID[#N][=TEXT]         tap the view or menu item with this id (the N-th of that id, from 1;
-                          with =TEXT, of those showing TEXT)
+                          with =TEXT, of those showing TEXT); tap =TEXT taps a view without an
+                          id (a button the code made) by its text
 longtap ID[#N]            long-press the view
-type ID TEXT              type TEXT into the text field (replacing its text)
+type ID TEXT              type TEXT into the text field at its cursor (replacing the selection)
+select ID FROM [TO]       put the cursor at FROM, or select FROM..TO (offsets or 'end')
 enter ID                  press the keyboard's action key in the text field
 button positive|negative|neutral   press the dialog's button
-item N                    tap list item N (from 0) of the dialog
+slide ID VALUE            drag the slider to VALUE
+item N                    tap row N (from 0) of the open drop-down list, else of the dialog's list
 back                      press back
+marker N                  tap the map's marker N (as the screen numbers them)
 nav                       tap the toolbar's navigation button (opens the drawer)
 scroll ID ROWS            scroll the list by ROWS rows (negative: up)
 swipe ID left|right       swipe the pager to the next (left) or previous (right) page
@@ -241,6 +288,8 @@ quit                      leave";
         private static AndroidX.AppCompat.Widget.Toolbar Toolbar() =>
             Roots().SelectMany(Walk).OfType<AndroidX.AppCompat.Widget.Toolbar>().FirstOrDefault() ?? throw new DeviceException("no toolbar on screen");
 
+        private static AutoCompleteTextView DropDown() => Roots().SelectMany(Walk).OfType<AutoCompleteTextView>().FirstOrDefault(a => a.IsPopupShowing);
+
         private static PendingRequest Pending() => PendingRequests.Latest ?? throw new DeviceException("nothing is waiting for an answer");
 
         private static void PressButton(string which)
@@ -250,6 +299,10 @@ quit                      leave";
             if (!dialog.Buttons.TryGetValue(code, out var button))
             {
                 throw new DeviceException("the dialog has no " + which + " button");
+            }
+            if (!button.Enabled)
+            {
+                throw new DeviceException("the " + which + " button is disabled");
             }
             button.PerformClick();
         }
@@ -336,10 +389,10 @@ quit                      leave";
 
         private static View Find(string idText)
         {
-            var (id, index) = Parse(idText);
             var eq = idText.IndexOf('=');
+            var (id, index) = eq == 0 ? (0, 1) : Parse(idText);
             var text = eq < 0 ? null : idText.Substring(eq + 1);
-            var matches = Roots().SelectMany(Walk).Where(v => v.Id == id && (text == null || (v as TextView)?.Text == text)).ToList();
+            var matches = Roots().SelectMany(Walk).Where(v => (eq == 0 || v.Id == id) && (text == null || (v as TextView)?.Text == text)).ToList();
             if (matches.Count < index)
             {
                 throw new DeviceException("'" + idText + "' is not on screen");
@@ -349,7 +402,7 @@ quit                      leave";
 
         private static void Tap(string idText, bool longPress)
         {
-            var (id, _) = Parse(idText);
+            var (id, _) = idText.StartsWith('=') ? (0, 1) : Parse(idText);
             if (!longPress && AndroidX.AppCompat.Widget.PopupMenu.Showing is AndroidX.AppCompat.Widget.PopupMenu popup && popup.Menu.FindItem(id) != null)
             {
                 popup.PerformItemClick(id);
@@ -367,10 +420,10 @@ quit                      leave";
             }
         }
 
-        /// <summary>Framework ids of the rows that the stand-in's lists and preference screens build.</summary>
+        /// <summary>Framework and library ids of the views that the stand-in's lists, preference screens and search view build.</summary>
         private static readonly Dictionary<string, int> FrameworkIds = new Dictionary<string, int>
         {
-            ["android:title"] = 0x01020016, ["android:summary"] = 0x01020010, ["android:widget_frame"] = 0x01020018, ["android:list"] = 0x0102000a,
+            ["android:title"] = 0x01020016, ["android:summary"] = 0x01020010, ["android:widget_frame"] = 0x01020018, ["android:list"] = 0x0102000a, ["search_src_text"] = AndroidX.AppCompat.Widget.SearchView.SearchSrcTextId,
         };
 
         private static string IdName(int id)
@@ -401,6 +454,10 @@ quit                      leave";
             {
                 parts.Add(cb.Checked ? "[x]" : "[ ]");
             }
+            else if (v is Google.Android.Material.Button.MaterialButton { Checkable: true } toggle)
+            {
+                parts.Add(toggle.Checked ? "[x]" : "[ ]");
+            }
             if (v is TextView tv)
             {
                 if (!string.IsNullOrEmpty(tv.Text))
@@ -419,6 +476,10 @@ quit                      leave";
             if (v is AndroidX.AppCompat.Widget.Toolbar tb && tb.Title != null)
             {
                 parts.Add("title \"" + tb.Title + "\"");
+            }
+            if (v is Google.Android.Material.Slider.Slider slider)
+            {
+                parts.Add("value " + slider.Value.ToString(CultureInfo.InvariantCulture));
             }
             if (v.Selected)
             {
@@ -442,6 +503,16 @@ quit                      leave";
             if (!plainContainer && !bare)
             {
                 output.WriteLine(new string(' ', 2 * depth) + Describe(v));
+            }
+            if (v is Android.Gms.Maps.MapView map)
+            {
+                var markers = map.Map.Markers;
+                for (int i = 0; i < markers.Count; i++)
+                {
+                    var m = markers[i];
+                    output.WriteLine(new string(' ', 2 * depth + 2) + "marker " + (i + 1) + " at " + m.Position.Latitude.ToString("0.#####", CultureInfo.InvariantCulture) + "," + m.Position.Longitude.ToString("0.#####", CultureInfo.InvariantCulture)
+                        + (m.Icon?.Bitmap?.Texts.Count > 0 ? " \"" + string.Join(" ", m.Icon.Bitmap.Texts) + "\"" : string.Empty) + (m.Alpha == 0 ? " (hidden)" : string.Empty));
+                }
             }
             if (v is ViewGroup g)
             {
@@ -482,7 +553,16 @@ quit                      leave";
                 if (dialog is AndroidX.AppCompat.App.AlertDialog withButtons && withButtons.Buttons.Count > 0)
                 {
                     var names = new Dictionary<int, string> { [-1] = "positive", [-2] = "negative", [-3] = "neutral" };
-                    output.WriteLine("  buttons: " + string.Join("  ", withButtons.Buttons.OrderBy(b => b.Key).Select(b => "[" + names[b.Key] + ": " + b.Value.Text + "]")));
+                    output.WriteLine("  buttons: " + string.Join("  ", withButtons.Buttons.OrderBy(b => b.Key).Select(b => "[" + names[b.Key] + ": " + b.Value.Text + (b.Value.Enabled ? string.Empty : " (disabled)") + "]")));
+                }
+            }
+            if (DropDown() is AutoCompleteTextView dropDown)
+            {
+                output.WriteLine("-- drop-down of " + IdName(dropDown.Id) + " --");
+                for (int i = 0; i < dropDown.DropDownViews.Count; i++)
+                {
+                    var row = dropDown.DropDownViews[i];
+                    output.WriteLine("  item " + i + ": " + (row as TextView ?? Walk(row).OfType<TextView>().FirstOrDefault())?.Text);
                 }
             }
             if (AndroidX.AppCompat.Widget.PopupMenu.Showing is AndroidX.AppCompat.Widget.PopupMenu popup)

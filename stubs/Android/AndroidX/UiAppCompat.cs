@@ -100,7 +100,10 @@ namespace AndroidX.AppCompat.Widget
             }
         }
 
-        /// <summary>The item views follow the menu: one for each visible item, the action view of an expanded one.</summary>
+        /// <summary>
+        /// The item views follow the menu: one for each visible item; while an action view is
+        /// expanded, that view and the items shown always.
+        /// </summary>
         private void ShowItems()
         {
             RemoveAllViews();
@@ -112,12 +115,11 @@ namespace AndroidX.AppCompat.Widget
                     old.RemoveView(expanded.ActionView);
                 }
                 AddView(expanded.ActionView);
-                return;
             }
             for (int i = 0; i < menu.Size(); i++)
             {
                 var item = menu.GetItem(i);
-                if (!item.IsVisible)
+                if (!item.IsVisible || item == expanded || (expanded != null && !((Android.Views.MenuItem)item).ShowAsAction.HasFlag(Android.Views.ShowAsAction.Always)))
                 {
                     continue;
                 }

@@ -356,5 +356,14 @@ namespace Google.Android.Material.Slider
         }
 
         public void AddOnChangeListener(Java.Lang.Object listener) => listeners.Add((IBaseOnChangeListener)listener);
+
+        /// <summary>A finger drags the thumb to the value (kept in range and on a step), then lifts.</summary>
+        public void Drag(float to)
+        {
+            DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Down, 0, 0, 0));
+            to = Math.Clamp(to, ValueFrom, ValueTo);
+            SetValue(StepSize > 0 ? ValueFrom + (float)Math.Round((to - ValueFrom) / StepSize) * StepSize : to, true);
+            DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Up, 0, 0, 0));
+        }
     }
 }

@@ -334,6 +334,17 @@ namespace Google.Android.Material.TextField
     {
         public MaterialAutoCompleteTextView(Context context) : base(context) { }
         public MaterialAutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        /// <summary>In a drop-down menu field, a tap opens or closes the list, as Material's end icon does.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            var handled = base.OnTouchEvent(e);
+            if (e.Action == MotionEventActions.Up && Enabled && Parent?.Parent is TextInputLayout { EndIconMode: TextInputLayout.EndIconDropdownMenu } layout)
+            {
+                layout.PerformEndIconClick();
+            }
+            return handled;
+        }
     }
 }
 
