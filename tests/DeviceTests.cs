@@ -134,5 +134,15 @@ namespace Tests
             Assert.Contains(previous.ToString("MMMM", CultureInfo.InvariantCulture), title);
             Assert.Contains(previous.Year.ToString(CultureInfo.InvariantCulture), title);
         }
+
+        [Fact]
+        public void J8_AddedLocationShowsTheNearestPlaceName()
+        {
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "places.json"), @"[{""featureName"": ""Marienplatz"", ""locality"": ""Munich"", ""latitude"": 48.1374, ""longitude"": 11.5755},
+                {""featureName"": ""Sanssouci"", ""locality"": ""Potsdam"", ""countryName"": ""Germany"", ""latitude"": 52.4043, ""longitude"": 13.0385}]");
+            var output = Run(false, "button positive", "tap fab", "date 2024-05-10", "button positive", "location 52.40 13.04", "tap addLocationButton", "grant yes");
+            Assert.Contains("TextView#locationText \"Potsdam\"", Screen(output, 7));
+        }
     }
 }

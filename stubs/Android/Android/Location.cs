@@ -1,9 +1,14 @@
 // Stand-in for android.location of Mono.Android: no GPS; the device sets where it is, and the location
-// manager hands that fix to the app (as the last known location and to listeners). The geocoder has no
-// service behind it.
+// manager hands that fix to the app (as the last known location and to listeners). The geocoder (and the
+// Google Places stand-in, PlacesServer) answer from the places the device knows: DataDirectory/places.json,
+// a JSON array of addresses, e.g. [{"featureName": "Brandenburg Gate", "locality": "Berlin", "subAdminArea":
+// null, "adminArea": "Berlin", "countryName": "Germany", "latitude": 52.5163, "longitude": 13.3777}];
+// no file or an empty one means no places.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Android.OS;
 
@@ -127,20 +132,48 @@ namespace Android.Locations
 
     public class Address : Java.Lang.Object
     {
+        public string FeatureName { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
         public string Locality { get; set; }
         public string SubAdminArea { get; set; }
         public string AdminArea { get; set; }
         public string CountryName { get; set; }
     }
 
-    /// <summary>The geocoder: the device has no geocoding service.</summary>
+    /// <summary>The geocoder: it finds the places the device knows, nearest first.</summary>
     public sealed class Geocoder : Java.Lang.Object
     {
         public Geocoder(Android.Content.Context context) { }
 
-        public static bool IsPresent => false;
+        public static bool IsPresent => true;
 
         public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults) =>
-            Task.FromException<IList<Address>>(new Java.IO.IOException("Service not Available"));
+            Task.FromResult<IList<Address>>(Places.All().OrderBy(p => Places.Distance(p, latitude, longitude)).Take(maxResults).ToList());
+    }
+
+    /// <summary>The places the device knows (DataDirectory/places.json, see the top of this file).</summary>
+    public static class Places
+    {
+        /// <summary>The places in the file's order; none when there is no file or it is empty.</summary>
+        public static List<Address> All()
+        {
+            var path = Path.Combine(Host.DataDirectory, "places.json");
+            var json = File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+            return string.IsNullOrWhiteSpace(json) ? new List<Address>() : JsonSerializer.Deserialize<List<Address>>(json, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        }
+
+        /// <summary>The place's name and address parts, comma-separated.</summary>
+        public static string Describe(Address place) =>
+            string.Join(", ", new[] { place.FeatureName, place.Locality, place.SubAdminArea, place.AdminArea, place.CountryName }.Where(x => !string.IsNullOrEmpty(x)).Distinct());
+
+        /// <summary>Great-circle distance in metres from the point to the place.</summary>
+        public static double Distance(Address place, double latitude, double longitude)
+        {
+            double Rad(double degrees) => degrees * Math.PI / 180;
+            var h = Math.Pow(Math.Sin(Rad(place.Latitude - latitude) / 2), 2) +
+                Math.Cos(Rad(latitude)) * Math.Cos(Rad(place.Latitude)) * Math.Pow(Math.Sin(Rad(place.Longitude - longitude) / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Sqrt(h));
+        }
     }
 }

@@ -16,6 +16,7 @@ namespace Xamarin.Android.Net
             new Dictionary<string, Func<HttpRequestMessage, Task<HttpResponseMessage>>>(StringComparer.OrdinalIgnoreCase)
             {
                 [LicenceServer.Host] = LicenceServer.HandleAsync,
+                [PlacesServer.Host] = PlacesServer.HandleAsync,
             };
 
         private readonly HttpMessageInvoker network = new HttpMessageInvoker(new SocketsHttpHandler());
