@@ -177,13 +177,18 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_MapShowsAClusterAndASingleEntryAndTheirMarkersOpenThem()
+        public void J8_LocationsGetThePlaceNameAndTheMapShowsAClusterAndASingleEntryThatItsMarkersOpen()
         {
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "places.json"), @"[{""featureName"": ""Hauptplatz"", ""locality"": ""Graz"", ""latitude"": 47.0707, ""longitude"": 15.4382},
+                {""featureName"": ""Stephansplatz"", ""locality"": ""Vienna"", ""countryName"": ""Austria"", ""latitude"": 48.2085, ""longitude"": 16.3731}]");
             // The location permission is asked for once.
             string[] Located(int daysAgo, string text, string where) => NewEntry(daysAgo).Concat(new[] { "type detailsText " + text, "location " + where, "tap addLocationButton" }).Concat(daysAgo == 1 ? new[] { "grant yes" } : new string[0]).Concat(new[] { "back" }).ToArray();
             var lines = new[] { "button positive" }.Concat(Located(1, "Lake", "47.07 15.44")).Concat(Located(2, "Shore", "47.0701 15.4401")).Concat(Located(3, "Far", "48.2 16.37"))
                 .Concat(new[] { "nav", "tap nav_map", "marker 1", "back", "marker 2" }).ToArray();
-            var output = Run(true, lines);
+            var output = Run(false, lines);
+            Assert.Contains("TextView#locationText \"Graz\"", Screen(output, 8));
+            Assert.Contains("TextView#locationText \"Vienna\"", Screen(output, 22));
             var map = Screen(output, 25);
             Assert.Contains("marker 1 at 47.07,15.44 \"2\"", map);
             Assert.Contains("marker 2 at 48.2,16.37 \"1\"", map);
