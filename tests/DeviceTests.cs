@@ -4,6 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Formats.Jpeg;
+using SixLabors.ImageSharp.PixelFormats;
 using Xunit;
 
 namespace Tests
@@ -133,6 +136,23 @@ namespace Tests
             var title = Regex.Match(Screen(output, 9), @"MaterialToolbar#toolbar title ""([^""]*)""").Groups[1].Value;
             Assert.Contains(previous.ToString("MMMM", CultureInfo.InvariantCulture), title);
             Assert.Contains(previous.Year.ToString(CultureInfo.InvariantCulture), title);
+        }
+
+        [Fact]
+        public void J7_APickedImageIsStoredScaledAndReencodedAndSavesToTheDevice()
+        {
+            var picked = data + "-picked.jpg";
+            var saved = data + "-saved.jpg";
+            using (var image = new Image<Rgb24>(2400, 1800, new Rgb24(40, 120, 200)))
+            {
+                image.SaveAsJpeg(picked, new JpegEncoder { Quality = 100 });
+            }
+            var output = Run(true, "button positive", "tap fab", "date 2024-05-10", "button positive", "tap AddMediaButton", "tap addPhoto",
+                "pick " + picked, "wait 3000", "tap image", "tap save_to_device", "pick " + saved, "wait 1000");
+            // Standard compression: the longest edge comes down to 2000 and the JPEG is written at quality 82.
+            Assert.Contains("ImageView#image (picture 2000x1500)", Screen(output, 8));
+            var info = Image.Identify(saved);
+            Assert.Equal((2000, 1500, 82), (info.Width, info.Height, info.Metadata.GetJpegMetadata().Quality));
         }
     }
 }
