@@ -234,5 +234,48 @@ namespace Tests
             var info = Image.Identify(saved);
             Assert.Equal((2000, 1500, 82), (info.Width, info.Height, info.Metadata.GetJpegMetadata().Quality));
         }
+
+        [Fact]
+        public void J9_ADefaultTemplateFillsANewEntryAndIsInsertedAfterTyping()
+        {
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]
+            {
+                "type detailsText Late.", "tap templates", "tap select_calendar_item_list_text=New template", "select nameBox 0 end", "type nameBox Morning",
+                "type headingBox Wake", "type richTextView Slept well.", "tap defaultCheckbox", "back", "button positive",
+                "tap templates", "tap select_calendar_item_list_text=Morning", "back",
+            }).Concat(NewEntry(3)).ToArray());
+            Assert.Contains("TextView#select_calendar_item_list_text \"Morning\"", Screen(output, 15));
+            Assert.Contains("TextView#eventText \"Wake\\nLate.\\nSlept well.\"", Screen(output, 17));
+            var fresh = Screen(output, 20);
+            Assert.Contains("EditText#heading \"Wake\"", fresh);
+            Assert.Contains("RichTextView#detailsText \"Slept well.\"", fresh);
+        }
+
+        [Fact]
+        public void J12_J14_TagOverviewCountsAndListsTaggedEntriesStatisticsCountEntriesAndWords()
+        {
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]
+            {
+                "type detailsText One two three", "back", "nav", "tap nav_tags", "tap Text1=Diarium", "back",
+                "nav", "tap nav_settings", "swipe pager left", "tap android:title=Statistics",
+            }).ToArray());
+            Assert.Matches(@"TextView#Text1 ""Diarium""\s+TextView#Text2 ""1""", Screen(output, 8));
+            Assert.Contains("TextView#eventText \"Welcome to Diarium", Screen(output, 9));
+            var statistics = Screen(output, 14);
+            Assert.Matches(@"""Entries""\s+TextView#Text2 ""2""", statistics);
+            Assert.Matches(@"""Fewest words in an entry""\s+TextView#Text2 ""3""", statistics);
+        }
+
+        [Fact]
+        public void J13_OnThisDayListsTheEntryOfThisDateInAnEarlierYear()
+        {
+            var yearAgo = DateTime.Today.AddYears(-1);
+            var output = Run(true, "button positive", "tap fab", "date " + yearAgo.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive",
+                "type detailsText A year back", "back", "nav", "tap nav_on_this_day");
+            var list = Screen(output, 8);
+            Assert.Contains("== EntryListActivity ==", list);
+            Assert.Contains("TextView#eventText \"A year back\"", list);
+            Assert.DoesNotContain("Welcome to Diarium", list);
+        }
     }
 }
