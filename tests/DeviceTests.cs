@@ -52,6 +52,8 @@ namespace Tests
             Assert.Contains("== MainActivity ==", first);
             Assert.Contains("MaterialToolbar#toolbar", first);
             Assert.Contains("RecyclerView#recyclerView", first);
+            // The sample entry of the first start is on the first screen.
+            Assert.Contains("TextView#eventText \"Welcome to Diarium", first);
             Assert.Contains("-- dialog \"Customise\" --", first);
             Assert.Contains("scheduled job 123: Diarium.PeriodicTask every 30 min", first);
             // Nothing was bought, so the drawer counts down the trial.
@@ -276,6 +278,127 @@ namespace Tests
             Assert.Contains("== EntryListActivity ==", list);
             Assert.Contains("TextView#eventText \"A year back\"", list);
             Assert.DoesNotContain("Welcome to Diarium", list);
+        }
+
+        [Fact]
+        public void J15_ExportARangeToTextAndHtmlWithATagFilterSaveShareAndCancel()
+        {
+            var day = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string text = data + "-export.zip", html = data + "-export.html";
+            var output = Run(true, new[] { "button positive" }.Concat(NewEntry(1)).Concat(new[]
+            {
+                "type detailsText Rainy walk", "back", "nav", "tap nav_export", "tap rangeTextView",
+                "date " + day + " " + DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive",
+                "tap formatTextView", "item 1", "tap exportFab", "wait 500", "item 0", "pick " + text,
+                "tap formatTextView", "item 2", "tap filterByTagsBox", "tap Text1", "tap 1", "tap exportFab", "wait 500", "item 0", "pick " + html,
+                "tap formatTextView", "item 0", "tap exportFab", "wait 1500", "item 1", "back", "tap exportFab", "wait 1500", "item 0", "cancelpick",
+            }).ToArray());
+            // With the attachments, the text goes into a zip beside the sample entry's picture.
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(text))
+            {
+                var txt = new StreamReader(zip.Entries.Single(e => e.Name.EndsWith(".txt")).Open()).ReadToEnd();
+                Assert.Contains("Rainy walk", txt);
+                Assert.Contains("Welcome to Diarium", txt);
+                Assert.Contains(zip.Entries, e => e.FullName.StartsWith("media/"));
+            }
+            var page = File.ReadAllText(html);
+            Assert.Contains("Welcome to Diarium", page);
+            Assert.Contains("<img src=\"data:image/jpeg;base64,", page);
+            Assert.DoesNotContain("Rainy walk", page);
+            Assert.Contains("android.intent.action.SEND typ=application/vnd.openxmlformats-officedocument.wordprocessingml.document", Screen(output, 31));
+            Assert.Contains("toast: File saved", Screen(output, 26));
+            Assert.DoesNotContain("File saved", Screen(output, 36));
+        }
+
+        [Fact]
+        public void J16_ImportDayOneAndDaylioRefuseABrokenZipAndASourceWithoutImporter()
+        {
+            string dayOne = data + "-dayone.zip", csv = data + "-daylio.csv", daylioZip = data + "-daylio.zip", broken = data + "-broken.zip";
+            var picture = new MemoryStream();
+            new Image<Rgb24>(64, 48).SaveAsPng(picture);
+            using (var zip = System.IO.Compression.ZipFile.Open(dayOne, System.IO.Compression.ZipArchiveMode.Create))
+            {
+                using (var json = new StreamWriter(zip.CreateEntry("Journal.json").Open()))
+                {
+                    json.Write(@"{""entries"": [{""creationDate"": ""2024-03-01T08:00:00Z"", ""text"": ""Hiked up the hill"", ""tags"": [""hike"", ""spring""],
+                        ""location"": {""latitude"": 47.07, ""longitude"": 15.44}, ""photos"": [{""identifier"": ""A"", ""md5"": ""abc123""}]},
+                        {""creationDate"": ""2024-03-02T19:30:00Z"", ""text"": ""Quiet evening"", ""tags"": [""home""]}]}");
+                }
+                using var photo = zip.CreateEntry("photos/abc123.png").Open();
+                photo.Write(picture.ToArray());
+            }
+            const string rows = "full_date,date,weekday,time,mood,activities,note_title,note\n2024-04-01,April 1,Monday,8:00 PM,good,work | friends,Busy,Long day at work\n";
+            File.WriteAllText(csv, rows);
+            using (var zip = System.IO.Compression.ZipFile.Open(daylioZip, System.IO.Compression.ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(zip.CreateEntry("daylio_export.csv").Open()))
+            {
+                entry.Write(rows.Replace("2024-04-01", "2024-05-02").Replace("good", "awful"));
+            }
+            File.WriteAllText(broken, "PK not a zip");
+            string[] Import(string button, string file) => new[] { "nav", "tap nav_settings", "swipe pager left", "tap android:title=Import from another app", "tap " + button, "pick " + file };
+            var output = Run(true, new[] { "button positive" }.Concat(Import("day_one_btn", dayOne)).Concat(Import("daylio_btn", csv)).Concat(Import("daylio_btn", daylioZip))
+                .Concat(Import("day_one_btn", broken)).Concat(new[] { "button negative", "tap android:title=Import from another app", "tap five_minute_journal_btn", "pick " + daylioZip }).ToArray());
+            var dayOneImported = Screen(output, 7);
+            Assert.Contains("toast: 2 entries imported", dayOneImported);
+            Assert.Matches(@"""Hiked up the hill""\s+RecyclerView#eventTagList\s+ImageView#Icon \(@drawable/tag\)\s+TextView#Text1 ""hike""[\s\S]*ImageView#eventMedia \(picture 64x48\)", dayOneImported);
+            Assert.Contains("TextView#eventText \"Busy\\nLong day at work\"", Screen(output, 13));
+            var both = Screen(output, 19);
+            Assert.Contains("toast: 1 entries imported", both);
+            Assert.Equal(2, Regex.Matches(both, "Long day at work").Count);
+            Assert.Contains("An error has occurred", Screen(output, 25));
+            Assert.Contains("An error has occurred", Screen(output, 29));
+            using var db = new SQLite.SQLiteConnection(Path.Combine(data, "Documents", "diary.db"));
+            Assert.Equal(5, db.ExecuteScalar<int>("select count(*) from Entries"));
+            Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Entries where Latitude = 47.07 and Text like '%hill%'"));
+        }
+
+        [Fact]
+        public void J17_BackUpShareRestoreRefuseANonDatabaseAndReset()
+        {
+            string backup = data + "-backup.diary", other = data + "-notes.txt";
+            File.WriteAllText(other, "not a diary");
+            string[] Data(params string[] lines) => new[] { "nav", "tap nav_settings", "swipe pager left" }.Concat(lines).ToArray();
+            var output = Run(true, new[] { "button positive" }.Concat(Data("tap android:title=Back up diary", "item 0", "pick " + backup, "tap android:title=Back up diary", "item 1", "back", "back"))
+                .Concat(NewEntry(1)).Concat(new[] { "type detailsText Added after the backup", "back" })
+                .Concat(Data("tap android:title=Restore diary", "button positive", "pick " + other, "tap android:title=Restore diary", "button positive", "pick " + backup))
+                .Concat(Data("tap android:title=Reset diary", "button positive")).ToArray());
+            Assert.Contains("toast: Diary backed up", Screen(output, 7));
+            Assert.Contains("android.intent.action.SEND typ=application/octet-stream", Screen(output, 9));
+            Assert.Contains("\"Added after the backup\"", Screen(output, 16));
+            Assert.Contains("toast: The diary could not be restored (file is not a database)", Screen(output, 22));
+            var restored = Screen(output, 25);
+            Assert.Contains("toast: Diary restored", restored);
+            Assert.Contains("Welcome to Diarium", restored);
+            Assert.DoesNotContain("Added after the backup", restored);
+            var reset = Screen(output, 30);
+            Assert.Contains("toast: Diary reset", reset);
+            Assert.DoesNotContain("eventText", reset);
+        }
+
+        [Fact]
+        public void J2_PinPasswordAndFingerprintLockTheAppOnStartAndAfterFiveSecondsAwayAndForgotResets()
+        {
+            string[] Lock(int method, params string[] lines) => new[] { "nav", "tap nav_settings", "tap android:title=Password protection", "item " + method }.Concat(lines).Concat(new[] { "back" }).ToArray();
+            Run(true, new[] { "button positive" }.Concat(Lock(2, "type passwordBox1 1234", "type passwordBox2 1234", "button positive")).ToArray());
+            var pin = Run(false, new[] { "type input 9999", "type input 1234", "button positive", "home", "wait 1000", "return" }
+                .Concat(Lock(1, "type passwordBox1 secret", "type passwordBox2 secret", "button positive"))
+                .Concat(new[] { "home", "wait 5200", "return", "type input nope", "enter input", "tap reset_password", "button positive", "button positive" }).ToArray());
+            Assert.Contains("== LoginActivity ==", Screen(pin, 0));
+            Assert.Contains("toast: Wrong password", Screen(pin, 1));
+            Assert.Contains("== MainActivity ==", Screen(pin, 2));
+            Assert.Contains("== MainActivity ==", Screen(pin, 6));
+            Assert.Contains("== LoginActivity ==", Screen(pin, 17));
+            Assert.Contains("TextView#reset_password \"Forgot password?\"", Screen(pin, 19));
+            var reset = Screen(pin, 22);
+            Assert.Contains("== MainActivity ==", reset);
+            Assert.Contains("toast: The password protection has been removed.", reset);
+            Assert.DoesNotContain("Welcome to Diarium", reset);
+
+            var fingerprint = Run(false, Lock(3).Concat(new[] { "home", "wait 5200", "return", "biometric fail", "biometric ok" }).ToArray());
+            Assert.Contains("== MainActivity ==", Screen(fingerprint, 0));
+            Assert.Contains("fingerprint prompt", Screen(fingerprint, 8));
+            Assert.Contains("Button#unlock", Screen(fingerprint, 9));
+            Assert.Contains("== MainActivity ==", Screen(fingerprint, 10));
         }
     }
 }

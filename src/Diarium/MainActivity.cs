@@ -82,6 +82,7 @@ namespace Diarium
             navigationView.NavigationItemSelected += NavigationView_NavigationItemSelected;
             navigationView.Menu.FindItem(Resource.Id.nav_deshare).SetVisible(!Settings.CrossPromoLinkClicked);
 
+            Helper.CheckDefaultEntry();
             Init(Intent);
 
             // A Recreate call marks the intent with "recreate"; the extra is removed and the
@@ -92,7 +93,6 @@ namespace Diarium
                 return;
             }
 
-            Helper.CheckDefaultEntry();
             Helper.CheckWhatsNew(this);
             Helper.CheckBlockedBackgroundTask(this);
 

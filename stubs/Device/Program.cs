@@ -172,6 +172,8 @@ namespace Device
                     });
                     break;
                 case "back": Looper.Run(Back); break;
+                case "home": ActivityStack.MoveTaskToBack(); break;
+                case "return": ActivityStack.BringToFront(); break;
                 case "marker":
                     Looper.Run(() =>
                     {
@@ -257,8 +259,10 @@ enter ID                  press the keyboard's action key in the text field
 button positive|negative|neutral   press the dialog's button
 slide ID VALUE            drag the slider to VALUE
 item N                    tap row N (from 0) of the open drop-down list, else of the dialog's list
-back                      press back
+back                      press back (in a pending picker or share sheet: cancel it)
 marker N                  tap the map's marker N (as the screen numbers them)
+home                      leave the app for the home screen (it goes to the background)
+return                    come back to the app
 nav                       tap the toolbar's navigation button (opens the drawer)
 scroll ID ROWS            scroll the list by ROWS rows (negative: up)
 swipe ID left|right       swipe the pager to the next (left) or previous (right) page
@@ -276,10 +280,25 @@ quit                      leave";
 
         private static Dialog TopDialog()
         {
+            return Dialogs().LastOrDefault();
+        }
+
+        /// <summary>The dialogs on screen: those of the top activity (a dialog of an activity below is hidden by the one on top).</summary>
+        private static List<Dialog> Dialogs()
+        {
             lock (Dialog.Showing)
             {
-                return Dialog.Showing.LastOrDefault();
+                return Dialog.Showing.Where(d => ActivityOf(d.Context) is not Activity a || a == ActivityStack.Top).ToList();
             }
+        }
+
+        private static Activity ActivityOf(Context c)
+        {
+            while (c is not Activity && c is ContextWrapper w)
+            {
+                c = w.BaseContext;
+            }
+            return c as Activity;
         }
 
         private static AndroidX.AppCompat.App.AlertDialog TopAlert() =>
@@ -310,7 +329,15 @@ quit                      leave";
         private static void Back()
         {
             var dialog = TopDialog();
-            if (dialog != null)
+            if (PendingRequests.Latest is PendingRequest pending)
+            {
+                // Back in the picker, share sheet or permission dialog that the app opened.
+                if (pending.IsPermissionRequest)
+                    pending.Grant(false);
+                else
+                    pending.Cancel();
+            }
+            else if (dialog != null)
             {
                 dialog.PressBack();
             }
@@ -527,12 +554,12 @@ quit                      leave";
         public void Show() => Looper.Run(() =>
         {
             var top = ActivityStack.Top;
-            output.WriteLine("== " + (top == null ? "(no activity: the app is closed)" : top.GetType().Name + (top.Title != null ? " \"" + top.Title + "\"" : string.Empty)) + " ==");
+            output.WriteLine("== " + (top == null ? "(no activity: the app is closed)" : top.GetType().Name + (top.Title != null ? " \"" + top.Title + "\"" : string.Empty) + (ActivityStack.InBackground ? " (in the background)" : string.Empty)) + " ==");
             if (top?.ContentView != null)
             {
                 PrintTree(top.ContentView, 1);
             }
-            foreach (var dialog in Dialog.Showing.ToArray())
+            foreach (var dialog in Dialogs())
             {
                 output.WriteLine("-- dialog" + (dialog.TitleText != null ? " \"" + dialog.TitleText + "\"" : string.Empty) + " --");
                 if (dialog is AndroidX.AppCompat.App.AlertDialog alert)

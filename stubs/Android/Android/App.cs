@@ -164,7 +164,7 @@ namespace Android.App
         private View contentView;
 
         public Intent Intent { get; set; }
-        public bool IsFinishing { get; private set; }
+        public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; private set; }
         internal bool IsResumed { get; set; }
         public virtual string Title { get; set; }
@@ -392,10 +392,28 @@ namespace Android.App
                 }
                 if (existing != null && (intent.Flags.HasFlag(ActivityFlags.ClearTop) || existing == below))
                 {
-                    while (Top != existing)
+                    List<Activity> above;
+                    lock (Activities)
                     {
-                        var a = Top;
-                        a.Finish();
+                        int at = Activities.IndexOf(existing) + 1;
+                        above = Activities.GetRange(at, Activities.Count - at);
+                        Activities.RemoveRange(at, above.Count);
+                    }
+                    // The activities above are finished at once with their lifecycle, the top one first.
+                    foreach (var a in Enumerable.Reverse(above))
+                    {
+                        a.IsFinishing = true;
+                        if (a.IsResumed)
+                        {
+                            a.PerformPause();
+                        }
+                        a.PerformStop();
+                        a.PerformDestroy();
+                    }
+                    if (above.Count > 0)
+                    {
+                        existing.PerformRestart();
+                        existing.PerformStart();
                     }
                     existing.Intent = intent;
                     existing.PerformNewIntent(intent);
@@ -443,7 +461,8 @@ namespace Android.App
         /// <summary>Whether the app's task is in the background (after MoveTaskToBack or Home).</summary>
         public static bool InBackground { get; private set; }
 
-        internal static void MoveTaskToBack()
+        /// <summary>The app's task goes to the background (back on the lock screen, or the user goes home): the top activity pauses and stops.</summary>
+        public static void MoveTaskToBack()
         {
             new Handler(Looper.MainLooper).Post(() =>
             {
@@ -522,6 +541,13 @@ namespace Android.App
         {
             new Handler(Looper.MainLooper).Post(() =>
             {
+                lock (Activities)
+                {
+                    if (!Activities.Contains(activity))
+                    {
+                        return;
+                    }
+                }
                 bool wasTop = Top == activity;
                 if (activity.IsResumed)
                 {

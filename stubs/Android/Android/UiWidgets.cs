@@ -270,7 +270,11 @@ namespace Android.Widget
                 int start = System.Math.Min(SelectionStart, SelectionEnd);
                 int end = System.Math.Max(SelectionStart, SelectionEnd);
                 editable.Replace(start, end, value);
-                Selection.SetSelection((ISpannable)text, start + value.Length);
+                // A listener may have set another text meanwhile (a PIN field that clears itself).
+                if (text == editable && start + value.Length <= editable.Length())
+                {
+                    Selection.SetSelection(editable, start + value.Length);
+                }
             }
             else
             {
