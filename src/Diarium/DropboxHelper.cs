@@ -24,7 +24,7 @@ namespace Diarium
         }
 
         private static string[] Scopes = new string[] { "account_info.read", "files.content.read", "files.content.write" };
-        public const string fghkjsdfsdf = "YOUR_DROPBOX_APP_KEY";
+        public const string fghkjsdfsdf = "yourdropboxappkey";
         public const string CallbackUrl = "db-" + fghkjsdfsdf + "://dropbox_callback/";
         private static string Folder = "/";
         private static string FilePath = Folder + "v4_database";

@@ -16,7 +16,7 @@ namespace Diarium
 	/// </summary>
 	public class FacebookClient : FeedClient
 	{
-		private const string CallbackUrl = "fbYOUR_FACEBOOK_APP_ID://authorize";
+		private const string CallbackUrl = "fbyourfacebookappid://authorize";
 		private const string clientID = "YOUR_FACEBOOK_APP_ID";
 		private const string clientSecret = "YOUR_FACEBOOK_APP_SECRET";
 		private const string AuthUrl = "https://www.facebook.com/v14.0/dialog/oauth";

@@ -15,7 +15,7 @@ namespace Diarium
 		private const string clientSecret = "YOUR_INSTAGRAM_APP_SECRET";
 		private const string ServerCallbackUri = "https://diary-app.example/instagram_callback";
 
-		private const string ClientCallbackUri = "igYOUR_FACEBOOK_APP_ID://authorize/";
+		private const string ClientCallbackUri = "igyourfacebookappid://authorize/";
 
 		private DateTime accessTokenExpiration;
 

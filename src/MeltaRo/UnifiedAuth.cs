@@ -1,6 +1,9 @@
 using System;
 using System.Threading.Tasks;
 
+// The app's redirect activity hands the sign-in redirects to AuthorizationManagementActivity.OnCallback.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Diarium")]
+
 namespace MeltaRo
 {
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the Microsoft sign-in service (Microsoft identity platform) behind MSAL and the To Do
-// sign-in, which cannot be reached from here: it accepts any authorization code it is handed back and
-// issues plain token strings for its one personal account, which Microsoft Graph then checks.
+// sign-in, which cannot be reached from here: it redeems the authorization codes that its sign-in page (the
+// device's sign-in stand-in) issued and issues plain token strings for its one personal account, which
+// Microsoft Graph then checks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,7 +40,7 @@ namespace Cloud
         /// <summary>Exchanges an authorization code; null when there is none.</summary>
         public static Issued Redeem(string code)
         {
-            return string.IsNullOrEmpty(code) ? null : Issue(CloudFolder.NewId());
+            return Xamarin.Android.Net.SignIn.Redeem(Host, code) ? Issue(CloudFolder.NewId()) : null;
         }
 
         /// <summary>A new access token for a refresh token this service handed out; null otherwise.</summary>

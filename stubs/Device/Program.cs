@@ -91,6 +91,7 @@ namespace Device
     public class DeviceConsole
     {
         private readonly TextWriter output;
+        private readonly HashSet<Intent> answeredPages = new HashSet<Intent>();
         private int toastsShown;
         private int intentsShown;
         private int crashesShown;
@@ -172,6 +173,7 @@ namespace Device
                     });
                     break;
                 case "back": Looper.Run(Back); break;
+                case "signin": SignIn(arg != "refuse"); break;
                 case "home": ActivityStack.MoveTaskToBack(); break;
                 case "return": ActivityStack.BringToFront(); break;
                 case "marker":
@@ -259,8 +261,9 @@ enter ID                  press the keyboard's action key in the text field
 button positive|negative|neutral   press the dialog's button
 slide ID VALUE            drag the slider to VALUE
 item N                    tap row N (from 0) of the open drop-down list, else of the dialog's list
-back                      press back (in a pending picker or share sheet: cancel it)
+back                      press back (in a pending picker or share sheet: cancel it; in another app: return)
 marker N                  tap the map's marker N (as the screen numbers them)
+signin [refuse]           sign in on the sign-in page the app opened (or refuse)
 home                      leave the app for the home screen (it goes to the background)
 return                    come back to the app
 nav                       tap the toolbar's navigation button (opens the drawer)
@@ -326,6 +329,25 @@ quit                      leave";
             button.PerformClick();
         }
 
+        /// <summary>The user signs in (or refuses) on the sign-in page that the app opened in the browser.</summary>
+        private void SignIn(bool approve)
+        {
+            var request = PendingRequests.Requests.LastOrDefault(r => Xamarin.Android.Net.SignIn.IsPage(r.Intent.Data));
+            if (request != null)
+            {
+                var redirect = Xamarin.Android.Net.SignIn.Answer(request.Intent.Data, approve);
+                Looper.Run(() => request.Return(new Intent(Intent.ActionView, redirect)));
+                return;
+            }
+            Intent page;
+            lock (Android.Host.ExternalIntents)
+            {
+                page = Android.Host.ExternalIntents.LastOrDefault(i => Xamarin.Android.Net.SignIn.IsPage(i.Data) && !answeredPages.Contains(i)) ?? throw new DeviceException("no sign-in page is open");
+            }
+            answeredPages.Add(page);
+            ActivityStack.Deliver(new Intent(Intent.ActionView, Xamarin.Android.Net.SignIn.Answer(page.Data, approve)));
+        }
+
         private static void Back()
         {
             var dialog = TopDialog();
@@ -336,6 +358,10 @@ quit                      leave";
                     pending.Grant(false);
                 else
                     pending.Cancel();
+            }
+            else if (ActivityStack.InBackground)
+            {
+                ActivityStack.BringToFront();
             }
             else if (dialog != null)
             {

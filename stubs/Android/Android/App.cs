@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -68,6 +69,7 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
+        public string[] DataSchemes { get; set; }
         public string DataHost { get; set; }
         public string DataPathPrefix { get; set; }
         public string[] DataMimeTypes { get; set; }
@@ -167,6 +169,7 @@ namespace Android.App
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; private set; }
         internal bool IsResumed { get; set; }
+        internal bool IsStarted { get; private set; }
         public virtual string Title { get; set; }
         public Activity Parent => null;
         public Window Window { get; } = new Window();
@@ -290,6 +293,7 @@ namespace Android.App
 
         internal void PerformStart()
         {
+            IsStarted = true;
             OnStart();
             Application.Dispatch(c => c.OnActivityStarted(this));
         }
@@ -312,6 +316,12 @@ namespace Android.App
 
         internal void PerformStop()
         {
+            // Only a started activity stops (one finished in OnCreate never started).
+            if (!IsStarted)
+            {
+                return;
+            }
+            IsStarted = false;
             var state = new Bundle();
             OnSaveInstanceState(state);
             Application.Dispatch(c => c.OnActivitySaveInstanceState(this, state));
@@ -375,6 +385,8 @@ namespace Android.App
                     Host.ExternalIntents.Add(intent);
                 }
                 Host.Raise("intent: " + intent);
+                // The other app comes to the front; back (or that app's answer) returns to this one.
+                MoveTaskToBack();
                 return;
             }
             new Handler(Looper.MainLooper).Post(() => Launch(from as Activity, intent, type, requestCode, onResult));
@@ -456,6 +468,22 @@ namespace Android.App
                 below.PerformStop();
             }
             Changed?.Invoke();
+        }
+
+        /// <summary>
+        /// Another app sends the app an intent (a link, a sign-in redirect): the app's task comes to the
+        /// front and the activity whose intent filter takes the action and the uri's scheme starts.
+        /// </summary>
+        public static void Deliver(Intent intent)
+        {
+            var type = BroadcastReceiver.AppTypes(typeof(Activity)).FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>()
+                .Any(f => f.Actions.Contains(intent.Action) && (f.DataSchemes ?? new[] { f.DataScheme }).Contains(intent.Data?.Scheme)))
+                ?? throw new ActivityNotFoundException("No Activity found to handle " + intent);
+            Looper.Run(() =>
+            {
+                InBackground = false;
+                Launch(null, new Intent(intent) { Component = new ComponentName(Application.Context, type) }, type, -1, null);
+            });
         }
 
         /// <summary>Whether the app's task is in the background (after MoveTaskToBack or Home).</summary>
@@ -622,6 +650,9 @@ namespace Android.App
             }
             new Handler(Looper.MainLooper).Post(() => deliver(resultCode, data));
         }
+
+        /// <summary>The other app finished with a result for the app (a sign-in page's redirect).</summary>
+        public void Return(Intent data) => Deliver((int)Result.Ok, data);
 
         /// <summary>The user backed out: the app gets Canceled and no data.</summary>
         public void Cancel() => Deliver((int)Result.Canceled, null);

@@ -1,6 +1,6 @@
 // Stand-in for the Dropbox .NET SDK (Dropbox.Api, not served here): the client, the PKCE sign-in and
-// the SDK's exceptions. The account's files live in DataDirectory/cloud/dropbox; the code the app gets
-// back from its own browser sign-in is accepted and exchanged for a plain token string.
+// the SDK's exceptions. The account's files live in DataDirectory/cloud/dropbox; a code that the sign-in
+// page (the device's sign-in stand-in) issued is exchanged for a plain token string.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,12 +101,16 @@ namespace Dropbox.Api
             return new Uri("https://www.dropbox.com/oauth2/authorize?" + string.Join("&", query));
         }
 
-        /// <summary>Accepts the code the browser sign-in handed back and issues a token for the account.</summary>
+        /// <summary>Redeems the code the browser sign-in handed back and issues a token for the account.</summary>
         public Task<OAuth2Response> ProcessCodeFlowAsync(string code, string appKey, string redirectUri = null, HttpClient client = null)
         {
             if (string.IsNullOrEmpty(code))
             {
                 throw new ArgumentNullException(nameof(code));
+            }
+            if (!Xamarin.Android.Net.SignIn.Redeem("www.dropbox.com", code))
+            {
+                throw new DropboxException("invalid_grant: the code was not issued by the sign-in or was used already");
             }
             return Task.FromResult(new OAuth2Response(DropboxAccount.IssueToken(), null, null));
         }
