@@ -400,5 +400,38 @@ namespace Tests
             Assert.Contains("Button#unlock", Screen(fingerprint, 9));
             Assert.Contains("== MainActivity ==", Screen(fingerprint, 10));
         }
+
+        [Fact]
+        public void J10_DeviceCalendarsChosenCameraRollWeatherInFahrenheitAndDaysOfTheYearOnAnEntry()
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Pictures"));
+            Directory.CreateDirectory(Path.Combine(data, "feeds", "weather"));
+            Directory.CreateDirectory(Path.Combine(data, "feeds", "daysoftheyear"));
+            File.WriteAllText(Path.Combine(data, "calendars.json"), @"[{""id"": 1, ""name"": ""Work"", ""account"": ""me@example.com"", ""color"": -16744448, ""events"": [
+                {""id"": 10, ""title"": ""Dentist"", ""begin"": ""2024-05-10T09:00:00"", ""end"": ""2024-05-10T10:00:00""},
+                {""id"": 11, ""title"": ""Next day"", ""begin"": ""2024-05-11T09:00:00"", ""end"": ""2024-05-11T10:00:00""}]},
+                {""id"": 2, ""name"": ""Family"", ""account"": ""me@example.com"", ""color"": -65536, ""events"": [{""id"": 20, ""title"": ""Dinner"", ""begin"": ""2024-05-10T19:00:00"", ""end"": ""2024-05-10T21:00:00""}]}]");
+            File.WriteAllText(Path.Combine(data, "feeds", "weather", "days.json"), @"[{""latitude"": 47.07, ""longitude"": 15.44, ""date"": ""2024-05-10"", ""tempmax"": 20, ""tempmin"": 10, ""conditions"": ""Sunny"", ""icon"": ""clear-day""}]");
+            File.WriteAllText(Path.Combine(data, "feeds", "daysoftheyear", "days.json"), @"[{""date"": ""05-10"", ""name"": ""Windmill Day"", ""url"": ""https://example.org/windmill""}]");
+            var picture = Path.Combine(data, "Pictures", "IMG_1.png");
+            new Image<Rgb24>(40, 30).SaveAsPng(picture);
+            File.SetLastWriteTime(picture, new DateTime(2024, 5, 10, 14, 0, 0));
+            var output = Run(false, "button positive", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "swipe pager left",
+                "tap android:title=System calendar", "grant yes", "tap android:title=Select calendars", "tap select_calendar_item_list_text=Family (me@example.com)", "button positive",
+                "tap android:title=Camera roll", "grant yes", "tap android:title=Weather", "tap android:title=Temperature unit", "item 1",
+                "scroll android:list 10", "tap android:title=Days of the Year", "back",
+                "tap fab", "date 2024-05-10", "button positive", "location 47.07 15.44", "tap addLocationButton", "grant yes", "wait 700", "back", "tap fab", "date 2024-05-12", "button positive", "wait 700");
+            // The feeds come in the background: the screens after the waits show them.
+            var entry = Screen(output, 26);
+            Assert.Contains("TextView#Text1 \"Sunny, 68° / 50 °F\"", entry);
+            Assert.Contains("TextView#Text1 \"Dentist\"", entry);
+            Assert.DoesNotContain("Dinner", entry);
+            Assert.DoesNotContain("Next day", entry);
+            Assert.Contains("TextView#Text1 \"Windmill Day\"", entry);
+            Assert.Contains("ImageView#image (picture 40x30)", entry);
+            Assert.DoesNotContain("TextView#Text1", Screen(output, 31));
+            // The permission stays granted after a restart, and so does the calendar.
+            Assert.Contains("TextView#Text1 \"Dentist\"", Screen(Run(false, "button positive", "tap fab", "date 2024-05-10", "button positive", "wait 700"), 5));
+        }
     }
 }

@@ -22,6 +22,8 @@ namespace Cloud
                 AndroidMessageHandler.Servers[MicrosoftAccount.Host] = MicrosoftAccount.HandleTokenRequestAsync;
                 AndroidMessageHandler.Servers["graph.microsoft.com"] = AnswerNotFound;
                 AndroidMessageHandler.Servers["api.dropboxapi.com"] = AnswerNotFound;
+                AndroidMessageHandler.Servers[Feeds.Weather.Host] = Feeds.Weather.HandleAsync;
+                AndroidMessageHandler.Servers[Feeds.DaysOfTheYear.Host] = Feeds.DaysOfTheYear.HandleAsync;
             }
         }
 

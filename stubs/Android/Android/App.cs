@@ -94,19 +94,32 @@ namespace Android.App
 
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
 
-    /// <summary>Which runtime permissions the device has granted; the device console can grant more (or the app asks).</summary>
+    /// <summary>
+    /// Which runtime permissions the user granted when the app asked; they are kept in the device's data
+    /// folder (permissions.txt), so they stay granted after the app restarts.
+    /// </summary>
     public static class Permissions
     {
-        public static readonly HashSet<string> Granted = new HashSet<string>();
-
         /// <summary>How often the user denied each permission when asked.</summary>
         internal static readonly Dictionary<string, int> Denials = new Dictionary<string, int>();
 
+        private static string FilePath => System.IO.Path.Combine(Host.DataDirectory, "permissions.txt");
+
+        private static string[] Granted => System.IO.File.Exists(FilePath) ? System.IO.File.ReadAllLines(FilePath) : Array.Empty<string>();
+
         public static bool IsGranted(string permission)
         {
-            lock (Granted)
+            lock (Denials)
             {
                 return Granted.Contains(permission);
+            }
+        }
+
+        internal static void Grant(IEnumerable<string> permissions)
+        {
+            lock (Denials)
+            {
+                System.IO.File.WriteAllLines(FilePath, Granted.Union(permissions));
             }
         }
     }
@@ -215,9 +228,9 @@ namespace Android.App
         /// <summary>Whether to explain before asking again: after the user denied a permission once (a second denial means "don't ask again").</summary>
         public bool ShouldShowRequestPermissionRationale(string permission)
         {
-            lock (Permissions.Granted)
+            lock (Permissions.Denials)
             {
-                return !Permissions.Granted.Contains(permission) && Permissions.Denials.GetValueOrDefault(permission) == 1;
+                return !Permissions.IsGranted(permission) && Permissions.Denials.GetValueOrDefault(permission) == 1;
             }
         }
 
@@ -703,14 +716,11 @@ namespace Android.App
             var permissions = Permissions;
             if (granted)
             {
-                lock (Android.App.Permissions.Granted)
-                {
-                    Android.App.Permissions.Granted.UnionWith(permissions);
-                }
+                Android.App.Permissions.Grant(permissions);
             }
             if (!granted)
             {
-                lock (Android.App.Permissions.Granted)
+                lock (Android.App.Permissions.Denials)
                 {
                     foreach (var p in permissions)
                     {

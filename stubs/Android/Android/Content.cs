@@ -543,11 +543,9 @@ namespace Android.Content
 
         internal static readonly ContentResolver Instance = new ContentResolver();
 
-        /// <summary>The system's providers that hold no rows on the device (no calendar accounts, no media, no contacts), with their columns.</summary>
+        /// <summary>The system's providers that hold no rows on the device (no contacts), with their columns.</summary>
         private static readonly Dictionary<string, string[]> emptyProviders = new Dictionary<string, string[]>
         {
-            ["com.android.calendar"] = Array.Empty<string>(),
-            ["media"] = Array.Empty<string>(),
             ["com.android.contacts"] = new[] { "_id", "display_name" },
         };
 
@@ -563,6 +561,10 @@ namespace Android.Content
                 {
                     return AndroidX.Core.Content.FileProvider.PathFor(uri);
                 }
+                if (uri.Authority == "media")
+                {
+                    return Path.Combine(Providers.Pictures, uri.LastPathSegment);
+                }
                 return Path.Combine(Host.DataDirectory, "content", uri.Authority, uri.Path.TrimStart('/'));
             }
             throw new Java.IO.FileNotFoundException("No content provider: " + uri);
@@ -576,9 +578,8 @@ namespace Android.Content
             var path = LocalPath(uri);
             if (!File.Exists(path))
             {
-                return uri.Scheme == SchemeContent && emptyProviders.TryGetValue(uri.Authority, out var columns)
-                    ? new Android.Database.ListCursor(projection ?? columns, new List<Dictionary<string, object>>())
-                    : null;
+                return uri.Scheme != SchemeContent ? null : Providers.Query(uri, projection, selectionArgs)
+                    ?? (emptyProviders.TryGetValue(uri.Authority, out var columns) ? new Android.Database.ListCursor(projection ?? columns, new List<Dictionary<string, object>>()) : null);
             }
             var row = new Dictionary<string, object>
             {

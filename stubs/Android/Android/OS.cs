@@ -216,14 +216,18 @@ namespace Android.OS
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMillis);
             var quietSince = DateTime.UtcNow;
             bool wasIdle = false;
+            long lastDone = -1;
             while (DateTime.UtcNow < end)
             {
                 bool idle;
+                // Background work counts too: the thread pool has nothing queued and finished nothing since the last look.
+                long done = ThreadPool.CompletedWorkItemCount;
                 lock (looper.queue)
                 {
                     var horizon = DateTime.UtcNow.AddMilliseconds(horizonMillis);
-                    idle = looper.running == 0 && !looper.queue.Any(m => m.Due <= horizon);
+                    idle = looper.running == 0 && !looper.queue.Any(m => m.Due <= horizon) && ThreadPool.PendingWorkItemCount == 0 && done == lastDone;
                 }
+                lastDone = done;
                 if (idle && !wasIdle)
                 {
                     quietSince = DateTime.UtcNow;

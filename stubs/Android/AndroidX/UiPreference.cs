@@ -870,11 +870,21 @@ namespace AndroidX.Preference
 
             public override int ItemCount => Rows.Count;
 
-            public override int GetItemViewType(int position) => position;
+            /// <summary>Each preference has a row layout of its own: its view type is its place in this list.</summary>
+            private readonly List<Preference> types = new List<Preference>();
+
+            public override int GetItemViewType(int position)
+            {
+                if (!types.Contains(Rows[position]))
+                {
+                    types.Add(Rows[position]);
+                }
+                return types.IndexOf(Rows[position]);
+            }
 
             public override RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                var preference = Rows[viewType];
+                var preference = types[viewType];
                 var context = parent.Context;
                 View row;
                 if (preference.LayoutResource != 0)

@@ -250,13 +250,16 @@ namespace AndroidX.RecyclerView.Widget
             Relayout();
         }
 
+        /// <summary>A list as high as its content (in a scroll view) lays out all its rows and never scrolls.</summary>
+        private bool WrapsContent => LayoutParameters?.Height == ViewGroup.LayoutParams.WrapContent;
+
         internal void ItemsInserted(int start, int count)
         {
             foreach (var h in shown.Where(h => h.position >= start))
             {
                 h.position += count;
             }
-            if (layoutManager != null && shown.Count > 0 && start <= layoutManager.FirstPosition)
+            if (layoutManager != null && shown.Count > 0 && start <= layoutManager.FirstPosition && !WrapsContent)
             {
                 // As on Android, the item the window is anchored on stays in view.
                 layoutManager.FirstPosition += count;
@@ -363,8 +366,8 @@ namespace AndroidX.RecyclerView.Widget
                     return;
                 }
                 layoutManager.Clamp(count);
-                int first = layoutManager.FirstPosition;
-                int end = (int)Math.Min(count, (long)first + layoutManager.VisibleItemCount);
+                int first = WrapsContent ? 0 : layoutManager.FirstPosition;
+                int end = WrapsContent ? count : (int)Math.Min(count, (long)first + layoutManager.VisibleItemCount);
 
                 var attached = new List<ViewHolder>();
                 var keep = new List<ViewHolder>();
