@@ -205,6 +205,38 @@ namespace Tests
         }
 
         [Fact]
+        public void J10_FeedsConnectShowTheDaysEventsAndDisconnectARefusedSignInStaysOff()
+        {
+            var day = DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            void Records(string service, string name, string json)
+            {
+                Directory.CreateDirectory(Path.Combine(data, "feeds", service));
+                File.WriteAllText(Path.Combine(data, "feeds", service, name + ".json"), json);
+            }
+            Records("strava", "activities", $@"[{{""id"": 7, ""name"": ""Morning run"", ""distance"": 8200, ""start_date"": ""{day}T06:10:00Z"", ""start_date_local"": ""{day}T06:10:00Z"", ""map"": {{}}}}]");
+            Records("fitbit", "days", $@"[{{""date"": ""{day}"", ""steps"": 9120}}]");
+            Records("fitbit", "sleep", $@"[{{""logId"": 9, ""dateOfSleep"": ""{day}"", ""startTime"": ""{day}T00:10:00"", ""endTime"": ""{day}T06:40:00"", ""minutesAsleep"": 370}}]");
+            string[] Feeds(params string[] lines) => new[] { "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "swipe pager left" }.Concat(lines).Concat(new[] { "back" }).ToArray();
+            string[] Open(int daysAgo) => NewEntry(daysAgo).Concat(new[] { "wait 500", "back" }).ToArray();
+            var output = Run(false, new[] { "button positive" }
+                .Concat(Feeds("tap android:title=Strava", "signin", "scroll android:list 5", "tap android:title=Fitbit", "signin", "tap android:title=GitHub", "signin refuse"))
+                .Concat(Open(3)).Concat(Open(5)).Concat(Feeds("tap android:title=Strava")).Concat(Open(3)).ToArray());
+            bool On(string screen, string feed) => Regex.IsMatch(screen, "\"" + feed + "\"\\s+LinearLayout#android:widget_frame\\s+SwitchCompat#\\d+ \\[x\\]");
+            var signedIn = Screen(output, 13);
+            Assert.True(On(signedIn, "Strava") && On(signedIn, "Fitbit"));
+            Assert.False(On(signedIn, "GitHub"));
+            var withRecords = Screen(output, 18);
+            Assert.Contains("TextView#Text1 \"Morning run (", withRecords);
+            Assert.Contains("TextView#Text1 \"9,120 steps\"", withRecords);
+            Assert.Matches(@"TextView#Text1 ""Sleep: 12:10\sAM - 6:40\sAM \(6 h 10 min\)""", withRecords);
+            Assert.DoesNotContain("@drawable/fitbit", Screen(output, 23));
+            Assert.False(On(Screen(output, 30), "Strava"));
+            var disconnected = Screen(output, 35);
+            Assert.DoesNotContain("@drawable/strava", disconnected);
+            Assert.Contains("TextView#Text1 \"9,120 steps\"", disconnected);
+        }
+
+        [Fact]
         public void J11_SearchFilterByRatingAndTags()
         {
             var output = Run(true, new[] { "button positive" }.Concat(NewEntry(2)).Concat(new[]

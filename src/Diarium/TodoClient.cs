@@ -122,6 +122,10 @@ namespace Diarium
 		{
 			try
 			{
+				// The access token lasts an hour; the refresh token renews it without a new sign-in.
+				if (accessTokenExpiration.AddMinutes(-5) < DateTime.Now)
+					await GetToken("refresh_token", refreshToken).ConfigureAwait(false);
+
 				var graphClient = new GraphServiceClient(new DelegateAuthenticationProvider(requestMessage =>
 				{
 					requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);

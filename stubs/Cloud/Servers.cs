@@ -22,6 +22,20 @@ namespace Cloud
                 AndroidMessageHandler.Servers[MicrosoftAccount.Host] = MicrosoftAccount.HandleTokenRequestAsync;
                 AndroidMessageHandler.Servers["graph.microsoft.com"] = AnswerNotFound;
                 AndroidMessageHandler.Servers["api.dropboxapi.com"] = AnswerNotFound;
+                // The feeds' web services (Feeds/), by the hosts that their clients call.
+                AndroidMessageHandler.Servers["www.strava.com"] = Feeds.Strava.HandleAsync;
+                AndroidMessageHandler.Servers["api.fitbit.com"] = Feeds.Fitbit.HandleAsync;
+                AndroidMessageHandler.Servers["graph.facebook.com"] = Feeds.Facebook.HandleAsync;
+                AndroidMessageHandler.Servers["api.twitter.com"] = Feeds.Twitter.HandleAsync;
+                AndroidMessageHandler.Servers["api.instagram.com"] = Feeds.Instagram.HandleAsync;
+                AndroidMessageHandler.Servers["graph.instagram.com"] = Feeds.Instagram.HandleAsync;
+                AndroidMessageHandler.Servers["diary-app.example"] = Feeds.Instagram.HandleAsync;
+                AndroidMessageHandler.Servers["untappd.com"] = Feeds.Untappd.HandleAsync;
+                AndroidMessageHandler.Servers["api.untappd.com"] = Feeds.Untappd.HandleAsync;
+                AndroidMessageHandler.Servers["oauth2.googleapis.com"] = Feeds.GoogleFit.HandleAsync;
+                AndroidMessageHandler.Servers["www.googleapis.com"] = Feeds.GoogleFit.HandleAsync;
+                AndroidMessageHandler.Servers["github.com"] = Feeds.GitHub.HandleAsync;
+                AndroidMessageHandler.Servers["api.github.com"] = Feeds.GitHub.HandleAsync;
             }
         }
 

@@ -60,16 +60,17 @@ namespace Xamarin.Android.Net
                 var seconds = page.GetQueryParameter("expires_in") ?? "3600";
                 answer.Add("access_token=" + IssueToken(page.Host));
                 answer.Add("token_type=Bearer&expires_in=" + seconds + "&data_access_expiration_time=" + DateTimeOffset.UtcNow.AddDays(90).ToUnixTimeSeconds());
-                if (page.GetQueryParameter("scope") is string scope)
-                {
-                    answer.Add("scope=" + Uri.EscapeDataString(scope));
-                }
             }
             else
             {
                 var code = Guid.NewGuid().ToString("N");
                 Update(issued => issued.Codes[code] = page.Host);
                 answer.Add("code=" + code);
+            }
+            // The scope granted, which some services (Strava, Google) also send with a code.
+            if (approve && page.GetQueryParameter("scope") is string scope)
+            {
+                answer.Add("scope=" + Uri.EscapeDataString(scope));
             }
             if (state != null)
             {
