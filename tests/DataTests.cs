@@ -687,5 +687,58 @@ namespace Tests
         }
 
         #endregion
+
+        #region Trial and reminders
+
+        static void InstalledAgo(TimeSpan ago)
+        {
+            SettingsHelper.SetSetting("installationDate", DateTimeOffset.Now - ago, null);
+            Settings.RemoveFromCache("installationDate");
+        }
+
+        [Fact]
+        public void TheTrialEndsSevenDaysAfterTheInstallationAndThenAPaidSettingGoesBack()
+        {
+            InstalledAgo(new TimeSpan(6, 23, 0, 0));
+            Assert.True(App.InTrialPhase && App.IsProVersion);
+            Assert.Equal("Trial version: 0 days left", App.GetTrialDaysRemainingText());
+            Settings.FontSize = 18;
+
+            InstalledAgo(new TimeSpan(7, 0, 1, 0));
+            Assert.False(App.InTrialPhase || App.IsProVersion);
+            App.TryResetProFeatures();
+            Assert.Equal(15, Settings.FontSize);
+            Settings.IsAppBought = true;
+            Assert.True(App.IsProVersion);
+        }
+
+        [Fact]
+        public void UntilAnEntryIsWrittenTheRemindersOfTodayAndOfAMissedYesterdayStay()
+        {
+            var today = DateTime.Today;
+            int todayId = int.Parse(today.ToString("yyyyMMdd")) * 10 + 1, yesterdayId = int.Parse(today.AddDays(-1).ToString("yyyyMMdd")) * 10;
+            int[] Reminders() => Android.App.NotificationManager.Active.Select(n => n.Id).Where(id => id == todayId || id == yesterdayId).OrderBy(id => id).ToArray();
+            Helper.NotificationManager.CancelAll();
+            // Today's reminder time has passed.
+            Settings.DailyRemindingTime = TimeSpan.Zero;
+
+            Settings.ToastFrequency = ToastFrequency.OnceADate;
+            Looper.Run(() => PeriodicTask.CheckReminderNotifications(true));
+            Assert.Equal(new[] { todayId }, Reminders());
+
+            Settings.ToastFrequency = ToastFrequency.UntilEntered;
+            Looper.Run(() => PeriodicTask.CheckReminderNotifications());
+            Assert.Equal(new[] { yesterdayId, todayId }, Reminders());
+
+            Save(today.AddHours(8), "<p>Written</p>");
+            Looper.Run(() => PeriodicTask.CheckReminderNotifications());
+            Assert.Equal(new[] { yesterdayId }, Reminders());
+
+            Save(today.AddDays(-1).AddHours(8), "<p>Caught up</p>");
+            Looper.Run(() => PeriodicTask.CheckReminderNotifications());
+            Assert.Empty(Reminders());
+        }
+
+        #endregion
     }
 }

@@ -376,6 +376,144 @@ namespace Tests
         }
 
         [Fact]
+        public void J19_SettingsOfEachTabAreKeptAfterARestartAndTakeEffect()
+        {
+            var first = Run(true, "button positive", "nav", "tap nav_settings", "tap android:title=Font size", "item 8", "tap android:title=Theme", "item 1",
+                "swipe pager left", "swipe pager left", "tap android:title=Daily reminder", "item 2", "tap android:title=Reminder time", "time 21:30", "button positive",
+                "tap android:title=On this day", "swipe pager left", "tap android:title=Working hours", "button negative",
+                "swipe pager left", "tap android:title=First day of the week", "item 1", "tap android:title=Show time of entries");
+            // Working hours needs its app, which the device lacks: the switch stays off.
+            Assert.Contains("This feature needs the Working Hours app.", Screen(first, 17));
+            Assert.Matches(@"""Working hours""\s+LinearLayout#android:widget_frame\s+SwitchCompat#\d+ \[ \]", Screen(first, 18));
+
+            var output = Run(false, "button positive", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "swipe pager left", "swipe pager left", "back");
+            Assert.Matches(@"""Font size""\s+TextView#android:summary ""18""[\s\S]*""Theme""\s+TextView#android:summary ""Dark""", Screen(output, 3));
+            Assert.Matches(@"""Until an entry is written""[\s\S]*""Reminder time""\s+TextView#android:summary ""9:30.PM""[\s\S]*""On this day""\s+LinearLayout#android:widget_frame\s+SwitchCompat#\d+ \[x\]", Screen(output, 5));
+            Assert.Matches(@"""Monday""[\s\S]*""Show time of entries""\s+LinearLayout#android:widget_frame\s+SwitchCompat#\d+ \[x\]", Screen(output, 7));
+            // The week starts on Monday and the timeline shows the entry's time.
+            var main = Screen(output, 8);
+            Assert.Matches(@"WeekDayHeader#dayHeader\s+TextView ""Mon""", main);
+            Assert.Contains("TextView#dayLabel3 \"", main);
+        }
+
+        [Fact]
+        public void J20_TheTrialCountsDownThenProFeaturesAreLockedAndNeitherTheStoreNorALicenceKeyUnlocksThem()
+        {
+            var first = Run(true, "button positive", "nav", "tap nav_settings", "tap android:title=Font size", "item 8", "back",
+                "nav", "tap nav_upgrade", "type licenseKeyText abcd-1234", "tap buy_license_btn");
+            Assert.Contains("\"Trial version: 6 days left\"", Screen(first, 2));
+            // A store without the product leaves the licence key; the licence server refuses it.
+            Assert.Contains("AppCompatButton#buy_app_btn \"Activate\"", Screen(first, 8));
+            Assert.Contains("toast: That license does not exist for the provided product.", Screen(first, 10));
+
+            File.WriteAllText(Path.Combine(data, "store.json"), "[{\"sku\": \"pro_version\", \"type\": \"inapp\", \"price\": \"€4.99\"}]");
+            string Clock(int days) => "clock " + DateTime.Now.AddDays(days).AddMinutes(1).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+            var store = Run(false, "button positive", "nav", "tap nav_upgrade", "tap buy_app_btn", "back", "home", Clock(3), "return", "nav", "back",
+                "home", Clock(8), "return", "tap menu_sync", "button negative", "nav");
+            Assert.Contains("AppCompatButton#buy_app_btn \"Buy for: €4.99\"", Screen(store, 3));
+            Assert.Contains("store: purchase of pro_version for €4.99: UserCancelled, nothing paid", Screen(store, 4));
+            Assert.Contains("== IapActivity ==", Screen(store, 4));
+            Assert.Contains("\"Trial version: 3 days left\"", Screen(store, 9));
+            Assert.Contains("This feature is part of the pro version.", Screen(store, 14));
+            var drawer = Screen(store, 16);
+            Assert.DoesNotContain("Trial version", drawer);
+            Assert.Contains("nav_upgrade: Pro version", drawer);
+
+            var after = Run(false, "button negative", "button negative", "nav", "tap nav_settings", "tap android:title=Font size", "item 8", "button negative",
+                "back", "open https://app-vendor.example/gumroad_diarium", "type licenseKeyText abcd-1234", "tap buy_license_btn", "back", "nav");
+            // The font size the trial allowed goes back, and a new one is refused.
+            Assert.Contains("-- dialog \"Trial ended\" --", Screen(after, 0));
+            Assert.Matches(@"""Font size""\s+TextView#android:summary ""15""", Screen(after, 4));
+            Assert.Contains("This feature is part of the pro version.", Screen(after, 6));
+            Assert.Contains("LinearLayout#license_field", Screen(after, 9));
+            Assert.Contains("toast: That license does not exist for the provided product.", Screen(after, 11));
+            Assert.Contains("nav_upgrade: Pro version", Screen(after, 13));
+        }
+
+        [Fact]
+        public void J21_AboutItemsOpenTheirPagesShareAndTheMailPrompt()
+        {
+            var output = Run(true, "button positive", "nav", "tap nav_about", "tap android:title=Website", "scroll android:list 10", "tap android:title=Share",
+                "tap android:title=Write an e-mail", "tap =Write an e-mail");
+            Assert.Contains("sent to another app: Intent { act=android.intent.action.VIEW dat=https://developer.example?app=Diarium_Android }", Screen(output, 4));
+            Assert.Contains("act=android.intent.action.SEND typ=text/plain", Screen(output, 6));
+            Assert.Contains("MaterialButton \"Report a bug\"", Screen(output, 7));
+            Assert.Contains("act=android.intent.action.SENDTO dat=mailto: android.intent.extra.EMAIL=feedback@developer.example", Screen(output, 8));
+        }
+
+        [Fact]
+        public void J22_SharedTextAndPicturesGoToTheChosenDaysEntryAndEachShortcutOpensItsScreen()
+        {
+            var pictures = new[] { (800, 600), (600, 800) }.Select((size, i) =>
+            {
+                var path = data + "-shared" + i + ".jpg";
+                using var image = new Image<Rgb24>(size.Item1, size.Item2, new Rgb24(200, 80, (byte)(40 * i)));
+                image.SaveAsJpeg(path);
+                return path;
+            }).ToArray();
+            var output = Run(true, "button positive", "share text Lunch at the harbour.", "tap btn2d", "back", "share " + pictures[0], "back",
+                "share " + pictures[0], "tap btn2d", "wait 2000", "back", "share " + string.Join(" ", pictures), "tap btnCustom", "date 2024-05-10", "button positive", "wait 2000", "back",
+                "shortcut newEntry", "back", "shortcut onthisday", "back", "shortcut today");
+            var text = Screen(output, 3);
+            Assert.Contains("RichTextView#detailsText \"Lunch at the harbour.\"", text);
+            Assert.Contains("toast: Added to the entry of " + DateTime.Today.AddDays(-1).ToString("ddd, MM/dd/yyyy", CultureInfo.InvariantCulture), text);
+            // Back on the share screen shares nothing.
+            Assert.Contains("== MainActivity ==", Screen(output, 6));
+            var picture = Screen(output, 9);
+            Assert.Contains("RichTextView#detailsText \"Lunch at the harbour.\"", picture);
+            Assert.Single(Regex.Matches(picture, @"ImageView#image \(picture \d+x\d+\)"));
+            var two = Screen(output, 15);
+            Assert.Contains("title \"Fri, May 10, 24\"", two);
+            Assert.Equal(2, Regex.Matches(two, @"ImageView#image \(picture \d+x\d+\)").Count);
+            Assert.Contains("(hint: Write about your day", Screen(output, 17));
+            Assert.Contains("== EntryListActivity ==", Screen(output, 19));
+            Assert.Contains("Welcome to Diarium", Screen(output, 21));
+        }
+
+        [Fact]
+        public void J23_WidgetsShowTheirEntriesAndATapOpensTheEntry()
+        {
+            var output = Run(true, "button positive", "widget OnThisDayWidget", "tap fab", "date " + DateTime.Today.AddYears(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                "button positive", "type detailsText Snow on the roofs.", "back", "widget OnThisDayWidget", "widget FlashbackWidget", "home", "tapwidget 2", "back", "tapwidget 3");
+            Assert.Contains("widget 1 OnThisDayWidget: No entries found", Screen(output, 2));
+            var placed = Screen(output, 9);
+            Assert.Matches(@"widget 2 OnThisDayWidget: \s+item 1: Snow on the roofs\. \| ", placed);
+            var flashback = Regex.Match(placed, @"widget 3 FlashbackWidget: \s+item 1: (Welcome to Diarium|Snow on the roofs)").Groups[1].Value;
+            Assert.NotEmpty(flashback);
+            var tapped = Screen(output, 11);
+            Assert.Contains("== DetailsActivity ==", tapped);
+            Assert.Contains("RichTextView#detailsText \"Snow on the roofs.\"", tapped);
+            Assert.Contains(flashback, Screen(output, 13).Split("widget 1")[0]);
+        }
+
+        [Fact]
+        public void J24_RemindersOnThisDayTheirAlarmsThePeriodicJobAndWorkingHours()
+        {
+            var tomorrow = DateTime.Today.AddDays(1);
+            string Id(DateTime day, int kind) => day.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + kind;
+            var day = tomorrow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var output = Run(true, "button positive", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "tap android:title=Daily reminder", "item 2",
+                "tap android:title=Reminder time", "time 21:30", "button positive", "tap android:title=On this day", "back",
+                "tap fab", "date " + tomorrow.AddYears(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive", "type detailsText Snow on the roofs.", "back",
+                "home", "clock " + day + " 09:00", "return", "home", "clock " + day + " 21:31", "notification " + Id(tomorrow, 1), "type detailsText Wrote at last.", "back",
+                "home", "runjob 123", "wait 1000", "return", "notification " + Id(tomorrow, 2), "back", "tap eventText",
+                "broadcast zenvafen.Diarium.RECEIVE_WORKINGHOURS Date=" + tomorrow.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + " shift=#3F51B5|||||Office 8:00 - 16:30");
+            // Until an entry is written, the missed yesterday is reminded of at once.
+            Assert.Contains("notification " + Id(DateTime.Today.AddDays(-1), 0) + ": ", Screen(output, 18));
+            Assert.Contains("alarm " + day + " 21:30: broadcast Intent { cmp=Diarium.NotificationPublisher notification-id=" + Id(tomorrow, 1) + " }", Screen(output, 21));
+            var reminded = Screen(output, 22);
+            Assert.DoesNotContain("alarm ", reminded);
+            Assert.Contains("notification " + Id(tomorrow, 1) + ": ", reminded);
+            Assert.Contains("title \"" + tomorrow.ToString("ddd, MMM d, yy", CultureInfo.InvariantCulture) + "\"", Screen(output, 23));
+            Assert.DoesNotContain("notification " + Id(tomorrow, 1), Screen(output, 26));
+            Assert.Contains("notification " + Id(tomorrow, 2) + ": On this day: ", Screen(output, 28));
+            var list = Screen(output, 30);
+            Assert.Contains("== EntryListActivity ==", list);
+            Assert.Contains("Snow on the roofs.", list);
+            Assert.Contains("TextView#Text1 \"Office 8:00 - 16:30\"", Screen(output, 33));
+        }
+
+        [Fact]
         public void J2_PinPasswordAndFingerprintLockTheAppOnStartAndAfterFiveSecondsAwayAndForgotResets()
         {
             string[] Lock(int method, params string[] lines) => new[] { "nav", "tap nav_settings", "tap android:title=Password protection", "item " + method }.Concat(lines).Concat(new[] { "back" }).ToArray();

@@ -18,6 +18,9 @@ namespace Device
 {
     public static class Program
     {
+        /// <summary>Names the file that holds the device clock's offset from the real time, in seconds.</summary>
+        public const string ClockVariable = "FAKETIME_TIMESTAMP_FILE";
+
         public static int Main(string[] args)
         {
             string data = "device-data";
@@ -31,6 +34,24 @@ namespace Device
                     case "--fresh": fresh = true; break;
                     default: script = args[i]; break;
                 }
+            }
+            // The device's clock: the console runs under libfaketime, which adds the seconds that the
+            // clock command writes to DATA/clock to the time every clock of the process reads.
+            var faketime = Directory.GetDirectories("/usr/lib", "*-linux-gnu").Select(d => Path.Combine(d, "faketime", "libfaketime.so.1")).FirstOrDefault(File.Exists);
+            if (faketime != null && Environment.GetEnvironmentVariable(ClockVariable) == null)
+            {
+                var self = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath);
+                if (Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet")
+                {
+                    self.ArgumentList.Add(typeof(Program).Assembly.Location);
+                }
+                args.ToList().ForEach(self.ArgumentList.Add);
+                self.Environment["LD_PRELOAD"] = faketime;
+                self.Environment["FAKETIME_NO_CACHE"] = "1";
+                self.Environment[ClockVariable] = Path.GetFullPath(Path.Combine(data, "clock"));
+                using var device = System.Diagnostics.Process.Start(self);
+                device.WaitForExit();
+                return device.ExitCode;
             }
             if (fresh && Directory.Exists(data))
             {
@@ -94,6 +115,8 @@ namespace Device
         private int toastsShown;
         private int intentsShown;
         private int crashesShown;
+        private int flowsShown;
+        private Assembly appAssembly;
 
         public DeviceConsole(TextWriter output) { this.output = output; }
 
@@ -105,6 +128,7 @@ namespace Device
             Cloud.Servers.Register();
             var app = Assembly.Load("Diarium");
             var appType = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            appAssembly = app;
             var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Looper.Run(() =>
             {
@@ -116,7 +140,15 @@ namespace Device
         }
 
         /// <summary>Waits until the app has nothing left to do on its UI thread.</summary>
-        public void Settle() => Looper.WaitIdle(150, 15000);
+        public void Settle()
+        {
+            Looper.WaitIdle(150, 15000);
+            // The alarms that the device's clock reached go off.
+            if (AlarmManager.FireDue(DateTimeOffset.Now))
+            {
+                Looper.WaitIdle(150, 15000);
+            }
+        }
 
         public void Execute(string line)
         {
@@ -233,12 +265,75 @@ namespace Device
                         });
                         break;
                     }
-                case "notification": Looper.Run(() => NotificationManager.Tap(int.Parse(arg))); break;
+                case "notification": Looper.Run(() => NotificationManager.Tap(NotificationManager.Active.Any(n => n.Id == int.Parse(arg)) ? int.Parse(arg) : throw new DeviceException("no notification " + arg + " on the status bar"))); break;
                 case "runjob": Android.App.Job.JobScheduler.Run(int.Parse(arg)); break;
                 case "location":
                     {
                         var ll = arg.Split(' ');
                         Android.Locations.LocationManager.SetLocation(double.Parse(ll[0], CultureInfo.InvariantCulture), double.Parse(ll[1], CultureInfo.InvariantCulture));
+                        break;
+                    }
+                // Other apps, the launcher, the home screen and the device's clock.
+                case "share":
+                    {
+                        var files = arg.StartsWith("text ") ? null : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Path.GetFullPath).ToArray();
+                        var share = new Intent(files?.Length > 1 ? Intent.ActionSendMultiple : Intent.ActionSend);
+                        if (files == null)
+                            share.SetType("text/plain").PutExtra(Intent.ExtraText, arg.Substring(5));
+                        else if (files.FirstOrDefault(f => !File.Exists(f)) is string missing)
+                            throw new DeviceException("no file " + missing);
+                        else
+                        {
+                            var uris = files.Select(f => Android.Net.Uri.FromFile(new Java.IO.File(f))).ToList<IParcelable>();
+                            var types = files.Select(f => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(f).TrimStart('.')) ?? "*/*").Distinct().ToList();
+                            share.SetType(types.Count == 1 ? types[0] : "*/*");
+                            _ = uris.Count == 1 ? share.PutExtra(Intent.ExtraStream, uris[0]) : share.PutParcelableArrayListExtra(Intent.ExtraStream, uris);
+                        }
+                        Looper.Run(() => ActivityStack.StartFromOutside(share));
+                        break;
+                    }
+                case "shortcut":
+                    {
+                        var shortcuts = System.Xml.Linq.XElement.Load(ResourceTable.FileOf(ResourceTable.IdOf("xml", "shortcuts"))).Elements("shortcut").ToList();
+                        System.Xml.Linq.XNamespace a = "http://schemas.android.com/apk/res/android";
+                        var target = shortcuts.FirstOrDefault(x => (string)x.Attribute(a + "shortcutId") == arg)?.Element("intent")
+                            ?? throw new DeviceException("no shortcut '" + arg + "'; the app's: " + string.Join(", ", shortcuts.Select(x => (string)x.Attribute(a + "shortcutId"))));
+                        var intent = new Intent((string)target.Attribute(a + "action")) { Component = new ComponentName((string)target.Attribute(a + "targetPackage"), (string)target.Attribute(a + "targetClass")) };
+                        Looper.Run(() => ActivityStack.StartFromOutside(intent.AddFlags(ActivityFlags.ClearTask)));
+                        break;
+                    }
+                case "open": Looper.Run(() => ActivityStack.StartFromOutside(new Intent(Intent.ActionView, Android.Net.Uri.Parse(arg)).AddCategory(Intent.CategoryBrowsable))); break;
+                case "broadcast":
+                    {
+                        var words = System.Text.RegularExpressions.Regex.Split(arg, @" (?=[\w.]+=)");
+                        var broadcast = new Intent(words[0]);
+                        foreach (var extra in words.Skip(1).Select(w => w.Split('=', 2)))
+                            broadcast.PutExtra(extra[0], extra[1]);
+                        Looper.Run(() => Application.Context.SendBroadcast(broadcast));
+                        break;
+                    }
+                case "widget":
+                    {
+                        var providers = appAssembly.GetTypes().Where(t => typeof(Android.Appwidget.AppWidgetProvider).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+                        Android.Appwidget.AppWidgetManager.Place(providers.FirstOrDefault(t => t.Name.Equals(arg, StringComparison.OrdinalIgnoreCase))
+                            ?? throw new DeviceException("no widget '" + arg + "'; the app's: " + string.Join(", ", providers.Select(t => t.Name))));
+                        break;
+                    }
+                case "tapwidget":
+                    {
+                        var tw = arg.Split(' ').Select(int.Parse).ToArray();
+                        var items = Android.Appwidget.AppWidgetManager.Widgets.Any(w => w.Id == tw[0]) ? Android.Appwidget.AppWidgetManager.Items(tw[0]) : throw new DeviceException("no widget " + tw[0] + " on the home screen");
+                        int item = tw.Length > 1 ? tw[1] : 1;
+                        if (item < 1 || item > items.Count || !Android.Appwidget.AppWidgetManager.TapItem(tw[0], items[item - 1]))
+                            throw new DeviceException("widget " + tw[0] + " has no item " + item + " that reacts to a tap");
+                        break;
+                    }
+                case "clock":
+                    {
+                        var file = Environment.GetEnvironmentVariable(Program.ClockVariable) ?? throw new DeviceException("the clock cannot be set: the console runs without libfaketime (apt-get install libfaketime)");
+                        var to = DateTime.ParseExact(arg, new[] { "yyyy-MM-dd HH:mm", "HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+                        File.WriteAllText(file, (long.Parse(File.Exists(file) ? File.ReadAllText(file) : "0") + (long)Math.Ceiling((to - DateTime.Now).TotalSeconds)).ToString("+0;-0"));
+                        output.WriteLine("device clock: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
                         break;
                     }
                 case "help": output.WriteLine(Help); return;
@@ -274,6 +369,13 @@ grant yes|no              answer the pending permission request
 biometric ok|fail         answer the fingerprint prompt
 notification ID           tap the notification
 runjob ID                 let the system run the scheduled job now
+clock [YYYY-MM-DD] HH:MM  set the device's clock (alarms that it reaches go off)
+share text TEXT | share PATH...   another app shares a text, or files (pictures), with the app
+shortcut ID               start the launcher shortcut of the app (newEntry, today, onthisday)
+open URL                  open a link (in the app if one of its activities takes it)
+broadcast ACTION [KEY=VALUE]...   another app sends a broadcast with these extras
+widget NAME               place the app's widget on the home screen (FlashbackWidget, OnThisDayWidget)
+tapwidget N [ITEM]        tap item ITEM (from 1) of widget N
 location LAT LON          set the device's location
 wait MS                   let MS milliseconds pass
 quit                      leave";
@@ -623,6 +725,29 @@ quit                      leave";
             foreach (var job in Android.App.Job.JobScheduler.Jobs)
             {
                 output.WriteLine("scheduled job " + job.Id + ": " + job.Service.ClassName + (job.IsPeriodic ? " every " + job.IntervalMillis / 60000 + " min" : string.Empty));
+            }
+            foreach (var alarm in AlarmManager.Alarms)
+            {
+                output.WriteLine("alarm " + alarm);
+            }
+            foreach (var widget in Android.Appwidget.AppWidgetManager.Widgets)
+            {
+                static string Views(RemoteViews v) => v == null ? "(empty)" : string.Join(" | ", v.TextViewIds.Where(id => v.VisibilityOf(id) == ViewStates.Visible).Select(id => v.TextOf(id)?.Replace("\n", "\\n")))
+                    + string.Concat(v.Bitmaps.Select(b => " (picture " + b.Width + "x" + b.Height + ")"));
+                output.WriteLine("widget " + widget.Id + " " + widget.Provider.Name + ": " + Views(widget.Views));
+                var items = Android.Appwidget.AppWidgetManager.Items(widget.Id);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    output.WriteLine("  item " + (i + 1) + ": " + Views(items[i]));
+                }
+            }
+            lock (Android.BillingClient.Api.PlayStore.LaunchedFlows)
+            {
+                foreach (var flow in Android.BillingClient.Api.PlayStore.LaunchedFlows.Skip(flowsShown))
+                {
+                    output.WriteLine("store: purchase of " + flow);
+                }
+                flowsShown = Android.BillingClient.Api.PlayStore.LaunchedFlows.Count;
             }
             foreach (var n in NotificationManager.Active)
             {

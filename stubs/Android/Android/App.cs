@@ -288,8 +288,11 @@ namespace Android.App
             Application.Dispatch(c => c.OnActivityCreated(this, state));
         }
 
+        private bool started;
+
         internal void PerformStart()
         {
+            started = true;
             OnStart();
             Application.Dispatch(c => c.OnActivityStarted(this));
         }
@@ -312,6 +315,12 @@ namespace Android.App
 
         internal void PerformStop()
         {
+            // An activity that is already stopped (below another, or in the background) stops once.
+            if (!started)
+            {
+                return;
+            }
+            started = false;
             var state = new Bundle();
             OnSaveInstanceState(state);
             Application.Dispatch(c => c.OnActivitySaveInstanceState(this, state));
@@ -380,9 +389,35 @@ namespace Android.App
             new Handler(Looper.MainLooper).Post(() => Launch(from as Activity, intent, type, requestCode, onResult));
         }
 
+        /// <summary>
+        /// Another app (the launcher, a share sheet, a browser) starts an intent: one that names a class
+        /// goes to the app's activity of that name, another to the app's exported activity whose intent
+        /// filter takes it (in a new task), else to another app.
+        /// </summary>
+        public static void StartFromOutside(Intent intent)
+        {
+            bool Takes(IntentFilterAttribute f) => f.Actions.Contains(intent.Action)
+                && intent.Categories.Append(Intent.CategoryDefault).All(c => f.Categories?.Contains(c) == true)
+                && (f.DataMimeTypes == null ? intent.Type == null : f.DataMimeTypes.Any(m => m == "*/*" || m == intent.Type || (m.EndsWith("/*") && intent.Type?.StartsWith(m.TrimEnd('*')) == true)))
+                && (f.DataScheme == null ? intent.Data == null : intent.Data?.Scheme == f.DataScheme && intent.Data.Host == f.DataHost && intent.Data.Path.StartsWith(f.DataPathPrefix ?? string.Empty));
+            var type = BroadcastReceiver.AppTypes(typeof(Activity)).FirstOrDefault(t => intent.Component != null
+                ? (t.GetCustomAttributes(typeof(ActivityAttribute), false).FirstOrDefault() is ActivityAttribute a && a.Name != null ? a.Name : t.FullName) == intent.Component.ClassName
+                : (t.GetCustomAttributes(typeof(ActivityAttribute), false).FirstOrDefault() as ActivityAttribute)?.Exported == true && t.GetCustomAttributes(typeof(IntentFilterAttribute), false).Cast<IntentFilterAttribute>().Any(Takes));
+            if (type != null)
+            {
+                intent.Component = new ComponentName(Application.Context, type);
+            }
+            Start(Application.Context, intent.AddFlags(ActivityFlags.NewTask), -1);
+        }
+
         private static void Launch(Activity from, Intent intent, Type type, int requestCode, Action<int, Intent> onResult)
         {
             var below = Top;
+            if (intent.Flags.HasFlag(ActivityFlags.NewTask) && InBackground)
+            {
+                // A new task's activity comes to the front, and the task with it.
+                InBackground = false;
+            }
             if (intent.Flags.HasFlag(ActivityFlags.ClearTop) || intent.Flags.HasFlag(ActivityFlags.SingleTop))
             {
                 Activity existing;

@@ -85,14 +85,18 @@ namespace Android.Appwidget
         }
 
         /// <summary>
-        /// The items of a collection view of a widget, as the launcher gets them: binds the
-        /// RemoteViewsService the adapter intent names and asks its factory for every item.
+        /// The items of the widget's collection view (none without one), as the launcher gets them:
+        /// binds the RemoteViewsService the adapter intent names and asks its factory for every item.
         /// </summary>
-        public static IList<RemoteViews> Items(int appWidgetId, int viewId)
+        public static IList<RemoteViews> Items(int appWidgetId)
         {
             var widget = Widgets.First(w => w.Id == appWidgetId);
-            var adapter = widget.Views?.AdapterIntent(viewId) ?? throw new ArgumentException("The view has no remote adapter");
             var items = new List<RemoteViews>();
+            var adapter = widget.Views?.adapters.Values.FirstOrDefault();
+            if (adapter == null)
+            {
+                return items;
+            }
             Looper.Run(() =>
             {
                 var service = (RemoteViewsService)Activator.CreateInstance(adapter.Component.Type);
@@ -111,15 +115,19 @@ namespace Android.Appwidget
         }
 
         /// <summary>
-        /// Taps a view of a collection item: the item's fill-in intent for that view goes into the
-        /// template pending intent of the collection view, which is then sent.
+        /// Taps an item of the widget's collection view: the item's fill-in intent goes into the
+        /// template pending intent of the collection view, which is then sent. False if nothing reacts.
         /// </summary>
-        public static void TapItem(int appWidgetId, int collectionViewId, RemoteViews item, int viewId)
+        public static bool TapItem(int appWidgetId, RemoteViews item)
         {
-            var widget = Widgets.First(w => w.Id == appWidgetId);
-            var template = widget.Views.TemplateFor(collectionViewId) ?? throw new ArgumentException("The view has no pending intent template");
-            var fillIn = item.FillInIntentFor(viewId) ?? throw new ArgumentException("The item view has no fill-in intent");
+            var template = Widgets.First(w => w.Id == appWidgetId).Views?.templates.Values.FirstOrDefault();
+            var fillIn = item.fillIns.Values.FirstOrDefault();
+            if (template == null || fillIn == null)
+            {
+                return false;
+            }
             template.Send(fillIn);
+            return true;
         }
     }
 
@@ -150,9 +158,9 @@ namespace Android.Widget
         private readonly Dictionary<int, string> texts = new Dictionary<int, string>();
         private readonly Dictionary<int, ViewStates> visibility = new Dictionary<int, ViewStates>();
         private readonly Dictionary<int, Bitmap> bitmaps = new Dictionary<int, Bitmap>();
-        private readonly Dictionary<int, Intent> adapters = new Dictionary<int, Intent>();
-        private readonly Dictionary<int, PendingIntent> templates = new Dictionary<int, PendingIntent>();
-        private readonly Dictionary<int, Intent> fillIns = new Dictionary<int, Intent>();
+        internal readonly Dictionary<int, Intent> adapters = new Dictionary<int, Intent>();
+        internal readonly Dictionary<int, PendingIntent> templates = new Dictionary<int, PendingIntent>();
+        internal readonly Dictionary<int, Intent> fillIns = new Dictionary<int, Intent>();
 
         public RemoteViews(string packageName, int layoutId)
         {
@@ -180,12 +188,11 @@ namespace Android.Widget
         /// <summary>The bitmap set on an image view, or null.</summary>
         public Bitmap BitmapOf(int viewId) => bitmaps.TryGetValue(viewId, out var b) ? b : null;
 
+        /// <summary>The bitmaps set on image views.</summary>
+        public IEnumerable<Bitmap> Bitmaps => bitmaps.Values;
+
         /// <summary>The ids of the views that have a text set.</summary>
         public IEnumerable<int> TextViewIds => texts.Keys;
-
-        internal Intent AdapterIntent(int viewId) => adapters.TryGetValue(viewId, out var i) ? i : null;
-        internal PendingIntent TemplateFor(int viewId) => templates.TryGetValue(viewId, out var p) ? p : null;
-        internal Intent FillInIntentFor(int viewId) => fillIns.TryGetValue(viewId, out var i) ? i : null;
     }
 
     /// <summary>A service that hands a widget's collection view the factory of its items.</summary>

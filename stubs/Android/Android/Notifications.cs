@@ -1,6 +1,6 @@
 // Stand-in for Android's notifications, pending intents and alarms (android.app, android.service.notification,
 // AndroidX Core's NotificationCompat and TaskStackBuilder): nothing is shown; the device lists what was posted
-// and the alarms set, can tap a notification and can fire an alarm.
+// and the alarms set, can tap a notification, and fires an alarm when its clock reaches it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -244,7 +244,7 @@ namespace Android.App
 
     public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
 
-    /// <summary>The alarms the app set; the device lists them and fires them (the clock does not).</summary>
+    /// <summary>The alarms the app set; the device lists them and fires those that its clock reached.</summary>
     public class AlarmManager : Java.Lang.Object
     {
         public sealed class Alarm
@@ -278,6 +278,8 @@ namespace Android.App
                 alarms.Add(new Alarm(type, triggerAtMillis, operation));
             }
             Host.Raise("alarm set: " + alarms.Last());
+            // An alarm whose time has passed goes off at once, as on a device.
+            FireDue(DateTimeOffset.Now);
         }
 
         public void Cancel(PendingIntent operation)
@@ -301,13 +303,15 @@ namespace Android.App
             alarm.Operation.Send();
         }
 
-        /// <summary>Fires every alarm due at the given time, earliest first.</summary>
-        public static void FireDue(DateTimeOffset now)
+        /// <summary>Fires every alarm due at the given time, earliest first; whether any was due.</summary>
+        public static bool FireDue(DateTimeOffset now)
         {
-            foreach (var alarm in Alarms.Where(a => a.Type is AlarmType.Rtc or AlarmType.RtcWakeup && a.Time <= now).OrderBy(a => a.TriggerAtMillis))
+            var due = Alarms.Where(a => a.Type is AlarmType.Rtc or AlarmType.RtcWakeup && a.Time <= now).OrderBy(a => a.TriggerAtMillis).ToList();
+            foreach (var alarm in due)
             {
                 Fire(alarm);
             }
+            return due.Count > 0;
         }
     }
 }

@@ -1,9 +1,13 @@
 // Stand-in for Google Play Billing 4 (Xamarin.Android.Google.BillingClient): a plain store that sells
 // nothing. The connection succeeds, nothing is owned, the purchase flow answers that the user
-// cancelled; only a test's own call to PlayStore.RecordPurchase adds a purchase.
+// cancelled; only a test's own call to PlayStore.RecordPurchase adds a purchase. The store's
+// catalogue is DataDirectory/store.json, a JSON array of products, e.g. [{"sku": "pro_version",
+// "type": "inapp", "price": "€4.99"}]; no file means the store lists no product.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -34,7 +38,7 @@ namespace Android.BillingClient.Api
             }
         }
 
-        /// <summary>Purchase flows the app launched, by sku.</summary>
+        /// <summary>Purchase flows the app launched: the product, its price and what the flow answered.</summary>
         public static readonly List<string> LaunchedFlows = new List<string>();
     }
 
@@ -111,9 +115,9 @@ namespace Android.BillingClient.Api
 
     public class SkuDetails : Java.Lang.Object
     {
-        public string Sku { get; internal set; }
-        public string Price { get; internal set; }
-        public string Type { get; internal set; }
+        public string Sku { get; set; }
+        public string Price { get; set; }
+        public string Type { get; set; }
     }
 
     public class QuerySkuDetailsResult : Java.Lang.Object
@@ -202,20 +206,24 @@ namespace Android.BillingClient.Api
         public void QueryPurchaseHistory(string skuType, IPurchaseHistoryResponseListener historyListener) =>
             historyListener.OnPurchaseHistoryResponse(new BillingResult(BillingResponseCode.Ok), Owned(skuType).Select(p => new PurchaseHistoryRecord(p)).ToList());
 
-        /// <summary>The store lists the requested products, without a price it could charge.</summary>
-        public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams parameters) =>
-            Task.FromResult(new QuerySkuDetailsResult(new BillingResult(BillingResponseCode.Ok),
-                parameters.Skus.Select(s => new SkuDetails { Sku = s, Type = parameters.Type, Price = string.Empty }).ToList()));
+        /// <summary>The requested products of the type that the store's catalogue lists, with their prices.</summary>
+        public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams parameters)
+        {
+            var path = Path.Combine(Host.DataDirectory, "store.json");
+            var catalogue = File.Exists(path) ? JsonSerializer.Deserialize<List<SkuDetails>>(File.ReadAllText(path), new JsonSerializerOptions(JsonSerializerDefaults.Web)) : new List<SkuDetails>();
+            return Task.FromResult(new QuerySkuDetailsResult(new BillingResult(BillingResponseCode.Ok),
+                catalogue.Where(p => parameters.Skus.Contains(p.Sku) && p.Type == parameters.Type).ToList()));
+        }
 
         /// <summary>The purchase screen: the user leaves it without paying.</summary>
         public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams parameters)
         {
+            var result = new BillingResult(BillingResponseCode.UserCancelled);
             lock (PlayStore.LaunchedFlows)
             {
-                PlayStore.LaunchedFlows.Add(parameters.Sku?.Sku);
+                PlayStore.LaunchedFlows.Add(parameters.Sku?.Sku + " for " + parameters.Sku?.Price + ": " + result.DebugMessage + ", nothing paid");
             }
-            Host.Raise("billing: purchase screen for " + parameters.Sku?.Sku + " closed unpaid");
-            new Handler(Looper.MainLooper).Post(() => listener?.OnPurchasesUpdated(new BillingResult(BillingResponseCode.UserCancelled), null));
+            new Handler(Looper.MainLooper).Post(() => listener?.OnPurchasesUpdated(result, null));
             return new BillingResult(BillingResponseCode.Ok);
         }
 
