@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -329,7 +328,7 @@ namespace Android.App
 
         internal void PerformStop()
         {
-            // Only a started activity stops (one finished in OnCreate never started).
+            // Only a started activity stops: once (below another, or in the background), and not at all when it finished in OnCreate.
             if (!IsStarted)
             {
                 return;
@@ -405,9 +404,36 @@ namespace Android.App
             new Handler(Looper.MainLooper).Post(() => Launch(from as Activity, intent, type, requestCode, onResult));
         }
 
+        /// <summary>
+        /// Another app (the launcher, a share sheet, a browser) starts an intent: one that names a class
+        /// goes to the app's activity of that name, another to the app's exported activity whose intent
+        /// filter takes it (in a new task), else to another app.
+        /// </summary>
+        public static void StartFromOutside(Intent intent)
+        {
+            bool Takes(IntentFilterAttribute f) => f.Actions.Contains(intent.Action)
+                && intent.Categories.Append(Intent.CategoryDefault).All(c => f.Categories?.Contains(c) == true)
+                && (f.DataMimeTypes == null ? intent.Type == null : f.DataMimeTypes.Any(m => m == "*/*" || m == intent.Type || (m.EndsWith("/*") && intent.Type?.StartsWith(m.TrimEnd('*')) == true)))
+                && (f.DataScheme == null && f.DataSchemes == null ? intent.Data == null : (f.DataSchemes ?? new[] { f.DataScheme }).Contains(intent.Data?.Scheme)
+                    && (f.DataHost == null || intent.Data.Host == f.DataHost) && intent.Data.Path.StartsWith(f.DataPathPrefix ?? string.Empty));
+            var type = BroadcastReceiver.AppTypes(typeof(Activity)).FirstOrDefault(t => intent.Component != null
+                ? (t.GetCustomAttributes(typeof(ActivityAttribute), false).FirstOrDefault() is ActivityAttribute a && a.Name != null ? a.Name : t.FullName) == intent.Component.ClassName
+                : (t.GetCustomAttributes(typeof(ActivityAttribute), false).FirstOrDefault() as ActivityAttribute)?.Exported == true && t.GetCustomAttributes(typeof(IntentFilterAttribute), false).Cast<IntentFilterAttribute>().Any(Takes));
+            if (type != null)
+            {
+                intent.Component = new ComponentName(Application.Context, type);
+            }
+            Start(Application.Context, intent.AddFlags(ActivityFlags.NewTask), -1);
+        }
+
         private static void Launch(Activity from, Intent intent, Type type, int requestCode, Action<int, Intent> onResult)
         {
             var below = Top;
+            if (intent.Flags.HasFlag(ActivityFlags.NewTask) && InBackground)
+            {
+                // A new task's activity comes to the front, and the task with it.
+                InBackground = false;
+            }
             if (intent.Flags.HasFlag(ActivityFlags.ClearTop) || intent.Flags.HasFlag(ActivityFlags.SingleTop))
             {
                 Activity existing;
@@ -481,22 +507,6 @@ namespace Android.App
                 below.PerformStop();
             }
             Changed?.Invoke();
-        }
-
-        /// <summary>
-        /// Another app sends the app an intent (a link, a sign-in redirect): the app's task comes to the
-        /// front and the activity whose intent filter takes the action and the uri's scheme starts.
-        /// </summary>
-        public static void Deliver(Intent intent)
-        {
-            var type = BroadcastReceiver.AppTypes(typeof(Activity)).FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>()
-                .Any(f => f.Actions.Contains(intent.Action) && (f.DataSchemes ?? new[] { f.DataScheme }).Contains(intent.Data?.Scheme)))
-                ?? throw new ActivityNotFoundException("No Activity found to handle " + intent);
-            Looper.Run(() =>
-            {
-                InBackground = false;
-                Launch(null, new Intent(intent) { Component = new ComponentName(Application.Context, type) }, type, -1, null);
-            });
         }
 
         /// <summary>Whether the app's task is in the background (after MoveTaskToBack or Home).</summary>
