@@ -65,6 +65,7 @@ namespace Diarium
         {
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.main);
+            SyncManager.MainScreen = this;
             drawerLayout = FindViewById<DrawerLayout>(Resource.Id.drawerlayout);
             toolbar = FindViewById<MaterialToolbar>(Resource.Id.toolbar);
 

@@ -42,8 +42,14 @@ namespace Diarium
 
         public static bool IsSyncing { get; private set; }
 
-        /// <summary>The main screen while the user sees it, otherwise null.</summary>
-        private static MainActivity VisibleMainActivity => App.IsAppOpen && Tools.RunningActivity is MainActivity ui && !ui.IsFinishing && !ui.IsDestroyed ? ui : null;
+        /// <summary>The main screen, which MainActivity sets when it is created.</summary>
+        public static MainActivity MainScreen { private get; set; }
+
+        /// <summary>
+        /// The main screen while the app is open, also under the settings: a sync started there
+        /// signs in from it. Otherwise null.
+        /// </summary>
+        private static MainActivity OpenMainActivity => App.IsAppOpen && MainScreen is MainActivity ui && !ui.IsFinishing && !ui.IsDestroyed ? ui : null;
 
         /// <summary>
         /// Syncs with the cloud of Settings.SyncMode. A call while a sync runs returns
@@ -66,7 +72,7 @@ namespace Diarium
             IsSyncing = true;
             var feedbackHost = new SyncFeedbackHost();
             SyncFeedbackHost = feedbackHost;
-            feedbackHost.SetUI(VisibleMainActivity);
+            feedbackHost.SetUI(OpenMainActivity);
 
             var result = SyncResult.Failed;
             try
@@ -99,7 +105,7 @@ namespace Diarium
                 IsSyncing = false;
             }
 
-            var ui = VisibleMainActivity;
+            var ui = OpenMainActivity;
             if (result == SyncResult.NewDatabase)
             {
                 if (ui != null)
@@ -367,6 +373,7 @@ namespace Diarium
         /// <summary>The local database was uploaded; after a merge it also took in the cloud's changes.</summary>
         public static void UploadFinished(bool merged)
         {
+            DatabaseHelper.KeepSyncedCopy();
             if (merged)
                 DatabaseHelper.FullReload = true;
 
@@ -376,6 +383,7 @@ namespace Diarium
         /// <summary>The local database was replaced by the cloud's.</summary>
         public static void DownloadFinished()
         {
+            DatabaseHelper.KeepSyncedCopy();
             DatabaseHelper.FullReload = true;
             ShowFinished("SyncDownload");
         }

@@ -1,5 +1,6 @@
 // The stand-in cloud's own storage: each service keeps its files in DataDirectory/cloud/<service> and
-// its records (issued tokens, open upload sessions) in DataDirectory/cloud/.service/<service>.
+// its records (issued tokens, open upload sessions) in DataDirectory/cloud/.service/<service>, or in the
+// folder the device names (Servers.Folder), which two devices can share.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace Cloud
         /// <summary>The folder that holds a service's files, e.g. DataDirectory/cloud/dropbox.</summary>
         public static string Root(string service)
         {
-            var root = Path.Combine(Android.Host.DataDirectory, "cloud", service);
+            var root = Path.Combine(Servers.Folder ?? Path.Combine(Android.Host.DataDirectory, "cloud"), service);
             Directory.CreateDirectory(root);
             return root;
         }
@@ -23,7 +24,7 @@ namespace Cloud
         /// <summary>The folder of a service's own records, kept apart from its files.</summary>
         public static string Records(string service)
         {
-            var dir = Path.Combine(Android.Host.DataDirectory, "cloud", ".service", service);
+            var dir = Path.Combine(Root(".service"), service);
             Directory.CreateDirectory(dir);
             return dir;
         }

@@ -14,6 +14,9 @@ namespace Cloud
 {
     public static class Servers
     {
+        /// <summary>The cloud's folder; null: cloud/ in the device's data folder. A folder that cannot be used is a cloud out of reach.</summary>
+        public static string Folder { get; set; }
+
         [ModuleInitializer]
         public static void Register()
         {

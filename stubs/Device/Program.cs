@@ -29,6 +29,7 @@ namespace Device
                 {
                     case "--data": data = args[++i]; break;
                     case "--fresh": fresh = true; break;
+                    case "--cloud": Cloud.Servers.Folder = Path.GetFullPath(args[++i]); break;
                     default: script = args[i]; break;
                 }
             }
@@ -521,6 +522,10 @@ quit                      leave";
                 {
                     parts.Add("(hint: " + tv.Hint + ")");
                 }
+            }
+            if (v.Parent is AndroidX.AppCompat.Widget.Toolbar bar && bar.Menu.FindItem(v.Id) is Android.Views.MenuItem { IconRes: not 0 } item)
+            {
+                parts.Add("(" + new Android.Graphics.Drawables.Drawable(item.IconRes) + ")");
             }
             if (v is ImageView image && (image.Bitmap != null || image.Drawable != null))
             {
