@@ -638,6 +638,37 @@ namespace Tests
             Assert.True(DatabaseHelper.HasEntryAtDateTime(Day.AddDays(2)));
         }
 
+        [Fact]
+        public async Task AMergeTakesTheCloudsEntryWhereThisDeviceLeftItAsAtTheLastSync()
+        {
+            Save(Day, "<p>both</p>");
+            Save(Day.AddDays(1), "<p>cloud only changes</p>");
+            DatabaseHelper.Vacuum();
+            DatabaseHelper.KeepSyncedCopy();
+            var changed = DatabaseHelper.GetEntry(Day, RetrieveMedia.None);
+            changed.SetText("<p>changed here</p>");
+            DatabaseHelper.AddUpdateEntry(changed);
+            DatabaseHelper.Vacuum();
+            using (var cloud = new SQLiteConnection(App.SyncPath, SQLiteOpenFlags.ReadWrite, true))
+            {
+                cloud.Execute("UPDATE Entries SET Text = ?", "<p>changed in the cloud</p>");
+                var tag = DiaryTag.New("trip", DiaryTagType.Tag);
+                cloud.Insert(tag);
+                cloud.Insert(new DiaryEntryDiaryTag { DiaryEntryId = Day.AddDays(1), DiaryTagId = tag.DiaryTagId });
+            }
+
+            using (var cloud = new SQLiteConnection(App.SyncPath, SQLiteOpenFlags.ReadWrite, true))
+            {
+                Assert.True(await DatabaseHelper.ApplyDownloadedDatabaseAsync(cloud, new List<Guid>(), true, (db, cts) => Task.CompletedTask));
+            }
+
+            // Changed on both sides: this device's text wins.
+            Assert.Equal("<p>changed here</p>", DatabaseHelper.GetEntry(Day, RetrieveMedia.None).Text);
+            var taken = DatabaseHelper.GetEntry(Day.AddDays(1), RetrieveMedia.None, true);
+            Assert.Equal("<p>changed in the cloud</p>", taken.Text);
+            Assert.Equal("trip", taken.Tags.Single().Value);
+        }
+
         #endregion
 
         #region Settings

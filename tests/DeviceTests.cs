@@ -18,14 +18,22 @@ namespace Tests
         private readonly string data = Path.Combine(Path.GetTempPath(), "device-tests-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>Runs the device console on this test's data folder with the lines as input; returns what it printed.</summary>
-        private string Run(bool fresh, params string[] lines)
+        private string Run(bool fresh, params string[] lines) => RunOn(data, null, fresh, lines);
+
+        /// <summary>Runs the device console on a data folder; with a cloud folder, the device's cloud is that one.</summary>
+        private string RunOn(string folder, string cloud, bool fresh, params string[] lines)
         {
             var script = data + "-" + Guid.NewGuid().ToString("N") + ".txt";
             File.WriteAllLines(script, lines);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
             start.ArgumentList.Add("--data");
-            start.ArgumentList.Add(data);
+            start.ArgumentList.Add(folder);
+            if (cloud != null)
+            {
+                start.ArgumentList.Add("--cloud");
+                start.ArgumentList.Add(cloud);
+            }
             if (fresh)
             {
                 start.ArgumentList.Add("--fresh");
@@ -148,6 +156,37 @@ namespace Tests
         {
             using var db = new SQLite.SQLiteConnection(Path.Combine(data, "Documents", "diary.db"));
             return db.ExecuteScalar<string>("select Text from Entries where Text like ?", "%" + like + "%");
+        }
+
+        [Fact]
+        public void J18_TwoDevicesSignInToOneCloudUploadDownloadAndMergeTheirEntries()
+        {
+            // The sync's timestamps count a change within 2 seconds of a sync as the synced state.
+            const string Settled = "wait 2500";
+            var a = Run(true, new[] { "button positive", "tap menu_sync", "tap choose_cloud_dropbox", "signin", Settled }.Concat(NewEntry(3))
+                .Concat(new[] { "type detailsText Lake (A)", "back", "tap menu_sync", Settled }).Concat(NewEntry(4)).Concat(new[] { "type detailsText Apples (A)", "back" }).ToArray());
+            Assert.Contains("sent to another app: Intent { act=android.intent.action.VIEW dat=https://www.dropbox.com/oauth2/authorize?", Screen(a, 3));
+            Assert.Contains("toast: The diary was uploaded to the cloud.", Screen(a, 4));
+            Assert.Contains("Button#menu_sync \"Sync\" (@drawable/ic_sync_synced)", Screen(a, 4));
+            Assert.Contains("(@drawable/ic_sync_unsynced)", Screen(a, 10));
+            var cloud = Path.Combine(data, "cloud");
+            Assert.True(File.Exists(Path.Combine(cloud, "dropbox", "v4_database")));
+            Assert.Single(Directory.GetFiles(Path.Combine(cloud, "dropbox", "v4_Media")));
+
+            // A second device whose cloud is the first one's.
+            var b = RunOn(data + "-b", cloud, true, new[] { "button positive", "tap menu_sync", "tap choose_cloud_dropbox", "signin", Settled }.Concat(NewEntry(5))
+                .Concat(new[] { "type detailsText Rain (B)", "back", "tap menu_sync" }).ToArray());
+            Assert.Contains("toast: The diary was downloaded from the cloud.", Screen(b, 4));
+            Assert.Contains("TextView#eventText \"Lake (A)\"", Screen(b, 4));
+            Assert.DoesNotContain("Apples (A)", b);
+            Assert.Contains("toast: The diary was uploaded to the cloud.", Screen(b, 11));
+
+            // The start syncs: both sides changed, so A merges, keeping its entry and taking B's.
+            System.Threading.Thread.Sleep(2500);
+            var merged = Screen(Run(false, "show"), 0);
+            Assert.Contains("toast: The diary was downloaded from the cloud.", merged);
+            Assert.Contains("TextView#eventText \"Apples (A)\"", merged);
+            Assert.Contains("TextView#eventText \"Rain (B)\"", merged);
         }
 
         [Fact]
