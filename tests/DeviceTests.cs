@@ -611,7 +611,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_DeviceCalendarsChosenCameraRollWeatherInFahrenheitAndDaysOfTheYearOnAnEntry()
+        public void J10_DeviceCalendarsChosenCameraRollWorkingHoursWeatherInFahrenheitAndDaysOfTheYearOnAnEntry()
         {
             Directory.CreateDirectory(Path.Combine(data, "Pictures"));
             Directory.CreateDirectory(Path.Combine(data, "feeds", "weather"));
@@ -625,20 +625,22 @@ namespace Tests
             var picture = Path.Combine(data, "Pictures", "IMG_1.png");
             new Image<Rgb24>(40, 30).SaveAsPng(picture);
             File.SetLastWriteTime(picture, new DateTime(2024, 5, 10, 14, 0, 0));
-            var output = Run(false, "button positive", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "swipe pager left",
+            var output = Run(false, "button positive", "install zenvafen.workinghours", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "swipe pager left",
                 "tap android:title=System calendar", "grant yes", "tap android:title=Select calendars", "tap select_calendar_item_list_text=Family (me@example.com)", "button positive",
-                "tap android:title=Camera roll", "grant yes", "tap android:title=Weather", "tap android:title=Temperature unit", "item 1",
+                "tap android:title=Camera roll", "grant yes", "tap android:title=Working hours", "tap android:title=Weather", "tap android:title=Temperature unit", "item 1",
                 "scroll android:list 10", "tap android:title=Days of the Year", "back",
-                "tap fab", "date 2024-05-10", "button positive", "location 47.07 15.44", "tap addLocationButton", "grant yes", "wait 700", "back", "tap fab", "date 2024-05-12", "button positive", "wait 700");
+                "tap fab", "date 2024-05-10", "button positive", "location 47.07 15.44", "tap addLocationButton", "grant yes", "wait 700",
+                "broadcast zenvafen.Diarium.RECEIVE_WORKINGHOURS Date=20240510 a=#3F51B5|||||Office 8:00 - 16:30", "back", "tap fab", "date 2024-05-12", "button positive", "wait 700");
             // The feeds come in the background: the screens after the waits show them.
-            var entry = Screen(output, 26);
+            var entry = Screen(output, 29);
+            Assert.Contains("TextView#Text1 \"Office 8:00 - 16:30\"", entry);
             Assert.Contains("TextView#Text1 \"Sunny, 68° / 50 °F\"", entry);
             Assert.Contains("TextView#Text1 \"Dentist\"", entry);
             Assert.DoesNotContain("Dinner", entry);
             Assert.DoesNotContain("Next day", entry);
             Assert.Contains("TextView#Text1 \"Windmill Day\"", entry);
             Assert.Contains("ImageView#image (picture 40x30)", entry);
-            Assert.DoesNotContain("TextView#Text1", Screen(output, 31));
+            Assert.DoesNotContain("TextView#Text1", Screen(output, 34));
             // The permission stays granted after a restart, and so does the calendar.
             Assert.Contains("TextView#Text1 \"Dentist\"", Screen(Run(false, "button positive", "tap fab", "date 2024-05-10", "button positive", "wait 700"), 5));
         }

@@ -207,6 +207,7 @@ namespace Device
                     break;
                 case "back": Looper.Run(Back); break;
                 case "signin": SignIn(arg != "refuse"); break;
+                case "install": File.AppendAllLines(Android.Content.PM.PackageManager.InstalledAppsFile, new[] { arg }); break;
                 case "home": ActivityStack.MoveTaskToBack(); break;
                 case "return": ActivityStack.BringToFront(); break;
                 case "marker":
@@ -363,6 +364,7 @@ item N                    tap row N (from 0) of the open drop-down list, else of
 back                      press back (in a pending picker or share sheet: cancel it; in another app: return)
 marker N                  tap the map's marker N (as the screen numbers them)
 signin [refuse]           sign in on the sign-in page the app opened (or refuse)
+install PACKAGE           install another app (one whose broadcasts the app asks for)
 home                      leave the app for the home screen (it goes to the background)
 return                    come back to the app
 nav                       tap the toolbar's navigation button (opens the drawer)

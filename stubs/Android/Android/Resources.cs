@@ -433,8 +433,13 @@ namespace Android.Content.PM
         public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlagsQuery flags) =>
             intent.Component != null || (intent.Action != null && HandledActions.Contains(intent.Action)) ? new ResolveInfo { Name = intent.Action } : null;
 
-        /// <summary>The receivers of other apps for a broadcast: no other app on the device has any.</summary>
-        public IList<ResolveInfo> QueryBroadcastReceivers(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        /// <summary>The other apps installed on the device (by package name, a line each in DataDirectory/apps.txt).</summary>
+        public static string InstalledAppsFile => System.IO.Path.Combine(Host.DataDirectory, "apps.txt");
+
+        /// <summary>The receivers of other apps for a broadcast: an installed app that the broadcast names takes it.</summary>
+        public IList<ResolveInfo> QueryBroadcastReceivers(Intent intent, PackageInfoFlags flags) =>
+            intent.Package != null && System.IO.File.Exists(InstalledAppsFile) && System.IO.File.ReadAllLines(InstalledAppsFile).Contains(intent.Package)
+                ? new List<ResolveInfo> { new ResolveInfo { Name = intent.Package } } : new List<ResolveInfo>();
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlagsQuery flags)
         {
