@@ -41,8 +41,13 @@ namespace Tests
             start.ArgumentList.Add(script);
             using var device = Process.Start(start);
             var errors = device.StandardError.ReadToEndAsync();
-            var output = device.StandardOutput.ReadToEnd();
-            Assert.True(device.WaitForExit(120000), "the device did not finish");
+            var printed = device.StandardOutput.ReadToEndAsync();
+            if (!device.WaitForExit(120000))
+            {
+                device.Kill(true);
+                Assert.Fail("the device did not finish:\n" + printed.Result);
+            }
+            var output = printed.Result;
             Assert.Equal(string.Empty, errors.Result);
             Assert.DoesNotContain("crash:", output);
             Assert.DoesNotContain("\n! ", output);

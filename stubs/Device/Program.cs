@@ -19,7 +19,26 @@ namespace Device
     public static class Program
     {
         /// <summary>Names the file that holds the device clock's offset from the real time, in seconds.</summary>
-        public const string ClockVariable = "FAKETIME_TIMESTAMP_FILE";
+        public const string ClockVariable = "DEVICE_CLOCK";
+
+        private static bool BuildClock(string shim)
+        {
+            try
+            {
+                var built = shim + "." + Environment.ProcessId;
+                using var cc = System.Diagnostics.Process.Start("cc", new[] { "-shared", "-fPIC", "-O2", "-o", built, Path.Combine(AppContext.BaseDirectory, "clock.c"), "-ldl" });
+                cc.WaitForExit();
+                if (cc.ExitCode == 0)
+                {
+                    File.Move(built, shim, true);
+                }
+                return cc.ExitCode == 0;
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                return false;
+            }
+        }
 
         public static int Main(string[] args)
         {
@@ -36,10 +55,11 @@ namespace Device
                     default: script = args[i]; break;
                 }
             }
-            // The device's clock: the console runs under libfaketime, which adds the seconds that the
-            // clock command writes to DATA/clock to the time every clock of the process reads.
-            var faketime = Directory.GetDirectories("/usr/lib", "*-linux-gnu").Select(d => Path.Combine(d, "faketime", "libfaketime.so.1")).FirstOrDefault(File.Exists);
-            if (faketime != null && Environment.GetEnvironmentVariable(ClockVariable) == null)
+            // The device's clock: the console runs with clock.c preloaded (built with the machine's C compiler
+            // on the first start), which adds the seconds that the clock command writes to DATA/clock to the
+            // wall clock that the app reads.
+            var shim = Path.Combine(AppContext.BaseDirectory, "libdeviceclock.so");
+            if (Environment.GetEnvironmentVariable(ClockVariable) == null && (File.Exists(shim) || BuildClock(shim)))
             {
                 var self = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath);
                 if (Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet")
@@ -47,8 +67,7 @@ namespace Device
                     self.ArgumentList.Add(typeof(Program).Assembly.Location);
                 }
                 args.ToList().ForEach(self.ArgumentList.Add);
-                self.Environment["LD_PRELOAD"] = faketime;
-                self.Environment["FAKETIME_NO_CACHE"] = "1";
+                self.Environment["LD_PRELOAD"] = shim;
                 self.Environment[ClockVariable] = Path.GetFullPath(Path.Combine(data, "clock"));
                 using var device = System.Diagnostics.Process.Start(self);
                 device.WaitForExit();
@@ -334,12 +353,14 @@ namespace Device
                     }
                 case "clock":
                     {
-                        var file = Environment.GetEnvironmentVariable(Program.ClockVariable) ?? throw new DeviceException("the clock cannot be set: the console runs without libfaketime (apt-get install libfaketime)");
+                        var file = Environment.GetEnvironmentVariable(Program.ClockVariable) ?? throw new DeviceException("the clock cannot be set: the console runs without its clock library (no C compiler)");
                         var to = DateTime.ParseExact(arg, new[] { "yyyy-MM-dd HH:mm", "HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                         // Forward only: a clock turned back would stretch the trial.
                         if (to < DateTime.Now)
                             throw new DeviceException("the device's clock only goes forward");
-                        File.WriteAllText(file, (long.Parse(File.Exists(file) ? File.ReadAllText(file) : "0") + (long)Math.Ceiling((to - DateTime.Now).TotalSeconds)).ToString("+0;-0"));
+                        // Written aside and moved in place, so that no read of the clock finds the file half written.
+                        File.WriteAllText(file + ".new", (long.Parse(File.Exists(file) ? File.ReadAllText(file) : "0") + (long)Math.Ceiling((to - DateTime.Now).TotalSeconds)).ToString("+0;-0"));
+                        File.Move(file + ".new", file, true);
                         output.WriteLine("device clock: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
                         break;
                     }

@@ -28,11 +28,11 @@ namespace Cloud.Feeds
             var parts = request.RequestUri.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
             if (!request.Headers.Contains("X-Api-Key"))
             {
-                return Task.FromResult(FeedServer.Json(request, new Dictionary<string, object> { ["error"] = "No API key" }, HttpStatusCode.Unauthorized));
+                return Task.FromResult(FeedServer.Refused(request));
             }
             if (parts.Length != 6 || parts[2] != "date")
             {
-                return Task.FromResult(FeedServer.Json(request, new Dictionary<string, object> { ["error"] = "Not found" }, HttpStatusCode.NotFound));
+                return Task.FromResult(Servers.Answer(request, HttpStatusCode.NotFound, null));
             }
             var day = parts[4] + "-" + parts[5];
             var data = FeedServer.Records<Day>("daysoftheyear", "days").Where(d => d.Date == day || d.Date == parts[3] + "-" + day)

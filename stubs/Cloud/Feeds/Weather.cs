@@ -36,11 +36,11 @@ namespace Cloud.Feeds
             var parts = request.RequestUri.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
             if (string.IsNullOrEmpty(query.GetValueOrDefault("key")))
             {
-                return Task.FromResult(FeedServer.Json(request, new Dictionary<string, object> { ["error"] = "No API key" }, HttpStatusCode.Unauthorized));
+                return Task.FromResult(FeedServer.Refused(request));
             }
             if (parts.Length != 6 || parts[3] != "timeline")
             {
-                return Task.FromResult(FeedServer.Json(request, new Dictionary<string, object> { ["error"] = "Not found" }, HttpStatusCode.NotFound));
+                return Task.FromResult(Servers.Answer(request, HttpStatusCode.NotFound, null));
             }
             var place = parts[4].Split(',').Select(p => double.Parse(p, CultureInfo.InvariantCulture)).ToArray();
             var day = FeedServer.Records<Day>("weather", "days").Where(d => d.Date == parts[5])
