@@ -60,7 +60,7 @@ namespace Tests
         [Fact]
         public void J1_StartShowsTheViewOnboardingTrialAndSchedulesTheBackgroundJob()
         {
-            var output = Run(true, "button positive", "nav");
+            var output = Run(true, "tap dialog_onboarding_theme_picker_et", "item 0", "button positive", "nav", "tap nav_settings");
             var first = Screen(output, 0);
             Assert.Contains("== MainActivity ==", first);
             Assert.Contains("MaterialToolbar#toolbar", first);
@@ -69,8 +69,11 @@ namespace Tests
             Assert.Contains("TextView#eventText \"Welcome to Diarium", first);
             Assert.Contains("-- dialog \"Customise\" --", first);
             Assert.Contains("scheduled job 123: Diarium.PeriodicTask every 30 min", first);
+            // The dialog's theme is the stored one, and the one picked there is what Settings shows.
+            Assert.Contains("MaterialAutoCompleteTextView#dialog_onboarding_theme_picker_et \"System default\"", first);
+            Assert.Matches(@"""Theme""\s+TextView#android:summary ""Light""", Screen(output, 5));
             // Nothing was bought, so the drawer counts down the trial.
-            var drawer = Screen(output, 2);
+            var drawer = Screen(output, 4);
             Assert.Contains("\"Trial version: 6 days left\"", drawer);
             Assert.Contains("nav_calendar: Calendar", drawer);
 
@@ -169,7 +172,8 @@ namespace Tests
             // The sync's timestamps count a change within 2 seconds of a sync as the synced state.
             const string Settled = "wait 2500";
             var a = Run(true, new[] { "button positive", "tap menu_sync", "tap choose_cloud_dropbox", "signin", Settled }.Concat(NewEntry(3))
-                .Concat(new[] { "type detailsText Lake (A)", "back", "tap menu_sync", Settled }).Concat(NewEntry(4)).Concat(new[] { "type detailsText Apples (A)", "back" }).ToArray());
+                .Concat(new[] { "type detailsText Lake (A)", "back", "tap menu_sync", Settled, "nav", "tap nav_settings", "swipe pager left", "tap android:title=Automatic sync", "item 0", "back" })
+                .Concat(NewEntry(4)).Concat(new[] { "type detailsText Apples (A)", "back" }).ToArray());
             Assert.Contains("sent to another app: Intent { act=android.intent.action.VIEW dat=https://www.dropbox.com/oauth2/authorize?", Screen(a, 3));
             Assert.Contains("toast: The diary was uploaded to the cloud.", Screen(a, 4));
             Assert.Contains("Button#menu_sync \"Sync\" (@drawable/ic_sync_synced)", Screen(a, 4));
@@ -186,9 +190,10 @@ namespace Tests
             Assert.DoesNotContain("Apples (A)", b);
             Assert.Contains("toast: The diary was uploaded to the cloud.", Screen(b, 11));
 
-            // The start syncs: both sides changed, so A merges, keeping its entry and taking B's.
+            // A's automatic sync is off, so Apples stayed unsynced when it left: both sides changed, so A's sync
+            // merges, keeping its entry and taking B's.
             System.Threading.Thread.Sleep(2500);
-            var merged = Screen(Run(false, "show"), 0);
+            var merged = Screen(Run(false, "button positive", "tap menu_sync"), 2);
             Assert.Contains("toast: The diary was downloaded from the cloud.", merged);
             Assert.Contains("TextView#eventText \"Apples (A)\"", merged);
             Assert.Contains("TextView#eventText \"Rain (B)\"", merged);
@@ -201,10 +206,15 @@ namespace Tests
             {
                 "type heading Walk", "type detailsText Plain", "tap bold", "type detailsText  Bb", "tap bold", "tap italic", "type detailsText  Ii",
                 "select detailsText 0 5", "tap underline", "back",
+            }).Concat(NewEntry(3)).Concat(new[]
+            {
+                // A numbered list gets its second item from the Enter key; the entry is saved when the user leaves.
+                "type detailsText First item", "tap list", "tap numberedlist", "enter detailsText", "type detailsText Second item",
             }).ToArray());
             Assert.Contains("MaterialButton#underline [x]", Screen(output, 13));
             Assert.Contains("TextView#eventText \"Walk\\nPlain Bb Ii\"", Screen(output, 14));
             Assert.Equal("<p><u>Plain<strong></strong></u><strong> Bb</strong><em> Ii</em></p>", StoredText("Plain"));
+            Assert.Equal("<ol><li>First item</li><li>Second item</li></ol>", StoredText("First item"));
         }
 
         [Fact]
@@ -297,20 +307,25 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_APickedImageIsStoredScaledAndReencodedAndSavesToTheDevice()
+        public void J7_PickedImagesAreStoredScaledAndReencodedSaveToTheDeviceAndADragReordersThem()
         {
             var picked = data + "-picked.jpg";
+            var second = data + "-second.png";
             var saved = data + "-saved.jpg";
             using (var image = new Image<Rgb24>(2400, 1800, new Rgb24(40, 120, 200)))
             {
                 image.SaveAsJpeg(picked, new JpegEncoder { Quality = 100 });
             }
+            new Image<Rgb24>(300, 200).SaveAsPng(second);
             var output = Run(true, "button positive", "tap fab", "date 2024-05-10", "button positive", "tap AddMediaButton", "tap addPhoto",
-                "pick " + picked, "wait 3000", "tap image", "tap save_to_device", "pick " + saved, "wait 1000");
+                "pick " + picked + " " + second, "wait 3000", "tap image", "tap save_to_device", "pick " + saved, "wait 1000", "back", "drag mediaList 0 1");
             // Standard compression: the longest edge comes down to 2000 and the JPEG is written at quality 82.
             Assert.Contains("ImageView#image (picture 2000x1500)", Screen(output, 8));
             var info = Image.Identify(saved);
             Assert.Equal((2000, 1500, 82), (info.Width, info.Height, info.Metadata.GetJpegMetadata().Quality));
+            // The media strip's new order is stored.
+            using var db = new SQLite.SQLiteConnection(Path.Combine(data, "Documents", "diary.db"));
+            Assert.Equal(new[] { second, picked }.Select(Path.GetFileNameWithoutExtension), db.QueryScalars<string>("select Name from Media where DiaryEntryId between ? and ? order by \"Index\"", new DateTime(2024, 5, 10).Ticks, new DateTime(2024, 5, 11).Ticks));
         }
 
         [Fact]

@@ -407,14 +407,14 @@ namespace Diarium
         }
 
         /// <summary>
-        /// The Medium setting gets the lower bitrate; every other setting gets the higher one.
+        /// The Low setting gets the lower bitrate; every other setting gets the higher one.
         /// </summary>
         public static int VideoAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Low ? 1_500_000 : 750_000;
         public static int AudioAttachmentBitrate => Settings.AttachmentCompression != AttachmentCompression.Low ? 96_000 : 64_000;
         public static int AudioAttachmentChannelCount => Settings.AttachmentCompression != AttachmentCompression.Low ? 2 : 1;
 
         /// <summary>
-        /// Medium limits photos to 1600 px on the longest edge; every other setting allows 2000 px.
+        /// Low limits photos to 1600 px on the longest edge; every other setting allows 2000 px.
         /// </summary>
         public static float PhotoLongestEdge => Settings.AttachmentCompression == AttachmentCompression.Low ? 1600 : 2000;
         public static double ImageCompression => Settings.AttachmentCompression != AttachmentCompression.Low ? 0.75 : 0.6;

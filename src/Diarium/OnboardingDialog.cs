@@ -22,10 +22,10 @@ namespace Diarium
     public class OnboardingDialog : DialogFragment, ColorDialog.IOnColorSelectedListener
     {
         /// <summary>
-        /// The order must match the stored Settings.Theme values. The reset handler uses index 2
-        /// for dark.
+        /// The order must match the stored Settings.Theme values: 0 light, 1 dark, 2 system
+        /// default. The reset handler uses index 1 for dark.
         /// </summary>
-        string[] themes = { Tools.GetString(String.settings_theme_system_default), Tools.GetString(String.settings_theme_light), Tools.GetString(String.settings_theme_dark) };
+        string[] themes = { Tools.GetString(String.settings_theme_light), Tools.GetString(String.settings_theme_dark), Tools.GetString(String.settings_theme_system_default) };
 
         AndroidX.Activity.Result.ActivityResultLauncher? permissionLauncher;
 
@@ -142,11 +142,11 @@ namespace Diarium
             {
                 dialog.GetButton((int)Android.Content.DialogButtonType.Neutral)!.Click += (c, d) =>
                 {
-                    // Reset restores the default accent, the dark theme (2) and the default font,
+                    // Reset restores the default accent, the dark theme (1) and the default font,
                     // then recreates the activity to apply them.
                     Settings.AccentColor = "#0E7ECF";
-                    Settings.SetSetting("pref_theme", "2");
-                    Settings.Theme = 2;
+                    Settings.SetSetting("pref_theme", "1");
+                    Settings.Theme = 1;
                     Settings.FontFamily = null;
                     fontPicker.SetText(Tools.GetString(String.settings_font_family_default), false);
                     themePicker.SetText(themes[Settings.Theme], false);

@@ -118,6 +118,9 @@ namespace Device
                     Console.WriteLine("crash: " + e);
                 }
             }
+            // The user leaves the app: its activities pause and stop, as with home.
+            ActivityStack.MoveTaskToBack();
+            console.Settle();
             return 0;
         }
     }
@@ -207,7 +210,17 @@ namespace Device
                         });
                         break;
                     }
-                case "enter": Looper.Run(() => ((TextView)Find(arg)).OnEditorAction(Android.Views.InputMethods.ImeAction.Done, null)); break;
+                case "enter":
+                    Looper.Run(() =>
+                    {
+                        // In a multi-line field the keyboard's Enter key types a new line.
+                        var field = (TextView)Find(arg);
+                        if (field.InputType.HasFlag(Android.Text.InputTypes.TextFlagMultiLine))
+                            field.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Enter));
+                        else
+                            field.OnEditorAction(Android.Views.InputMethods.ImeAction.Done, null);
+                    });
+                    break;
                 case "button": Looper.Run(() => PressButton(arg)); break;
                 case "slide":
                     {
@@ -224,6 +237,19 @@ namespace Device
                             TopAlert().ClickItem(int.Parse(arg));
                     });
                     break;
+                case "drag":
+                    {
+                        var dr = arg.Split(' ');
+                        Looper.Run(() =>
+                        {
+                            var list = (AndroidX.RecyclerView.Widget.RecyclerView)Find(dr[0]);
+                            var helper = Enumerable.Range(0, list.ItemDecorationCount).Select(list.GetItemDecorationAt).OfType<AndroidX.RecyclerView.Widget.ItemTouchHelper>().FirstOrDefault()
+                                ?? throw new DeviceException("the rows of '" + dr[0] + "' cannot be dragged");
+                            if (!helper.Drag(int.Parse(dr[1]), int.Parse(dr[2])))
+                                throw new DeviceException("row " + dr[1] + " of '" + dr[0] + "' does not move that way");
+                        });
+                        break;
+                    }
                 case "back": Looper.Run(Back); break;
                 case "signin": SignIn(arg != "refuse"); break;
                 case "install": File.AppendAllLines(Android.Content.PM.PackageManager.InstalledAppsFile, new[] { arg }); break;
@@ -378,10 +404,12 @@ tap ID[#N][=TEXT]         tap the view or menu item with this id (the N-th of th
 longtap ID[#N]            long-press the view
 type ID TEXT              type TEXT into the text field at its cursor (replacing the selection)
 select ID FROM [TO]       put the cursor at FROM, or select FROM..TO (offsets or 'end')
-enter ID                  press the keyboard's action key in the text field
+enter ID                  press the keyboard's action key in the text field (a new line in a
+                          multi-line field)
 button positive|negative|neutral   press the dialog's button
 slide ID VALUE            drag the slider to VALUE
 item N                    tap row N (from 0) of the open drop-down list, else of the dialog's list
+drag ID FROM TO           long-press row FROM (from 0) of the list and drag it to the place of row TO
 back                      press back (in a pending picker or share sheet: cancel it; in another app: return)
 marker N                  tap the map's marker N (as the screen numbers them)
 signin [refuse]           sign in on the sign-in page the app opened (or refuse)

@@ -632,6 +632,14 @@ namespace Android.App
             {
                 Broadcasts.Add(intent);
             }
+            // One that another app's receiver takes is sent to that app.
+            if (from.PackageManager.QueryBroadcastReceivers(intent, 0).Count > 0)
+            {
+                lock (Host.ExternalIntents)
+                {
+                    Host.ExternalIntents.Add(intent);
+                }
+            }
             Host.Raise("broadcast: " + intent);
             BroadcastReceiver.Deliver(intent);
         }

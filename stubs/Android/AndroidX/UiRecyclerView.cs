@@ -120,6 +120,7 @@ namespace AndroidX.RecyclerView.Widget
         public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
         public void RemoveItemDecoration(ItemDecoration decor) => decorations.Remove(decor);
         public int ItemDecorationCount => decorations.Count;
+        public ItemDecoration GetItemDecorationAt(int index) => decorations[index];
 
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
         public void RemoveOnScrollListener(OnScrollListener listener) => scrollListeners.Remove(listener);

@@ -25,12 +25,12 @@ namespace Xamarin.Android.Net
             object body = null;
             if (request.RequestUri.AbsolutePath == "/maps/api/place/autocomplete/json")
             {
-                // Only places within radius metres of location, where the request gives one.
+                // Every place whose name or address holds the text, nearest to location first where the
+                // request gives one (the radius only ranks, it excludes nothing).
                 var at = query["location"]?.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
-                var radius = query["radius"] == null ? double.MaxValue : double.Parse(query["radius"], CultureInfo.InvariantCulture);
                 var found = Enumerable.Range(0, places.Count)
-                    .Where(i => Places.Describe(places[i]).Contains(query["input"] ?? string.Empty, StringComparison.OrdinalIgnoreCase) &&
-                        (at == null || Places.Distance(places[i], at[0], at[1]) <= radius))
+                    .Where(i => Places.Describe(places[i]).Contains(query["input"] ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+                    .OrderBy(i => at == null ? 0 : Places.Distance(places[i], at[0], at[1]))
                     .Select(i => new { description = Places.Describe(places[i]), place_id = i.ToString(CultureInfo.InvariantCulture) }).ToList();
                 body = new { status = found.Count > 0 ? "OK" : "ZERO_RESULTS", predictions = found };
             }
