@@ -436,7 +436,7 @@ widget NAME               place the app's widget on the home screen (FlashbackWi
 tapwidget N [ITEM]        tap item ITEM (from 1) of widget N
 location LAT LON          set the device's location
 wait MS                   let MS milliseconds pass
-quit                      leave";
+quit                      leave the app (as home does) and end";
 
         private static Dialog TopDialog()
         {
