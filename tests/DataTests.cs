@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.OS;
@@ -156,6 +157,14 @@ namespace Tests
             Assert.Equal(2, DatabaseHelper.LookupBetweenDates(Day.Date, Day.AddDays(10)).Count());
             Assert.Equal(Day.Date.AddHours(7), DatabaseHelper.MinEntryDate);
             Assert.Equal(Day.AddMonths(1), DatabaseHelper.MaxEntryDate);
+        }
+
+        [Fact]
+        public void ListItemsShowOnTheirOwnLinesWhateverStandsBetweenThem()
+        {
+            var entry = DiaryEntry.New(Day, "<ul><li>bread</li>\n <li>milk</li></ul><ol><li>wake</li> <li>walk</li></ol>", 0, "");
+
+            Assert.Equal("• bread\n• milk\n1. wake\n2. walk", entry.Html.ToString().Trim());
         }
 
         #endregion
@@ -522,6 +531,14 @@ namespace Tests
                 v1.Insert(new DiaryEntryDiaryTagV1 { DiaryEntryId = Day, DiaryTagId = "holiday" });
                 v1.Insert(new DiaryEntryDiaryTagV1 { DiaryEntryId = Day, DiaryTagId = "\u200BAnna" });
             }
+            // A version one file other than the diary, such as a downloaded one, keeps its media's data too.
+            var other = Path.Combine(Path.GetDirectoryName(App.DatabasePath), "other.db");
+            File.Copy(App.DatabasePath, other);
+            Assert.True(DatabaseHelper.UpgradeDatabase(other));
+            using (var upgraded = new SQLiteConnection(other, SQLiteOpenFlags.ReadOnly, true))
+            {
+                Assert.Equal(new byte[] { 7, 8, 9 }, upgraded.ExecuteScalar<byte[]>("SELECT Data FROM Media"));
+            }
 
             var entry = DatabaseHelper.GetEntry(Day, RetrieveMedia.All, true);
 
@@ -667,6 +684,24 @@ namespace Tests
             var taken = DatabaseHelper.GetEntry(Day.AddDays(1), RetrieveMedia.None, true);
             Assert.Equal("<p>changed in the cloud</p>", taken.Text);
             Assert.Equal("trip", taken.Tags.Single().Value);
+        }
+
+        [Fact]
+        public async Task ADiarlyArchiveImportsItsDatedNotesAndSkipsTheOtherFiles()
+        {
+            using var zipped = new MemoryStream();
+            using (var zip = new ZipArchive(zipped, ZipArchiveMode.Create, true))
+            {
+                foreach (var (name, text) in new[] { ("2021/05/03.md", "A walk #spring"), ("a.md", "no date"), ("notes.txt", "not a note") })
+                {
+                    using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+                    writer.Write(text);
+                }
+            }
+            zipped.Position = 0;
+
+            Assert.Equal(1, await MigrationHelper.DiarlyImport(new ZipArchive(zipped), (_, _) => { }));
+            Assert.Equal("<p>A walk #spring</p>", DatabaseHelper.GetEntry(new DateTime(2021, 5, 3), RetrieveMedia.None).Text);
         }
 
         #endregion

@@ -317,15 +317,30 @@ namespace Tests
                 image.SaveAsJpeg(picked, new JpegEncoder { Quality = 100 });
             }
             new Image<Rgb24>(300, 200).SaveAsPng(second);
+            var memo = data + "-memo.wav";
+            File.WriteAllBytes(memo, new byte[100]);
+            var big = data + "-big.mp4";
+            using (var sparse = File.Create(big))
+            {
+                sparse.SetLength(301_000_000);
+            }
             var output = Run(true, "button positive", "tap fab", "date 2024-05-10", "button positive", "tap AddMediaButton", "tap addPhoto",
-                "pick " + picked + " " + second, "wait 3000", "tap image", "tap save_to_device", "pick " + saved, "wait 1000", "back", "drag mediaList 0 1");
+                "pick " + picked + " " + second, "wait 3000", "tap image", "tap save_to_device", "pick " + saved, "wait 1000", "back", "drag mediaList 0 1",
+                "drag mediaList 1 1", "tap changeThumbnail", "tap addAudioButton", "tap addAudio", "pick " + memo, "wait 3000", "button positive",
+                "tap AddMediaButton", "tap addVideo", "pick " + big, "wait 1000");
+            File.Delete(big);
             // Standard compression: the longest edge comes down to 2000 and the JPEG is written at quality 82.
             Assert.Contains("ImageView#image (picture 2000x1500)", Screen(output, 8));
+            // A video too large to read is refused, and its progress dialog goes away.
+            Assert.Contains("toast: " + Path.GetFileNameWithoutExtension(big) + " was not attached because it is larger than 300 MB.", Screen(output, 24));
+            Assert.DoesNotContain("Converting video", Screen(output, 25));
             var info = Image.Identify(saved);
             Assert.Equal((2000, 1500, 82), (info.Width, info.Height, info.Metadata.GetJpegMetadata().Quality));
-            // The media strip's new order is stored.
+            // The media strip's new order is stored: the drag put the second picture first, and the first one is then made the
+            // cover. Audio that can't be converted keeps its own format.
             using var db = new SQLite.SQLiteConnection(Path.Combine(data, "Documents", "diary.db"));
-            Assert.Equal(new[] { second, picked }.Select(Path.GetFileNameWithoutExtension), db.QueryScalars<string>("select Name from Media where DiaryEntryId between ? and ? order by \"Index\"", new DateTime(2024, 5, 10).Ticks, new DateTime(2024, 5, 11).Ticks));
+            Assert.Equal(new[] { picked, second, memo }.Select(f => Path.GetFileNameWithoutExtension(f) + (f == memo ? ".wav" : ".jpg")),
+                db.QueryScalars<string>("select Name || FileEnding from Media where DiaryEntryId between ? and ? order by \"Index\"", new DateTime(2024, 5, 10).Ticks, new DateTime(2024, 5, 11).Ticks));
         }
 
         [Fact]
@@ -586,22 +601,25 @@ namespace Tests
             var output = Run(true, "button positive", "nav", "tap nav_settings", "swipe pager left", "swipe pager left", "tap android:title=Daily reminder", "item 2",
                 "tap android:title=Reminder time", "time 21:30", "button positive", "tap android:title=On this day", "back",
                 "tap fab", "date " + tomorrow.AddYears(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "button positive", "type detailsText Snow on the roofs.", "back",
-                "home", "clock " + day + " 09:00", "return", "home", "clock " + day + " 21:31", "notification " + Id(tomorrow, 1), "type detailsText Wrote at last.", "back",
+                "home", "clock " + day + " 09:00", "runjob 123", "wait 1000", "return", "home", "clock " + day + " 21:31", "notification " + Id(tomorrow, 1), "type detailsText Wrote at last.", "back",
                 "home", "runjob 123", "wait 1000", "return", "notification " + Id(tomorrow, 2), "back", "tap eventText",
                 "broadcast zenvafen.Diarium.RECEIVE_WORKINGHOURS Date=" + tomorrow.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + " shift=#3F51B5|||||Office 8:00 - 16:30");
             // Until an entry is written, the missed yesterday is reminded of at once.
             Assert.Contains("notification " + Id(DateTime.Today.AddDays(-1), 0) + ": ", Screen(output, 18));
-            Assert.Contains("alarm " + day + " 21:30: broadcast Intent { cmp=Diarium.NotificationPublisher notification-id=" + Id(tomorrow, 1) + " }", Screen(output, 21));
-            var reminded = Screen(output, 22);
+            // The job in the morning sets the on-this-day alarm for noon, which goes off when the clock passes it.
+            Assert.Contains("alarm " + day + " 12:00: broadcast Intent { cmp=Diarium.NotificationPublisher notification-id=" + Id(tomorrow, 2) + " }", Screen(output, 21));
+            Assert.Contains("alarm " + day + " 21:30: broadcast Intent { cmp=Diarium.NotificationPublisher notification-id=" + Id(tomorrow, 1) + " }", Screen(output, 23));
+            var reminded = Screen(output, 24);
             Assert.DoesNotContain("alarm ", reminded);
             Assert.Contains("notification " + Id(tomorrow, 1) + ": ", reminded);
-            Assert.Contains("title \"" + tomorrow.ToString("ddd, MMM d, yy", CultureInfo.InvariantCulture) + "\"", Screen(output, 23));
-            Assert.DoesNotContain("notification " + Id(tomorrow, 1), Screen(output, 26));
-            Assert.Contains("notification " + Id(tomorrow, 2) + ": On this day: ", Screen(output, 28));
-            var list = Screen(output, 30);
+            Assert.Contains("notification " + Id(tomorrow, 2) + ": On this day: ", reminded);
+            Assert.Contains("title \"" + tomorrow.ToString("ddd, MMM d, yy", CultureInfo.InvariantCulture) + "\"", Screen(output, 25));
+            Assert.DoesNotContain("notification " + Id(tomorrow, 1), Screen(output, 28));
+            Assert.Contains("notification " + Id(tomorrow, 2) + ": On this day: ", Screen(output, 30));
+            var list = Screen(output, 32);
             Assert.Contains("== EntryListActivity ==", list);
             Assert.Contains("Snow on the roofs.", list);
-            Assert.Contains("TextView#Text1 \"Office 8:00 - 16:30\"", Screen(output, 33));
+            Assert.Contains("TextView#Text1 \"Office 8:00 - 16:30\"", Screen(output, 35));
         }
 
         [Fact]

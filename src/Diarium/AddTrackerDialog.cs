@@ -48,9 +48,9 @@ public class AddTrackerDialog : DialogFragment
         valueField.InputType = tag.Type == DiaryTagType.TrackText ? Android.Text.InputTypes.ClassText : Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned | Android.Text.InputTypes.NumberFlagDecimal;
         if (tag.Type == DiaryTagType.TrackNumber)
         {
-            // Both '.' and ',' are allowed so that either decimal separator can be typed. The
-            // positive-button check below decides whether the text parses.
-            valueField.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance("0123456789.,");
+            // Both '.' and ',' are allowed so that either decimal separator can be typed, and '-'
+            // for negative values. The positive-button check below decides whether the text parses.
+            valueField.KeyListener = Android.Text.Method.DigitsKeyListener.GetInstance("0123456789.,-");
         }
 
         // Tapping a suggestion fills in its formatted value and moves the caret to the end.

@@ -294,7 +294,7 @@ public class AudioRecordDialog : DialogFragment
 
         // Leaving the screen while recording pauses it through the pause button, so the UI and
         // timing stay in step.
-        if (pauseBtn.Enabled && !isPaused && (int)Build.VERSION.SdkInt > 23)
+        if (!recreated && pauseBtn.Enabled && !isPaused && (int)Build.VERSION.SdkInt > 23)
         {
             pauseBtn.CallOnClick();
         }
@@ -303,8 +303,10 @@ public class AudioRecordDialog : DialogFragment
     public override void OnResume()
     {
         base.OnResume();
-        // Brings the toggle back in line with isPaused after a pause made from OnStop.
-        pauseBtn.Checked = isPaused;
+        // Brings the toggle back in line with isPaused after a pause made from OnStop. A recreated
+        // instance has no views.
+        if (!recreated)
+            pauseBtn.Checked = isPaused;
     }
 
     private void SaveAudio(object sender, DialogClickEventArgs e)

@@ -25,6 +25,7 @@ namespace Diarium
 		private MediaExtractor mediaExtractor;
 		private MediaCodec decoder, encoder;
 		private MediaMuxer mux;
+		private bool muxerStarted;
 		private MediaCodec.CodecException exeption;
 		private double presentationTimeUs;
 		private ProducerConsumerStream bufferedStream = new ProducerConsumerStream();
@@ -137,6 +138,7 @@ namespace Diarium
 				// no sample may be written before this.
 				mux.AddTrack(codec.OutputFormat);
 				mux.Start();
+				muxerStarted = true;
 			}
 		}
 
@@ -172,6 +174,7 @@ namespace Diarium
 				// input bytes are returned unchanged.
 				if (channelCount == 0 || sampleRate == 0)
 				{
+					Helper.TryDeleteFile(outputFile);
 					return bytes;
 				}
 
@@ -200,6 +203,11 @@ namespace Diarium
 					throw exeption;
 				}
 			}
+			catch
+			{
+				Helper.TryDeleteFile(outputFile);
+				throw;
+			}
 			finally
 			{
 				// The semaphore is disposed here, so each instance can run only one transcode.
@@ -207,7 +215,9 @@ namespace Diarium
 				mediaExtractor?.Release();
 				decoder?.Stop();
 				decoder?.Release();
-				mux?.Stop();
+				// A muxer that never got the encoder's format was not started, and Stop would throw.
+				if (muxerStarted)
+					mux.Stop();
 				mux?.Release();
 				encoder?.Stop();
 				encoder?.Release();

@@ -28,7 +28,7 @@ namespace Diarium
 
         public RemoteViews CreateWidget(Context context, List<DiaryEntry> entries)
         {
-            // Without local login, the widget shows only the no-login layout and no entry content.
+            // With a login set, the widget shows only the locked layout and no entry content.
             if (Settings.LoginMethod != LoginMethod.None)
             {
                 return new RemoteViews(context.PackageName, Resource.Layout.widget_on_this_day_nologin);

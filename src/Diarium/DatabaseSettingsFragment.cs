@@ -146,7 +146,7 @@ namespace Diarium
 				}
 				catch (Exception ex)
 				{
-					Tools.LogException(ex, new() { { "id", "backup" } });
+					Helper.ShowErrorDialog(ex, "backup");
 				}
 			}));
 

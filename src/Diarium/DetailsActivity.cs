@@ -99,9 +99,9 @@ namespace Diarium
 
             mapOverlay = FindViewById<RelativeLayout>(Resource.Id.mapOverlay);
             mapView = FindViewById<MapView>(Resource.Id.riverMap);
-            // MapView needs its lifecycle calls forwarded by hand, starting with OnCreate and the
-            // saved bundle. GetMapAsync calls OnMapReady later, so googleMap stays null until
-            // then.
+            // MapView needs its lifecycle calls forwarded by hand (OnResume, OnPause and OnDestroy
+            // below), starting with OnCreate and the saved bundle. GetMapAsync calls OnMapReady
+            // later, so googleMap stays null until then.
             mapView.OnCreate(savedInstanceState);
             mapView.GetMapAsync(this);
 
@@ -456,6 +456,7 @@ namespace Diarium
         protected override void OnResume()
         {
             base.OnResume();
+            mapView.OnResume();
 
             // The entry may have been deleted in another screen while this one was paused.
             if (Entry.Deleted)
@@ -464,8 +465,15 @@ namespace Diarium
             CrossActivityEntry = null;
         }
 
+        protected override void OnPause()
+        {
+            mapView.OnPause();
+            base.OnPause();
+        }
+
         protected override void OnDestroy()
         {
+            mapView.OnDestroy();
             Entry.PropertyChanged -= Entry_PropertyChanged;
             Entry.Tags.CollectionChanged -= CollectionChanged;
             Entry.AllEvents.CollectionChanged -= CollectionChanged;
@@ -621,7 +629,7 @@ namespace Diarium
 
             Tools.ShowContextMenu(this, view,
                 media.Type == MediaType.CameraRoll ? Resource.Menu.list_context_camera_roll : Resource.Menu.list_context_media,
-                media.Type == MediaType.CameraRoll || media.Type != MediaType.Drawing || media.Index == 0 ? new[] { Resource.Id.changeThumbnail } : null,
+                media.Type == MediaType.CameraRoll || media.Type == MediaType.Drawing || media.Index == 0 ? new[] { Resource.Id.changeThumbnail } : null,
                 async (sender, e) =>
                 {
                     if (e.Item.ItemId == Resource.Id.changeThumbnail)

@@ -103,10 +103,10 @@ namespace Diarium
 		internal bool PendingChanges { get; set; }
 		internal bool Deleted { get; set; }
 		/// <summary>
-		/// Location is unset when either coordinate is zero, so a real point on the equator or the
-		/// prime meridian counts as having no location.
+		/// Location is unset only at 0,0, so a point on the equator or the prime meridian counts
+		/// as a location.
 		/// </summary>
-		internal bool HasLocation => (Latitude != 0 && Longitude != 0); //0,0 is in the Atlantic off west Africa
+		internal bool HasLocation => (Latitude != 0 || Longitude != 0); //0,0 is in the Atlantic off west Africa
 		internal bool HasRating => Rating != 0;
 		/// <summary>
 		/// Rating 3 gives "★★★☆☆"; values above 5 show five filled stars.

@@ -193,7 +193,7 @@ namespace Diarium
                                                 uploadSemaphore.Release();
                                             }
 
-                                            feedbackHost.ShowMessage(Tools.GetString("UploadingMedia"), $"{++uploaded}/{dataToUpload.Count}");
+                                            feedbackHost.ShowMessage(Tools.GetString("UploadingMedia"), $"{Interlocked.Increment(ref uploaded)}/{dataToUpload.Count}");
                                         }));
                                     }
                                     await Task.WhenAll(tasks);
@@ -339,7 +339,7 @@ namespace Diarium
                                                 // are not all kept in memory.
                                                 media.Data = null;
 
-                                                feedbackHost.ShowMessage(Tools.GetString("DownloadingMedia"), $"{++downloaded}/{mediaToDownload.Count}");
+                                                feedbackHost.ShowMessage(Tools.GetString("DownloadingMedia"), $"{Interlocked.Increment(ref downloaded)}/{mediaToDownload.Count}");
                                             }
                                             catch
                                             {
@@ -462,7 +462,7 @@ namespace Diarium
                             ["grant_type"] = "refresh_token",
                             ["client_id"] = fghkjsdfsdf,
                             ["refresh_token"] = oAuthResponse.RefreshToken
-                        })).ConfigureAwait(false)).Content.ReadAsStringAsync().ConfigureAwait(false);
+                        })).ConfigureAwait(false)).EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false);
                         var response = JsonSerializer.Deserialize<DropboxRefreshTokenReponse>(responseJson);
                         oAuthResponse.AccessToken = response.access_token;
                         oAuthResponse.ExpiresAt = DateTime.Now.AddSeconds(response.expires_in);
@@ -547,7 +547,7 @@ namespace Diarium
                 if (accessToken == null)
                     return SyncStatus.Unknown;
 
-                var dbx = GetDropboxClient(accessToken);
+                using var dbx = GetDropboxClient(accessToken);
                 await EnsureUserSet(dbx).ConfigureAwait(false);
 
                 var syncStatus = await GetSyncStatus(dbx).ConfigureAwait(false);

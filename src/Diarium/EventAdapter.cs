@@ -70,9 +70,9 @@ namespace Diarium
 			{
 				var entry = item.Entry.EnsurePreviewPicLoaded();
 				var firstImg = entry.FirstImageMedia;
-				// The heading is inserted into HTML unescaped, so markup characters in it are
-				// interpreted.
-				var heading = showHeadings && !string.IsNullOrEmpty(entry.Heading) ? HtmlCompat.FromHtml($"<h6>{ entry.Heading }</h6>", HtmlCompat.FromHtmlModeCompact) : null;
+				// The heading is encoded before it goes into HTML, so markup characters in it show
+				// as typed.
+				var heading = showHeadings && !string.IsNullOrEmpty(entry.Heading) ? HtmlCompat.FromHtml($"<h6>{ Helper.HtmlEncode(entry.Heading) }</h6>", HtmlCompat.FromHtmlModeCompact) : null;
 				var formattedText = heading == null ? entry.Html : TextUtils.ConcatFormatted(heading, entry.Html);
 				var tags = entry.ListViewTags;
 

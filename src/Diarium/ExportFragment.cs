@@ -128,9 +128,7 @@ namespace Diarium
             tagList.SetLayoutManager(new FlexboxLayoutManager(Activity));
             // The tag chips stay hidden until "filter by tags" is ticked.
             tagList.Visibility = ViewStates.Gone;
-            tags.CollectionChanged += (s, e) => {
-                Tools.HandleCollectionChange(e, tagList);
-            };
+            tags.CollectionChanged += Tags_CollectionChanged;
 
             filterByTagsBox = view.FindViewById<CheckBox>(Resource.Id.filterByTagsBox);
             filterByTagsBox.CheckedChange += (s, e) => {
@@ -166,10 +164,16 @@ namespace Diarium
 
         public override void OnDestroyView()
         {
-            // The adapter is detached so the RecyclerView does not keep it alive after the view is
-            // gone.
+            // The adapter and the tag list's handler are detached so neither keeps the view alive
+            // after it is gone.
             tagList.SetAdapter(null);
+            tags.CollectionChanged -= Tags_CollectionChanged;
             base.OnDestroyView();
+        }
+
+        private void Tags_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            Tools.HandleCollectionChange(e, tagList);
         }
 
         private async void ExportFragment_Click(object sender, EventArgs e)

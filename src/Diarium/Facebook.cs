@@ -140,12 +140,13 @@ namespace Diarium
 					// Refresh token
 					await GetLongLivedToken(accessToken).ConfigureAwait(false);
 				}
-				// After an hour the list is rebuilt from the first feed page; otherwise paging
-				// resumes from the stored next link.
+				// After an hour the list is rebuilt from the first feed page, and covers no date
+				// until a page arrives; otherwise paging resumes from the stored next link.
 				if (DateTime.Now - timestamp > TimeSpan.FromHours(1))
 				{
 					url = "https://graph.facebook.com/v14.0/me/feed?access_token=" + accessToken;
 					allPosts = new List<FacebookPost> { };
+					minDate = DateTime.MaxValue.AddYears(-1);
 				}
 				timestamp = DateTime.Now;
 				try
@@ -166,12 +167,12 @@ namespace Diarium
 				{
 					// ignored
 				}
+				return ReturnPostByDate(date);
 			}
 			finally
 			{
 				semaphore.Release();
 			}
-			return ReturnPostByDate(date);
 		}
 	}
 

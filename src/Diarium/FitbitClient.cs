@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -31,7 +32,7 @@ namespace Diarium
 
         protected override string VaultID => "Fitbit";
 
-        readonly Dictionary<DateTime, List<FitbitSleep>> sleepCache = new Dictionary<DateTime, List<FitbitSleep>>();
+        readonly ConcurrentDictionary<DateTime, List<FitbitSleep>> sleepCache = new ConcurrentDictionary<DateTime, List<FitbitSleep>>();
 
         /// <summary>
         /// The saved token is restored in the background, so right after construction the client

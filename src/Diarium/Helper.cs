@@ -235,25 +235,35 @@ namespace Diarium
                 else
                 {
                     // The progress dialog is opened before the read because reading and
-                    // transcoding can take long. TranscodeMedia dismisses it in its finally block.
+                    // transcoding can take long. TranscodeMedia dismisses it in its finally block,
+                    // and a failed read dismisses it here.
                     if (mediaType == MediaType.Video || mediaType == MediaType.Audio)
                     {
                         int msgRes = mediaType == MediaType.Video ? Resource.String.TranscodingVideo : Resource.String.TranscodingAudio;
                         MyProgressDialog.Show(activity.SupportFragmentManager, msgRes, Tools.GetString(Resource.String.Loading));
                     }
 
-                    bytes = await IOUtil.ReadPickedFile(uri, MaxAttachmentSizePreImport);
+                    try
+                    {
+                        bytes = await IOUtil.ReadPickedFile(uri, MaxAttachmentSizePreImport);
+                    }
+                    catch when (mediaType == MediaType.Video || mediaType == MediaType.Audio)
+                    {
+                        MyProgressDialog.Instance?.DismissAllowingStateLoss();
+                        throw;
+                    }
 
                     if (mediaType == MediaType.Video || mediaType == MediaType.Audio)
                     {
                         var transcoded = await TranscodeMedia(bytes, fileName, extension, mediaType);
 
                         // The transcoded result is only used when it exists and is smaller than
-                        // the original.
+                        // the original; only then does the extension become its format's.
                         if (transcoded != null && transcoded.Length < bytes.Length)
+                        {
                             bytes = transcoded;
-
-                        extension = mediaType == MediaType.Video ? ".mp4" : ".m4a";
+                            extension = mediaType == MediaType.Video ? ".mp4" : ".m4a";
+                        }
                     }
                 }
 
@@ -789,11 +799,18 @@ namespace Diarium
                 // deleted before the frame is posted to the UI thread.
                 var tmpFile = Tools.GetTempFile("tempVid", ".mp4", data);
                 MediaMetadataRetriever vidRetriever = new MediaMetadataRetriever();
-                vidRetriever.SetDataSource(tmpFile.AbsolutePath);
-                // Takes the first sync frame at or after time zero.
-                var bitmap = vidRetriever.GetFrameAtTime(0, Option.NextSync);
-
-                TryDeleteFile(tmpFile);
+                Bitmap bitmap;
+                try
+                {
+                    vidRetriever.SetDataSource(tmpFile.AbsolutePath);
+                    // Takes the first sync frame at or after time zero.
+                    bitmap = vidRetriever.GetFrameAtTime(0, Option.NextSync);
+                }
+                finally
+                {
+                    vidRetriever.Release();
+                    TryDeleteFile(tmpFile);
+                }
 
                 Tools.RunOnUiThread(() => image.SetImageBitmap(bitmap));
             });

@@ -18,10 +18,10 @@ namespace Diarium
 			var action = ev.Action;
 			if (action is MotionEventActions.Up or MotionEventActions.Down)
 			{
-				// Converts touch coordinates into the text layout's space so the offset matches
-				// the character under the finger.
-				int x = (int)ev.GetX() - widget.TotalPaddingLeft;
-				int y = (int)ev.GetY() - widget.TotalPaddingTop;
+				// Converts touch coordinates into the text layout's space, scrolled text included,
+				// so the offset matches the character under the finger.
+				int x = (int)ev.GetX() - widget.TotalPaddingLeft + widget.ScrollX;
+				int y = (int)ev.GetY() - widget.TotalPaddingTop + widget.ScrollY;
 
 				var offset = widget.Layout.GetOffsetForHorizontal(widget.Layout.GetLineForVertical(y), x);
 				if (buffer.GetSpans(offset, offset, LinkFormatter.URLSpanClass).FirstOrDefault() is URLSpan urlSpan)

@@ -40,17 +40,17 @@ namespace Diarium
 			{ 
 				if (opening)
 				{
-					// Items after the first start a new line; listOpenIndex moves past that
-					// newline.
+					// Items after the first start a new line in place of whatever text (such as
+					// whitespace) followed the previous item; listOpenIndex moves past that newline.
 					if (listIterator++ > 0)
 					{
-						output.Append("\n");
+						output.Replace(listOpenIndex, output.Length(), "\n");
 						listOpenIndex++;
 					}
 
 					string insert = isBullet ? "• " : Java.Lang.String.Format("%d. ", listIterator);
-					// Replaces whatever text lay between the previous item's end and this opening
-					// (such as whitespace) with the marker, e.g. "2. ".
+					// Replaces whatever text still lies before this opening (such as whitespace
+					// after the list's opening tag) with the marker, e.g. "2. ".
 					output.Replace(listOpenIndex, output.Length(), insert);
 				}
 				else

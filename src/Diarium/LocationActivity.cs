@@ -212,6 +212,13 @@ namespace Diarium
 			}
 		}
 
+		protected override void OnDestroy()
+		{
+			// A search for the device's position that got no fix yet stops with the screen.
+			((LocationManager)GetSystemService(LocationService)).RemoveUpdates(this);
+			base.OnDestroy();
+		}
+
 		public override void OnBackPressed()
 		{
 			var pos = marker is null ? new LatLng(0, 0) : marker.Position;

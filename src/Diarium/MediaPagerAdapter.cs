@@ -7,8 +7,8 @@ using System.Collections.Generic;
 namespace Diarium
 {
     /// <summary>
-    /// Builds one page per media item and keeps each created fragment by position, so OnNavigatedTo
-    /// and OnNavigatedFrom can reach the live fragment for that page.
+    /// Builds one page per media item and keeps the newest fragment of each position, so
+    /// OnNavigatedTo and OnNavigatedFrom can reach the live fragment for that page.
     /// </summary>
     public class MediaPagerAdapter : FragmentStateAdapter
     {
@@ -24,25 +24,22 @@ namespace Diarium
 
         public override Fragment CreateFragment(int position)
         {
-            // A fragment that has already been created is returned again instead of a new one. The
-            // page's item index goes in as the "index" argument, so the fragment can find its
-            // media after it is recreated.
-            if (!fragments.ContainsKey(position))
+            // Each call gets a new fragment, since the pager asks again for a page whose fragment
+            // it removed; the newest one of each page is kept. The page's item index goes in as
+            // the "index" argument, so the fragment can find its media after it is recreated.
+            var type = allMedia[position].Type;
+            // Audio and file items get a file page. Other video items get a video page, except
+            // Instagram items, which always use an image page.
+            MediaFragment fragment = type switch
             {
-                var type = allMedia[position].Type;
-                // Audio and file items get a file page. Other video items get a video page, except
-                // Instagram items, which always use an image page.
-                MediaFragment fragment = type switch
-                {
-                    MediaType.Audio or MediaType.File => new FileAudioMediaFragment(),
-                    _ => allMedia[position].IsVideo && type != MediaType.Instagram ? new VideoMediaFragment() : new ImageMediaFragment(),
-                };
-                var arguments = new Android.OS.Bundle(1);
-                arguments.PutInt("index", position);
-                fragment.Arguments = arguments;
-                fragments[position] = fragment;
-            }
-            return fragments[position];
+                MediaType.Audio or MediaType.File => new FileAudioMediaFragment(),
+                _ => allMedia[position].IsVideo && type != MediaType.Instagram ? new VideoMediaFragment() : new ImageMediaFragment(),
+            };
+            var arguments = new Android.OS.Bundle(1);
+            arguments.PutInt("index", position);
+            fragment.Arguments = arguments;
+            fragments[position] = fragment;
+            return fragment;
         }
 
         public void OnNavigatedFrom(int position)

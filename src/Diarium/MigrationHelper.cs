@@ -497,8 +497,8 @@ namespace Diarium
                 var s = x.FullName.TrimEnd(".md").Replace('/', '-');
                 // The last ten characters of the path, with slashes turned into dashes, are read
                 // as the date, so "2021/05/03.md" becomes "2021-05-03". Files whose name does not
-                // parse are dropped.
-                return DateTime.TryParse(s.Substring(s.Length - 10), out var date)
+                // parse, or are shorter than a date, are dropped.
+                return s.Length >= 10 && DateTime.TryParse(s.Substring(s.Length - 10), out var date)
                     ? new {ZipEntry = x, Date = date} : null;
             }).Where(x => x is { Date: { } } && !DatabaseHelper.HasEntryAtDateTime(x.Date)).ToList();
             

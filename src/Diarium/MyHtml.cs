@@ -22,6 +22,7 @@ namespace Diarium
             var openTags = new Stack<string>();
             var sb = new StringBuilder();
             string currentBlockTag = null;
+            string openUrl = null;
 
             Func<Java.Lang.Object, bool> isOrderedListSpan = x => x is OrderedListSpan;
             Func<Java.Lang.Object, bool> isBoldSpan = x => x is BoldSpan;
@@ -120,10 +121,13 @@ namespace Diarium
                             var url = styleSpans.FirstOrDefault(x => x is URLSpan) as URLSpan;
                             if (url != null)
                             {
+                                // A link right after another one closes that one first.
+                                if (openTags.Contains("a") && openUrl != url.URL) { CloseTag("a", openTags, sb); continue; }
                                 if (!openTags.Contains("a"))
                                 {
                                     sb.Append("<a href=\"" + HtmlEncode(url.URL) + "\">");
                                     openTags.Push("a");
+                                    openUrl = url.URL;
                                 }
                                 break;
                             }

@@ -170,7 +170,7 @@ namespace Diarium
                                         // This runs after finally, so it is skipped when the
                                         // upload throws. The counter is incremented from several
                                         // threads without a lock.
-                                        feedbackHost.ShowMessage(Tools.GetString("UploadingMedia"), $"{++uploaded}/{dataToUpload.Count}");
+                                        feedbackHost.ShowMessage(Tools.GetString("UploadingMedia"), $"{Interlocked.Increment(ref uploaded)}/{dataToUpload.Count}");
                                     }
                                 ));
                             }
@@ -292,7 +292,7 @@ namespace Diarium
                                             semaphore.Release();
                                         }
 
-                                        feedbackHost.ShowMessage(Tools.GetString("DeletingRemoteMedia"), $"{++deleted}/{mediaToDelete.Count}");
+                                        feedbackHost.ShowMessage(Tools.GetString("DeletingRemoteMedia"), $"{Interlocked.Increment(ref deleted)}/{mediaToDelete.Count}");
                                     }
                                 ));
                             }
@@ -451,7 +451,7 @@ namespace Diarium
 
                                         media.Data = null;
 
-                                        feedbackHost.ShowMessage(Tools.GetString("DownloadingMedia"), $"{++downloaded}/{mediaToDownload.Count}");
+                                        feedbackHost.ShowMessage(Tools.GetString("DownloadingMedia"), $"{Interlocked.Increment(ref downloaded)}/{mediaToDownload.Count}");
                                     }
                                     catch
                                     {

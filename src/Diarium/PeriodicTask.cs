@@ -36,24 +36,29 @@ namespace Diarium
 			// stays open until JobFinished is called.
 			Task.Run( async () =>
 			{
-				// Stamped before any check, so the time records that the job started even if a
-				// later step throws.
-				Settings.LastBackgroundTaskExecution = DateTimeOffset.Now;
-
-				CheckOnThisDayNotifications();
-
-				// Reminders and sync checks are skipped while the app is open; on-this-day runs
-				// either way.
-				if( !App.IsAppOpen )
+				try
 				{
-					CheckReminderNotifications();
+					// Stamped before any check, so the time records that the job started even if
+					// a later step throws.
+					Settings.LastBackgroundTaskExecution = DateTimeOffset.Now;
 
-					await MainThread.InvokeOnMainThreadAsync( SyncManager.CheckSync );
+					CheckOnThisDayNotifications();
+
+					// Reminders and sync checks are skipped while the app is open; on-this-day
+					// runs either way.
+					if( !App.IsAppOpen )
+					{
+						CheckReminderNotifications();
+
+						await MainThread.InvokeOnMainThreadAsync( SyncManager.CheckSync );
+					}
 				}
-
-				// false means the run is not rescheduled as a failure; the periodic schedule keeps
-				// going.
-				JobFinished( param, false );
+				finally
+				{
+					// false means the run is not rescheduled as a failure; the periodic schedule
+					// keeps going. A step that throws still ends the run.
+					JobFinished( param, false );
+				}
 			} );
 
 			return true;
@@ -86,12 +91,11 @@ namespace Diarium
 		{
 			Context context = Application.Context;
 
-			// DownloadPending picks the upload text and any other status picks the download text;
-			// the strings are chosen by status, not by their names.
+			// DownloadPending picks the download text and any other status picks the upload text.
 			string message = Tools.GetString(
 				syncStatus == SyncStatus.DownloadPending
-					? Resource.String.reminder_upload_message
-					: Resource.String.reminder_download_message
+					? Resource.String.reminder_download_message
+					: Resource.String.reminder_upload_message
 			);
 
 			Notification notification = new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.SYNC_NOTIFICATION_CHANNEL_ID )
@@ -271,9 +275,8 @@ namespace Diarium
 				return;
 			}
 
-			// Posts now only up to noon. Later runs set an alarm for today at 12:00, which is
-			// already in the past, so it fires right away.
-			if( force || DateTime.Now.TimeOfDay <= TimeSpan.FromHours( 12 ) )
+			// Posts now from noon on. Earlier runs set an alarm for today at 12:00.
+			if( force || DateTime.Now.TimeOfDay >= TimeSpan.FromHours( 12 ) )
 			{
 				ICharSequence contentText = onThisDayEntry.Html;
 
@@ -330,11 +333,17 @@ namespace Diarium
 		}
 
 		/// <summary>
-		/// async void: callers go on before the group cleanup below runs.
+		/// async void: callers go on before the group cleanup below runs. The alarm is cancelled
+		/// before that, so an alarm that the caller sets next stays.
 		/// </summary>
 		public static async void CancelNotification( int id, bool cancelScheduled = false )
 		{
 			Helper.NotificationManager.Cancel( id );
+
+			if( cancelScheduled )
+			{
+				( Application.Context.GetSystemService( Context.AlarmService ) as AlarmManager ).Cancel( GetPendingIntent( id ) );
+			}
 
 			if( (int) Build.VERSION.SdkInt >= 24 )
 			{
@@ -348,11 +357,6 @@ namespace Diarium
 				{
 					Helper.NotificationManager.Cancel( notification.Id );
 				}
-			}
-
-			if( cancelScheduled )
-			{
-				( Application.Context.GetSystemService( Context.AlarmService ) as AlarmManager ).Cancel( GetPendingIntent( id ) );
 			}
 		}
 

@@ -410,7 +410,7 @@ public class RichTextView : TextInputEditText, ViewTreeObserver.IOnGlobalLayoutL
                 if (s is ISpannable editableText)
                     foreach (var span in carryOverSpans)
                     {
-                        if (span.Start >= 0 && span.End < editableText.Length() && span.Start < span.End)
+                        if (span.Start >= 0 && span.End <= editableText.Length() && span.Start < span.End)
                         {
                             try { editableText.SetSpan(span.Span, span.Start, span.End, SpanTypes.ExclusiveExclusive); }
                             catch (System.Exception e) { Tools.LogException(e, null); }

@@ -59,28 +59,33 @@ namespace Diarium
 					ICursor cursor = ContentResolver.Query(uri, new[] { "datetaken" }, null, null, null);
 					if (cursor != null)
 					{
-						cursor.MoveToFirst();
-						int dateColumnIndex = cursor.GetColumnIndex("datetaken");
-						if (dateColumnIndex == -1)
+						try
 						{
-							// The column is missing, so no suggested date header is shown.
-							return;
-						}
+							int dateColumnIndex = cursor.GetColumnIndex("datetaken");
+							// Without a row (the item is gone) or the column, no suggested date
+							// header is shown.
+							if (!cursor.MoveToFirst() || dateColumnIndex == -1)
+							{
+								return;
+							}
 
-						long dateTaken = cursor.GetLong(dateColumnIndex);
-						DateTime date = Tools.UnixEpoch.AddMilliseconds(dateTaken).ToLocalTime();
-						// Dates outside the app's supported range are not offered.
-						if (date < App.MinDate || date > App.MaxDate)
+							long dateTaken = cursor.GetLong(dateColumnIndex);
+							DateTime date = Tools.UnixEpoch.AddMilliseconds(dateTaken).ToLocalTime();
+							// Dates outside the app's supported range are not offered.
+							if (date < App.MinDate || date > App.MaxDate)
+							{
+								return;
+							}
+
+							Android.Widget.Button header = FindViewById<Android.Widget.Button>(Resource.Id.header);
+							header.Visibility = ViewStates.Visible;
+							header.Text = $"{Tools.GetAbbreviatedDayName(date)}, {date.ToShortDateString()}";
+							header.Click += (s, e) => Btn_Click(s as Android.Widget.Button, date);
+						}
+						finally
 						{
-							return;
+							cursor.Close();
 						}
-
-						Android.Widget.Button header = FindViewById<Android.Widget.Button>(Resource.Id.header);
-						header.Visibility = ViewStates.Visible;
-						header.Text = $"{Tools.GetAbbreviatedDayName(date)}, {date.ToShortDateString()}";
-						header.Click += (s, e) => Btn_Click(s as Android.Widget.Button, date);
-
-						cursor.Close();
 					}
 				}
 			}

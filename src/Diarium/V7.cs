@@ -148,15 +148,10 @@ namespace Diarium
                     }
 
                     // Copy BLOBs (update the media with the raw data from the original database)
-                    if (sourcePath == App.DatabasePath)
-                    {
-                        // BLOBs are copied only when migrating the app's own database file. For
-                        // any other source, Data stays empty in the new table.
-                        newDb.Execute("ATTACH ? AS AM", sourcePath);
-                        // Each new row fetches its bytes from the old row whose description equals
-                        // its ID. If no old row matches, Data becomes NULL.
-                        newDb.Execute("UPDATE Media SET Data = (SELECT Data FROM AM.DiaryMedia WHERE Description = Media.DiaryMediaId)");
-                    }
+                    newDb.Execute("ATTACH ? AS AM", sourcePath);
+                    // Each new row fetches its bytes from the old row whose description equals its
+                    // ID. If no old row matches, Data becomes NULL.
+                    newDb.Execute("UPDATE Media SET Data = (SELECT Data FROM AM.DiaryMedia WHERE Description = Media.DiaryMediaId)");
 
                     // Update version
                     newDb.Execute("PRAGMA user_version = 1");
@@ -164,8 +159,7 @@ namespace Diarium
 
                 // SQLite refuses DETACH inside an open transaction, so the detach waits until the
                 // transaction has committed.
-                if (sourcePath == App.DatabasePath)
-                    newDb.Execute("DETACH AM");
+                newDb.Execute("DETACH AM");
             }
 
             // Both connections are disposed before this point, so neither file is held open during

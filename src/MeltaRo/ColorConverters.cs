@@ -34,20 +34,20 @@ namespace MeltaRo
 					// Three-argument FromArgb makes the colour fully opaque.
 					return System.Drawing.Color.FromArgb((int)red, (int)green, (int)blue);
 
-				// CSS #rgba
+				// #argb: alpha first, as Android writes colours
 				case 4:
+					var alpha = ToHexD(hex[start++]);
 					var red4 = ToHexD(hex[start++]);
 					var green4 = ToHexD(hex[start++]);
-					var blue4 = ToHexD(hex[start++]);
-					var alpha = ToHexD(hex[start]);
-					return System.Drawing.Color.FromArgb((int)red4, (int)green4, (int)blue4, (int)alpha);
+					var blue4 = ToHexD(hex[start]);
+					return System.Drawing.Color.FromArgb((int)alpha, (int)red4, (int)green4, (int)blue4);
 
 				// CSS #rrggbb
 				case 6:
 					// Digits pair as high and low nibble: "1a" is 0x1a, 26.
 					return System.Drawing.Color.FromArgb((int)((ToHex(hex[start++]) << 4) | ToHex(hex[start++])), (int)((ToHex(hex[start++]) << 4) | ToHex(hex[start++])), (int)(ToHex(hex[start++]) << 4) | (int)ToHex(hex[start]));
 
-				// CSS #rrggbbaa
+				// #aarrggbb: alpha first, as Android writes colours and ToHex(true) gives them
 				case 8:
 					return System.Drawing.Color.FromArgb((int)((ToHex(hex[start++]) << 4) | ToHex(hex[start++])), (int)((ToHex(hex[start++]) << 4) | ToHex(hex[start++])), (int)((ToHex(hex[start++]) << 4) | ToHex(hex[start++])), (int)(ToHex(hex[start++]) << 4) | (int)ToHex(hex[start]));
 				default:

@@ -75,7 +75,7 @@ namespace MeltaRo
          }
          try
          {
-            using var fd_out = Application.Context.ContentResolver.OpenAssetFileDescriptor(data, "r");
+            using var fd_out = Application.Context.ContentResolver.OpenAssetFileDescriptor(data, "w");
             if (fd_out != null)
             {
                using var outStream = new FileOutputStream(fd_out.FileDescriptor);

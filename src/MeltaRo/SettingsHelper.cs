@@ -12,7 +12,12 @@ namespace MeltaRo
       /// </summary>
       public static T GetSetting<T>(string key, Dictionary<string, object> settingsCache)
       {
-         if (settingsCache == null || !settingsCache.TryGetValue(key, out object value))
+         object value = null;
+         bool cached = false;
+         if (settingsCache != null)
+            lock (Tools.Prefs)
+               cached = settingsCache.TryGetValue(key, out value);
+         if (!cached)
          {
             if (typeof(T) == typeof(bool))
             {

@@ -781,7 +781,6 @@ namespace Android.Widget
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int ScrollY { get; private set; }
         public void ScrollTo(int x, int y) => ScrollY = y;
         public void SmoothScrollTo(int x, int y) => ScrollY = y;
     }

@@ -55,6 +55,10 @@ namespace Android.Views
 
         public OverScrollMode OverScrollMode { get; set; }
 
+        /// <summary>How far the content is scrolled; scroll views move it.</summary>
+        public int ScrollX { get; protected set; }
+        public int ScrollY { get; protected set; }
+
         public View(Context context)
         {
             Context = context;

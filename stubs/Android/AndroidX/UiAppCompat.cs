@@ -439,7 +439,6 @@ namespace AndroidX.Core.Widget
         public NestedScrollView(Context context) : base(context) { }
         public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int ScrollY { get; private set; }
         public void ScrollTo(int x, int y) => ScrollY = y;
         public void SmoothScrollTo(int x, int y) => ScrollY = y;
     }

@@ -31,6 +31,9 @@ namespace Android.Gms.Maps
         public GoogleMap Map => map ??= new GoogleMap(Context);
 
         public void OnCreate(Bundle savedInstanceState) { }
+        public void OnResume() { }
+        public void OnPause() { }
+        public void OnDestroy() { }
 
         public void GetMapAsync(IOnMapReadyCallback callback) => new Handler(Looper.MainLooper).Post(() => callback.OnMapReady(Map));
     }
