@@ -66,7 +66,7 @@ namespace MeltaRo
 
             // ScrollingViewBehavior lays the frame out below the app bar; without it the list
             // would start underneath the toolbar.
-            CoordinatorLayout.LayoutParams fragment_layout = new CoordinatorLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent)
+            CoordinatorLayout.LayoutParams frameLayoutParams = new CoordinatorLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent)
             {
                 Behavior = new AppBarLayout.ScrollingViewBehavior()
             };
@@ -75,7 +75,7 @@ namespace MeltaRo
             // clash with other ids in this layout.
             FrameLayout frameLayout = new FrameLayout(this)
             {
-                LayoutParameters = fragment_layout,
+                LayoutParameters = frameLayoutParams,
                 Id = 1234
             };
 
@@ -85,12 +85,12 @@ namespace MeltaRo
 
             SetContentView(base_layout);
 
-            AboutFragment ContentListFragment = new AboutFragment();
+            AboutFragment aboutFragment = new AboutFragment();
 
             // Replace rather than Add, so a fragment restored after recreation is swapped out
             // instead of stacked under a second copy. CommitAllowingStateLoss does not throw if
             // state has already been saved.
-            SupportFragmentManager.BeginTransaction().Replace(frameLayout.Id, ContentListFragment).CommitAllowingStateLoss();
+            SupportFragmentManager.BeginTransaction().Replace(frameLayout.Id, aboutFragment).CommitAllowingStateLoss();
         }
     }
 
@@ -328,12 +328,12 @@ namespace MeltaRo
             layout.SetPadding(padding, 0, padding, 0);
             outerLayout.AddView(layout);
 
-            LinearLayout.LayoutParams p1 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            p1.SetMargins(0, 0, 0, Tools.DpToPxRounded(8));
+            LinearLayout.LayoutParams explanationLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+            explanationLayoutParams.SetMargins(0, 0, 0, Tools.DpToPxRounded(8));
 
             // The text appearance is passed as defStyleRes, so it styles the view without a theme
             // attribute.
-            layout.AddView(new TextView(Context, null, 0, Resource.Style.TextAppearance_Material3_BodyMedium) { LayoutParameters = p1, Text = Tools.GetString(Resource.String.explanation_bug_1) });
+            layout.AddView(new TextView(Context, null, 0, Resource.Style.TextAppearance_Material3_BodyMedium) { LayoutParameters = explanationLayoutParams, Text = Tools.GetString(Resource.String.explanation_bug_1) });
 
             // Passed as defStyleAttr, so every button takes the theme's outlined button style.
             int style = Resource.Attribute.materialButtonOutlinedStyle;

@@ -10,9 +10,9 @@ namespace MeltaRo
    public class KeyboardPaddingListener : Java.Lang.Object, IOnApplyWindowInsetsListener
    {
       AppBarLayout appBarLayout;
-      public KeyboardPaddingListener(AppBarLayout abl)
+      public KeyboardPaddingListener(AppBarLayout appBarLayout)
       {
-         appBarLayout = abl;
+         this.appBarLayout = appBarLayout;
       }
 
       public WindowInsetsCompat OnApplyWindowInsets(View v, WindowInsetsCompat insets)

@@ -56,20 +56,20 @@ namespace MeltaRo
             // Stays empty when the result is neither map type, so the callback always runs.
             var dicString2Bool = new Dictionary<string, bool>();
             // Covers both a raw Java map and the marshalled JavaDictionary.
-            if (p0 is Java.Util.IMap data && data != null)
+            if (p0 is Java.Util.IMap map && map != null)
             {
-                foreach (string key in (System.Collections.IEnumerable)data.KeySet())
+                foreach (string key in (System.Collections.IEnumerable)map.KeySet())
                 {
-                    var ob = data.Get(key);
-                    dicString2Bool[key] = (ob as Java.Lang.Boolean)?.BooleanValue() ?? (bool)ob;
+                    var value = map.Get(key);
+                    dicString2Bool[key] = (value as Java.Lang.Boolean)?.BooleanValue() ?? (bool)value;
                 }
             }
-            else if (p0 is Android.Runtime.JavaDictionary data2 && data2 != null)
+            else if (p0 is Android.Runtime.JavaDictionary dictionary && dictionary != null)
             {
-                foreach (string key in data2.Keys)
+                foreach (string key in dictionary.Keys)
                 {
-                    var ob = data2[key];
-                    dicString2Bool[key] = (ob as Java.Lang.Boolean)?.BooleanValue() ?? (bool)ob;
+                    var value = dictionary[key];
+                    dicString2Bool[key] = (value as Java.Lang.Boolean)?.BooleanValue() ?? (bool)value;
                 }
             }
             

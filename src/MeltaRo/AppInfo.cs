@@ -25,12 +25,12 @@ namespace MeltaRo
             intent.SetFlags(ActivityFlags.NoHistory | ActivityFlags.NewTask | ActivityFlags.ExcludeFromRecents);
             // With no activity in front, this falls back to the application context, which works
             // only because NewTask is set above.
-            Context activity = Platform.CurrentActivity;
-            if (activity == null)
+            Context context = Platform.CurrentActivity;
+            if (context == null)
             {
-                activity = Platform.AppContext;
+                context = Platform.AppContext;
             }
-            activity.StartActivity(intent);
+            context.StartActivity(intent);
         }
     }
 }

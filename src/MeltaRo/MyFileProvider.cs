@@ -30,8 +30,8 @@ namespace MeltaRo
         public static Android.Net.Uri GetUriForFile(Java.IO.File file)
         {
             var context = Platform.AppContext;
-            var name = context.PackageName + ".fileProvider";
-            return GetUriForFile(context, name, file);
+            var authority = context.PackageName + ".fileProvider";
+            return GetUriForFile(context, authority, file);
         }
     }
 }

@@ -7,16 +7,16 @@ namespace MeltaRo
 {
    public class NoFilterArrayAdapter<T>: ArrayAdapter<T>
    {
-      class KNoFilter : Filter
+      class NoFilter : Filter
       {
          IList<T> items;
 
-         public KNoFilter(IList<T> items)
+         public NoFilter(IList<T> items)
          {
             this.items = items;
          }
 
-         protected override FilterResults PerformFiltering(Java.Lang.ICharSequence arg0)
+         protected override FilterResults PerformFiltering(Java.Lang.ICharSequence constraint)
          {
             return new FilterResults
             {
@@ -25,7 +25,7 @@ namespace MeltaRo
             };
          }
 
-         protected override void PublishResults(Java.Lang.ICharSequence arg0, FilterResults arg1)
+         protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
          {
          }
       }
@@ -35,12 +35,12 @@ namespace MeltaRo
 
       public NoFilterArrayAdapter(Context context, int textViewResourceId, IList<T> items) : base(context, textViewResourceId, items)
       {
-         filter = new KNoFilter(items);
+         filter = new NoFilter(items);
       }
 
       public NoFilterArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> items) : base(context, resource, textViewResourceId, items)
       {
-         filter = new KNoFilter(items);
+         filter = new NoFilter(items);
       }
    }
 }

@@ -21,31 +21,31 @@ namespace MeltaRo
          {
             if (typeof(T) == typeof(bool))
             {
-               value = (T)(Object)Tools.Prefs.GetBoolean(key, false);
+               value = Tools.Prefs.GetBoolean(key, false);
             }
             else if (typeof(T) == typeof(int))
             {
-               value = (T)(Object)Tools.Prefs.GetInt(key, 0);
+               value = Tools.Prefs.GetInt(key, 0);
             }
             else if (typeof(T) == typeof(long))
             {
-               value = (T)(Object)Tools.Prefs.GetLong(key, 0);
+               value = Tools.Prefs.GetLong(key, 0);
             }
             else if (typeof(T) == typeof(DateTimeOffset))
             {
-               value = (T)(Object)new DateTimeOffset(Tools.Prefs.GetLong(key, 0), TimeSpan.Zero);
+               value = new DateTimeOffset(Tools.Prefs.GetLong(key, 0), TimeSpan.Zero);
             }
             else if (typeof(T) == typeof(DateTime))
             {
-               value = (T)(Object)new DateTime(Tools.Prefs.GetLong(key, 0));
+               value = new DateTime(Tools.Prefs.GetLong(key, 0));
             }
             else if (typeof(T) == typeof(TimeSpan))
             {
-               value = (T)(Object)new TimeSpan(Tools.Prefs.GetLong(key, 0));
+               value = new TimeSpan(Tools.Prefs.GetLong(key, 0));
             }
             else if (typeof(T) == typeof(double))
             {
-               value = (T)(Object)Convert.ToDouble(Tools.Prefs.GetFloat(key, 0));
+               value = Convert.ToDouble(Tools.Prefs.GetFloat(key, 0));
             }
             else if (typeof(T) == typeof(string[]))
             {
