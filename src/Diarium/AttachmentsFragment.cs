@@ -158,7 +158,7 @@ namespace Diarium
 				case MediaType.Video:
 					DatabaseHelper.EnsureMediaDataLoaded(media);
 					videoCircle.Visibility = ViewStates.Visible;
-					Helper.LoadImageThumbnail(media.Data, image);
+					Helper.LoadVideoThumbnail(media.Data, image);
 					break;
 
 				case MediaType.Image:

@@ -74,7 +74,7 @@ public class AudioRecordDialog : DialogFragment
         deleteBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_resetBtn);
         pauseBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_pauseBtn);
         // Pause is offered only above API 23, since MediaRecorder.Pause and Resume need API 24.
-        pauseBtn.Visibility = MeltaRo.Tools.SetVisible((int)Build.VERSION.SdkInt > 23);
+        pauseBtn.Visibility = MeltaRo.Tools.SetVisible(Build.VERSION.SdkInt > BuildVersionCodes.M);
 
         statusTxt = view.FindViewById<Android.Widget.TextView>(Resource.Id.record_audio_status);
         durationTxt = view.FindViewById<Android.Widget.TextView>(Resource.Id.record_audio_duration);
@@ -210,7 +210,7 @@ public class AudioRecordDialog : DialogFragment
 
         // From API 31 the recorder is built with a Context. Older versions use the parameterless
         // constructor.
-        recorder = (int)Build.VERSION.SdkInt >= 31 ? new MediaRecorder(Context) : new MediaRecorder();
+        recorder = Build.VERSION.SdkInt >= BuildVersionCodes.S ? new MediaRecorder(Context) : new MediaRecorder();
         recorder.SetAudioSource(AudioSource.Mic);
         recorder.SetOutputFormat(OutputFormat.Mpeg4);
         recorder.SetAudioEncoder(AudioEncoder.Aac);
@@ -294,7 +294,7 @@ public class AudioRecordDialog : DialogFragment
 
         // Leaving the screen while recording pauses it through the pause button, so the UI and
         // timing stay in step.
-        if (!recreated && pauseBtn.Enabled && !isPaused && (int)Build.VERSION.SdkInt > 23)
+        if (!recreated && pauseBtn.Enabled && !isPaused && Build.VERSION.SdkInt > BuildVersionCodes.M)
         {
             pauseBtn.CallOnClick();
         }

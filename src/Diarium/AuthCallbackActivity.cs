@@ -11,7 +11,7 @@ namespace Diarium
     /// </summary>
     [Activity(Exported = true, NoHistory = true)]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
-        DataSchemes = new[] { "db-" + DropboxHelper.fghkjsdfsdf, "fbyourfacebookappid", "fitbit-your-client-id", "githubyourclientid", "com.googleusercontent.apps.yourclientid",
+        DataSchemes = new[] { "db-" + DropboxHelper.AppKey, "fbyourfacebookappid", "fitbit-your-client-id", "githubyourclientid", "com.googleusercontent.apps.yourclientid",
             "igyourfacebookappid", "stravayourclientid", "todoyourclientid", "twitteryourclientid", "untappdyourclientid" })]
     public class AuthCallbackActivity : Activity
     {

@@ -17,7 +17,7 @@ namespace Diarium
 		private static string[] eventsProjection
 			= new string[] { CalendarContract.Instances.EventId, CalendarContract.Instances.Begin, CalendarContract.Events.InterfaceConsts.Title, CalendarContract.Events.InterfaceConsts.DisplayColor, CalendarContract.Events.InterfaceConsts.AllDay };
 
-		public static List<DiaryEvent> GetCalendars( DiaryEntry entry )
+		public static List<DiaryEvent> GetCalendarEvents( DiaryEntry entry )
 		{
 			List<DiaryEvent> events = new List<DiaryEvent>();
 			// Builds one "?" per hidden calendar. With none hidden it yields an empty list, so NOT

@@ -111,7 +111,7 @@ namespace Diarium
             richTextView = FindViewById<RichTextView>(Resource.Id.detailsText)!;
             headingBox.TextSize = richTextView.TextSize = Settings.FontSize + 3;
 
-            if (FontDownloadHelper.DefaultTypeface == null)
+            if (FontDownloadHelper.DefaultFontMap == null)
             {
                 headingBox.Typeface = FontDownloadHelper.CurrentBoldTypeface;
                 richTextView.Typeface = FontDownloadHelper.CurrentTypeface;
@@ -206,7 +206,7 @@ namespace Diarium
                             // comes back through pickMediaLauncher like a picked file.
                             pickMediaLauncher.Launch(new Intent(MediaStore.ActionVideoCapture)
                                 .PutExtra(MediaStore.ExtraVideoQuality, 0)
-                                .PutExtra(MediaStore.ExtraSizeLimit, 30000000L)
+                                .PutExtra(MediaStore.ExtraSizeLimit, Helper.MaxAttachmentSize)
                                 .PutExtra(MediaStore.ExtraDurationLimit, 60));
                         }
                         catch (ActivityNotFoundException) { }

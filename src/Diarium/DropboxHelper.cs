@@ -24,8 +24,8 @@ namespace Diarium
         }
 
         private static string[] Scopes = new string[] { "account_info.read", "files.content.read", "files.content.write" };
-        public const string fghkjsdfsdf = "yourdropboxappkey";
-        public const string CallbackUrl = "db-" + fghkjsdfsdf + "://dropbox_callback/";
+        public const string AppKey = "yourdropboxappkey";
+        public const string CallbackUrl = "db-" + AppKey + "://dropbox_callback/";
         private static string Folder = "/";
         private static string FilePath = Folder + "v4_database";
         private static string MediaFolder = Folder + "v4_Media/";
@@ -50,7 +50,7 @@ namespace Diarium
 
                     var pkce = new PKCEOAuthFlow();
                     var authUrlForBrowser = pkce.GetAuthorizeUri(OAuthResponseType.Code,
-                        fghkjsdfsdf,
+                        AppKey,
                         CallbackUrl,
                         state: null,
                         forceReapprove: false,
@@ -66,7 +66,7 @@ namespace Diarium
 
                     if (code != null)
                     {
-                        var oauthResponse = await pkce.ProcessCodeFlowAsync(code, fghkjsdfsdf, CallbackUrl, Tools.HttpClient);
+                        var oauthResponse = await pkce.ProcessCodeFlowAsync(code, AppKey, CallbackUrl, Tools.HttpClient);
                         accessToken = oauthResponse.AccessToken;
                         await SecureStorage.SetAsync("Dropbox2", JsonSerializer.Serialize(DropboxOAuthReponse.FromSdkResponse(oauthResponse)));
                     }
@@ -288,7 +288,7 @@ namespace Diarium
                             // before losing entries, unless this is a merge.
                             if (!merge && entryCount < originalEntryCount)
                             {
-                                var selected = await SyncManager.ShowDownloadWarning2(feedbackHost.UI, entryCount, originalEntryCount);
+                                var selected = await SyncManager.ShowFewerEntriesWarning(feedbackHost.UI, entryCount, originalEntryCount);
 
                                 if (selected == SyncAction.Upload)
                                 {
@@ -460,7 +460,7 @@ namespace Diarium
                         var responseJson = await (await Tools.HttpClient.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string>
                         {
                             ["grant_type"] = "refresh_token",
-                            ["client_id"] = fghkjsdfsdf,
+                            ["client_id"] = AppKey,
                             ["refresh_token"] = oAuthResponse.RefreshToken
                         })).ConfigureAwait(false)).EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false);
                         var response = JsonSerializer.Deserialize<DropboxRefreshTokenReponse>(responseJson);

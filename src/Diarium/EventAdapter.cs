@@ -58,7 +58,7 @@ namespace Diarium
 			// more shows 5.
 			if (!Settings.UseExpandedTimelineStyle)
 				eventText.SetMaxLines(fontsize < 12 ? 7 : (fontsize < 14 ? 6 : 5));
-			if (FontDownloadHelper.DefaultTypeface == null)
+			if (FontDownloadHelper.DefaultFontMap == null)
 				eventText.Typeface = FontDownloadHelper.CurrentTypeface;
 		}
 

@@ -42,7 +42,7 @@ namespace Diarium
 				{
 					// Stored value is token, token expiry ticks and data-access expiry ticks
 					// joined by "   |   ".
-					var parts = token.Split("   |   ");
+					var parts = token.Split(Helper.CREDENTIALSEPARATOR);
 					accessToken = parts[0];
 					accessTokenExpiration = new DateTime(long.Parse(parts[1]));
 					dataAccessExpiration = new DateTime(long.Parse(parts[2]));
@@ -110,7 +110,7 @@ namespace Diarium
 			// Expiry is stored in local time but compared against UtcNow elsewhere.
 			accessTokenExpiration = DateTime.Now.AddSeconds(result.expires_in);
 			if (accessToken != null)
-				await SecureStorage.SetAsync(VaultID, accessToken + "   |   " + accessTokenExpiration.Ticks + "   |   " + dataAccessExpiration.Ticks).ConfigureAwait(false);
+				await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks + Helper.CREDENTIALSEPARATOR + dataAccessExpiration.Ticks).ConfigureAwait(false);
 		}
 
 		public List<FacebookPost> ReturnPostByDate(DateTime date)

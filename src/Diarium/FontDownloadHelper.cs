@@ -28,7 +28,7 @@ namespace Diarium
 		/**
 		 * Used for storing reference of system default typeface
 		 */
-		public static Java.Lang.Object DefaultTypeface;
+		public static Java.Lang.Object DefaultFontMap;
 		/// <summary>
 		/// Looked up once and cached; it stays null if reflection fails, and every write below is
 		/// then skipped.
@@ -94,7 +94,7 @@ namespace Diarium
 											  .GetDeclaredField("sSystemFontMap");
 
 						staticField.Accessible = true;
-						DefaultTypeface = staticField.Get(null);
+						DefaultFontMap = staticField.Get(null);
 					}
 					catch (Java.Lang.ReflectiveOperationException) { }
 				}
@@ -104,7 +104,7 @@ namespace Diarium
 					// Clears a stored family that is no longer in Fonts, so the app falls back to
 					// the system font.
 					Settings.FontFamily = null;
-					staticField?.Set(null, DefaultTypeface);
+					staticField?.Set(null, DefaultFontMap);
 				}
 				else
 				{

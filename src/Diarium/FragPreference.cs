@@ -77,7 +77,7 @@ namespace Diarium
                     var permissions = new List<string> { Android.Manifest.Permission.ReadExternalStorage };
                     // Media location is asked for from API 29 on, where photo location data needs
                     // it.
-                    if ((int)Build.VERSION.SdkInt >= 29) permissions.Add(Android.Manifest.Permission.AccessMediaLocation);
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Q) permissions.Add(Android.Manifest.Permission.AccessMediaLocation);
                     requestCameraRollPermission.Launch(permissions.ToArray());
                 }
             };

@@ -41,7 +41,7 @@ namespace Diarium
 				if (tokenString != null)
 				{
 					// Stored as token and user login joined by "   |   ".
-					string[] components = tokenString.Split("   |   ", StringSplitOptions.None);
+					string[] components = tokenString.Split(Helper.CREDENTIALSEPARATOR, StringSplitOptions.None);
 					accessToken = components[0];
 					login = components[1];
 				}
@@ -112,7 +112,7 @@ namespace Diarium
 					}
 				}
 
-				await SecureStorage.SetAsync(VaultID, accessToken + "   |   " + login).ConfigureAwait(false);
+				await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + login).ConfigureAwait(false);
 			}
 			catch
 			{

@@ -309,7 +309,7 @@ namespace Diarium
             // requested, which needs ACCESS_MEDIA_LOCATION. This is only tried when the entry has
             // no location yet and the URI is a media-store one. Any failure falls back to the
             // plain URI below.
-            if (!entry.HasLocation && uri.Host == "media" && (int)Build.VERSION.SdkInt >= 29 && Tools.HasPermission(Android.Manifest.Permission.AccessMediaLocation))
+            if (!entry.HasLocation && uri.Host == "media" && Build.VERSION.SdkInt >= BuildVersionCodes.Q && Tools.HasPermission(Android.Manifest.Permission.AccessMediaLocation))
             {
                 try
                 {
@@ -467,7 +467,7 @@ namespace Diarium
         public static void EnsureNotificationChannel ()
         {
             // Notification channels exist from API 26; older versions need none.
-            if ((int) Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             // Each channel is created only when missing. The IDs must stay stable, since a new ID
@@ -728,7 +728,7 @@ namespace Diarium
 
             Task.Run(() =>
             {
-                var events = CalendarHelper.GetCalendars(entry);
+                var events = CalendarHelper.GetCalendarEvents(entry);
 
                 if (events.Count > 0)
                     Tools.RunOnUiThread(() => entry.AllEvents.AddRange(events));
@@ -787,11 +787,11 @@ namespace Diarium
 
         public static Color GetToolbarColor (Context ctx)
         {
-            return Tools.SurfaceColorWithElevation(ctx, 12);
+            return Tools.SurfaceColorWithElevation(ctx, App.StatusBarElevation);
         }
 
 
-        public static void LoadImageThumbnail (byte[] data, ImageView image)
+        public static void LoadVideoThumbnail (byte[] data, ImageView image)
         {
             Task.Run(() =>
             {

@@ -33,7 +33,7 @@ namespace Diarium
 				var token = await SecureStorage.GetAsync(VaultID).ConfigureAwait(false);
 				if (token != null)
 				{
-					var parts = token.Split("   |   ");
+					var parts = token.Split(Helper.CREDENTIALSEPARATOR);
 					accessToken = parts[0];
 					accessTokenExpiration = new DateTime(long.Parse(parts[1]));
 				}
@@ -94,7 +94,7 @@ namespace Diarium
 				accessTokenExpiration = DateTime.UtcNow.AddSeconds(result2.expires_in);
 				// Stored as token and ticks joined by "   |   ", the format the constructor
 				// splits.
-				await SecureStorage.SetAsync(VaultID, accessToken + "   |   " + accessTokenExpiration.Ticks);
+				await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks);
 			}
 			catch
 			{
@@ -139,7 +139,7 @@ namespace Diarium
 						var result = JsonSerializer.Deserialize<FacebookAccess>(response);
 						accessToken = result.access_token;
 						accessTokenExpiration = DateTime.UtcNow.AddSeconds(result.expires_in);
-						await SecureStorage.SetAsync(VaultID, accessToken + "   |   " + accessTokenExpiration.Ticks).ConfigureAwait(false);
+						await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks).ConfigureAwait(false);
 					}
 					catch (HttpRequestException)
 					{

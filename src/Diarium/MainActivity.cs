@@ -314,7 +314,7 @@ namespace Diarium
             }
             else if (e.MenuItem.ItemId == Resource.Id.nav_about)
             {
-                StartActivity(new Intent(this, typeof(AboutActivity)).PutExtra("elevation", 12));
+                StartActivity(new Intent(this, typeof(AboutActivity)).PutExtra("elevation", App.StatusBarElevation));
             }
             else if (e.MenuItem.ItemId == Resource.Id.nav_upgrade)
             {

@@ -89,7 +89,7 @@ namespace Diarium
                 {
                     if (media.Type == MediaType.Video)
                     {
-                        Helper.LoadImageThumbnail(media.Data, imageViewHolder.Image);
+                        Helper.LoadVideoThumbnail(media.Data, imageViewHolder.Image);
                     }
                     else if (media.Type == MediaType.Image || media.Type == MediaType.Drawing)
                     {

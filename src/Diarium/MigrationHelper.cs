@@ -588,7 +588,7 @@ namespace Diarium
                 await photoStream.CopyToAsync(memStream);
                 // Media larger than 30,000,000 bytes are skipped after being read fully into
                 // memory; the entry is then not marked as changed by this attachment.
-                if (memStream.Length > 30000000) // 30 MB limit
+                if (memStream.Length > Helper.MaxAttachmentSize)
                 {
                     AddMediaFromMigration = false;
                     return;

@@ -123,7 +123,7 @@ namespace Diarium
                         Android.Manifest.Permission.ReadExternalStorage
                     };
                     // AccessMediaLocation is requested only on API 29 and later.
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
                     {
                         permissions.Add(Android.Manifest.Permission.AccessMediaLocation);
                     }

@@ -396,7 +396,7 @@ namespace Diarium
                     // because a merge does not drop entries.
                     if (!merge && newChangesCount < currChangesCount)
                     {
-                        var option = await SyncManager.ShowDownloadWarning2(feedbackHost.UI, newChangesCount, currChangesCount);
+                        var option = await SyncManager.ShowFewerEntriesWarning(feedbackHost.UI, newChangesCount, currChangesCount);
                         if (option == SyncAction.Upload)
                         {
                             // The connection is closed before the upload, because the upload path

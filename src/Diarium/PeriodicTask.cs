@@ -102,7 +102,7 @@ namespace Diarium
 				.SetAutoCancel( true )
 				.SetSubText( Tools.GetString( Resource.String.notification_title_sync ) )
 				.SetContentText( message )
-				.SetContentIntent( MainActivity.GetStackBuilder( context ).GetPendingIntent( NotificationReminderId, 0x4000000 ) )
+				.SetContentIntent( MainActivity.GetStackBuilder( context ).GetPendingIntent( NotificationReminderId, (int)PendingIntentFlags.Immutable ) )
 				.SetStyle( new AndroidX.Core.App.NotificationCompat.BigTextStyle().BigText( message ).SetSummaryText( Tools.GetString( Resource.String.notification_title_sync ) ) )
 				.SetLargeIcon( Tools.GetBitmap( Resource.Drawable.ic_sync ) )
 				.SetSmallIcon( Resource.Drawable.ic_notification )
@@ -207,7 +207,7 @@ namespace Diarium
 			if( date < DateTime.Now )
 			{
 				Context context = Application.Context;
-				PendingIntent resultPendingIntent = MainActivity.GetStackBuilder( context ).AddNextIntent( DetailsActivity.GetIntent( date ) ).GetPendingIntent( notificationId, 0x4000000 );
+				PendingIntent resultPendingIntent = MainActivity.GetStackBuilder( context ).AddNextIntent( DetailsActivity.GetIntent( date ) ).GetPendingIntent( notificationId, (int)PendingIntentFlags.Immutable );
 
 				Bitmap icon = GetBitmap( Resource.Drawable.ic_notification_date );
 				string dayNumber = date.Day.ToString();
@@ -283,7 +283,7 @@ namespace Diarium
 				Context context = Application.Context;
 				PendingIntent resultPendingIntent = MainActivity.GetStackBuilder( context )
 					.AddNextIntent( new Intent( context, typeof( EntryListActivity ) ).PutExtra( "onThisDayDate", DateTime.Today.Ticks ) )
-					.GetPendingIntent( notificationId, 0x4000000 );
+					.GetPendingIntent( notificationId, (int)PendingIntentFlags.Immutable );
 				AndroidX.Core.App.NotificationCompat.Builder notification
 					= new AndroidX.Core.App.NotificationCompat.Builder( context, Helper.ONTHISDAY_NOTIFICATION_CHANNEL_ID )
 					.SetAutoCancel( true )
@@ -345,7 +345,7 @@ namespace Diarium
 				( Application.Context.GetSystemService( Context.AlarmService ) as AlarmManager ).Cancel( GetPendingIntent( id ) );
 			}
 
-			if( (int) Build.VERSION.SdkInt >= 24 )
+			if( Build.VERSION.SdkInt >= BuildVersionCodes.N )
 			{
 				// The short delay gives the cancel time to show in GetActiveNotifications before
 				// looking for group summaries left with no children.
@@ -381,7 +381,7 @@ namespace Diarium
 		public static void EnsureGroupNotification()
 		{
 			// Group summaries are only posted from API 24 (N) on.
-			if( (int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N ) return;
+			if( Build.VERSION.SdkInt < BuildVersionCodes.N ) return;
 
 			Context context = Application.Context;
 			AndroidX.Core.App.NotificationCompat.Builder notificationGroup = new AndroidX.Core.App.NotificationCompat.Builder(
@@ -394,7 +394,7 @@ namespace Diarium
 				.SetAutoCancel( true )
 				.SetSound( null )
 				.SetSmallIcon( Resource.Drawable.ic_notification )
-				.SetContentIntent( MainActivity.GetStackBuilder( context ).GetPendingIntent( NotificationGroupId, 0x4000000 ) );
+				.SetContentIntent( MainActivity.GetStackBuilder( context ).GetPendingIntent( NotificationGroupId, (int)PendingIntentFlags.Immutable ) );
 			Helper.NotificationManager.Notify( NotificationGroupId, notificationGroup.Build() );
 		}
 	}

@@ -33,7 +33,7 @@ namespace Diarium
 				string tokenString = await SecureStorage.GetAsync(VaultID).ConfigureAwait(false);
 				if (tokenString != null)
 				{
-					string[] components = tokenString.Split("   |   ", StringSplitOptions.None);
+					string[] components = tokenString.Split(Helper.CREDENTIALSEPARATOR, StringSplitOptions.None);
 					accessToken = components[0];
 					refreshToken = components[1];
 					accessTokenExpiration = new DateTime(long.Parse(components[2]));
@@ -170,7 +170,7 @@ namespace Diarium
 				accessTokenExpiration = DateTime.Now.AddSeconds(result.expires_in);
 				refreshToken = result.refresh_token;
 				accessToken = result.access_token;
-				await SecureStorage.SetAsync(VaultID, accessToken + "   |   " + refreshToken + "   |   " + accessTokenExpiration.Ticks.ToString()).ConfigureAwait(false);
+				await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + refreshToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks.ToString()).ConfigureAwait(false);
 			}
 			else
 			{

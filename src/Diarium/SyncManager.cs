@@ -416,7 +416,7 @@ namespace Diarium
         /// Asks before a download with fewer entries than the local database replaces it. The text
         /// gets {0} = entries in the cloud, {1} = entries on this device.
         /// </summary>
-        public static Task<SyncAction> ShowDownloadWarning2(MainActivity ui, int newEntryCount, int currentEntryCount)
+        public static Task<SyncAction> ShowFewerEntriesWarning(MainActivity ui, int newEntryCount, int currentEntryCount)
         {
             return AskAsync(ui, string.Format(Tools.GetString("DownloadWarning2"), newEntryCount, currentEntryCount),
                 Resource.String.Download, SyncAction.Download, Resource.String.Upload, SyncAction.Upload);

@@ -89,7 +89,7 @@ namespace Diarium
             recyclerView.AddItemDecoration(new TimelineItemDecoration(Activity));
             recyclerView.ScrollToPosition(listAdapter.GetDatePosition(SelectedDay));
             recyclerView.AddOnScrollListener(new EndlessRecyclerViewScrollListener(recyclerView));
-            recyclerView.SetItemAnimator(new MytItemAnimator());
+            recyclerView.SetItemAnimator(new MyItemAnimator());
 
             return v;
         }

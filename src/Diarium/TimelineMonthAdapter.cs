@@ -73,7 +73,7 @@ namespace Diarium
             parentView.SuppressLayout(true);
             parentView.SetLayoutManager(new GridLayoutManager(parent.Context, 7));
             parentView.SetAdapter(new TimelineMonthGridAdapter());
-            parentView.SetItemAnimator(new MytItemAnimator());
+            parentView.SetItemAnimator(new MyItemAnimator());
             return new RecyclerViewHolder(parentView);
         }
 

@@ -45,7 +45,7 @@ namespace Diarium
 				{
 					// Stored as token, refresh token, expiry ticks, user id and user name joined by
 					// "   |   ".
-					string[] components = tokenString.Split("   |   ", StringSplitOptions.None);
+					string[] components = tokenString.Split(Helper.CREDENTIALSEPARATOR, StringSplitOptions.None);
 					accessToken = components[0];
 					refreshToken = components[1];
 					accessTokenExpiration = new DateTime(long.Parse(components[2]));
@@ -141,7 +141,7 @@ namespace Diarium
 
 		Task SaveToken()
 		{
-			return SecureStorage.SetAsync(VaultID, accessToken + "   |   " + refreshToken + "   |   " + accessTokenExpiration.Ticks.ToString() + "   |   " + userID + "   |   " + userName);
+			return SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + refreshToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks.ToString() + Helper.CREDENTIALSEPARATOR + userID + Helper.CREDENTIALSEPARATOR + userName);
 		}
 
 		/// <summary>
