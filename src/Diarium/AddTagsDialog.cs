@@ -181,8 +181,8 @@ namespace Diarium
         {
             addBtn.Enabled = !string.IsNullOrWhiteSpace(autoComplete.Text);
             // Already selected tags are left out, and empty input gives an empty list.
-            string[] s = string.IsNullOrWhiteSpace(autoComplete.Text) ? new string[] { } : suggestions.Where(x => !x.Selected && x.Value.StartsWith(autoComplete.Text, System.StringComparison.OrdinalIgnoreCase)).Select(x => x.Value).ToArray();
-            autoComplete.Adapter = new NoFilterArrayAdapter<string>(Activity, Resource.Layout.tag_suggestion, s);
+            string[] matches = string.IsNullOrWhiteSpace(autoComplete.Text) ? new string[] { } : suggestions.Where(x => !x.Selected && x.Value.StartsWith(autoComplete.Text, System.StringComparison.OrdinalIgnoreCase)).Select(x => x.Value).ToArray();
+            autoComplete.Adapter = new NoFilterArrayAdapter<string>(Activity, Resource.Layout.tag_suggestion, matches);
         }
     }
 }

@@ -79,16 +79,16 @@ public class AddTrackerDialog : DialogFragment
             Android.Widget.Button positiveBtn = dialog.GetButton((int)DialogButtonType.Positive);
             positiveBtn.Enabled = false;
 
-            valueField.EditorAction += (object c, Android.Widget.TextView.EditorActionEventArgs d) =>
+            valueField.EditorAction += (object sender, Android.Widget.TextView.EditorActionEventArgs args) =>
             {
                 // Enter submits only when the current text has passed validation.
-                if (MeltaRo.Tools.EnterClicked(d) && positiveBtn.Enabled)
+                if (MeltaRo.Tools.EnterClicked(args) && positiveBtn.Enabled)
                 {
                     positiveBtn.CallOnClick();
                 }
             };
 
-            valueField.TextChanged += (object f, Android.Text.TextChangedEventArgs g) =>
+            valueField.TextChanged += (object sender, Android.Text.TextChangedEventArgs args) =>
             {
                 // Blank text never passes. Text tags accept any other text, and number tags need a
                 // value that parses as a decimal.

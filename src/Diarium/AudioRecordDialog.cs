@@ -23,7 +23,7 @@ public class AudioRecordDialog : DialogFragment
     private bool recreated, isPaused;
     private LinearProgressIndicator progressIndicator;
     private Android.Widget.TextView statusTxt, durationTxt;
-    private MaterialButton stopBtn, playBtn, deleteBtn, recordBtn, pauseBtn;
+    private MaterialButton stopBtn, playBtn, resetBtn, recordBtn, pauseBtn;
     private Android.Widget.Button dialogSaveBtn;
     private MediaRecorder recorder;
     private MediaPlayer player;
@@ -71,7 +71,7 @@ public class AudioRecordDialog : DialogFragment
         stopBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_stopBtn);
         recordBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_recordBtn);
         playBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_playBtn);
-        deleteBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_resetBtn);
+        resetBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_resetBtn);
         pauseBtn = view.FindViewById<MaterialButton>(Resource.Id.record_audio_pauseBtn);
         // Pause is offered only above API 23, since MediaRecorder.Pause and Resume need API 24.
         pauseBtn.Visibility = MeltaRo.Tools.SetVisible(Build.VERSION.SdkInt > BuildVersionCodes.M);
@@ -102,8 +102,8 @@ public class AudioRecordDialog : DialogFragment
 
         recordBtn.Click += RecordBtn_Click;
         pauseBtn.Click += PauseBtn_Click;
-        deleteBtn.Click += DeleteBtn_Click;
-        playBtn.Click += StartBtn_Click;
+        resetBtn.Click += ResetBtn_Click;
+        playBtn.Click += PlayBtn_Click;
         stopBtn.Click += StopBtn_Click;
 
         MakeAllButtonsDisabled();
@@ -155,7 +155,7 @@ public class AudioRecordDialog : DialogFragment
             dialogSaveBtn.Enabled = false;
         }
 
-        recordBtn.Enabled = playBtn.Enabled = stopBtn.Enabled = pauseBtn.Enabled = deleteBtn.Enabled = false;
+        recordBtn.Enabled = playBtn.Enabled = stopBtn.Enabled = pauseBtn.Enabled = resetBtn.Enabled = false;
     }
 
     private void StopBtn_Click(object sender, EventArgs e)
@@ -166,20 +166,20 @@ public class AudioRecordDialog : DialogFragment
 
         MakeAllButtonsDisabled();
         // dialogSaveBtn is set in ShowEvent, so Stop assumes the dialog is already shown.
-        playBtn.Enabled = dialogSaveBtn.Enabled = deleteBtn.Enabled = true;
+        playBtn.Enabled = dialogSaveBtn.Enabled = resetBtn.Enabled = true;
 
         isPaused = false;
 
         try
         {
-            // If Stop throws, the UI falls back to the empty state through DeleteBtn_Click, which
+            // If Stop throws, the UI falls back to the empty state through ResetBtn_Click, which
             // disables play and save again.
             recorder?.Stop();
         }
         catch (Java.Lang.RuntimeException)
         {
             // workaround to avoid crash in Stop() when stopping too early
-            DeleteBtn_Click(null, null);
+            ResetBtn_Click(null, null);
         }
 
         timer.Stop();
@@ -191,7 +191,7 @@ public class AudioRecordDialog : DialogFragment
     /// Resets the UI to the state before any recording. The temp file stays in place and the next
     /// recording overwrites it.
     /// </summary>
-    private void DeleteBtn_Click(object sender, EventArgs e)
+    private void ResetBtn_Click(object sender, EventArgs e)
     {
         MakeAllButtonsDisabled();
         recordBtn.Enabled = true;
@@ -252,16 +252,16 @@ public class AudioRecordDialog : DialogFragment
     /// Toggles playback. Completion is routed here too, so the end of the clip runs the stop
     /// branch.
     /// </summary>
-    private async void StartBtn_Click(object sender, EventArgs e)
+    private async void PlayBtn_Click(object sender, EventArgs e)
     {
         if (player == null)
         {
             playBtn.SetIconResource(Resource.Drawable.ic_pause);
-            deleteBtn.Enabled = stopBtn.Enabled = false;
+            resetBtn.Enabled = stopBtn.Enabled = false;
             player = new MediaPlayer();
             await player.SetDataSourceAsync(tempFilePath);
             player.Prepare();
-            player.Completion += StartBtn_Click;
+            player.Completion += PlayBtn_Click;
             player.Start();
 
             // The progress maximum is the clip length in ms, matching the CurrentPosition values
@@ -273,7 +273,7 @@ public class AudioRecordDialog : DialogFragment
         {
             timer.Stop();
             progressIndicator.SetProgressCompat(0, false);
-            deleteBtn.Enabled = true;
+            resetBtn.Enabled = true;
             playBtn.SetIconResource(Resource.Drawable.ic_play);
             player.Release();
             player = null;

@@ -26,7 +26,7 @@ namespace Diarium
 		private MediaCodec decoder, encoder;
 		private MediaMuxer mux;
 		private bool muxerStarted;
-		private MediaCodec.CodecException exeption;
+		private MediaCodec.CodecException exception;
 		private double presentationTimeUs;
 		private ProducerConsumerStream bufferedStream = new ProducerConsumerStream();
 		private int totalBytesRead, totalBytesWritten;
@@ -77,7 +77,7 @@ namespace Diarium
 
 					// Assumes 16-bit PCM, 2 bytes per sample. For example, 44100 Hz stereo: 176400
 					// bytes read give 1000000 µs.
-					presentationTimeUs = (long)((1000000l * totalBytesRead) / (2 * channelCount * sampleRate));
+					presentationTimeUs = (1000000L * totalBytesRead) / (2 * channelCount * sampleRate);
 					// Progress compares the encoded PCM time with the source duration, so 2.5 s of
 					// a 10 s track reports 25.
 					var percent = (int)(((100.0 * presentationTimeUs) / durationUs));
@@ -144,7 +144,7 @@ namespace Diarium
 
 		public override void OnError(MediaCodec codec, MediaCodec.CodecException e)
 		{
-			exeption = e;
+			exception = e;
 			// Released twice so both awaits in TranscodeAudio return and the stored exception can
 			// be rethrown.
 			sema.Release();
@@ -198,9 +198,9 @@ namespace Diarium
 				await sema.WaitAsync();
 				await sema.WaitAsync();
 
-				if (exeption != null)
+				if (exception != null)
 				{
-					throw exeption;
+					throw exception;
 				}
 			}
 			catch

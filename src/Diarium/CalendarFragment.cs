@@ -38,11 +38,11 @@ namespace Diarium
 			recyclerView.AddOnScrollListener(new EndlessRecyclerViewScrollListener(recyclerView));
 
 			// Show the current month by scrolling to its last day
-			DateTime today = Tools.StartOfMonth(DateTime.Today);
+			DateTime monthStart = Tools.StartOfMonth(DateTime.Today);
 			// Moving to the start of the next month and stepping back one day gives the last day
 			// of the current month. For example, 1 Mar becomes 1 Apr and then 31 Mar.
-			today = today.AddMonths(1);
-			SetDay(today.AddDays(-1));
+			monthStart = monthStart.AddMonths(1);
+			SetDay(monthStart.AddDays(-1));
 
 			return view;
 		}

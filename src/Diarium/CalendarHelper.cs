@@ -22,7 +22,7 @@ namespace Diarium
 			List<DiaryEvent> events = new List<DiaryEvent>();
 			// Builds one "?" per hidden calendar. With none hidden it yields an empty list, so NOT
 			// IN () excludes nothing.
-			string something = Settings.HiddenCalendars.Select( x => "?" ).DefaultIfEmpty( "" ).Aggregate( (x, y) => x + "," + y );
+			string placeholders = Settings.HiddenCalendars.Select( x => "?" ).DefaultIfEmpty( "" ).Aggregate( (x, y) => x + "," + y );
 			long begin = entry.DiaryEntryId.Date.ToUnixTimeMilliseconds();
 			// All-day events are stored at UTC midnight, so they are compared with the day taken
 			// as UTC and not as local time.
@@ -31,7 +31,7 @@ namespace Diarium
 			ContentUris.AppendId( builder, begin );
 			// The instances range covers local midnight to midnight, one day long.
 			ContentUris.AppendId( builder, begin + (long) TimeSpan.FromDays( 1 ).TotalMilliseconds );
-			ICursor cursor = Android.App.Application.Context.ContentResolver.Query( builder.Build(), eventsProjection, "calendar_id NOT IN (" + something + ")", Settings.HiddenCalendars, CalendarContract.Instances.DefaultSortOrder );
+			ICursor cursor = Android.App.Application.Context.ContentResolver.Query( builder.Build(), eventsProjection, "calendar_id NOT IN (" + placeholders + ")", Settings.HiddenCalendars, CalendarContract.Instances.DefaultSortOrder );
 
 			if( cursor != null )
 			{

@@ -162,15 +162,14 @@ namespace Diarium
 		{
 			// WeekStarts[2] is the second week of the first month loaded; going back 3 months and
 			// inserting gives the three months before it.
-			AddMonths( WeekStarts[2].AddMonths( -3 ), true, 3 );
+			AddMonths( WeekStarts[2].AddMonths( -LOADING_COUNT ), true, LOADING_COUNT );
 		}
 
 		public void LoadMoreEvents()
 		{
 			// Count - 2 is a week of the last month loaded, so appending begins with the month
 			// after it.
-			DateTime firstDate = WeekStarts[WeekStarts.Count - 2];
-			AddMonths( firstDate, false, 3 );
+			AddMonths( WeekStarts[WeekStarts.Count - 2], false, LOADING_COUNT );
 		}
 
 		/// <summary>
@@ -267,7 +266,7 @@ namespace Diarium
 		private TextView multipleEntriesText;
 		private ImageView previewImg;
 		private RequestManager glide;
-		private long shownMediaId;
+		private long shownImageKey;
 		private bool wasToday;
 
 		public CalendarDayView( Context context, IAttributeSet attrs ) : base( context, attrs )
@@ -319,11 +318,11 @@ namespace Diarium
 
 			if( !outsideMonth )
 			{
-				DateTime theDate = BoundDay.StartOfMonth();
+				DateTime monthStart = BoundDay.StartOfMonth();
 
-				if( !CalendarAdapter.Items.TryGetValue( theDate, out entries ) )
+				if( !CalendarAdapter.Items.TryGetValue( monthStart, out entries ) )
 				{
-					CalendarAdapter.Items[theDate] = entries = DatabaseHelper.GetEntriesWithPreviewPicBetweenDates( theDate, theDate.AddMonths( 1 ) );
+					CalendarAdapter.Items[monthStart] = entries = DatabaseHelper.GetEntriesWithPreviewPicBetweenDates( monthStart, monthStart.AddMonths( 1 ) );
 				}
 			}
 
@@ -360,14 +359,14 @@ namespace Diarium
 				// images of the same length on one day are treated as the same.
 				long key = firstImage.Data.Length + day.Ticks;
 
-				if( key == shownMediaId ) return;
+				if( key == shownImageKey ) return;
 
-				if( shownMediaId == 0 )
+				if( shownImageKey == 0 )
 				{
 					dayText.SetShadowLayer( DpToPx( 2 ), 0, 0, Helper.IsDarkTheme ? Color.White : Color.Black );
 				}
 
-				shownMediaId = key;
+				shownImageKey = key;
 				glide.Clear( previewImg );
 				previewImg.Foreground = null;
 				// Loading is delayed and checked against BoundDay, so a recycled tile does not
@@ -385,12 +384,12 @@ namespace Diarium
 				glide.Clear( previewImg );
 				previewImg.Foreground = null;
 
-				if( shownMediaId != 0 )
+				if( shownImageKey != 0 )
 				{
 					dayText.SetShadowLayer( 0, 0, 0, Color.Transparent );
 				}
 
-				shownMediaId = 0;
+				shownImageKey = 0;
 			}
 		}
 	}

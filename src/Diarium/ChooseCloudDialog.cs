@@ -20,10 +20,8 @@ namespace Diarium
             view.FindViewById<Android.Widget.Button>(Resource.Id.choose_cloud_webdav).Click += Btn_Click;
             view.FindViewById<Android.Widget.Button>(Resource.Id.choose_cloud_icloud).Click += Btn_Click;
 
-            var b = new Google.Android.Material.Dialog.MaterialAlertDialogBuilder(Activity).SetTitle(Resource.String.choose_cloud_title)
+            return new Google.Android.Material.Dialog.MaterialAlertDialogBuilder(Activity).SetTitle(Resource.String.choose_cloud_title)
                 .SetView(view).SetNegativeButton(Resource.String.cancel).Create();
-
-            return b;
         }
 
         /// <summary>
@@ -32,12 +30,12 @@ namespace Diarium
         /// </summary>
         private async void Btn_Click(object sender, System.EventArgs e)
         {
-            Android.Widget.Button b = sender as Android.Widget.Button;
+            Android.Widget.Button button = sender as Android.Widget.Button;
             DismissAllowingStateLoss();
 
             // Each button id maps to one mode. An id not listed here throws, so any new button
             // needs a case.
-            Settings.SyncMode = b.Id switch
+            Settings.SyncMode = button.Id switch
             {
                 Resource.Id.choose_cloud_onedrive => SyncMode.OneDrive,
                 Resource.Id.choose_cloud_google_drive => SyncMode.GoogleDrive,

@@ -131,7 +131,7 @@ namespace Diarium
                 // Create a layout using the color_layout.xml, that contains the ImageViews that will
                 // represent the colors.
                 var colorSquareLayout = LayoutInflater.From(Activity).Inflate(Resource.Layout.color_layout,
-                    (ViewGroup)gridView, false) as FrameLayout;
+                    gridView, false) as FrameLayout;
                 // The first child of color_layout has to be the ImageView.
                 var colorImageView = colorSquareLayout.GetChildAt(0) as ImageView;
                 // Plain string equality, so the selection only matches when the case is the same
@@ -162,9 +162,9 @@ namespace Diarium
             if (allowColorWheel)
                 builder.SetPositiveButton(Resource.String.color_wheel, (s, e) =>
                 {
-                    var fragment2 = ColorWheelDialog.NewInstance(selectedColorValue, titleId);
-                    fragment2.SetOnColorSelectedListener(listener);
-                    fragment2.ShowAllowStateLoss(((FragmentActivity)Context).SupportFragmentManager, "cholorWheelPicker");
+                    var colorWheelDialog = ColorWheelDialog.NewInstance(selectedColorValue, titleId);
+                    colorWheelDialog.SetOnColorSelectedListener(listener);
+                    colorWheelDialog.ShowAllowStateLoss(((FragmentActivity)Context).SupportFragmentManager, "cholorWheelPicker");
                 });
             else
                 builder.SetPositiveButton(Resource.String.action_close);

@@ -40,7 +40,7 @@ namespace Diarium
             // The key is upper-cased before lookup, so a colour stored in lower case still
             // matches. Null or unknown colours fall back to a fixed resource value.
             var colorValue =
-                color != null && Colors.TryGetValue(color.ToUpper(), out var colorV) ? colorV : 2131952222;
+                color != null && Colors.TryGetValue(color.ToUpper(), out var colorV) ? colorV : Resource.Style.MyTheme_Green;
             imageView.SetColorViewValue(
                 Resource.Drawable.highlight_off, colorValue, isChecked);
         }
@@ -77,16 +77,16 @@ namespace Diarium
         }
 
         public static Dictionary<string, int> Colors = new Dictionary<string, int>() {
-            { "#3151D3", 2131951921 },
-            { "#006397", 2131951923 },
-            { "#006874", 2131951924 },
-            { "#006C47", 2131951925 },
-            { "#426900", 2131951926 },
-            { "#7E5700", 2131951927 },
-            { "#BD0B1D", 2131951928 },
-            { "#B4007D", 2131951929 },
-            { "#9027C3", 2131951930 },
-            { "#000000", 2131951922 }
+            { "#3151D3", Resource.Style.MyTheme_Color1 },
+            { "#006397", Resource.Style.MyTheme_Color2 },
+            { "#006874", Resource.Style.MyTheme_Color3 },
+            { "#006C47", Resource.Style.MyTheme_Color4 },
+            { "#426900", Resource.Style.MyTheme_Color5 },
+            { "#7E5700", Resource.Style.MyTheme_Color6 },
+            { "#BD0B1D", Resource.Style.MyTheme_Color7 },
+            { "#B4007D", Resource.Style.MyTheme_Color8 },
+            { "#9027C3", Resource.Style.MyTheme_Color9 },
+            { "#000000", Resource.Style.MyTheme_Color10 }
         };
     }
 }

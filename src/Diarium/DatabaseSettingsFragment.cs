@@ -167,9 +167,9 @@ namespace Diarium
 					{
 						Tools.GetString(Resource.String.saveFile),
 						Tools.GetString(Resource.String.shareFile)
-					}, (c, d) =>
+					}, (sender, args) =>
 					{
-						if (d.Which == 0)
+						if (args.Which == 0)
 						{
 							Helper.SaveFile(createFileLauncher, "Diarium.diary", "application/octet-stream");
 						}
@@ -219,14 +219,14 @@ namespace Diarium
 
 					// get file
 					Android.Net.Uri uri = result.Data.Data;
-					IOUtil.GetFileName(uri, out string filename);
+					IOUtil.GetFileName(uri, out string extension);
 
 					// import file
 					int imported = 0;
 
 					// Daylio can be a plain CSV file; every other case, including Daylio, is read
 					// as a zip archive.
-					if (MigrationDialog.MigrationType == "Daylio" && filename.ToLower() == ".csv")
+					if (MigrationDialog.MigrationType == "Daylio" && extension.ToLower() == ".csv")
 					{
 						byte[] csvData = await IOUtil.ReadPickedFile(uri);
 						imported = MigrationHelper.DaylioImport(Encoding.UTF8.GetString(csvData), MigrationCallback);

@@ -22,9 +22,9 @@ namespace Diarium
 
             Tools.Forget(Task.Run(async () =>
             {
-                // The entry ID converts to its day, which becomes the year/month/day path of the
+                // The entry ID is the entry's date; its year/month/day become the path of the
                 // request.
-                var date = (DateTime)entry.DiaryEntryId;
+                var date = entry.DiaryEntryId;
                 var url = $"https://www.daysoftheyear.com/api/v1/date/{date:yyyy'/'MM'/'dd}/";
                 using (var requestMessage = new HttpRequestMessage(HttpMethod.Get, url))
                 {

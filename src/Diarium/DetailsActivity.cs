@@ -876,9 +876,9 @@ namespace Diarium
             // If the entry has changes, differs from the editor, or is already stored, the
             // template is appended after saving. Otherwise the entry's text, heading and tags are
             // replaced with the template's.
-            bool isNew = Entry.PendingChanges || Entry.Text != richTextView.GetHtml() || DatabaseHelper.HasEntryAtDateTime(Entry.DiaryEntryId);
+            bool append = Entry.PendingChanges || Entry.Text != richTextView.GetHtml() || DatabaseHelper.HasEntryAtDateTime(Entry.DiaryEntryId);
 
-            if (isNew)
+            if (append)
                 SaveEntry();
             else
                 Entry.Tags.Clear();
@@ -888,9 +888,9 @@ namespace Diarium
 
             DatabaseHelper.SaveTags(Entry, template.Tags);
 
-            string textToInsert = template.GetTextToInsert(Entry, isNew);
+            string textToInsert = template.GetTextToInsert(Entry, append);
 
-            if (isNew)
+            if (append)
                 richTextView.InsertText(MyHtml.FromHtml(textToInsert), richTextView.Length(), richTextView.Length());
             else
             {

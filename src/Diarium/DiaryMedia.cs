@@ -75,7 +75,7 @@ namespace Diarium
 		/// Column list for queries that skip the Data blob; Index is quoted because it is an SQL
 		/// keyword.
 		/// </summary>
-		public static string RowsWithoutData = "DiaryEntryId,Type,\"Index\",DiaryMediaId,Name,FileEnding";
+		public static string ColumnsWithoutData = "DiaryEntryId,Type,\"Index\",DiaryMediaId,Name,FileEnding";
 		internal Android.Net.Uri FilePath { get; set; }
 
 		public void SetIndex(int newIndex)

@@ -1,10 +1,8 @@
 using System;
 using MeltaRo;
 using SQLite;
-using MeltaRo;
 using Android.Graphics;
 using System.Globalization;
-using StringTools = MeltaRo.Tools;
 using Android.Views;
 using Android.Content;
 using static Android.Provider.Settings;
@@ -83,12 +81,12 @@ namespace Diarium
 		/// Number values drop trailing zeros and use group separators, so 1234.50 shows as
 		/// "1,234.5" in an English culture.
 		/// </summary>
-		public string RelationValueFormatted => Type == DiaryTagType.TrackNumber ? RelationNumberValue.ToString("#,0.####################", StringTools.CurrentCulture) : RelationStringValue;
+		public string RelationValueFormatted => Type == DiaryTagType.TrackNumber ? RelationNumberValue.ToString("#,0.####################", Tools.CurrentCulture) : RelationStringValue;
 		public bool IsTrackingTag => Type == DiaryTagType.TrackText || Type == DiaryTagType.TrackNumber;		
 		/// <summary>
 		/// Tags without a colour use fully transparent white.
 		/// </summary>
-		public Android.Graphics.Color ColorStruct => StringTools.GetColor(Color ?? "#00FFFFFF");
+		public Android.Graphics.Color ColorStruct => Tools.GetColor(Color ?? "#00FFFFFF");
 		public virtual int TypeIconSmall => Type switch
 		{
 			DiaryTagType.Tag => Resource.Drawable.tag,
@@ -161,7 +159,7 @@ namespace Diarium
 		{
 			Type = type;
 			// A placeholder item for adding a tag or tracker, with localized text as its value.
-			Value = StringTools.GetString(type == DiaryTagType.Tag ? "AddTags" : "NewTracker");
+			Value = Tools.GetString(type == DiaryTagType.Tag ? "AddTags" : "NewTracker");
 		}
 
 		public override int TypeIconSmall => Resource.Drawable.addTagIcon;

@@ -33,7 +33,7 @@ namespace Diarium
         public static async Task<SyncResult> Sync(SyncAction syncAction = SyncAction.None, bool merge = false, Task<List<Metadata>> remoteMediaCache = null, DropboxSyncStatus syncStatus = null, bool retry = false, bool rateLimitRetry = false)
         {
             var feedbackHost = SyncManager.SyncFeedbackHost;
-            var semaphore = new SemaphoreSlim(8);
+            var downloadSemaphore = new SemaphoreSlim(8);
             var uploadSemaphore = new SemaphoreSlim(4);
             var cts = new CancellationTokenSource();
 
@@ -142,7 +142,7 @@ namespace Diarium
 
                                 feedbackHost.ShowMessage(Tools.GetString("UploadingMedia"), $"0/{dataToUpload.Count}");
 
-                                int concurrency = 200;
+                                int batchSize = 200;
                                 var mediaEnumerator = DatabaseHelper.GetMediaToUpload(dataToUpload).GetEnumerator();
 
                                 while (true)
@@ -153,7 +153,7 @@ namespace Diarium
                                     // Take up to 200 media per batch. Each batch starts its own
                                     // upload sessions, then commits them all in one batch finish
                                     // call.
-                                    for (int i = 1; i <= concurrency && mediaEnumerator.MoveNext(); i++)
+                                    for (int i = 1; i <= batchSize && mediaEnumerator.MoveNext(); i++)
                                     {
                                         var diaryMedia = mediaEnumerator.Current;
 
@@ -314,13 +314,13 @@ namespace Diarium
 
                                     foreach (var media in mediaToDownload)
                                     {
-                                        await semaphore.WaitAsync();
+                                        await downloadSemaphore.WaitAsync();
 
                                         // One failed download cancels the token. Later items are
                                         // then not started, and the slot is returned.
                                         if (cts.Token.IsCancellationRequested)
                                         {
-                                            semaphore.Release();
+                                            downloadSemaphore.Release();
                                             break;
                                         }
 
@@ -328,9 +328,7 @@ namespace Diarium
                                         {
                                             try
                                             {
-                                                var m = media;
-                                                var d = await DownloadFile(dbx, MediaFolder + media.DiaryMediaId.ToString()).ConfigureAwait(false);
-                                                m.Data = d;
+                                                media.Data = await DownloadFile(dbx, MediaFolder + media.DiaryMediaId.ToString()).ConfigureAwait(false);
 
                                                 if (!cts.Token.IsCancellationRequested && media.Data != null) /* race condition when another sync just finished */
                                                     db.Insert(media);
@@ -348,7 +346,7 @@ namespace Diarium
                                             }
                                             finally
                                             {
-                                                semaphore.Release();
+                                                downloadSemaphore.Release();
                                             }
                                         }));
                                     }
@@ -438,7 +436,7 @@ namespace Diarium
                 // Cancel so that an unfinished remote media listing stops paging.
                 cts.Cancel();
                 uploadSemaphore.Dispose();
-                semaphore.Dispose();
+                downloadSemaphore.Dispose();
             }
         }
 

@@ -28,7 +28,7 @@ namespace Diarium
         {
             base.OnScrolled(view, dx, dy);
 			
-			if (listAdapter is CalendarAdapter CalendarAdapter)
+			if (listAdapter is CalendarAdapter)
             {
 				int lastVisibleItemPosition = layoutManager.FindLastVisibleItemPosition();
 	
@@ -72,18 +72,18 @@ namespace Diarium
 			}
 			
 			// Keeps the timeline fragment's selected day in step with the first visible row.
-			if (listAdapter is TimelineListAdapter TimelineListAdapter)
+			if (listAdapter is TimelineListAdapter timelineAdapter)
 			{
 				int firstVisibleItemPosition = layoutManager.FindFirstVisibleItemPosition();
 				// FindFirstVisibleItemPosition returns -1 when nothing is laid out yet.
 				if (firstVisibleItemPosition == -1) return;
 				
-				ListItemModel item = TimelineListAdapter.listItems[firstVisibleItemPosition];
+				ListItemModel item = timelineAdapter.listItems[firstVisibleItemPosition];
 				
                 // A month header has no day of its own, so the row just above it is used instead.
                 if (item.Type == ListItemType.Month && firstVisibleItemPosition > 0)
 				{
-					item = TimelineListAdapter.listItems[firstVisibleItemPosition - 1];
+					item = timelineAdapter.listItems[firstVisibleItemPosition - 1];
 				}
 				
 				// dy is zero on layout-driven callbacks, and those must not move the selected day.

@@ -26,7 +26,7 @@ namespace Diarium
 		private TextView dayLabel1;
 		private TextView dayLabel2;
 		private TextView eventText;
-		private TextView dayLabel3;
+		private TextView timeLabel;
 		private RecyclerView tagList;
 
 		public EventHolder(View view, RequestManager glide, IOnDayClickListener onDayClickListener)
@@ -39,7 +39,7 @@ namespace Diarium
 
 			dayLabel1 = view.FindViewById<TextView>(Resource.Id.dayLabel1);
 			dayLabel2 = view.FindViewById<TextView>(Resource.Id.dayLabel2);
-			dayLabel3 = view.FindViewById<TextView>(Resource.Id.dayLabel3);
+			timeLabel = view.FindViewById<TextView>(Resource.Id.dayLabel3);
 			eventText = view.FindViewById<TextView>(Resource.Id.eventText);
 			imageView = view.FindViewById<ImageView>(Resource.Id.eventMedia);
 			imageWrapper = view.FindViewById<View>(Resource.Id.eventMediaWrapper)!;
@@ -53,7 +53,7 @@ namespace Diarium
 
 			var fontsize = Settings.FontSize;
 			eventText.TextSize = (float)fontsize - 1;
-			dayLabel3.Visibility = SetVisible(Settings.ShowEntryTime);
+			timeLabel.Visibility = SetVisible(Settings.ShowEntryTime);
 			// Larger fonts get fewer preview lines, e.g. size 12 or 13 shows 6 lines and 14 or
 			// more shows 5.
 			if (!Settings.UseExpandedTimelineStyle)
@@ -89,7 +89,7 @@ namespace Diarium
 					eventText.TextFormatted = formattedText;
 					dayLabel1.Text = entry.DiaryEntryId.Day.ToString();
 					dayLabel2.Text = entry.ShortDayOfWeekString;
-					dayLabel3.Text = day.ToShortTimeStringFixed();
+					timeLabel.Text = day.ToShortTimeStringFixed();
 					var hasTags = tags.Count > 0;
 					tagList.Visibility = SetVisible(hasTags);
 					tagList.SetAdapter(hasTags ? new TagListAdapter(tags, null) : null);

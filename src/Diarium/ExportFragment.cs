@@ -143,7 +143,7 @@ namespace Diarium
             createFileLauncher = RegisterForActivityResult(
                 new ActivityResultContracts.StartActivityForResult(),
                 new ActivityResultCallback(async (result) => {
-                    if ((int)result.ResultCode != (int)Result.Ok)
+                    if (result.ResultCode != (int)Result.Ok)
                         return;
                     // The file is already written to App.ExportPath; this copies it to the
                     // location the user picked.
@@ -153,7 +153,7 @@ namespace Diarium
             shareFileLauncher = RegisterForActivityResult(
                 new ActivityResultContracts.StartActivityForResult(),
                 new ActivityResultCallback((result) => {
-                    if ((int)result.ResultCode != (int)Result.Ok)
+                    if (result.ResultCode != (int)Result.Ok)
                         return;
 
                     Tools.ShowToast(Resource.String.file_saved_success, ToastLength.Short);

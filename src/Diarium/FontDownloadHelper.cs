@@ -33,7 +33,7 @@ namespace Diarium
 		/// Looked up once and cached; it stays null if reflection fails, and every write below is
 		/// then skipped.
 		/// </summary>
-		static Java.Lang.Reflect.Field staticField;
+		static Java.Lang.Reflect.Field systemFontMapField;
 
 		// All downloadable fonts and their corresponding regular and bold resource ids
 		public static Dictionary<string, Tuple<int, int>> Fonts = new Dictionary<string, Tuple<int, int>>
@@ -86,15 +86,15 @@ namespace Diarium
 				// could not be restored.
 				if (appStart && Settings.FontFamily == null) return;
 
-				if (staticField == null)
+				if (systemFontMapField == null)
 				{
 					try
 					{
-						staticField = Java.Lang.Class.FromType(typeof(Typeface))
+						systemFontMapField = Java.Lang.Class.FromType(typeof(Typeface))
 											  .GetDeclaredField("sSystemFontMap");
 
-						staticField.Accessible = true;
-						DefaultFontMap = staticField.Get(null);
+						systemFontMapField.Accessible = true;
+						DefaultFontMap = systemFontMapField.Get(null);
 					}
 					catch (Java.Lang.ReflectiveOperationException) { }
 				}
@@ -104,7 +104,7 @@ namespace Diarium
 					// Clears a stored family that is no longer in Fonts, so the app falls back to
 					// the system font.
 					Settings.FontFamily = null;
-					staticField?.Set(null, DefaultFontMap);
+					systemFontMapField?.Set(null, DefaultFontMap);
 				}
 				else
 				{
@@ -159,7 +159,7 @@ namespace Diarium
 			if (typeface == null) return;
 
 			TypefaceMaps.Put(id, typeface);
-			staticField?.Set(null, TypefaceMaps);
+			systemFontMapField?.Set(null, TypefaceMaps);
 		}
 	}
 

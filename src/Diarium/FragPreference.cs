@@ -89,8 +89,8 @@ namespace Diarium
 
                 // The working-hours plugin is detected by querying receivers for its broadcast. If
                 // there are none, the switch is turned back off and a store link is offered.
-                var broadcastReceiver = Activity.PackageManager.QueryBroadcastReceivers(Helper.GetWorkingHoursBroadcast(DateTime.Today), PackageInfoFlags.Receivers);
-                if (broadcastReceiver == null || broadcastReceiver.Count == 0)
+                var receivers = Activity.PackageManager.QueryBroadcastReceivers(Helper.GetWorkingHoursBroadcast(DateTime.Today), PackageInfoFlags.Receivers);
+                if (receivers == null || receivers.Count == 0)
                 {
                     // Checked is set in a post because setting it inside the change handler would
                     // be overwritten when the handler returns true.
@@ -239,7 +239,7 @@ namespace Diarium
             prefFontSize.SetEntries(Helper.FontSizes.Select(x => x.ToString()).ToArray());
             // The index comes from the stored size. A size not in Helper.FontSizes gives IndexOf
             // -1.
-            prefFontSize.SetValueIndex(Helper.FontSizes.IndexOf((int)Settings.FontSize));
+            prefFontSize.SetValueIndex(Helper.FontSizes.IndexOf(Settings.FontSize));
             // Without pro, the prompt is shown and Handled = false rejects the change, so the list
             // keeps its old value.
             prefFontSize.PreferenceChange += (s, e) =>

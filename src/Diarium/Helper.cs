@@ -42,7 +42,7 @@ namespace Diarium
 {
     public static class Helper
     {
-        public static NotificationManager NotificationManager = (NotificationManager) Application.Context.GetSystemService("notification");
+        public static NotificationManager NotificationManager = (NotificationManager) Application.Context.GetSystemService(Context.NotificationService);
 
         public static Android.Graphics.Color ColorOnPrimary;
 
@@ -175,10 +175,10 @@ namespace Diarium
 
             try
             {
-                var intent = new Intent("android.intent.action.CREATE_DOCUMENT");
+                var intent = new Intent(Intent.ActionCreateDocument);
                 intent.SetType(mimeType);
-                intent.AddCategory("android.intent.category.OPENABLE");
-                intent.PutExtra("android.intent.extra.TITLE", fileName);
+                intent.AddCategory(Intent.CategoryOpenable);
+                intent.PutExtra(Intent.ExtraTitle, fileName);
 
                 launcher.Launch(intent);
             }
@@ -359,10 +359,10 @@ namespace Diarium
             // gives halves 4000/3000 and stops at 2, decoding at 4000x3000.
             if (options.OutHeight > newHeight || options.OutWidth > newWidth)
             {
-                int half1 = (int)(options.OutHeight / 2f);
-                int half2 = (int)(options.OutWidth / 2f);
+                int halfHeight = (int)(options.OutHeight / 2f);
+                int halfWidth = (int)(options.OutWidth / 2f);
 
-                while (half1 / sampleSize > newHeight && half2 / sampleSize > newWidth)
+                while (halfHeight / sampleSize > newHeight && halfWidth / sampleSize > newWidth)
                     sampleSize *= 2;
             }
 
@@ -678,33 +678,33 @@ namespace Diarium
             Task.Run(() =>
             {
                 DateTime start = entry.DiaryEntryId.Date;
-                var dt = start.ToUniversalTime() - new DateTime(1970, 1, 1);
+                var sinceEpoch = start.ToUniversalTime() - Tools.UnixEpoch;
 
                 string selection = "datetaken >= ? AND datetaken <= ?";
                 // Both bounds are inclusive in milliseconds since the Unix epoch, spanning
                 // 86,400,000 ms from the local midnight of the entry day. An item taken exactly at
                 // the next midnight is included.
-                string[] selectionArgs = { dt.TotalMilliseconds.ToString(), (dt.TotalMilliseconds + (24 * 3600 * 1000)).ToString() };
+                string[] selectionArgs = { sinceEpoch.TotalMilliseconds.ToString(), (sinceEpoch.TotalMilliseconds + (24 * 3600 * 1000)).ToString() };
 
                 List<DiaryMedia> newMedia = new List<DiaryMedia>();
 
                 foreach (var uri in new[] { MediaStore.Images.Media.ExternalContentUri, MediaStore.Video.Media.ExternalContentUri })
                 {
-                    var cursor = Application.Context.ContentResolver.Query(uri, new string[] { "_id", "_display_name" }, selection, selectionArgs, null);
+                    var cursor = Application.Context.ContentResolver.Query(uri, new string[] { "_id", MediaStore.MediaColumns.DisplayName }, selection, selectionArgs, null);
 
                     if (cursor != null)
                     {
-                        int id = cursor.GetColumnIndexOrThrow("_id");
-                        int name = cursor.GetColumnIndexOrThrow("_display_name");
+                        int idColumn = cursor.GetColumnIndexOrThrow("_id");
+                        int nameColumn = cursor.GetColumnIndexOrThrow(MediaStore.MediaColumns.DisplayName);
 
                         while (cursor.MoveToNext())
                         {
                             newMedia.Add(new DiaryMedia
                             {
                                 Type = MediaType.CameraRoll,
-                                Name = Tools.GetFileName(cursor.GetString(name), out string fileEnding),
+                                Name = Tools.GetFileName(cursor.GetString(nameColumn), out string fileEnding),
                                 FileEnding = fileEnding,
-                                FilePath = Android.Net.Uri.WithAppendedPath(uri, cursor.GetString(id)),
+                                FilePath = Android.Net.Uri.WithAppendedPath(uri, cursor.GetString(idColumn)),
                                 IsVideo = uri == MediaStore.Video.Media.ExternalContentUri,
                             });
                         }
@@ -1050,11 +1050,11 @@ namespace Diarium
 
                 if (cursor != null)
                 {
-                    int name = cursor.GetColumnIndexOrThrow("display_name");
+                    int nameColumn = cursor.GetColumnIndexOrThrow("display_name");
 
                     while (cursor.MoveToNext())
                     {
-                        contacts.Add(cursor.GetString(name));
+                        contacts.Add(cursor.GetString(nameColumn));
                     }
 
                     cursor.Close();

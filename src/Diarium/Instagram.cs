@@ -87,11 +87,11 @@ namespace Diarium
 
 				// Swaps the short-lived token for a long-lived one; its expiry is stored in UTC
 				// ticks.
-				var url2 = "https://graph.instagram.com/v14.0/access_token?grant_type=ig_exchange_token&client_secret=" + clientSecret + "&access_token=" + result.access_token;
-				var response2 = await Tools.HttpClient.GetStringAsync(url2).ConfigureAwait(false);
-				var result2 = JsonSerializer.Deserialize<FacebookAccess>(response2);
-				accessToken = result2.access_token;
-				accessTokenExpiration = DateTime.UtcNow.AddSeconds(result2.expires_in);
+				var exchangeUrl = "https://graph.instagram.com/v14.0/access_token?grant_type=ig_exchange_token&client_secret=" + clientSecret + "&access_token=" + result.access_token;
+				var exchangeResponse = await Tools.HttpClient.GetStringAsync(exchangeUrl).ConfigureAwait(false);
+				var longLivedToken = JsonSerializer.Deserialize<FacebookAccess>(exchangeResponse);
+				accessToken = longLivedToken.access_token;
+				accessTokenExpiration = DateTime.UtcNow.AddSeconds(longLivedToken.expires_in);
 				// Stored as token and ticks joined by "   |   ", the format the constructor
 				// splits.
 				await SecureStorage.SetAsync(VaultID, accessToken + Helper.CREDENTIALSEPARATOR + accessTokenExpiration.Ticks);
@@ -134,8 +134,8 @@ namespace Diarium
 				{
 					try
 					{
-						var url2 = "https://graph.instagram.com/v14.0/refresh_access_token?grant_type=ig_refresh_token&access_token=" + accessToken;
-						var response = await Tools.HttpClient.GetStringAsync(url2).ConfigureAwait(false);
+						var refreshUrl = "https://graph.instagram.com/v14.0/refresh_access_token?grant_type=ig_refresh_token&access_token=" + accessToken;
+						var response = await Tools.HttpClient.GetStringAsync(refreshUrl).ConfigureAwait(false);
 						var result = JsonSerializer.Deserialize<FacebookAccess>(response);
 						accessToken = result.access_token;
 						accessTokenExpiration = DateTime.UtcNow.AddSeconds(result.expires_in);

@@ -20,7 +20,7 @@ namespace Diarium
 			// lines stay blank.
 			if (!first) return;
 
-			var charSequence = "•";
+			var marker = "•";
 			if (this is OrderedListSpan)
 				if (text is ISpanned spanned)
 				{
@@ -34,16 +34,16 @@ namespace Diarium
 						index++;
 					}
 					// In right-to-left text the dot goes before the number.
-					charSequence = Java.Lang.String.Format(dir < 0 ? ".%d" : "%d.", index);
+					marker = Java.Lang.String.Format(dir < 0 ? ".%d" : "%d.", index);
 				}
 
-			float textWidth = p.MeasureText(charSequence);
+			float textWidth = p.MeasureText(marker);
 			float correction = 90;
 			// The marker is right-aligned against a fixed point 90 px into the 120 px margin in
 			// left-to-right text.
 			float xPos = dir < 0 ? x - correction : correction - textWidth;
 
-			c.DrawText(charSequence, xPos, baseline, p);
+			c.DrawText(marker, xPos, baseline, p);
 		}
 	}
 
@@ -97,28 +97,28 @@ namespace Diarium
 			// touches, so the whole list is replaced.
 			if (listMode != TextFormat.None && !editor.HasSelection)
 			{
-				foreach (var obj in editable.GetSpans(start, end, ListSpan.JavaClass))
+				foreach (var span in editable.GetSpans(start, end, ListSpan.JavaClass))
 				{
-					start = Math.Min(start, editable.GetSpanStart(obj));
-					end = Math.Max(end, editable.GetSpanEnd(obj));
+					start = Math.Min(start, editable.GetSpanStart(span));
+					end = Math.Max(end, editable.GetSpanEnd(span));
 				}
 			}
 
 			// Removes list spans inside the range, keeping any parts that stick out before or
 			// after it as new spans of the same kind.
-			foreach (var obj in editable.GetSpans(start, end, ListSpan.JavaClass))
+			foreach (var span in editable.GetSpans(start, end, ListSpan.JavaClass))
 			{
-				var spanStart = editable.GetSpanStart(obj);
-				var spanEnd = editable.GetSpanEnd(obj);
-				editable.RemoveSpan(obj);
+				var spanStart = editable.GetSpanStart(span);
+				var spanEnd = editable.GetSpanEnd(span);
+				editable.RemoveSpan(span);
 				if (spanStart < start)
 				{
-					ListSpan listSpan = obj is OrderedListSpan ? new OrderedListSpan() : new UnorderedListSpan();
+					ListSpan listSpan = span is OrderedListSpan ? new OrderedListSpan() : new UnorderedListSpan();
 					editable.SetSpan(listSpan, spanStart, start, SpanTypes.Paragraph);
 				}
 				if (spanEnd > end)
 				{
-					ListSpan listSpan = obj is OrderedListSpan ? new OrderedListSpan() : new UnorderedListSpan();
+					ListSpan listSpan = span is OrderedListSpan ? new OrderedListSpan() : new UnorderedListSpan();
 					editable.SetSpan(listSpan, end, spanEnd, SpanTypes.Paragraph);
 				}
 			}

@@ -15,14 +15,14 @@ namespace Diarium
 		const string LI_TAG = "listitem";
 
 		private bool isBullet; 
-		private int listIterator;
+		private int itemNumber;
 		private int listOpenIndex;
 
 		public void HandleTag(bool opening, string tag, IEditable output, Org.Xml.Sax.IXMLReader xmlReader)
 		{ 
 			if (tag == UL_TAG || tag == OL_TAG)
 			{ 
-				listIterator = 0;
+				itemNumber = 0;
 
 				// Lists start and end on their own line.
 				if (output.Length() > 1 && output.Last() != '\n')
@@ -42,13 +42,13 @@ namespace Diarium
 				{
 					// Items after the first start a new line in place of whatever text (such as
 					// whitespace) followed the previous item; listOpenIndex moves past that newline.
-					if (listIterator++ > 0)
+					if (itemNumber++ > 0)
 					{
 						output.Replace(listOpenIndex, output.Length(), "\n");
 						listOpenIndex++;
 					}
 
-					string insert = isBullet ? "• " : Java.Lang.String.Format("%d. ", listIterator);
+					string insert = isBullet ? "• " : Java.Lang.String.Format("%d. ", itemNumber);
 					// Replaces whatever text still lies before this opening (such as whitespace
 					// after the list's opening tag) with the marker, e.g. "2. ".
 					output.Replace(listOpenIndex, output.Length(), insert);

@@ -229,10 +229,9 @@ namespace Diarium
 
         private void CheckToolbar(Fragment fragment)
         {
-            var tb = toolbar;
             // Any fragment type not listed here throws, so a new view must be added to this
             // switch.
-            tb.SetTitle(fragment switch
+            toolbar.SetTitle(fragment switch
             {
                 CalendarFragment => MeltaRo.Resource.String.calendar,
                 TimelineFragment => MeltaRo.Resource.String.timeline,

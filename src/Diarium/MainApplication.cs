@@ -31,7 +31,7 @@ namespace Diarium
 		private const string key2 = "-Cag43t3jVm;rDDX{2Wart{tJEgMephcWHI7WSjft)`2olu2@`Z2a-XM1dI6TajfLiS0{r7NlxltWrJ4;QXciQn{JVDl2)FN5fg@cFhNhcPDp2E7NStGNxK:Rh;r4";
 		private const string key3 = "zN,E:fK7o5GBwh4g[@A`JG4zFa2yavljNLFAWiAl1mL(W2s`@rksJL;05gwT1v{zBwVLD0B;,ai:r[36Z{Uheuo{rF`@TloRWsH@GIEVp({1tUjSJSEY@LmzH(WeN:dj2gBPHA[tJGBRBA";
 
-		public MainApplication (IntPtr handle, JniHandleOwnership transer) : base (handle, transer)
+		public MainApplication (IntPtr handle, JniHandleOwnership transfer) : base (handle, transfer)
 		{
 		}
 
@@ -149,8 +149,8 @@ namespace Diarium
 
 			// Login, share and shortcut entry activities never trigger a restart or the login
 			// redirect themselves.
-			var targetActivity = activity is LoginActivity || activity is ShareTargetActivity || activity is ShortcutActivity;
-			if (App.PendingRestart && !targetActivity)
+			var isEntryActivity = activity is LoginActivity || activity is ShareTargetActivity || activity is ShortcutActivity;
+			if (App.PendingRestart && !isEntryActivity)
 			{
 				App.PendingRestart = false;
 				Restart(activity);
@@ -158,7 +158,7 @@ namespace Diarium
 
 			// Only checked while the app is not yet counted as open, so switching between
 			// activities inside the app never asks for login again.
-			if (!targetActivity && !App.IsAppOpen && ShowLogin(activity))
+			if (!isEntryActivity && !App.IsAppOpen && ShowLogin(activity))
 			{
 				var intent = new Intent(activity, typeof(LoginActivity)).SetFlags(ActivityFlags.NoAnimation);
 				activity.StartActivity(intent);

@@ -81,9 +81,9 @@ namespace Diarium
             googleMap.SetOnMarkerClickListener(clusterManager);
         }
 
-        public bool OnClusterItemClick(Java.Lang.Object p0)
+        public bool OnClusterItemClick(Java.Lang.Object item)
         {
-            var entry = (MapEntryWrapper)p0;
+            var entry = (MapEntryWrapper)item;
             StartActivity(DetailsActivity.GetIntent(entry.Entry.DiaryEntryId));
             return true; //so that the default event doesn't also fire
         }

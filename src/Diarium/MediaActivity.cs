@@ -245,8 +245,7 @@ namespace Diarium
             if (media == null)
                 return videoView;
             
-            // -1, -1 is MatchParent for both sizes.
-            videoView.LayoutParameters = new Android.Widget.FrameLayout.LayoutParams(-1, -1)
+            videoView.LayoutParameters = new Android.Widget.FrameLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent)
             {
                 Gravity = Android.Views.GravityFlags.Center
             };

@@ -80,12 +80,12 @@ namespace Diarium
                 }
 
                 // File and audio rows show a fixed icon and the file name instead of a thumbnail.
-                if (holder as MediaListFileAudioViewHolder is MediaListFileAudioViewHolder fileAudioViewHolder)
+                if (holder is MediaListFileAudioViewHolder fileAudioViewHolder)
                 {
                     fileAudioViewHolder.Image.SetImageResource(media.Type == MediaType.File ? Resource.Drawable.mr_file : Resource.Drawable.mr_audio);
                     fileAudioViewHolder.Text.Text = media.FullName;
                 }
-                else if (holder as MediaListImageViewHolder is MediaListImageViewHolder imageViewHolder)
+                else if (holder is MediaListImageViewHolder imageViewHolder)
                 {
                     if (media.Type == MediaType.Video)
                     {

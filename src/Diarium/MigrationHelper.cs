@@ -102,8 +102,8 @@ namespace Diarium
         
         public static async Task<int> DiaroImport(ZipArchive archive, Action<int, int> progressCallback)
         {
-            var attachment = archive.Entries.FirstOrDefault(x => x.Name.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase));
-            if (attachment == null)
+            var xmlFile = archive.Entries.FirstOrDefault(x => x.Name.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase));
+            if (xmlFile == null)
             {
                 var encrypted = archive.Entries.Any(x => x.Name.EndsWith(".denc"));
                 throw new MigrationException(
@@ -112,7 +112,7 @@ namespace Diarium
                         : "Please use the .zip file that is being created by Diaro using the \"Backup & restore\" option.");
             }
             
-            await using var xmlStream = attachment.Open();
+            await using var xmlStream = xmlFile.Open();
             var sr = new StreamReader(xmlStream);
             // Control-character references and bare " & " are rewritten before parsing because
             // XmlSerializer rejects them as invalid XML.
@@ -163,10 +163,10 @@ namespace Diarium
                     }
                 }
 
-                if (diaryTables.TryGetValue("diaro_tags", out var tagDict))
+                if (diaryTables.TryGetValue("diaro_tags", out var tagRows))
                 {
                     var tags = day.Tags.Split(',', StringSplitOptions.RemoveEmptyEntries)
-                        .Select(x => tagDict.Find(y => y.Uid == x))
+                        .Select(x => tagRows.Find(y => y.Uid == x))
                         .Where(x => x != null)
                         .Select(x => DiaryTag.New(x!.Title, DiaryTagType.Tag)).ToList();
                     if (tags.Count > 0)
@@ -401,16 +401,16 @@ namespace Diarium
                     DatabaseHelper.SaveTags(entry, tags);
                 // Only the first row's mood is used; English and German mood names are both
                 // recognised, and any other value leaves the rating unset.
-                var rating = day.First().mood;
-                if (rating == "rad" || rating == "Super")
+                var mood = day.First().mood;
+                if (mood == "rad" || mood == "Super")
                     entry.SetRating(5);
-                else if (rating == "good" || rating == "Gut")
+                else if (mood == "good" || mood == "Gut")
                     entry.SetRating(4);
-                else if (rating == "meh" || rating == "Ok")
+                else if (mood == "meh" || mood == "Ok")
                     entry.SetRating(3);
-                else if (rating == "bad" || rating == "Schlecht")
+                else if (mood == "bad" || mood == "Schlecht")
                     entry.SetRating(2);
-                else if (rating == "awful" || rating == "Lausig")
+                else if (mood == "awful" || mood == "Lausig")
                     entry.SetRating(1);
                 
                 if (entry.PendingChanges)

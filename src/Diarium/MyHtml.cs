@@ -50,7 +50,7 @@ namespace Diarium
 
                 int next;
                 int localIndex = currentIndex;
-                bool ignoreSpans = true;
+                bool atLineStart = true;
 
                 // Iterate every styled span in the current line
                 while (true)
@@ -70,7 +70,7 @@ namespace Diarium
                     var isOrderedList = orderedListSpan != null && text.GetSpanEnd(orderedListSpan) > localIndex;
                     var blockTag = isUnOrderedList ? "ul" : (isOrderedList ? "ol" : "p");
 
-                    if (ignoreSpans)
+                    if (atLineStart)
                     {
                         // Close and reopen block level tags if block tag has changed
                         if (blockTag != currentBlockTag || currentBlockTag == "p")
@@ -85,7 +85,7 @@ namespace Diarium
                             OpenTag("li", openTags, sb);
                         }
 
-                        ignoreSpans = false;
+                        atLineStart = false;
                     }
 
                     // Spans and line breaks are handled separately, so newline characters are
@@ -246,7 +246,7 @@ namespace Diarium
         {
             // This counter numbers the items of both ul and ol. A newline is added only before the
             // second and later items, so the list does not start with an empty line.
-            int unorderedItemCount = 0;
+            int listItemCount = 0;
             foreach (var node in parentNode.ChildNodes)
             {
                 if (node.Name == "li")
@@ -257,7 +257,7 @@ namespace Diarium
                         case "ol":
                             // Children of ul or ol that are not li elements, including whitespace
                             // text, are skipped because of the outer check.
-                            if (unorderedItemCount++ > 0)
+                            if (listItemCount++ > 0)
                             {
                                 editable.Append("\n");
                             }

@@ -35,7 +35,7 @@ namespace Diarium
             var dialog = Tools.SetNegativeButton(new MaterialAlertDialogBuilder(Activity!).SetTitle(String.tags_new_title)!.SetView(view), String.cancel)
                 .SetPositiveButton(Resource.String.add, (s, e) =>
                 {
-                    DiaryTagType type = (DiaryTagType)((int)typeBox.Tag == 0 ? DiaryTagType.TrackNumber : DiaryTagType.TrackText);
+                    DiaryTagType type = (int)typeBox.Tag == 0 ? DiaryTagType.TrackNumber : DiaryTagType.TrackText;
                     DatabaseHelper.AddTrackableTag(valueField.Text, type);
                 })
                 .Create()!;
@@ -47,15 +47,15 @@ namespace Diarium
                 // Add stays disabled until the name has a non-whitespace character. Enter respects
                 // the same rule.
                 positiveBtn.Enabled = false;
-                valueField.EditorAction += (c, d) =>
+                valueField.EditorAction += (sender, args) =>
                 {
-                    if (Tools.EnterClicked(d) && positiveBtn.Enabled)
+                    if (Tools.EnterClicked(args) && positiveBtn.Enabled)
                     {
                         positiveBtn.CallOnClick();
                     }
                 };
 
-                valueField.TextChanged += (f, g) =>
+                valueField.TextChanged += (sender, args) =>
                 {
                     positiveBtn.Enabled = !string.IsNullOrWhiteSpace(valueField.Text);
                 };

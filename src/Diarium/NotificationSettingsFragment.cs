@@ -12,10 +12,10 @@ namespace Diarium
             AddPreferencesFromResource(Resource.Xml.notifPreferences);
 
             // toast frequency
-            ListPreference commandFrequencyPref = FindPreference("pref_toastFrequency") as ListPreference;
+            ListPreference toastFrequencyPref = FindPreference("pref_toastFrequency") as ListPreference;
             // The list stores its values as strings, so the new value is parsed to an int before
             // it is cast to the enum; a non-numeric entry value would throw here.
-            commandFrequencyPref.PreferenceChange += (s, e) =>
+            toastFrequencyPref.PreferenceChange += (s, e) =>
             {
                 Settings.ToastFrequency = (ToastFrequency)int.Parse((string)e.NewValue);
             };

@@ -82,22 +82,22 @@ namespace Diarium
             };
             // Each toggle and the stored setting are set from the permission result, so a refusal
             // turns the switch back off.
-            permissionLauncher = RegisterForActivityResult(new AndroidX.Activity.Result.Contract.ActivityResultContracts.RequestMultiplePermissions(), new RequestMultiplePermissionCallback(x =>
+            permissionLauncher = RegisterForActivityResult(new AndroidX.Activity.Result.Contract.ActivityResultContracts.RequestMultiplePermissions(), new RequestMultiplePermissionCallback(results =>
             {
-                if (x.TryGetValue(Android.Manifest.Permission.ReadCalendar, out bool b))
+                if (results.TryGetValue(Android.Manifest.Permission.ReadCalendar, out bool calendarGranted))
                 {
-                    Settings.IntegrateSystemCalendar = calendarToggle.Checked = b;
+                    Settings.IntegrateSystemCalendar = calendarToggle.Checked = calendarGranted;
                     // A denial with no rationale to show usually means "don't ask again", so the
                     // user is sent to the app settings screen.
-                    if (!b && !ShouldShowRequestPermissionRationale(Android.Manifest.Permission.ReadCalendar))
+                    if (!calendarGranted && !ShouldShowRequestPermissionRationale(Android.Manifest.Permission.ReadCalendar))
                     {
                         AppInfo.ShowSettingsUI();
                     }
                 }
-                if (x.TryGetValue(Android.Manifest.Permission.ReadExternalStorage, out bool b2))
+                if (results.TryGetValue(Android.Manifest.Permission.ReadExternalStorage, out bool storageGranted))
                 {
-                    Settings.IntegrateCameraRoll = cameraRollToggle.Checked = b2;
-                    if (!b2 && !ShouldShowRequestPermissionRationale(Android.Manifest.Permission.ReadExternalStorage))
+                    Settings.IntegrateCameraRoll = cameraRollToggle.Checked = storageGranted;
+                    if (!storageGranted && !ShouldShowRequestPermissionRationale(Android.Manifest.Permission.ReadExternalStorage))
                     {
                         AppInfo.ShowSettingsUI();
                     }
@@ -140,7 +140,7 @@ namespace Diarium
             // dialog.
             dialog.ShowEvent += (s, e) =>
             {
-                dialog.GetButton((int)Android.Content.DialogButtonType.Neutral)!.Click += (c, d) =>
+                dialog.GetButton((int)Android.Content.DialogButtonType.Neutral)!.Click += (sender, args) =>
                 {
                     // Reset restores the default accent, the dark theme (1) and the default font,
                     // then recreates the activity to apply them.

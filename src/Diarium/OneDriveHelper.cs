@@ -88,7 +88,7 @@ namespace Diarium
 
                     // The ids returned by Vacuum are the local media ids. They are compared with
                     // the remote file names below to decide what to upload and what to delete.
-                    var remoteMedia = DatabaseHelper.Vacuum();
+                    var localMediaIds = DatabaseHelper.Vacuum();
 
                     feedbackHost.ShowMessage(Tools.GetString("DownloadingMediaInfo"), "");
 
@@ -120,13 +120,13 @@ namespace Diarium
                         // it has been awaited below.
                         var uploadDBTask = UploadFile(graphClient, FileNameTemp, encryptedStream);
 
-                        var remoteMediaFilesDecrypted = await remoteMediaTask;
+                        var remoteMediaNames = await remoteMediaTask;
                         // Remote file names that are not GUIDs become Guid.Empty. That keeps them
                         // out of the upload set, and the filter at the delete step keeps them from
                         // being deleted.
-                        var remoteMediaIDs = remoteMediaFilesDecrypted.Select(x => Guid.TryParse(x, out Guid mediaId) ? mediaId : Guid.Empty).ToList();
+                        var remoteMediaIDs = remoteMediaNames.Select(x => Guid.TryParse(x, out Guid mediaId) ? mediaId : Guid.Empty).ToList();
 
-                        var dataToUpload = remoteMedia.Except(remoteMediaIDs).ToList();
+                        var dataToUpload = localMediaIds.Except(remoteMediaIDs).ToList();
 
                         if (dataToUpload.Count > 0)
                         {
@@ -213,7 +213,7 @@ namespace Diarium
                         // Remote media with no local id left are removed only after the new
                         // database is live, so the published database never refers to a missing
                         // file.
-                        var mediaToDelete = remoteMediaIDs.Except(remoteMedia).Where(x => x != Guid.Empty).ToList();
+                        var mediaToDelete = remoteMediaIDs.Except(localMediaIds).Where(x => x != Guid.Empty).ToList();
 
                         if (mediaToDelete.Count > 0)
                         {
@@ -347,9 +347,7 @@ namespace Diarium
                     // Open the downloaded zip file from OneDrive
                     using var receivedStream = new MemoryStream(remoteFileBuffer);
 
-                    var decompressed = await SyncManager.Decompress(receivedStream);
-
-                    var newDBBytes = decompressed;
+                    var newDBBytes = await SyncManager.Decompress(receivedStream);
 
                     if (!merge && SyncManager.ShowSizeWarning(oldSize, newDBBytes.Length))
                     {
@@ -389,14 +387,14 @@ namespace Diarium
                     // removal.
                     var mediaToDelete = localMedia.Where(x => newMedia.All(y => y.DiaryMediaId != x)).ToList();
 
-                    var currChangesCount = DatabaseHelper.GetEntryCount();
-                    var newChangesCount = DatabaseHelper.GetEntryCount(syncDb);
+                    var currentEntryCount = DatabaseHelper.GetEntryCount();
+                    var newEntryCount = DatabaseHelper.GetEntryCount(syncDb);
                     // When the downloaded database has fewer entries than the local one, the user
                     // is asked before local entries are lost. This check is skipped when merging,
                     // because a merge does not drop entries.
-                    if (!merge && newChangesCount < currChangesCount)
+                    if (!merge && newEntryCount < currentEntryCount)
                     {
-                        var option = await SyncManager.ShowFewerEntriesWarning(feedbackHost.UI, newChangesCount, currChangesCount);
+                        var option = await SyncManager.ShowFewerEntriesWarning(feedbackHost.UI, newEntryCount, currentEntryCount);
                         if (option == SyncAction.Upload)
                         {
                             // The connection is closed before the upload, because the upload path
@@ -438,11 +436,9 @@ namespace Diarium
                                 {
                                     try
                                     {
-                                        // This is the same object as media, not a copy. After the
-                                        // insert, Data is cleared so that media bytes are not kept
-                                        // in memory.
-                                        var remoteMedia = media;
-                                        remoteMedia.Data = await DownloadFile(graphClient, MediaFolder + media.DiaryMediaId.ToString());
+                                        // After the insert, Data is cleared so that media bytes are
+                                        // not kept in memory.
+                                        media.Data = await DownloadFile(graphClient, MediaFolder + media.DiaryMediaId.ToString());
 
                                         // A file that comes back null is skipped and is not
                                         // inserted.
@@ -527,7 +523,7 @@ namespace Diarium
                     SyncManager.ShowTimeoutDialog(feedbackHost);
                     return SyncResult.Failed;
                 }
-                else if ((e as MsalServiceException) is MsalServiceException ase && ase.ErrorCode == "invalid_client" && ase.Message.Contains("AADSTS650051"))
+                else if (e is MsalServiceException msalException && msalException.ErrorCode == "invalid_client" && msalException.Message.Contains("AADSTS650051"))
                 {
                     SyncManager.ShowSyncErrorPopup(feedbackHost.UI, "Unable to use this OneDrive for Business account. Please use a personal OneDrive account.", false);
                     Settings.SyncMode = SyncMode.Disabled;
@@ -540,7 +536,7 @@ namespace Diarium
 
                 // OneDrive for Business
                 if (isOneDriveForBusiness &&
-                    (e as ServiceException) is ServiceException graphException &&
+                    e is ServiceException graphException &&
                     Scopes[0] != "Files.ReadWrite.All" &&
                     graphException.IsMatch(GraphErrorCode.AccessDenied.ToString()))
                 {

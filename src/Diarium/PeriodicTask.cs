@@ -124,10 +124,10 @@ namespace Diarium
 		{
 			DateTime todayAtMidnight = DateTime.Today;
 			DateTime yesterdayAtMidnight = todayAtMidnight.AddDays( -1 );
-			int today = int.Parse( Helper.ToNotificationId( todayAtMidnight ) ) * 10 + 1;
+			int todayId = int.Parse( Helper.ToNotificationId( todayAtMidnight ) ) * 10 + 1;
 			// Yesterday's reminder may carry suffix 0 or 1, because it was "today" when it was
 			// posted, so both are treated as yesterday's.
-			int yesterday = int.Parse( Helper.ToNotificationId( yesterdayAtMidnight ) ) * 10;
+			int yesterdayId = int.Parse( Helper.ToNotificationId( yesterdayAtMidnight ) ) * 10;
 
 			bool hasEntryYesterday = DatabaseHelper.HasEntryAtDate( yesterdayAtMidnight );
 			bool hasEntryToday = DatabaseHelper.HasEntryAtDate( todayAtMidnight );
@@ -140,7 +140,7 @@ namespace Diarium
 			// notifications are left alone.
 			foreach( var notification in
 				activeDiariumNotifications.Where( n =>
-					n.Id != today && n.Id != yesterday && n.Id != ( yesterday + 1 )
+					n.Id != todayId && n.Id != yesterdayId && n.Id != ( yesterdayId + 1 )
 					&& n.Id.ToString().Length == 9 && ( n.Id % 10 == 0 || n.Id % 10 == 1 )
 				).ToList()
 			)
@@ -153,15 +153,15 @@ namespace Diarium
 
 			if( hasEntryYesterday )
 			{
-				CancelNotification( yesterday );
-				CancelNotification( yesterday + 1 );
+				CancelNotification( yesterdayId );
+				CancelNotification( yesterdayId + 1 );
 			}
 
 			if( hasEntryToday )
 			{
 				// Also cancels today's pending alarm, so a reminder scheduled for later is not
 				// posted after an entry exists.
-				CancelNotification( today, true );
+				CancelNotification( todayId, true );
 			}
 
 			if( Settings.ToastFrequency == ToastFrequency.Never )
@@ -182,19 +182,19 @@ namespace Diarium
 				}
 			}
 
-			bool todayNotificationActive = activeDiariumNotifications.Any( x => x.Id == today );
-			bool yesterdayNotificationActive = activeDiariumNotifications.Any( x => x.Id == yesterday || x.Id == ( yesterday + 1 ) );
+			bool todayNotificationActive = activeDiariumNotifications.Any( x => x.Id == todayId );
+			bool yesterdayNotificationActive = activeDiariumNotifications.Any( x => x.Id == yesterdayId || x.Id == ( yesterdayId + 1 ) );
 
 			if( !hasEntryYesterday && !yesterdayNotificationActive && Settings.ToastFrequency == ToastFrequency.UntilEntered )
 			{
 				// Only "until entered" mode brings back a missed day; the date is midnight, so it
 				// is always in the past and shows at once.
-				ShowReminderNotification( yesterday, yesterdayAtMidnight );
+				ShowReminderNotification( yesterdayId, yesterdayAtMidnight );
 			}
 
 			if( !hasEntryToday && !todayNotificationActive )
 			{
-				ShowReminderNotification( today, todaysReminderTime );
+				ShowReminderNotification( todayId, todaysReminderTime );
 			}
 		}
 

@@ -476,10 +476,10 @@ public class RichTextView : TextInputEditText, ViewTreeObserver.IOnGlobalLayoutL
                 var remainingSpans = bufferSpans.Where(x => x is MySpan);
                 foreach (var remainingSpan in remainingSpans)
                 {
-                    var begin1 = editableText.GetSpanStart(remainingSpan);
-                    var end1 = editableText.GetSpanEnd(remainingSpan);
+                    var spanStart = editableText.GetSpanStart(remainingSpan);
+                    var spanEnd = editableText.GetSpanEnd(remainingSpan);
                         
-                    carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = begin1, End = end1 });
+                    carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = spanStart, End = spanEnd });
                 }
             }
             else if (offset < 0 && count > 0)
@@ -492,14 +492,14 @@ public class RichTextView : TextInputEditText, ViewTreeObserver.IOnGlobalLayoutL
                     var remainingSpans = bufferSpans.Where(x => x is MySpan);
                     foreach (var remainingSpan in remainingSpans)
                     {
-                        var begin1 = editableText.GetSpanStart(remainingSpan);
-                        var end1 = editableText.GetSpanEnd(remainingSpan);
-                        if (start != end1 || editableText.CharAt(start) != ' ')
+                        var spanStart = editableText.GetSpanStart(remainingSpan);
+                        var spanEnd = editableText.GetSpanEnd(remainingSpan);
+                        if (start != spanEnd || editableText.CharAt(start) != ' ')
                         {
-                            if (start + after < end1 && start < end1 && count - after == 1) --end1;
+                            if (start + after < spanEnd && start < spanEnd && count - after == 1) --spanEnd;
                         }
 
-                        carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = begin1, End = end1 });
+                        carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = spanStart, End = spanEnd });
                     }
                 }
                 else
@@ -511,10 +511,10 @@ public class RichTextView : TextInputEditText, ViewTreeObserver.IOnGlobalLayoutL
                     foreach (var remainingSpan in remainingSpans)
                     {
                         var doubleSpacing          = count == 2 && editableText.CharAt(start) == ' ' && editableText.CharAt(start + 1) == ' ';
-                        var begin1 = editableText.GetSpanStart(remainingSpan);
-                        var end1 = editableText.GetSpanEnd(remainingSpan) >= start + count && !doubleSpacing ? editableText.GetSpanEnd(remainingSpan) - (count - after) : editableText.GetSpanEnd(remainingSpan);
+                        var spanStart = editableText.GetSpanStart(remainingSpan);
+                        var spanEnd = editableText.GetSpanEnd(remainingSpan) >= start + count && !doubleSpacing ? editableText.GetSpanEnd(remainingSpan) - (count - after) : editableText.GetSpanEnd(remainingSpan);
                            
-                        carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = begin1, End = end1 });
+                        carryOverSpans.Add(new CarryOverSpan { Span = remainingSpan as CharacterStyle, Start = spanStart, End = spanEnd });
                     }
                 }
             }

@@ -55,9 +55,7 @@ namespace Diarium
 					{
 						activity.requested_photo = true;
 
-						var tmpUrl = "https://www.strava.com/api/v3/activities/" + activity.id.ToString();
-
-						using var requestMessage = new HttpRequestMessage(HttpMethod.Get, tmpUrl);
+						using var requestMessage = new HttpRequestMessage(HttpMethod.Get, "https://www.strava.com/api/v3/activities/" + activity.id.ToString());
 						requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 						using var response = await Tools.HttpClient.SendAsync(requestMessage).ConfigureAwait(false);
 						using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
@@ -159,13 +157,12 @@ namespace Diarium
 			string exchangeTokenType = grantType == "refresh_token" ? "refresh_token" : "code";
 			request[exchangeTokenType] = exchangeToken;
 
-			var postContent = new FormUrlEncodedContent(request);
-			HttpResponseMessage response = await httpClient.PostAsync(url, postContent).ConfigureAwait(false);
+			HttpResponseMessage response = await httpClient.PostAsync(url, new FormUrlEncodedContent(request)).ConfigureAwait(false);
 			string data = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
 			StravaTokenResult result = JsonSerializer.Deserialize<StravaTokenResult>(data);
 
-			if (result.access_token is string token)
+			if (result.access_token != null)
 			{
 				accessTokenExpiration = DateTime.Now.AddSeconds(result.expires_in);
 				refreshToken = result.refresh_token;
@@ -197,11 +194,11 @@ namespace Diarium
 				DateTime dateStart = date.StartOfMonth();
 				var activities = new List<StravaResult>();
 
-				var tmpUrl = "https://www.strava.com/api/v3/athlete/activities?per_page=200&after=" + dateStart.ToUnixTimeSeconds().ToString();
-				DateTime endOfMonth = dateStart.AddMonths(1);
-				tmpUrl += "&before=" + endOfMonth.ToUnixTimeSeconds().ToString();
+				var url = "https://www.strava.com/api/v3/athlete/activities?per_page=200&after=" + dateStart.ToUnixTimeSeconds().ToString();
+				DateTime nextMonthStart = dateStart.AddMonths(1);
+				url += "&before=" + nextMonthStart.ToUnixTimeSeconds().ToString();
 
-				using (var requestMessage = new HttpRequestMessage(HttpMethod.Get, tmpUrl))
+				using (var requestMessage = new HttpRequestMessage(HttpMethod.Get, url))
 				{
 					requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 					using (var response = await Tools.HttpClient.SendAsync(requestMessage).ConfigureAwait(false))
@@ -213,7 +210,7 @@ namespace Diarium
 					}
 				}
 
-				while (dateStart < endOfMonth)
+				while (dateStart < nextMonthStart)
 				{
 					cache[dateStart] = activities.Where(x => dateStart == x.start_date_local.Date).ToList();
 					dateStart = dateStart.AddDays(1);

@@ -6,14 +6,14 @@ namespace Diarium;
 
 public class SyncFeedbackHost {
   string lastMessage;
-  string lastMessage2;
+  string lastProgress;
   LinearLayout loadingOverlay;
   TextView overlayMsg;
   /// <summary>
   /// Appends the second part in parentheses only when it is non-empty, so "Saving" and "2/5" become
   /// "Saving (2/5)".
   /// </summary>
-  public string Message { get { return lastMessage + (lastMessage2 != string.Empty ? " (" + lastMessage2 + ")" : string.Empty); } }
+  public string Message { get { return lastMessage + (lastProgress != string.Empty ? " (" + lastProgress + ")" : string.Empty); } }
 
   public MainActivity UI { get; set; }
 
@@ -34,12 +34,12 @@ public class SyncFeedbackHost {
     }
     this.UI = ui;
     // Replays the stored text so a newly attached overlay shows the current progress.
-    ShowMessage(lastMessage, lastMessage2);
+    ShowMessage(lastMessage, lastProgress);
   }
 
-  public void ShowMessage(string message, string message2 = "") {
+  public void ShowMessage(string message, string progress = "") {
     lastMessage = message;
-    lastMessage2 = message2;
+    lastProgress = progress;
     // The lambda captures this local, so it keeps the view that was current when the message was
     // set.
     var _overlayMsg = overlayMsg;
@@ -50,7 +50,7 @@ public class SyncFeedbackHost {
 
   public SyncFeedbackHost() {
     lastMessage = string.Format(Tools.GetString("LoggingIntoCloudService"), Settings.SyncMode == SyncMode.GoogleDrive ? "Google Drive" : Settings.SyncMode.ToString());
-    lastMessage2 = string.Empty;
+    lastProgress = string.Empty;
   }
 
 }

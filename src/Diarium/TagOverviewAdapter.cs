@@ -38,27 +38,27 @@ namespace Diarium
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             DiaryTag tag = tags[position];
-            var tvh = holder as TagOverviewViewHolder;
+            var viewHolder = holder as TagOverviewViewHolder;
 
-            tvh.TagText.Text = tag.Value;
+            viewHolder.TagText.Text = tag.Value;
 
-            tvh.TagCount.Text = tag.Occurrences.ToString();
+            viewHolder.TagCount.Text = tag.Occurrences.ToString();
             // A null tint clears any colour left on a recycled row, so an uncoloured tag never
             // shows the previous tag's badge.
-            tvh.TagCount.BackgroundTintList = (tag.Color != null) ? ColorStateList.ValueOf(tag.ColorStruct) : null;
+            viewHolder.TagCount.BackgroundTintList = (tag.Color != null) ? ColorStateList.ValueOf(tag.ColorStruct) : null;
             if (tag.Color != null) {
                 // On a dark tag colour, white text keeps the count readable; on a light one, the
                 // accent-container role derived from that colour is used instead.
                 if (Tools.IsDarkColor(ColorConverters.FromHex(tag.Color))) {
-                    tvh.TagCount.SetTextColor(Color.White);
+                    viewHolder.TagCount.SetTextColor(Color.White);
                 }
                 else {
-                    tvh.TagCount.SetTextColor(new Color(MaterialColors.GetColorRoles(tag.ColorStruct, false).AccentContainer));
+                    viewHolder.TagCount.SetTextColor(new Color(MaterialColors.GetColorRoles(tag.ColorStruct, false).AccentContainer));
                 }
             } else {
                 // Without a tag colour the text falls back to the theme's
                 // colorOnSecondaryContainer, which also resets colours left by a recycled row.
-                tvh.TagCount.SetTextColor(new Color(MaterialColors.GetColor(holder.ItemView.Context, Resource.Attribute.colorOnSecondaryContainer, 0)));
+                viewHolder.TagCount.SetTextColor(new Color(MaterialColors.GetColor(holder.ItemView.Context, Resource.Attribute.colorOnSecondaryContainer, 0)));
             }
         }
 

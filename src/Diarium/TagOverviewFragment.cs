@@ -166,9 +166,9 @@ namespace Diarium
             return collection.FindViewById(resId);
         }
 
-        public override bool IsViewFromObject(View arg0, Java.Lang.Object arg1)
+        public override bool IsViewFromObject(View view, Java.Lang.Object @object)
         {
-            return arg0 == (View)arg1;
+            return view == (View)@object;
         }
 
         /// <summary>

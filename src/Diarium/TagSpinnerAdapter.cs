@@ -28,15 +28,15 @@ namespace Diarium
             // Rows can be recycled, so text, checked state and icon are all set again for every
             // position.
             View view = base.GetView(position, convertView, parent)!;
-            CheckBox textView = view.FindViewById<CheckBox>(Resource.Id.list_item_tag_filterable_cb)!;
-            textView.Text = tag.Value;
-            textView.Checked = filter.TagFilter.Contains(tag.DiaryTagId);
+            CheckBox checkBox = view.FindViewById<CheckBox>(Resource.Id.list_item_tag_filterable_cb)!;
+            checkBox.Text = tag.Value;
+            checkBox.Checked = filter.TagFilter.Contains(tag.DiaryTagId);
             Drawable icon = view.Resources!.GetDrawable(tag.TypeIcon, view.Context!.Theme);
-            int dp = Tools.DpToPxRounded(20);
+            int iconSize = Tools.DpToPxRounded(20);
             // Compound drawables need explicit bounds, here 20dp square, or they are not drawn at
             // the intended size.
-            icon.SetBounds(0, 0, dp, dp);
-            textView.SetCompoundDrawables(icon, null, null, null);
+            icon.SetBounds(0, 0, iconSize, iconSize);
+            checkBox.SetCompoundDrawables(icon, null, null, null);
             return view;
         }
     }

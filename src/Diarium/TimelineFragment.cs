@@ -169,7 +169,7 @@ namespace Diarium
                 return;
             }
 
-            var recyclerView = calendarViewPager.GetChildAt(0) as RecyclerView;
+            var pagerRecyclerView = calendarViewPager.GetChildAt(0) as RecyclerView;
             int position = monthAdapter.GetDatePosition(date, goToDay, out bool futureLoaded);
             if (position != RecyclerView.NoPosition)
             {
@@ -186,7 +186,7 @@ namespace Diarium
 
                 // A bound holder is updated in place. Otherwise the adapter position is marked
                 // changed so it redraws later.
-                if (recyclerView.FindViewHolderForAdapterPosition(position) is RecyclerViewHolder h)
+                if (pagerRecyclerView.FindViewHolderForAdapterPosition(position) is RecyclerViewHolder h)
                 {
                     h.NotifyDayChanged(date, checkDatabase);
                 }
@@ -201,7 +201,7 @@ namespace Diarium
                 // The date can also show as a spill-over day in the next or previous month's page,
                 // so that page's holder is refreshed too.
                 position = monthAdapter.GetOutsideMonthDatePosition(date.Date);
-                (recyclerView.FindViewHolderForAdapterPosition(position) as RecyclerViewHolder)?.NotifyDayChanged(date, checkDatabase);
+                (pagerRecyclerView.FindViewHolderForAdapterPosition(position) as RecyclerViewHolder)?.NotifyDayChanged(date, checkDatabase);
             }
         }
 

@@ -96,8 +96,7 @@ namespace Diarium
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            ListHolder p = holder as ListHolder;
-            p.BindView(listItems[position]);
+            (holder as ListHolder).BindView(listItems[position]);
         }
 
         public override int ItemCount => this.listItems.Count;
@@ -186,7 +185,7 @@ namespace Diarium
                 return;
 
             int position = listItems.FindIndex(x => x.Date == date && x.Type != ListItemType.Month);
-            var tempList = listItems.FindAll(x => x.Date.Date == date.Date && x.Type != ListItemType.Month);
+            var sameDayItems = listItems.FindAll(x => x.Date.Date == date.Date && x.Type != ListItemType.Month);
             var entry = DatabaseHelper.GetEntry(date, RetrieveMedia.None);
 
             // Remove or update if it exists
@@ -197,7 +196,7 @@ namespace Diarium
                     NotifyItemChanged(position);
                 }
                 // Remove, day with event to empty day
-                else if (tempList.Count == 1 && Settings.ShowDaysWithoutEntries) {
+                else if (sameDayItems.Count == 1 && Settings.ShowDaysWithoutEntries) {
                     listItems[position] = new ListItemModel(date.Date, ListItemType.Day);
                     NotifyItemChanged(position);
                 }
@@ -216,8 +215,8 @@ namespace Diarium
             // Insert, empty day/day without event to event
             else if (entry != null) {
                 // There's only a month item or empty day
-                if (tempList.Count == 1 && tempList[0].Type == ListItemType.Day) {
-                    var pos = listItems.IndexOf(tempList[0]);
+                if (sameDayItems.Count == 1 && sameDayItems[0].Type == ListItemType.Day) {
+                    var pos = listItems.IndexOf(sameDayItems[0]);
                     listItems[pos] = new ListItemModel(entry);
                     NotifyItemChanged(pos);
                 }

@@ -86,26 +86,26 @@ namespace Diarium
             while (true) {
                 // Pages are matched by index 7, since the outer days of a page can belong to
                 // neighbouring months.
-                int ret = months.FindIndex(x => Helper.IsSameMonth(day, x[7]));
+                int position = months.FindIndex(x => Helper.IsSameMonth(day, x[7]));
 
                 if (!expandIfNeeded)
-                    return ret;
+                    return position;
 
-                if(ret == -1) {
+                if(position == -1) {
                     var start = Tools.StartOfMonth(months.First()[7]);
                     if (day < start)
                         LoadBefore();
                     else
                         LoadMore();
                 }
-                else if(ret < 2) {
+                else if(position < 2) {
                     LoadBefore();
                 }
-                else if(ret > ItemCount - (InitialCacheOffset - 1)) {
+                else if(position > ItemCount - (InitialCacheOffset - 1)) {
                     LoadMore();
                 }
                 else {
-                    return ret;
+                    return position;
                 }
 
                 // Set after any load, so callers know positions have shifted and must refresh.
